@@ -1,0 +1,12 @@
+namespace CinemaDirector {
+    /// <summary>
+    /// GlobalTrack is zero and the default genre.
+    /// </summary>
+    public enum TimelineTrackGenre {
+        GlobalTrack,
+        ActorTrack,
+        MultiActorTrack,
+        CharacterTrack,
+        ShotTrack
+    }
+}
