@@ -1,6 +1,4 @@
 using UnityEngine;
-using OverwatchControls;
-using OverwatchControls.Gameplay;
 
 public class BackgroundOutputs : MonoBehaviour{
 

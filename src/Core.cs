@@ -2,8 +2,6 @@ using Rewired;
 using Selnoto.PVP;
 using MapGenerator;
 using MapGenerator.Locales;
-using MapGenerator.Random;
-using OneLine;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Rewired;
-using RSG;
 using UnityEngine;
 using UnityEngine.UI;
-using Debugging;
 
 public class DisconnectPopup : MenuView
 {

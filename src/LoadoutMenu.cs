@@ -3,7 +3,6 @@ using RENDAREN;
 using UnityEngine;
 using Rewired;
 using MapGenerator;
-using RandTool;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

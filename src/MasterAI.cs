@@ -1,11 +1,9 @@
-using Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using gardador.AI;
 using gardador.Pathfinding;
-using CodeStage.AntiCheat.Detectors;
 
 public class MasterAI : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using gardador.AI;
 using gardador.Pathfinding;
-using NaughtyAttributes;
 
 /// <summary>
 /// Base class for ranged agents. It holds ammo and reload state and an optional line-of-sight test.

@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Rewired;
-using Dynasty.Audio.Fmod;
 
 /// <summary>
 /// The order matters: Initialize casts 0 to this enum to get the start state, so SplashScreen has

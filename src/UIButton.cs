@@ -4,9 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Rewired;
-using OverwatchControls;
-using OverwatchControls.Core;
-using OverwatchControls.Gameplay;
 using ControllerType = Rewired.ControllerType;
 
 /// <summary>

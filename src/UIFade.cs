@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using OverwatchControls;
 
 /// <summary>
 /// Drives a CanvasGroup alpha through alphaCurve; value moves from 0 to 1 over time seconds of

@@ -1,6 +1,5 @@
 using System;
 using gardador.AI;
-using gardador.AI.Nodes;
 using gardador.Pathfinding;
 using UnityEngine;
 using Random = UnityEngine.Random;

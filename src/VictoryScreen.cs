@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using OverwatchControls.Core;
 
 public class VictoryScreen : MenuView{
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using OverwatchControls;
 
 public class VotePillarDestroyedScreen : MonoBehaviour{
 

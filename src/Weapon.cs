@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Weave;
-using Weave.Core;
 
 using static CoreUtil.Util;
 

@@ -1,4 +1,3 @@
-using Shapes;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,7 @@
 namespace Metamap
 {
     using RENDAREN;
-    using RENDAREN.View;
     using MeshGenerator;
-    using UI;
-    using UI.Blueprints;
     using UnityEngine;
     using UnityEngine.UI;
 

@@ -3,10 +3,7 @@ namespace Metamap
     using System;
     using System.Collections.Generic;
     using RENDAREN;
-    using RENDAREN.View;
     using MeshGenerator;
-    using UI;
-    using UI.Blueprints;
     using UnityEngine;
     using UnityEngine.UI;
 

@@ -3,7 +3,6 @@
 using UnityEngine;
 using System.Collections;
 using gardador.Pathfinding;
-using Lofi;
 
 namespace gardador.Pathfinding
 {
