@@ -207,6 +207,7 @@ public class AIAgent : AIJobHandler
 
         if (Time.time > lastPathTime + 0.1F)
         {
+            lastPathTime = Time.time;
             ScanForPlayers();
         }
 

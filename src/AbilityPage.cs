@@ -199,7 +199,7 @@ public class AbilityPage : MenuView
 			// ability found is unbound and its slot reused.
 			Ability.Button button = Ability.Button.One;
 			for (int i = 0; i < slot.info.abilities.Count; i++) {
-				if (button >= Ability.Button.Three) {
+				if (button > Ability.Button.Three) {
 					if (slot.info.abilities[i].button != Ability.Button.None) {
 						button = slot.info.abilities[i].button;
 						slot.info.SetAbilityButton(slot.info.abilities[i].id, Ability.Button.None);
@@ -241,7 +241,7 @@ public class AbilityPage : MenuView
 		}
 		// The stored selection is only kept if the new tree has that many nodes.
 		if (slot.info.selectedAbility < selectedTree.group.nodes.Count) {
-			selectedTree.group.Select(slot.info.selectedAbility, instant: false);
+			selectedTree.group.Select(slot.info.selectedAbility, sendEvent: false);
 		}
 		OnSelectionChanged();
 	}

@@ -135,7 +135,7 @@ public class ArtilleryGrenade : MonoBehaviour
         // counts as enemy damage with the grenade's own values. owner must be set.
         if (null != owner.beacon)
         {
-            Explosion.CalculateExplosion(point, owner.beacon.explosionRadius, owner.beacon.explosionDamage, DamageSource.PlayerAbility, "Artillery", null, 0.25f, explosionIgnoreOptions);
+            Explosion.CalculateExplosion(point, owner.beacon.explosionRadius, owner.beacon.explosionDamage, DamageSource.PlayerAbility, "Artillery", owner.beacon.playerController, 0.25f, explosionIgnoreOptions);
         }
         else
         {

@@ -103,7 +103,6 @@ public class ArtilleryStrike : MonoBehaviour
         while (true)
         {
             Vector3 position = primaryTarget.position;
-            targetDeltaPos = primaryTarget.position;
             position.y = 0.0f;
 
             Vector3 center = transform.position;
@@ -122,9 +121,10 @@ public class ArtilleryStrike : MonoBehaviour
             {
                 currentAnticipation = Mathf.Lerp(currentAnticipation, anticipation, Time.deltaTime * 20);
             }
-            // targetDeltaPos was set to the current position above, so this value is always zero
-            // and grenades land with no lead.
+            // targetDeltaPos holds the target's position of the previous frame, so the lead
+            // follows the target's movement.
             positionEstimation = (primaryTarget.position - targetDeltaPos) * currentAnticipation;
+            targetDeltaPos = primaryTarget.position;
             float mag = delta.magnitude;
             center += delta * Time.deltaTime * followSpeed;
             // The ring widens while the target is far from the centre and narrows back to
@@ -142,9 +142,8 @@ public class ArtilleryStrike : MonoBehaviour
             for (int i = 0; i < pointerProjectors.Length; i++)
             {
                 // Markers are spaced evenly on a circle of currentRadius and turn one radian a
-                // second; the first angle uses integer division, so counts that do not divide 360
-                // are slightly uneven.
-                pointerProjectors[i].localPosition = new Vector3(Mathf.Cos((i * 360 / pointerProjectors.Length) * Mathf.Deg2Rad + pointerRotation), -19.98f, Mathf.Sin((i * 360.0f / pointerProjectors.Length) * Mathf.Deg2Rad + pointerRotation)) * currentRadius;
+                // second.
+                pointerProjectors[i].localPosition = new Vector3(Mathf.Cos((i * 360.0f / pointerProjectors.Length) * Mathf.Deg2Rad + pointerRotation), -19.98f, Mathf.Sin((i * 360.0f / pointerProjectors.Length) * Mathf.Deg2Rad + pointerRotation)) * currentRadius;
                 pointerProjectors[i].position = new Vector3(pointerProjectors[i].position.x, 0.02f, pointerProjectors[i].position.z);
             }
             pointerRotation += Time.deltaTime;

@@ -188,7 +188,7 @@ public class BuildingFace : MonoBehaviour
 
     int storedSunshadeIndex = Random.Range(0, 3);
 
-    // forceLow zones get 0 here, so the wall-prop loop for upper storeys adds nothing.
+    // The count is no longer used (it repeated the wall props); the roll keeps the random sequence.
     int floorCount = zone.forceLow ? 0 : (int)GetRangeValue(streetFront.storyCount);
 
     StorefrontWindowDecal storeDecal = null;
@@ -460,7 +460,7 @@ public class BuildingFace : MonoBehaviour
                     streetFront.wallBase,
                     streetFront.wallHighlight,
                     0.05f,
-                    frameTrim: false).gameObject;
+                    buildSupports: false).gameObject;
 
                 arcObj.transform.parent = propRoot.transform;
                 arcObj.transform.localPosition = new Vector3(distance * -0.5f + craterSize * c + sectionWidth * 0.5f, 0, 0f);
@@ -531,10 +531,10 @@ public class BuildingFace : MonoBehaviour
           c = c + sectionOffset + 1;
 
         }
+      }
 
-        // This runs once per wall inside the loop, so a building with several primary walls gets
-        // several overlapping street trims.
-        mesh = new GameObject("Trim").AddComponent<MeshGenerator.ProceduralMesh>();
+      // The street trim rings the whole building once, after the per-wall loop.
+      mesh = new GameObject("Trim").AddComponent<MeshGenerator.ProceduralMesh>();
         mesh.transform.parent = transform;
         mesh.material = streetFront.wallHighlight;
         mesh.BeginEditMesh();
@@ -562,7 +562,6 @@ public class BuildingFace : MonoBehaviour
           mesh.AddTriangles(new int[3] { v * 2 + verts.Count, (v2 * 2 + 1 + verts.Count), (v2 * 2 + verts.Count) });
         }
         mesh.EndEditMesh();
-      }
     }
     #endregion Test ground floor building props and emeter trim
 
@@ -745,13 +744,13 @@ public class BuildingFace : MonoBehaviour
             }
 
             #region Store Story Props
-            // This is nested in the per-edge loop, so each primary wall is filled again for every
-            // edge and every storey; props stack up.
+            // This is nested in the per-edge loop, so only the current edge (when primary) gets
+            // its props, once per storey.
             if (streetFront.wallProps != null && streetFront.wallProps.Length > 0)
             {
               for (int wallIndex = 0; wallIndex < zone.corners.Length; wallIndex++)
               {
-                if (!zone.primaryWalls[wallIndex])
+                if (wallIndex != i || !zone.primaryWalls[wallIndex])
                 {
                   continue;
                 }
@@ -762,7 +761,6 @@ public class BuildingFace : MonoBehaviour
                 Vector3 position = zone.corners[wallIndex];
                 Vector3 rightEnd = zone.corners[j2];
 
-                for (int vv = 0; vv < floorCount; vv++)
                 {
 
                   distance = Vector3.Distance(position, rightEnd);
@@ -1025,6 +1023,7 @@ public class BuildingFace : MonoBehaviour
       settings = biome.emptyZoneFences[UnityEngine.Random.Range(0, biome.emptyZoneFences.Length)];
     }
 
+    MeshGenerator.ProceduralMesh mesh;
     for (int i = 0; i < settings.parts.Length; i++)
     {
       float width = UnityEngine.Random.Range(settings.parts[i].width.x, settings.parts[i].width.y);
@@ -1040,7 +1039,7 @@ public class BuildingFace : MonoBehaviour
       objInner.transform.SetParent(Game.Instance.otherObjects, true);
 
       // Build outer
-      MeshGenerator.ProceduralMesh mesh = objOuter.AddComponent<MeshGenerator.ProceduralMesh>();
+      mesh = objOuter.AddComponent<MeshGenerator.ProceduralMesh>();
       mesh.material = settings.parts[i].material;
       mesh.BeginEditMesh();
 
@@ -1261,9 +1260,9 @@ public class BuildingFace : MonoBehaviour
 
     switch (zone.zoneType)
     {
-      case CityGenerator.BuildingZone.ZoneType.Urban3:
-      case CityGenerator.BuildingZone.ZoneType.Urban2:
-      case CityGenerator.BuildingZone.ZoneType.Urban1:
+      case CityGenerator.BuildingZone.ZoneType.Urban:
+      case CityGenerator.BuildingZone.ZoneType.Suburban:
+      case CityGenerator.BuildingZone.ZoneType.Residential:
       case CityGenerator.BuildingZone.ZoneType.Industrial:
       default:
         // build walls etc

@@ -5,6 +5,11 @@ using UnityEngine;
 public class CInput
 {
     /// <summary>
+    /// Opens the current menu's help, like Help does on the ability page.
+    /// </summary>
+    public const int CANCEL = RewiredActions.Help;
+
+    /// <summary>
     /// True when any active slot's player currently owns the keyboard and mouse.
     /// </summary>
     public static bool playerWithMouseExists

@@ -223,6 +223,8 @@ public class Core : Singleton<Core>
             ControllerManager.Initialize(controllerManagerPrefab);
         };
 
+        Instantiate(cursorManagerPrefab);
+
         playersManager = gameObject.AddComponent<PlayersManager>();
         playersManager.Initialize();
 
@@ -258,6 +260,7 @@ public class Core : Singleton<Core>
             return;
         }
 
+        instance = this;
         Initialize();
     }
 

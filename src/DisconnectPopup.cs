@@ -21,7 +21,7 @@ public class DisconnectPopup : MenuView
     /// Blocks the popup while waiting for local players, on end and post-game screens, and over a
     /// visible tutorial popup. Outside a game it can always open.
     /// </summary>
-    public static bool canOpen { get { return !Game.Exists || ((Game.Instance.gameState != Game.GameState.WaitingForLocalPlayers) && !Game.isEndScreenOpen && !Game.isPostGame && !(TutorialPopups.Exists && TutorialPopups.Instance.isVisible)); } }
+    public static bool canOpen { get { return !Game.Exists || ((Game.Instance.gameState != Game.GameState.Loading) && !Game.isEndScreenOpen && !Game.isPostGame && !(TutorialPopups.Exists && TutorialPopups.Instance.isVisible)); } }
 
     public Text nameText;
     public Image continueFillImage;

@@ -90,7 +90,8 @@ public class EnergyStation : AIJobHandler
 
         coolers = GetComponentsInChildren<GateGeneratorCooler>();
 
-        StartCoroutine(UpdateCoolers());
+        // Started by name, so OnDisableShield can stop it by name.
+        StartCoroutine("UpdateCoolers");
 
         // Temporary obstacle on the AI pathfinding block layer that keeps the dome area out of
         // paths until the game is running. It is removed in Update.
@@ -198,22 +199,29 @@ public class EnergyStation : AIJobHandler
     }
 
     /// <summary>
-    /// Ignored while the shield is already down. While vents survive, the shield comes back after
-    /// shieldOfflineTime.
+    /// Drops the shield unless it is already down. While vents survive, the shield comes back after
+    /// shieldOfflineTime; with none left the vent cycle stops and the shield stays down.
     /// </summary>
     public void OnDisableShield()
     {
-        if (!shieldDome.enabled)
-            return;
-
-        shieldDome.enabled = false;
-
         int aliveCoolers = 0;
         for (int i = 0; i < coolers.Length; i++)
         {
             if (coolers[i].health > 0)
                 aliveCoolers++;
         }
+
+        // Checked before the shield test, as the last vent may die while the shield is down.
+        if (aliveCoolers == 0)
+        {
+            hasAliveCoolers = false;
+            StopCoroutine("UpdateCoolers");
+        }
+
+        if (!shieldDome.enabled)
+            return;
+
+        shieldDome.enabled = false;
 
         if (aliveCoolers > 0)
         {
@@ -222,15 +230,11 @@ public class EnergyStation : AIJobHandler
                 startDelay = shieldOfflineTime
             });
         }
-        else
-        {
-            hasAliveCoolers = false;
-            StopCoroutine("UpdateCoolers");
-        }
     }
 
     public void OnEnableShield()
     {
-        shieldDome.enabled = true;
+        // A pending re-enable does nothing once no vent is left.
+        shieldDome.enabled = hasAliveCoolers;
     }
 }

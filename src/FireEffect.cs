@@ -43,9 +43,7 @@ public class FireEffect : MonoBehaviour
 			spawnerTimer = spawnerTimer + Time.deltaTime;
 			if (spawnerTimer >= spwanInterval) 
 			{
-				// The new instance is also written back into effectSpawnPrefab, so each later
-				// spawn clones the previous copy.
-				GameObject effectSpawnInstance = effectSpawnPrefab = (GameObject)Instantiate(effectSpawnPrefab);
+				GameObject effectSpawnInstance = (GameObject)Instantiate(effectSpawnPrefab);
 				effectSpawnInstance.transform.position = transform.position;
 				effectSpawnInstance.transform.rotation = transform.rotation;
 				spawnerTimer = 0f;

@@ -252,6 +252,7 @@ public class Game : Singleton<Game>
 
 		started = true;
 		gameState = GameState.Running;
+		if (MapGenerator.CityGenerator.current != null) MapGenerator.CityGenerator.current.OnGameStart();
 		timePlayed = 0;
 		fuelGained = 0;
 		reservedFuel = 0;
@@ -657,6 +658,7 @@ public class Game : Singleton<Game>
 		CameraController.instance.EnableBlur();
 		OnPostGame();
 		Session.current.save.CompleteLevel();
+		Core.Instance.CheckUnlocks();
 		
 		if (Session.current.currentLevel.isDeathSquadLevel)
 		{
@@ -777,7 +779,7 @@ public class Game : Singleton<Game>
 				float rewardAmount = 0f;
 				if (reward.Validate(player.info.playerIndex, out rewardAmount))
 				{
-					if (reward.drawRule != RewardInfo.DrawRule.AwardEach)
+					if (reward.drawRule != RewardInfo.DrawRule.RewardAll)
 					{
 						int validCount = 1;
 						foreach (PlayerSlot slot in PlayersManager.GetActiveSlots())
@@ -822,7 +824,7 @@ public class Game : Singleton<Game>
         RecordStats();
 
         CoreUtil.Events.SendLevelEnd("Save", Session.current.currentLevel.levelType, Session.current.currentLevel.ring,
-	        Session.current.difficultyLevel, PlayersManager.GetActivePlayerCount(), gameState == GameState.LevelCompleted ? EventsLevelResult.Success : EventsLevelResult.Failed);
+	        Session.current.difficultyLevel, PlayersManager.GetActivePlayerCount(), gameState == GameState.LevelCompleted ? EventsLevelResult.Victory : EventsLevelResult.Defeat);
 
         if (gameState == GameState.LevelCompleted)
         {

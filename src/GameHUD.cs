@@ -54,7 +54,7 @@ public class GameHUD : MenuView
        
         prompt.GetComponent<ButtonPrompt>().SetText(text, itemText);        
         // With a null slot the prompt keeps its default glyph image.
-        if(slot != null) GlyphDatabase.Instance.SetImage(prompt.GetComponent<ButtonPrompt>().image, slot.input);
+        if(slot != null) GlyphDatabase.Instance.SetImage(prompt.GetComponent<ButtonPrompt>().image, slot.input, RewiredActions.Interact);
         return prompt;
     }
 

@@ -99,7 +99,8 @@ public class GateGenerator : AIJobHandler, iDestroyableObject
 
         coolers = GetComponentsInChildren<GateGeneratorCooler>();
 
-        StartCoroutine(UpdateCoolers());
+        // Started by name, so OnDisableShield can stop it by name.
+        StartCoroutine("UpdateCoolers");
         beam.Begin();
     }
 
@@ -138,8 +139,8 @@ public class GateGenerator : AIJobHandler, iDestroyableObject
         {
             if(hasAliveCoolers)
             {
-                // This loops until it finds a live vent. It relies on hasAliveCoolers being
-                // cleared once the last vent dies, or it would never end.
+                // This loops until it finds a live vent; hasAliveCoolers is cleared once the last
+                // vent dies.
                 int randomIndex = Random.Range(0, coolers.Length);
                 while (coolers[randomIndex].health <= 0f)
                     randomIndex = Random.Range(0, coolers.Length);
@@ -236,28 +237,34 @@ public class GateGenerator : AIJobHandler, iDestroyableObject
     /// </summary>
     public void OnDisableShield()
     {
-        if (!shieldDome || !shieldDome.enabled)
+        if (!shieldDome)
             return;
-
-        shieldDome.enabled = false;
 
         int aliveCount = 0;
         for (int i = 0; i < coolers.Length; i++)
             if (coolers[i].health > 0)
                 aliveCount++;
 
-        if (aliveCount > 0)
-            AddJob(new EnableShield { startDelay = shieldOfflineTime }); 
-        else
+        // Checked before the shield test, as the last vent may die while the shield is down.
+        if (aliveCount == 0)
         {
             hasAliveCoolers = false;
             StopCoroutine("UpdateCoolers");
         }
+
+        if (!shieldDome.enabled)
+            return;
+
+        shieldDome.enabled = false;
+
+        if (aliveCount > 0)
+            AddJob(new EnableShield { startDelay = shieldOfflineTime }); 
     }
 
     public void OnEnableShield()
     {
-        shieldDome.enabled = true;
+        // A pending re-enable does nothing once no vent is left.
+        shieldDome.enabled = hasAliveCoolers;
     }
 
     public void OnAffectedObjectSuccess()

@@ -50,12 +50,14 @@ public class GoalArea : MonoBehaviour
 
         var players = Singleton<Game>.Instance.players.ToArray();
         bool allPlayersInRange = true;
+        int livingPlayers = 0;
 
         for (int i = 0; i < players.Length; i++)
         {
             // Disabled or dead players are ignored, so the level can finish without them.
             if (players[i].enabled && players[i].health > 0)
             {
+                livingPlayers++;
                 if (Vector3.Distance(transform.position, players[i].transform.position) > radius)
                 {
                     allPlayersInRange = false;
@@ -63,9 +65,9 @@ public class GoalArea : MonoBehaviour
             }
         }
 
-        // With no counted players this stays true, and LevelCompleted is called again every frame
-        // while everyone stays inside.
-        if (allPlayersInRange)
+        // Needs at least one living player, so a wiped-out group is a game over, not a completion.
+        // LevelCompleted is called again every frame while everyone stays inside.
+        if (allPlayersInRange && livingPlayers > 0)
         {
             Singleton<Game>.Instance.LevelCompleted();
         }

@@ -118,7 +118,7 @@ public class GraphicState : MonoBehaviour
                         // Fades snap instantly when asked to, when inactive, or in edit mode,
                         // since CrossFadeColor cannot animate there; a duration of -1 means use
                         // the component's own duration.
-                        graphic.CrossFadeColor(colorSource[stateIndex] * colorMultiplier, instant || !gameObject.activeInHierarchy || !Application.isPlaying ? 0f : duration == -1 ? this.duration : duration);
+                        graphic.CrossFadeColor(colorSource[stateIndex] * colorMultiplier, instant || !gameObject.activeInHierarchy || !Application.isPlaying ? 0f : duration == -1 ? this.duration : duration, true, true);
                     }
                     break;
                 case ChangeProperty.Sprite:

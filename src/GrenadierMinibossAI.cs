@@ -318,10 +318,8 @@ public class GrenadierMinibossAI : AIJob
 			return false;
 		var dir = currentTarget.transform.position - p;
 		dir.y = 0;
-		// The ray starts from the miniboss, not from p, and travels p's flattened direction toward
-		// the target. The result is true when a blocking layer is hit, not when the target is
-		// seen.
-		return Physics.Raycast(transform.position + Vector3.up * 0.5f, dir, dir.magnitude, fovLayer);
+		// The ray starts at p; the target is visible when no blocking layer is hit.
+		return !Physics.Raycast(p + Vector3.up * 0.5f, dir, dir.magnitude, fovLayer);
 	}
 
 	// when this happens, the grenadier might face the opposite direction to his target,

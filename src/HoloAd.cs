@@ -61,6 +61,17 @@ public class HoloAd : MonoBehaviour
         meshFilter = GetComponent<MeshFilter>();
         meshRenderer = GetComponent<MeshRenderer>();
 
+        // The light takes the colour of the shown tile; it sits at the middle of the ad.
+        if (enableLight && Application.isPlaying)
+        {
+            light = new GameObject("HoloAd Light").AddComponent<Light>();
+            light.transform.SetParent(transform, false);
+            light.transform.localPosition = new Vector3(0f, height * .5f, 0f);
+            light.type = LightType.Point;
+            light.range = lightRange;
+            light.intensity = lightIntensity;
+        }
+
         UpdateHolo();
 
         if (Application.isPlaying)
@@ -100,7 +111,7 @@ public class HoloAd : MonoBehaviour
 
         int currentTile;
 
-        // Only used when playing; the light field has to be assigned by then.
+        // Only used when playing, after Start has made the light.
         if (enableLight && Application.isPlaying) {
             // Row-major tile index; with 4x4 tiles, h=2 and v=1 gives 6. Tiles without a colour
             // entry give a black light.

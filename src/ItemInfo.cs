@@ -108,7 +108,7 @@ public class ItemInfo
                     SavesManager.userData.unlocks.Add(id);
                     SavesManager.userData.Save();
                 }
-                else if (list.duration == UnlockDuration.Session || (list.duration == UnlockDuration.Forever && SavesManager.userData == null))
+                else if (list.duration == UnlockDuration.SaveGame || (list.duration == UnlockDuration.Forever && SavesManager.userData == null))
                 {
                     if (Session.current.save != null)
                     {

@@ -53,7 +53,7 @@ public class KeyBindingMenu : MenuView
 		CreateListItem("Pause", 17);
 		CreateListItem("Map", 18);
 		// Selects the first row by script. Without a mouse that row is Fire Left.
-		listScroll.list.Get<UIButton>(0).Select(UIButton.SelectedWith.Script, playSound: false);
+		listScroll.list.Get<UIButton>(0).Select(UIButton.SelectedWith.Script, instant: false);
 	}
 
 	private ListBindingItem CreateListItem(string label, int actionId, Pole axisContribution = Pole.Positive)
@@ -62,7 +62,7 @@ public class KeyBindingMenu : MenuView
 		clone.gameObject.SetActive(value: true);
 		clone.textElement.text = label;
 		clone.uiButton.id = label;
-		listScroll.list.Add(clone.transform, captureGo: false);
+		listScroll.list.Add(clone.transform, skipLayout: false);
 		clone.uiButton.onSelectedChanged += OnSelectedChanged;
 		clone.uiButton.onClick += OnBindingClick;
 		clone.actionId = actionId;

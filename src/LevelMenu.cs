@@ -422,7 +422,7 @@ public class LevelMenu : MenuView
 
         Session.current.save.locationData.selectedLevel = holoMap.group.selectedIndex;
         ChapterInfo chapter = ChapterDatabase.GetLayoutData(Session.current.save).chapters[node.ring];
-        Session.current.currentLevel = new Level
+        Session.current.currentLevel = new RENDAREN.Level
         {
             seed = Random.Range(int.MinValue, int.MaxValue),
             info = chapter.levels[Random.Range(0, chapter.levels.Count)],
@@ -445,7 +445,7 @@ public class LevelMenu : MenuView
 
         Session.current.save.locationData.selectedLevel = holoMap.group.selectedIndex;
         ChapterInfo chapter = ChapterDatabase.GetLayoutData(Session.current.save).chapters[node.ring];
-        Session.current.currentLevel = new Level
+        Session.current.currentLevel = new RENDAREN.Level
         {
             seed = Random.Range(int.MinValue, int.MaxValue),
             info = chapter.levels[Random.Range(0, chapter.levels.Count)],
@@ -496,7 +496,7 @@ public class LevelMenu : MenuView
     public void UpdateLevelDescription()
     {
         if (Session.current.save == null) return;
-        Level level = Session.current.currentLevel;
+        RENDAREN.Level level = Session.current.currentLevel;
         if (level == null)
             return;
 
@@ -521,7 +521,7 @@ public class LevelMenu : MenuView
                 {
                     switch (obj.type)
                     {
-                        case LevelObjectiveType.FuelStation:
+                        case LevelObjectiveType.Fuel:
                             if (!obj.completed)
                             {
                                 sideMissionsLabel.text = "Mission";
@@ -546,7 +546,7 @@ public class LevelMenu : MenuView
                                 sideMissionList.Add(item);
                                 // Parts show their part type, and any other item is labelled
                                 // "Weapon".
-                                item.GetComponent<SideMissionListItem>().textElement.text = "Steal " + ((itemInfo as PartInfo) ? (itemInfo as PartInfo).type.ToString() : "Weapon") + ": " + itemInfo.displayName;
+                                item.GetComponent<SideMissionListItem>().textElement.text = "Steal " + ((itemInfo is PartInfo) ? (itemInfo as PartInfo).type.ToString() : "Weapon") + ": " + itemInfo.displayName;
                                 item.GetComponent<SideMissionListItem>().cellTextElement.text = itemInfo.fuelConsumption.ToString();
                             }
                             break;

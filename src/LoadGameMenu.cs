@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Rewired;
+using RewiredConsts;
 
 /// <summary>
 /// Menu listing the new-game row at index 0 followed by one row per save. Index 0 in saveButtons

@@ -180,7 +180,7 @@ public class MasterAI : MonoBehaviour
             });
             timeLeft -= Time.deltaTime;
 
-            if(Time.time > lastMinibossTime && minibosses.Count < Session.current.currentLevel.difficultyInfo.maxDeathsquadMinibosses)
+            if(Time.time > lastMinibossTime && availableMinibosses.Count > 0 && minibosses.Count < Session.current.currentLevel.difficultyInfo.maxDeathsquadMinibosses)
             {
                 // The next miniboss can come only after the frequency interval, and only while the
                 // count is below the cap. Dead minibosses leave the list in UpdateAI, which frees
@@ -203,7 +203,7 @@ public class MasterAI : MonoBehaviour
 
         Debug.Log("Death squad event completed!");
         yield return new WaitForSeconds(1f);
-        Singleton<Core.Game>.Instance.LevelCompleted();
+        Singleton<Game>.Instance.LevelCompleted();
         yield return null;
     }
 
@@ -255,7 +255,7 @@ public class MasterAI : MonoBehaviour
 
     void UpdateSpawnPositionLogic()
     {
-        if (!Game.isRunning || Singleton<Core.Game>.Instance.players.Count <= 0)
+        if (!Game.isRunning || Singleton<Game>.Instance.players.Count <= 0)
         {
             return;
         }
@@ -263,14 +263,14 @@ public class MasterAI : MonoBehaviour
         averagePlayerPosition.z = 0;
 
         int activePlayers = 0;
-        for (int i = 0; i < Singleton<Core.Game>.Instance.players.Count; i++)
+        for (int i = 0; i < Singleton<Game>.Instance.players.Count; i++)
         {
-            if (Singleton<Core.Game>.Instance.players[i].isActive)
+            if (Singleton<Game>.Instance.players[i].isActive)
             {
                 // Each player contributes a point one unit along its forward vector, which biases
                 // the average toward where players face. y is left unchanged.
-                averagePlayerPosition.x += Singleton<Core.Game>.Instance.players[i].transform.position.x + Singleton<Core.Game>.Instance.players[i].transform.forward.x;
-                averagePlayerPosition.z += Singleton<Core.Game>.Instance.players[i].transform.position.z + Singleton<Core.Game>.Instance.players[i].transform.forward.z;
+                averagePlayerPosition.x += Singleton<Game>.Instance.players[i].transform.position.x + Singleton<Game>.Instance.players[i].transform.forward.x;
+                averagePlayerPosition.z += Singleton<Game>.Instance.players[i].transform.position.z + Singleton<Game>.Instance.players[i].transform.forward.z;
                 activePlayers++;
             }
         }
@@ -324,7 +324,7 @@ public class MasterAI : MonoBehaviour
             threatStatus = ThreatStatus.Growing;
         resetTime = Time.time;
 
-        enemyPrefabs = Singleton<Global.Core>.Instance.locationDatabase.CurrentLocation().enemies.ToArray();
+        enemyPrefabs = Singleton<Core>.Instance.locationDatabase.CurrentLocation().enemies.ToArray();
         enemyPools = new Queue<AIAgent>[enemyPrefabs.Length];
         for (int i = 0; i < enemyPools.Length; i++)
         {
@@ -369,7 +369,7 @@ public class MasterAI : MonoBehaviour
         {
             if(enemyPrefabs[i].threatValue >= unitMinThreat && enemyPrefabs[i].threatValue <= unitMaxThreat)
             {
-                if(enemyPrefabs[i].combatType == AIAgent.CombatType.Melee || enemyPrefabs[i].combatType == AIAgent.CombatType.Bomber)
+                if(enemyPrefabs[i].combatType == AIAgent.CombatType.Melee || enemyPrefabs[i].combatType == AIAgent.CombatType.Suicidal)
                 {
                     meleeAvailable = true;
                 }
@@ -403,9 +403,9 @@ public class MasterAI : MonoBehaviour
         }
 
         availableMinibosses = new List<AIAgent>();
-        for (int i = 0; i < Singleton<Global.Core>.Instance.locationDatabase.CurrentLocation().minibosses.Count; i++)
+        for (int i = 0; i < Singleton<Core>.Instance.locationDatabase.CurrentLocation().minibosses.Count; i++)
         {
-            AIAgent currentAgent = Singleton<Global.Core>.Instance.locationDatabase.CurrentLocation().minibosses[i];
+            AIAgent currentAgent = Singleton<Core>.Instance.locationDatabase.CurrentLocation().minibosses[i];
             if(currentAgent.threatValue >= Session.current.currentLevel.difficultyInfo.minibossMinThreat && currentAgent.threatValue <= Session.current.currentLevel.difficultyInfo.minibossMaxThreat)
             {
                 availableMinibosses.Add(currentAgent);
@@ -417,9 +417,9 @@ public class MasterAI : MonoBehaviour
         if(availableMinibosses.Count == 0 && Session.current.currentLevel.isDeathSquadLevel)
         {
             //Attempt to add harder bosses if encounter is deathsquad
-            for (int i = 0; i < Singleton<Global.Core>.Instance.locationDatabase.CurrentLocation().minibosses.Count; i++)
+            for (int i = 0; i < Singleton<Core>.Instance.locationDatabase.CurrentLocation().minibosses.Count; i++)
             {
-                AIAgent currentAgent = Singleton<Global.Core>.Instance.locationDatabase.CurrentLocation().minibosses[i];
+                AIAgent currentAgent = Singleton<Core>.Instance.locationDatabase.CurrentLocation().minibosses[i];
                 if (currentAgent.threatValue <= Session.current.currentLevel.difficultyInfo.minibossMaxThreat)
                 {
                     availableMinibosses.Add(currentAgent);
@@ -441,7 +441,7 @@ public class MasterAI : MonoBehaviour
         if (!Game.isRunning) return;
 
         //In case AI is temporarily disabled (for design editors ect etc) Let the spawned enemies play out and dont touch threat
-        if (!Singleton<Global.Core>.Instance.overrides.enableAI) return;
+        if (!Singleton<Core>.Instance.overrides.enableAI) return;
 
         if(minibosses.Count > 0)
         {
@@ -538,7 +538,7 @@ public class MasterAI : MonoBehaviour
 
     public void InjectThreat(float t)
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return;
         // Injected threat is ignored while threat is fading, so a peak cannot be extended during
         // its decline.
         if (threatStatus != ThreatStatus.ThreatFade && threatStatus != ThreatStatus.Dissipating)
@@ -547,7 +547,7 @@ public class MasterAI : MonoBehaviour
 
     public void MaximizeThreat()
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return;
 
         threatMaxedTime = Time.time;
         // Moving lastSpawnTime two intervals back lets the next UpdateAI spawn right away.
@@ -568,13 +568,13 @@ public class MasterAI : MonoBehaviour
 
     public void MaximizeThreatPermanently()
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return;
         MaximizeThreat(float.MaxValue);
     }
 
     public void MaximizeThreat(float time)
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running ||!isActiveAndEnabled || Singleton<Tutorial>.Exists) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running ||!isActiveAndEnabled || Singleton<Tutorial>.Exists) return;
 
         threat = levelMaxThreat;
         externalThreatTime = time;
@@ -586,7 +586,7 @@ public class MasterAI : MonoBehaviour
 
     void OnThreatMaximized(float extTime = 0)
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return;
         if (Singleton<Tutorial>.Exists) return;
 
         if (!deathSquadActive)
@@ -647,9 +647,9 @@ public class MasterAI : MonoBehaviour
 
     public void SpawnMinibossForced(int bossID, int localeID)
     {
-        if (Core.Singleton<Global.Core>.Instance.locationDatabase.locales[localeID].minibosses.Count > bossID)
+        if (Singleton<Core>.Instance.locationDatabase.locales[localeID].minibosses.Count > bossID)
         {
-            StartCoroutine(SpawnMiniboss(Core.Singleton<Global.Core>.Instance.locationDatabase.locales[localeID].minibosses[bossID]));
+            StartCoroutine(SpawnMiniboss(Singleton<Core>.Instance.locationDatabase.locales[localeID].minibosses[bossID]));
         }
     }
 
@@ -691,7 +691,7 @@ public class MasterAI : MonoBehaviour
                 ai.gameObject.SetActive(false);
                 ai.enemyController.health = ai.enemyController.baseHealth;
                 minibosses.Add(ai);
-                TeleportSpawner spawner = Pool.Instantiate<TeleportSpawner>(Singleton<Global.Core>.Instance.enemyDatabase.teleportSpawner);
+                TeleportSpawner spawner = Pool.Instantiate<TeleportSpawner>(Singleton<Core>.Instance.enemyDatabase.teleportSpawner);
                 spawner.transform.position = position;
                 spawner.spawnObjects.Add(ai);
                 spawner.gameObject.SetActive(true);
@@ -713,7 +713,7 @@ public class MasterAI : MonoBehaviour
         {
             attempts--;
 
-            Vector2[] corners = Singleton<Global.CameraController>.Instance.GetScaledCorners(1);
+            Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
             // Grenadiers spawn at three times the camera extent plus 4, well beyond the squad
             // ring.
             float threshold = SpawnThreshold(corners) * 3 + 4;
@@ -742,7 +742,7 @@ public class MasterAI : MonoBehaviour
         while (attempts > 0)
         {
             attempts--;
-            Vector2[] corners = Singleton<Global.CameraController>.Instance.GetScaledCorners(1);
+            Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
             float threshold = SpawnThreshold(corners) * 3 + 4;
             Vector3 position = preferredSpawnPosition + new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f), 0, UnityEngine.Random.Range(-0.5f, 0.5f)).normalized * threshold;
             if (gardador.Pathfinding.PathfindingService.IsSpawnable(position))
@@ -767,7 +767,7 @@ public class MasterAI : MonoBehaviour
 
     public void StrikeArtillery(bool force = false)
     {
-        if (Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return;
         if (!enabled) return;
         if (!artilleryAllowed) return;
         // artilleryFrequency is read as a percent chance, so a value of 30 passes 30% of the
@@ -789,15 +789,15 @@ public class MasterAI : MonoBehaviour
         if (artilleryAllowed)
         {
             ArtilleryStrike strike = Instantiate(artilleryStrikePrefab);
-            strike.Strike(Singleton<Core.Game>.Instance.AveragePlayerPosition() + Vector3.up * 50, Session.current.currentLevel.difficultyInfo.artilleryAmount, 10, delay: 0f, Session.current.currentLevel.difficultyInfo.artilleryFireRate);
+            strike.Strike(Singleton<Game>.Instance.AveragePlayerPosition() + Vector3.up * 50, Session.current.currentLevel.difficultyInfo.artilleryAmount, 10, fireRate: Session.current.currentLevel.difficultyInfo.artilleryFireRate);
             Destroy(strike.gameObject, 60);
         }
     }
 
     public bool DropDome(bool forced = false)
     {
-        if (Core.Singleton<Core.Game>.Instance.gameState != Core.Game.GameState.Running) return false;
-        if (Core.Singleton<Tutorial>.Exists) return false;
+        if (Singleton<Game>.Instance.gameState != Game.GameState.Running) return false;
+        if (Singleton<Tutorial>.Exists) return false;
         if (!enabled) return false;
         if (Time.time < lastDomeTime) return false;
 
@@ -840,7 +840,7 @@ public class MasterAI : MonoBehaviour
 
     public void PlaceDome(float delay)
     {
-        StartCoroutine(PlaceDomeInternal(delay, Singleton<Core.Game>.Instance.RandomPlayerPosition()));
+        StartCoroutine(PlaceDomeInternal(delay, Singleton<Game>.Instance.RandomPlayerPosition()));
     }
 
     public void PlaceDome(Vector3 _position, float delay)
@@ -892,7 +892,7 @@ public class MasterAI : MonoBehaviour
 
         // With no players, the timer is pushed forward so the spawn check does not run again every
         // frame.
-        if (Singleton<Core.Game>.Instance.players.Count == 0)
+        if (Singleton<Game>.Instance.players.Count == 0)
         {
             lastSpawnTime = Time.time;
             return;
@@ -977,7 +977,7 @@ public class MasterAI : MonoBehaviour
 
     public float SpawnProtectionRadius()
     {
-        Vector2[] corners = Singleton<Global.CameraController>.Instance.GetScaledCorners(1);
+        Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
         return SpawnThreshold(corners) + 4;
     }
 
@@ -996,7 +996,7 @@ public class MasterAI : MonoBehaviour
             // The ring radius is recomputed on every attempt so a camera zoom between frames moves
             // the ring with it. The +4 pushes the squad a little past the visible edge, so with a
             // threshold of 12 the squad lands 16 units from the preferred position.
-            Vector2[] corners = Singleton<Global.CameraController>.Instance.GetScaledCorners(1);
+            Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
             float threshold = SpawnThreshold(corners) + 4;
             // The random offset is normalized, so only its direction varies and the distance is
             // always exactly the threshold. A zero offset normalizes to zero and places the point
@@ -1005,7 +1005,7 @@ public class MasterAI : MonoBehaviour
             // The point has to be on spawnable city ground and also outside the protection
             // distance from the real player average. With a threshold of 25 the minimum distance
             // is 23.75.
-            if (MapGenerator.CityGenerator.current.IsSpawnable(spawnPosition) && Vector3.Distance(spawnPosition, Singleton<Core.Game>.Instance.AveragePlayerPosition()) > enemySpawnProtectionThreshold * 0.95f)
+            if (MapGenerator.CityGenerator.current.IsSpawnable(spawnPosition) && Vector3.Distance(spawnPosition, Singleton<Game>.Instance.AveragePlayerPosition()) > enemySpawnProtectionThreshold * 0.95f)
             {
                 spawnPointFound = true;
                 lastSpawnPosition = spawnPosition;
@@ -1086,7 +1086,7 @@ public class MasterAI : MonoBehaviour
                         // Stopping as soon as a slot falls inside the camera view keeps enemies
                         // from popping into sight. It ends the whole fill, not only the current
                         // slot.
-                        if (Singleton<Global.CameraController>.Instance.IsVisible(unitPosition))
+                        if (Singleton<CameraController>.Instance.IsVisible(unitPosition))
                         {
                             break;
                         }
@@ -1169,7 +1169,7 @@ public class MasterAI : MonoBehaviour
                         yield break;
                     }
 
-                    Vector2[] corners = Singleton<Global.CameraController>.Instance.GetScaledCorners(1);
+                    Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
                     float threshold = SpawnThreshold(corners) + 4;
                     spawnPosition = preferredSpawnPosition + new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f), 0, UnityEngine.Random.Range(-0.5f, 0.5f)).normalized * threshold;
                     // Only this routine requires the new point to be at least a third of the
@@ -1315,7 +1315,7 @@ public class MasterAI : MonoBehaviour
                 position.y = 0;
                 position.x = (int)position.x;
                 position.z = (int)position.z;
-                if(!gardador.Pathfinding.PathfindingService.IsWalkable(position) || Singleton<Global.CameraController>.Instance.IsVisible(position))
+                if(!gardador.Pathfinding.PathfindingService.IsWalkable(position) || Singleton<CameraController>.Instance.IsVisible(position))
                 {
                     return true;
                 }

@@ -136,8 +136,8 @@ public class MeleeAI : AIJob
 			return false;
 		var dir = currentTarget.transform.position - p;
 		dir.y = 0;
-		// As in the miniboss, the ray starts at the agent and returns true when blocked.
-		return Physics.Raycast(transform.position + Vector3.up * 0.5f, dir, dir.magnitude, fovLayer);
+		// As in the miniboss, the ray starts at p and returns true when nothing blocks it.
+		return !Physics.Raycast(p + Vector3.up * 0.5f, dir, dir.magnitude, fovLayer);
 	}
 
 	// when this happens, the agent might face the opposite direction to his target,

@@ -36,25 +36,20 @@ public class MeleeAttack : AIJob
 
 	protected internal override void OnUpdate()
 	{
-		// The second distance check is always true when this one fails, so the branch that resets
-		// loseTargetTimer is never reached.
+		// Back in range resets loseTargetTimer.
 		if (Vector3.Distance(transform.position, attackTarget.position) <= agent.attackRange)
 		{
 			status = agent.AttackPrimary(attackTarget);
+			loseTargetTimer = 0;
 		}
-		else if (Vector3.Distance(transform.position, attackTarget.transform.position) > agent.attackRange)
+		else
 		{
-			// Time out of range adds up without resetting, even across spells of being back in
-			// range.
+			// Time out of range adds up while the target stays out of range.
 			loseTargetTimer += deltaTime;
 			if (loseTargetTimer > loseTargetThreshold)
 			{
 				status = AIJobStatus.Failure;
 			}
-		}
-		else
-		{
-			loseTargetTimer = 0;
 		}
 
 		// movement

@@ -704,6 +704,7 @@ public class MenuView : MonoBehaviour
 	[System.Flags]
 	public enum Flags
 	{
+		None = 0,
 		HideOthers = ( 1 << 0 ),
 		KeepOpen = ( 1 << 1 ),
 		Popup = ( 1 << 2 ),

@@ -112,7 +112,7 @@ public class Mine : MonoBehaviour
 	{
 		// Radius and damage use the owner's multipliers, or 1 with no owner; five or more hits
 		// from a mine that can hit enemies unlocks the achievement.
-		if (Explosion.CalculateExplosion(base.transform.position, damageRadius * ((!(player == null)) ? player.explosionRadiusMultiplier : 1f), damage * ((!(player == null)) ? player.explosionDamageMultiplier : 1f), (player != null) ? DamageSource.playerMine : DamageSource.minelayer, "Minefield", player, 0.35f, Explosion.IgnoreOptions.None) >= 5 && !ignoreEnemies)
+		if (Explosion.CalculateExplosion(base.transform.position, damageRadius * ((!(player == null)) ? player.explosionRadiusMultiplier : 1f), damage * ((!(player == null)) ? player.explosionDamageMultiplier : 1f), (player != null) ? DamageSource.PlayerAbility : DamageSource.Enemy, "Minefield", player, 0.35f, Explosion.IgnoreOptions.None) >= 5 && !ignoreEnemies)
 		{
 			CoreUtil.Events.SendAchievementUnlocked("Its_a_trap", null);
 		}

@@ -60,6 +60,7 @@ public class NombotAI : AIAgent {
         // and hides them.
         this.stopExecutingJobsForRestOfFrame = true;
         isExplosiveActivated = false;
+        explodeTime = 0f;
         explosion.transform.parent = this.transform;
         explosion.transform.localPosition = Vector3.zero;
         explosion.gameObject.SetActive(false);
@@ -124,7 +125,7 @@ public class NombotAI : AIAgent {
 
     internal override AIJobStatus AttackPrimary(Transform target) {
         isExplosiveActivated = true;
-        // Arming time accumulates across calls and is not reset in OnReuse.
+        // Arming time accumulates across calls and is reset in OnReuse.
         explodeTime += Time.deltaTime;
 
         if(explodeTime > explosionTimeout) {

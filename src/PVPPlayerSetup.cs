@@ -57,7 +57,7 @@ public class PVPPlayerSetup : MenuView
         readyButton.onClick += (b)=>{
             readyState = !readyState;
             readyButton.UpdateState();
-            MenuSounds.Play(readyState ? MenuSounds.Event.MPConfirm : MenuSounds.Event.MPGoBack);
+            MenuSounds.Play(readyState ? MenuSounds.Event.Ready : MenuSounds.Event.NotReady);
         };
 
         leaveButton.onClick += (b)=>{

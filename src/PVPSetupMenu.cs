@@ -40,11 +40,12 @@ public class PVPSetupMenu : MenuView
 
         // The game mode toggle rebuilds the level list whenever it changes or is loaded.
         gameMode = CreateToggle("GAME MODE", PVPGameModifierSettings.GameModifierType.gameMode, (value)=>{
-            PVPDatabase.ChangeGameMode(value);
+            // The toggle gives the new mode's index; ChangeGameMode would take it as a step.
+            PVPDatabase.preferredGameMode = value;
             OnGameModeChanged();
         },
         (item)=>{
-            (item as ListToggleItem).selectedIndex = 0;
+            (item as ListToggleItem).selectedIndex = PVPDatabase.preferredGameMode;
             OnGameModeChanged();
         });
 
@@ -161,7 +162,7 @@ public class PVPSetupMenu : MenuView
 
         // Focusing the player card leaves settings mode.
         playerSlots[0].uiButton.onSelect += (b)=>{
-            settingsScroll.list.items.DeselectAll();
+            UIButton.DeselectAll(settingsScroll.list.items);
             settingsMode = SettingsMode.Player;
         };
     }
@@ -221,7 +222,7 @@ public class PVPSetupMenu : MenuView
         item.onValueChanged += onValueChanged;
         item.onLoadValue += onLoadValue;
 
-        settingsScroll.list.Add(item.transform, worldPositionStays: false);
+        settingsScroll.list.Add(item.transform, false);
         item.uiButton.onSelectedChanged += OnSelectedChanged;
 
         return item;
@@ -238,7 +239,7 @@ public class PVPSetupMenu : MenuView
         item.onValueChanged += onValueChanged;
         item.onLoadValue += onLoadValue;
 
-        settingsScroll.list.Add(item.transform, worldPositionStays: false);
+        settingsScroll.list.Add(item.transform, false);
         item.uiButton.onSelectedChanged += OnSelectedChanged;
 
         return item;
@@ -249,7 +250,7 @@ public class PVPSetupMenu : MenuView
         if(button.isSelected)
         {
             settingsMode = SettingsMode.Game;
-            selectedSetting = settingsScroll.list.items.SelectedIndex();
+            selectedSetting = UIButton.SelectedIndex(settingsScroll.list.items);
             playerSlots[0].uiButton.Deselect(false);
 
             settingsScroll.ScrollToView(button.rectTransform.localPosition, button.rectTransform.rect.size);
@@ -313,9 +314,9 @@ public class PVPSetupMenu : MenuView
         if(settingsMode == SettingsMode.Game)
         {
             if(input.GetButtonDown(26))
-                settingsScroll.list.items.SelectPrev();
+                UIButton.SelectPrev(settingsScroll.list.items);
             else if(input.GetButtonDown(27))
-                settingsScroll.list.items.SelectNext();
+                UIButton.SelectNext(settingsScroll.list.items);
         }
 
         if(settingsMode == SettingsMode.Game && input.GetButtonDown(2))
@@ -327,7 +328,7 @@ public class PVPSetupMenu : MenuView
         if(settingsMode == SettingsMode.Player && input.GetButtonDown(3))
         {
             MenuSounds.Play(MenuSounds.Event.SelectionChanged);
-            settingsScroll.list.items.SelectIndex(selectedSetting);
+            UIButton.SelectIndex(settingsScroll.list.items, selectedSetting);
             playerSlots[0].uiButton.Deselect(false);
 
             settingsMode = SettingsMode.Game;

@@ -25,7 +25,7 @@ public class PickUp : MonoBehaviour {
 	public bool pickedUp = false;
 	public Objective pickupObjective;
 
-	public static PickUp Attach(GameObject obj, float radius, float hold) {
+	public static PickUp Attach(GameObject obj, float radius = 1f, float hold = 1f) {
 		if (null == obj)
 			return null;
 

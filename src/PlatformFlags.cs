@@ -7,6 +7,7 @@ using Rewired;
 /// 32; test these with bitwise AND.
 /// </summary>
 public enum PlatformFlags {
+    none = 0,
     PC = 7,
     Windows = 1,
     Linux = 2,

@@ -761,7 +761,8 @@ public partial class PlayerController : MonoBehaviour
 						else
 						{
 							// not enough energy to activate.
-							hud.FlashEnergyBar();
+							if (null != hud)
+								hud.FlashEnergyBar();
 						}
 					}
 				}
@@ -1600,7 +1601,7 @@ public partial class PlayerController : MonoBehaviour
 		{
 			if (selfDestructExplosionVfxID > 0)
 			{
-				GameObject vfx = ProjectileHitVFXManager.instance.Get(selfDestructExplosionVfxID, selfDestructRange,
+				var vfx = ProjectileHitVFXManager.instance.Get(selfDestructExplosionVfxID, selfDestructRange,
 						new Vector3(transform.position.x, selfDestructExplosionParticleHeight, transform.position.z));
 
 				vfx.gameObject.SetActive(true);
@@ -1625,7 +1626,7 @@ public partial class PlayerController : MonoBehaviour
 		{
 			if (selfDestructExplosionVfxID > 0)
 			{
-				GameObject vfx = ProjectileHitVFXManager.instance.Get(selfDestructExplosionVfxID, selfDestructRange,
+				var vfx = ProjectileHitVFXManager.instance.Get(selfDestructExplosionVfxID, selfDestructRange,
 						new Vector3(transform.position.x, selfDestructExplosionParticleHeight, transform.position.z));
 				vfx.gameObject.SetActive(true);
 			}
@@ -1842,6 +1843,7 @@ public partial class PlayerController : MonoBehaviour
 			}
 			
 			activeAbilities.Clear();
+			activeAbilities.playerController = this;
 			activeAbilities.Add(info.abilities);
 		}
 		
@@ -1866,6 +1868,7 @@ public partial class PlayerController : MonoBehaviour
 		explosionDamageMultiplier = 1.0f;
 		explosionRadiusMultiplier = 1.0f;
 		abilityHealthRegen = false;
+		abilityProtectiveAura = false;
 		backstabDamageMultiplier = 1.0f;
 		toughness = baseToughness;
 		slowBonus = 0.0f;
@@ -2001,7 +2004,7 @@ public partial class PlayerController : MonoBehaviour
 		}
 	}
 	
-	public void OnEnemyKilledEvent(EnemyController enemy, DamageSource damageSource, string damageSourceId, int numOfKills, int numOfRicochets)
+	public void OnEnemyKilledEvent(EnemyController enemy, DamageSource damageSource, string damageSourceId, int numOfKills, int numOfRicochets = 0)
 	{
 		if (recordStats)
 		{

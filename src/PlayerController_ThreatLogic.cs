@@ -15,8 +15,8 @@ public partial class PlayerController : MonoBehaviour
 	/// </summary>
 	void UpdateGoodPosition(float freqency = 0.125f)
 	{
-		// This returns unless the next update time is still in the future.
-		if (lastGoodPositionUpdateTime < Time.time)
+		// This returns while the next update time is still in the future.
+		if (lastGoodPositionUpdateTime > Time.time)
 		{
 			return;
 		}

@@ -78,17 +78,17 @@ public class PlayerPageManager : MenuView
 		{
 			if (slot.info.abilityPoints > 0)
 			{
-				Show("Abilities", immediately: true);
+				Show("Abilities", instant: true);
 			}
 			else
 			{
-				Show("Loadout", immediately: true);
+				Show("Loadout", instant: true);
 			}
 			UpdateReadyText();
 		}
 		else
 		{
-			Show("Join", immediately: true);
+			Show("Join", instant: true);
 			UpdateReadyText();
 		}
 	}
@@ -129,7 +129,7 @@ public class PlayerPageManager : MenuView
 	{
 		if (readyState)
 		{
-			readyButton.Select(UIButton.SelectedWith.Script, sendEvent: true);
+			readyButton.Select(UIButton.SelectedWith.Script, instant: true);
 		}
 		else
 		{
@@ -142,12 +142,12 @@ public class PlayerPageManager : MenuView
 	{
 		if (slot.isActive)
 		{
-			Show("Loadout", immediately: true);
+			Show("Loadout", instant: true);
 			UpdateReadyText();
 		}
 		else
 		{
-			Show("Join", immediately: true);
+			Show("Join", instant: true);
 			UpdateReadyText();
 		}
 	}
@@ -210,10 +210,10 @@ public class PlayerPageManager : MenuView
 				return;
 			}
 		}
-		MenuSounds.Play(readyState ? MenuSounds.Event.Player_Ready : MenuSounds.Event.Player_Unready);
+		MenuSounds.Play(readyState ? MenuSounds.Event.Ready : MenuSounds.Event.NotReady);
 		if (readyState)
 		{
-			readyButton.Select(UIButton.SelectedWith.Action, sendEvent: false);
+			readyButton.Select(UIButton.SelectedWith.Action, instant: false);
 		}
 		else
 		{

@@ -33,7 +33,7 @@ public class PlayerResultView : MenuView {
 			return;
 
 		readyButton.onClick += b => {
-			MenuSounds.Play(ready ? MenuSounds.Event.PlayerResultUnready : MenuSounds.Event.PlayerResultReady);
+			MenuSounds.Play(ready ? MenuSounds.Event.NotReady : MenuSounds.Event.Ready);
 			ready = !ready;
 			if(ready)
 				readyButton.Select(UIButton.SelectedWith.Action);

@@ -27,9 +27,9 @@ public class PostgameWorldmap : MonoBehaviour {
     #endregion
 
     public bool InitializeTransition() {
-        // Returns false with no state change once the save is past the last location; otherwise
-        // there is no next city.
-        if (Session.current.save.locationID > Core.Instance.locationDatabase.locales.Count - 1) {
+        // Returns false with no state change once the save is at the last location, as there is
+        // no next city to travel to.
+        if (Session.current.save.locationID >= Core.Instance.locationDatabase.locales.Count - 1) {
             return false;
         }
         PostgameWorldmapCity[] transitionCities = GetComponentsInChildren<PostgameWorldmapCity>();
@@ -42,7 +42,7 @@ public class PostgameWorldmap : MonoBehaviour {
                 startPoint = transitionCities[i].transform;
             }
 
-            // Requires CurrentLocation().ID + 1 to be a valid locale index.
+            // CurrentLocation().ID + 1 is a valid locale index, as checked above.
             if (transitionCities[i].cityName.Equals(Core.Instance.locationDatabase.locales[Core.Instance.locationDatabase.CurrentLocation().ID + 1].name.ToLower())) {
                 Debug.Log("Travel target = " + transitionCities[i].cityName);
                 endPoint = transitionCities[i].transform;

@@ -414,8 +414,8 @@ public class Projectile : MonoBehaviour
                 }
             }
             #endregion
-            // The area pulse runs every frame; it uses CanDamage and so shares the contact
-            // cooldown with direct hits.
+            // The area pulse runs every frame; CanAoEDamage limits each target to one tick per
+            // info.aoEInterval, apart from the contact cooldown of direct hits.
             if (info != null && info.aoERadius > 0)
             {
                 Collider[] hits = Physics.OverlapSphere(transform.position, info.aoERadius);
@@ -428,7 +428,7 @@ public class Projectile : MonoBehaviour
 
                     if (null != enemyController)
                     {
-                        if (CanDamage(hit.gameObject))
+                        if (CanAoEDamage(hit.gameObject))
                         {
                             Projectile.DamageDealt damageDealt = enemyController.TakeDamage(info.aoEDamage, transform.forward, playerController, -0.01f);
 
@@ -440,14 +440,14 @@ public class Projectile : MonoBehaviour
                     }
                     else if (null != player && (!ignoreSelfDamage || player != playerController))
                     {
-                        if (CanDamage(hit.gameObject))
+                        if (CanAoEDamage(hit.gameObject))
                         {
                             player.TakeDamage(info.aoEDamage, GetDamageSource(), GetDamageSourceId(), playerController);
                         }
                     }
                     else if (destroyableObject != null)
                     {
-                        if (CanDamage(hit.gameObject))
+                        if (CanAoEDamage(hit.gameObject))
                         {
                             destroyableObject.TakeDamage(info.aoEDamage, playerController, transform.position, 0);
                         }
@@ -665,8 +665,8 @@ public class Projectile : MonoBehaviour
                                             float facingAngle = -velAngle;
 
                                             Projectile p1 = Pool.Instantiate(info.projectilePrefab).GetComponent<Projectile>();
-                                            p1.SpawnReset();
                                             p1.transform.position = transform.position;
+                                            p1.SpawnReset();
                                             p1.rotation = -(facingAngle + splitAngle);
                                             rotation = -(facingAngle - splitAngle);
                                             p1.info = info;

@@ -71,6 +71,16 @@ public class ProjectileHitVFXManager : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Named effects, by their index in effects (after the numbered hit effects 0-17).
+	/// </summary>
+	public enum HitType {
+		VFX_Impact_FxAirCurrentAttachedGround = 18,
+		Effect_Fire = 19,
+		Blood_Giblet = 20,
+		VFX_Impact_FxBreakingGlass = 21
+	}
+
 	public static ProjectileHitVFXManager instance {get; private set;}
 	public bool isInitialized {get; private set;}
 	bool isInitializing = false;

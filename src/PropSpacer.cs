@@ -39,7 +39,6 @@ public class PropSpacer : MonoBehaviour {
         tempCollider = gameObject.AddComponent<SphereCollider>();
         // The radius is copied here once, so changing radius later does not resize the collider.
         tempCollider.radius = radius;
-        tempCollider.transform.parent = transform;
     }
 
     void Update() {

@@ -163,8 +163,8 @@ public class RangedAI : AIJob
         if(null == currentTarget) return false;
         var dirToTarget = currentTarget.transform.position - p;
         dirToTarget.y = 0;
-        // The ray starts at our position, not at p, and is true when a blocking layer is hit.
-        return Physics.Raycast(transform.position + Vector3.up * 0.5f, dirToTarget, dirToTarget.magnitude, fovLayer);
+        // The ray starts at p; the target is visible when no blocking layer is hit.
+        return !Physics.Raycast(p + Vector3.up * 0.5f, dirToTarget, dirToTarget.magnitude, fovLayer);
     }
 
     

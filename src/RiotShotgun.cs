@@ -122,10 +122,10 @@ public class RiotShotgun : ShooterAI
                     weaponRoot.up * Random.Range(-spread, spread)).normalized;
 
                 Projectile instance = Pool.Instantiate(weaponProjectile);
-                instance.SpawnReset();
 
                 instance.transform.position = weaponRoot.position;
                 instance.transform.rotation = Quaternion.LookRotation(spawnDirection);
+                instance.SpawnReset();
                 instance.fwd = weaponRoot.forward;
                 instance.netId = -128;
 

@@ -39,7 +39,7 @@ public class SaveWarningPopup : MenuView
 
 	protected override void OnShow()
 	{
-		parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(fadeIn: false, reverseList: false, hidePress: false);
+		parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(false, false, false);
 	}
 
 	protected override void OnUpdate()

@@ -603,7 +603,7 @@ public class SavesManager
     /// <summary>
     /// Deletes save file. If saveInfos are loaded, this will also remove save info from list
     /// </summary>
-    public static void DeleteSave(string file, Action<bool> callback)
+    public static void DeleteSave(string file, Action<bool> callback = null)
     {
         Debug.Log("Deleting save:" + file);
 

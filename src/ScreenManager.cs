@@ -36,7 +36,7 @@ public class ScreenManager : MonoBehaviour
     /// A null gameObject makes a fresh one that survives scene loads. Resolutions are only read
     /// once Core has initialised, since Settings.current is needed.
     /// </summary>
-    public static void Initialize(GameObject gameObject)
+    public static void Initialize(GameObject gameObject = null)
     {
         if (null == gameObject)
         {

@@ -105,7 +105,19 @@ public class Settings
         {
             BDM tag = null;
             if (op.success)
-                tag = new BDM(data[0].Value);
+            {
+                // A file that does not read as a tag object counts as missing, so the defaults stay.
+                try
+                {
+                    tag = new BDM(data[0].Value);
+                    if (!tag.isObject)
+                        tag = null;
+                }
+                catch (Exception)
+                {
+                    tag = null;
+                }
+            }
 
             //Copy current values to old values and set new values
             foreach (var field in GetType().GetFields())
@@ -378,6 +390,7 @@ public class Settings
     {
         AudioCore.soundVolume = soundVolume;
         AudioCore.musicVolume = musicVolume;
+        Singleton<MusicPlayer>.Instance.enableCopyrightedMusic = enableCopyrightedMusic;
         Singleton<MusicPlayer>.Instance.UpdatePlaylist();
         // Vibration is enabled 0.1 seconds later through Core.Callback instead of immediately.
         Core.Callback(() =>

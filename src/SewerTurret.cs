@@ -414,7 +414,7 @@ public class SewerTurret : StaticDefence
 
 	private float CalculateLifetime(float speed, float range)
 	{
-		return speed / range;
+		return range / speed;
 	}
 
 	/// <summary>
@@ -457,7 +457,7 @@ public class SewerTurret : StaticDefence
 			// by the same multiplier.
 			projectile.damage = projectileDamage * difficultyMultiplier;
 			projectile.gameObject.SetActive(true);
-			// lifeScale is the prefab lifetime divided by speed/range.
+			// lifeScale is the prefab lifetime divided by range/speed.
 			projectile.lifeScale = projectile.lifetime / CalculateLifetime(projectile.baseSpeed * projectileSpeed, projectileRange);
 			projectile.GetComponent<Rigidbody>().velocity = projectileSpawners[attackSide].forward * projectile.baseSpeed * projectileSpeed;
 			projectile.SpawnReset();

@@ -179,7 +179,7 @@ public class ShotgunnerMinibossAI : AIJob
         if(null == currentTarget) return false;
         var dirToTarget = currentTarget.transform.position - p;
         dirToTarget.y = 0;
-        return Physics.Raycast(transform.position + Vector3.up * 0.5f, dirToTarget, dirToTarget.magnitude, fovLayer);
+        return !Physics.Raycast(p + Vector3.up * 0.5f, dirToTarget, dirToTarget.magnitude, fovLayer);
     }
 
     

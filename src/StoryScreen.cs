@@ -34,7 +34,7 @@ public class StoryScreen : MenuView
 		// and the fill image shows progress as a 0 to 1 fraction.
 		if (holdTime > 0f)
 		{
-			float pressedTime = input.GetButtonTimePressed(GlobalButtons.UI_ACCEPT);
+			float pressedTime = (float)input.GetButtonTimePressed(GlobalButtons.UI_ACCEPT);
 
 			if (pressedTime >= holdTime)
 				Continue();

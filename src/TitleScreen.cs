@@ -93,7 +93,7 @@ public class TitleScreen : MenuView
 			// of the last switch.
 			if (null != lastController && lastController.GetLastTimeAnyElementChanged() > lastElementChangedTime)
 			{
-				lastElementChangedTime = ReInput.time.unscaledTime;
+				lastElementChangedTime = (float)ReInput.time.unscaledTime;
 
 				bool keyboard = lastController.type == ControllerType.Keyboard || lastController.type == ControllerType.Mouse;
 				
@@ -125,7 +125,7 @@ public class TitleScreen : MenuView
 			{
 				if (PlayersManager.GetSlot(0).profile.canSave)
 					parent.Show("MainMenu");
-				else parent.Show("MainMenu");
+				else parent.Show("SaveWarning");
 			});
 		}
 	}

@@ -80,7 +80,7 @@ public class UIPlayerSlotManager : MenuView
 		// refreshed.
 		if (PlayersManager.mainSlot == null)
 		{
-			base.parent.Show("TitleScreen", animate: false);
+			base.parent.Show("TitleScreen", instant: true);
 		}
 		UpdateSlots();
 	}
@@ -115,7 +115,7 @@ public class UIPlayerSlotManager : MenuView
 		}
 	}
 
-	public void ShowAndUpdate(bool show, bool showOnlyMainPlayer, bool allowLeaving)
+	public void ShowAndUpdate(bool show = true, bool showOnlyMainPlayer = false, bool allowLeaving = true)
 	{
 		this.allowLeaving = allowLeaving;
 		this.showOnlyMainPlayer = showOnlyMainPlayer;

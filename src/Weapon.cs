@@ -431,7 +431,7 @@ public class Weapon : MonoBehaviour
             }
 
             infoRing.gap = info.ammoRingGap;
-            infoRing.gapType = info.ammoRingGap > 0f ? RingMeshGenerator.GapType.Full : RingMeshGenerator.GapType.None;
+            infoRing.gapType = info.ammoRingGap > 0f ? RingMeshGenerator.GapType.RectGap : RingMeshGenerator.GapType.Normal;
             infoRing.segments = info.ammoRingGap > 0f ? modifiedClipSize : 16;
             infoRing.details = (int)(16f / modifiedClipSize);
         }
@@ -625,7 +625,7 @@ public class Weapon : MonoBehaviour
                             if (!first || pc != player)
                             {
                                 HitVFX(validHits[i].point, validHits[i].normal, info.metalHitEffectID);
-                                pc.TakeDamage(currentDamage, pc == player ? DamageSource.Playerhit : DamageSource.Playerhit, info.id, player);
+                                pc.TakeDamage(currentDamage, pc == player ? DamageSource.SelfWeapon : DamageSource.PlayerWeapon, info.id, player);
                             }
                         }
                         else
@@ -1309,7 +1309,7 @@ public class Weapon : MonoBehaviour
     {
         if (hasPlayer)
         {
-            GamepadManager.Vibrate(player.info.input, GamepadPulse.Type.ReloadPulse, isLeft ? GamepadPulse.Side.Left : GamepadPulse.Side.Right, 1f);
+            GamepadManager.Vibrate(player.info.input, GamepadPulse.Reload, isLeft ? GamepadPulse.Side.Left : GamepadPulse.Side.Right, 1f);
         }
     }
 
@@ -1574,7 +1574,7 @@ public class Weapon : MonoBehaviour
             chargeParticle.transform.position = transform.position;
         }
 
-        if (info.id == "RailGun")
+        if (info.id == "Railgun")
         {
             chargeParticles = root.GetComponentsInChildren<ParticleSystem>();
             foreach (ParticleSystem ps in chargeParticles)

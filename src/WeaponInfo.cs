@@ -31,7 +31,7 @@ public class WeaponInfo : ItemInfo
 	public bool hideLaserWhenFiring;
 
 	public bool preventFiringWhenAnimationIsPlaying;
-	public Weapon.FireType fireType = Weapon.FireType.Normal;
+	public Weapon.FireType fireType = Weapon.FireType.Auto;
 	public Weapon.AttackType attackType = Weapon.AttackType.Projectile;
 
 	public int fleshHitEffectID = -1;

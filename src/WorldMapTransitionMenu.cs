@@ -80,11 +80,11 @@ public class WorldMapTransitionMenu : MenuView
 			if (!string.IsNullOrEmpty(layoutData.chapters[layoutData.layers[0].ring].description))
 			{
 				StoryScreen.storyText = layoutData.chapters[layoutData.layers[0].ring].description;
-				base.parent.Show("StoryScreen", animate: false);
+				base.parent.Show("StoryScreen", instant: true);
 			}
 			else
 			{
-				base.parent.Show("LevelMenu", animate: false);
+				base.parent.Show("LevelMenu", instant: true);
 			}
 		});
 	}

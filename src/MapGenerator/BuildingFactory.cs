@@ -1,4 +1,4 @@
-using CityGenerator;
+using BuildingZone = MapGenerator.CityGenerator.BuildingZone;
 using MeshGenerator;
 using UnityEngine;
 
@@ -155,19 +155,6 @@ namespace MapGenerator
 					vector3 - Vector3.up * faceHeight,
 					vector3 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
 					vector3 + new Vector3(0f, 0f, 0f - depth)
-				}, Vector3.one, new Color[4]
-				{
-					wallColor,
-					wallColor,
-					color,
-					color
-				}, loopUV: true, planar: false, rotate90: true);
-				AddQuad(proceduralMesh, new Vector3[4]
-				{
-					vector4 - Vector3.up * faceHeight,
-					vector4,
-					vector4 + new Vector3(0f, 0f, 0f - depth),
-					vector4 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth)
 				}, Vector3.one, new Color[4]
 				{
 					wallColor,
@@ -1031,7 +1018,7 @@ namespace MapGenerator
 		/// Builds a flat roof over the building outline, a raised edge along it, and random props
 		/// on top.
 		/// </summary>
-		internal static GameObject BuildRoof(LevelBiome.BuildingSettings settings, BuildingZone building, int complexity)
+		internal static GameObject BuildRoof(LevelBiome.BuildingSettings settings, BuildingZone building, int complexity = 0)
 		{
 			GameObject gameObject = new GameObject("Roof");
 			ProceduralMesh proceduralMesh = gameObject.AddComponent<ProceduralMesh>();
@@ -1191,7 +1178,7 @@ namespace MapGenerator
 				roofProp2.transform.parent = gameObject.transform;
 				roofProp2.transform.localRotation = q;
 			}
-			UnityEngine.Object.Destroy(boxCollider);
+			UnityEngine.Object.Destroy(boxCollider.gameObject);
 			return gameObject;
 		}
 

@@ -188,9 +188,9 @@ namespace MapGenerator
             // the preferred direction, only for horizontal directions. For size 10 that factor is
             // 4.
             int startX = levelInfo.size + ((levelInfo.size / 2 - 1) * ((levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.LeftToRight || (levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.RightToLeft)) ? (int)levelInfo.preferredDirection : 0));
-            // This is the vertical counterpart. It subtracts 10 from the direction's integer value
-            // before scaling, and applies only to the vertical directions.
-            int startY = levelInfo.size + ((levelInfo.size / 2 - 1) * ((levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.BottomToTop || (levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.TopToBottom)) ? (int)levelInfo.preferredDirection - 10 : 0));
+            // This is the vertical counterpart. The vertical directions are ±11, so dividing by 11
+            // gives the same ±1 step, and it applies only to the vertical directions.
+            int startY = levelInfo.size + ((levelInfo.size / 2 - 1) * ((levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.BottomToTop || (levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.TopToBottom)) ? (int)levelInfo.preferredDirection / 11 : 0));
 
             int dirX = levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.LeftToRight ? 1 : levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.RightToLeft ? -1 : 0;
             int dirY = levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.BottomToTop ? -1 : levelInfo.preferredDirection == LevelInfo.MapPreferredDirection.TopToBottom ? 1 : 0;
@@ -596,7 +596,7 @@ namespace MapGenerator
                 int center_y = cells.GetLength(1) / 2;
                 for (int y = 0; y < coreLayout.height; y++)
                 {
-                    for (int x = 0; x < coreLayout.height; x++)
+                    for (int x = 0; x < coreLayout.width; x++)
                     {
                         // Blocks are stored row-major, with index x + y * width.
                         MapLayoutPresetBlock b = coreLayout.blocks[x + y * coreLayout.width];
@@ -620,7 +620,7 @@ namespace MapGenerator
                 // Generate connections between cells
                 for (int y = 0; y < coreLayout.height; y++)
                 {
-                    for (int x = 0; x < coreLayout.height; x++)
+                    for (int x = 0; x < coreLayout.width; x++)
                     {
                         int xx = center_x + (x - coreLayout.width / 2);
                         int yy = center_y + (y - coreLayout.height / 2);
@@ -641,7 +641,7 @@ namespace MapGenerator
                                             // Only active neighbours in the four straight
                                             // directions get linked. kx and ky give the offset
                                             // from the neighbour to this cell.
-                                            if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && tx < cells.GetLength(1) - 1)
+                                            if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && ty < cells.GetLength(1) - 1)
                                             {
                                                 if (cells[tx, ty].isActive)
                                                 {
@@ -724,7 +724,7 @@ namespace MapGenerator
                 int center_y = cells.GetLength(1) / 2;
                 for (int y = 0; y < deathSquadLayout.height; y++)
                 {
-                    for (int x = 0; x < deathSquadLayout.height; x++)
+                    for (int x = 0; x < deathSquadLayout.width; x++)
                     {
                         MapLayoutPresetBlock b = deathSquadLayout.blocks[x + y * deathSquadLayout.width];
                         Cell c = cells[center_x + (x - deathSquadLayout.width / 2), center_y + (y - deathSquadLayout.height / 2)];
@@ -777,7 +777,7 @@ namespace MapGenerator
                 // Exclude placing debris near the death squad goal point so the player has an easy way to charge at it
                 for (int y = 0; y < deathSquadLayout.height; y++)
                 {
-                    for (int x = 0; x < deathSquadLayout.height; x++)
+                    for (int x = 0; x < deathSquadLayout.width; x++)
                     {
                         MapLayoutPresetBlock b = deathSquadLayout.blocks[x + y * deathSquadLayout.width];
                         Cell c = cells[center_x + (x - deathSquadLayout.width / 2), center_y + (y - deathSquadLayout.height / 2)];
@@ -815,7 +815,7 @@ namespace MapGenerator
                 // Generate connections between cells
                 for (int y = 0; y < deathSquadLayout.height; y++)
                 {
-                    for (int x = 0; x < deathSquadLayout.height; x++)
+                    for (int x = 0; x < deathSquadLayout.width; x++)
                     {
                         int xx = center_x + (x - deathSquadLayout.width / 2);
                         int yy = center_y + (y - deathSquadLayout.height / 2);
@@ -833,7 +833,7 @@ namespace MapGenerator
                                             int tx = xx + kx;
                                             int ty = yy + ky;
 
-                                            if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && tx < cells.GetLength(1) - 1)
+                                            if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && ty < cells.GetLength(1) - 1)
                                             {
                                                 if (cells[tx, ty].isActive)
                                                 {
@@ -864,7 +864,7 @@ namespace MapGenerator
             int center_y = cells.GetLength(1) / 2;
             for (int y = 0; y < map.height; y++)
             {
-                for (int x = 0; x < map.height; x++)
+                for (int x = 0; x < map.width; x++)
                 {
                     MapLayoutPresetBlock b = map.blocks[x + y * map.width];
                     if (b.open)
@@ -885,7 +885,7 @@ namespace MapGenerator
             // Generate connections between cells
             for (int y = 0; y < map.height; y++)
             {
-                for (int x = 0; x < map.height; x++)
+                for (int x = 0; x < map.width; x++)
                 {
                     int xx = center_x + (x - map.width / 2);
                     int yy = center_y + (y - map.height / 2);
@@ -903,7 +903,7 @@ namespace MapGenerator
                                         int tx = xx + kx;
                                         int ty = yy + ky;
 
-                                        if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && tx < cells.GetLength(1) - 1)
+                                        if (tx > -1 && ty > -1 && tx < cells.GetLength(0) - 1 && ty < cells.GetLength(1) - 1)
                                         {
                                             if (cells[tx, ty].isActive)
                                             {

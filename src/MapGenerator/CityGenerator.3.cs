@@ -15,9 +15,9 @@ namespace MapGenerator {
 public partial class CityGenerator : MonoBehaviour
 {
     /// <summary>
-    /// Grows a street from a random cell in points for up to maxSteps cells after the last turn,
-    /// turning at random rather than toward a target; when addToSources is set, every cell it
-    /// visits is added to points.
+    /// Grows a street from a random cell in points for up to maxSteps cells, turning at random
+    /// rather than toward a target; when addToSources is set, every cell it visits is added to
+    /// points.
     /// </summary>
     private void CreateBranchNoLoop(List<CityGenerator.Cell> points, int maxSteps = 8, bool addToSources = false)
     {
@@ -81,8 +81,9 @@ public partial class CityGenerator : MonoBehaviour
         int x2 = x + iDirX;
         int num3 = num2 + iDirZ;
         int num4 = 0;
+        int steps = 0;
         // Each pass steps one cell. num4 counts steps since the last turn and is reset at every
-        // turn, so the loop's end depends on the chance of turning as well as on maxSteps.
+        // turn; steps counts them all and ends the street after maxSteps.
         do
         {
             if (this.cells[x, num2].spacing <= 0f)
@@ -145,7 +146,7 @@ public partial class CityGenerator : MonoBehaviour
                 }
             }
         }
-        while (num4 <= maxSteps);
+        while (++steps < maxSteps);
         if (addToSources)
         {
             List<CityGenerator.Cell> list2 = hashSet.ToList<CityGenerator.Cell>();
@@ -562,7 +563,7 @@ public partial class CityGenerator : MonoBehaviour
                         float num8;
                         float num9;
                         this.SolveCurve(out num8, out num9, cell, neighbors[j], neighbors[index], 0.3333f, 1.5f, 1.5f);
-                        cell.centerPont += this.GetPoint(cell, neighbors[j], neighbors[index], 0.5f, 0f, this.streetCurve, this.streetSteepFix, num8, num9);
+                        cell.centerPont += GetPoint(cell, neighbors[j], neighbors[index], 0.5f, 0f, this.streetCurve, this.streetSteepFix, num8, num9);
                     }
                     // Neighbors is never empty here, since SetConnection just linked the previous
                     // cell.

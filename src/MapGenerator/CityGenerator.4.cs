@@ -230,7 +230,7 @@ namespace MapGenerator
                                 // false, because Unity overloads the equality test.
                                 for (int k = 0; k < endGates.Count; k++) {
                                     if (endGates[k].MinDistanceTo(streetGate) < 2) {
-                                        Destroy(streetGate.gameObject);
+                                        DestroyImmediate(streetGate.gameObject);
                                         break;
                                     }
                                 }
@@ -405,7 +405,7 @@ namespace MapGenerator
 									{
 										if (endGates[k].MinDistanceTo(streetGate) < 2)
 										{
-											Destroy(streetGate.gameObject);
+											DestroyImmediate(streetGate.gameObject);
 											break;
 										}
 									}
@@ -445,10 +445,10 @@ namespace MapGenerator
 															{
 																for (int r = 0; r < 2; r++)
 																{
-																	Vector3 start = (r == 0) ? streetGate.point0 : streetGate.point1;
+																	Vector3 minePos = (r == 0) ? streetGate.point0 : streetGate.point1;
 																	Quaternion rot = Quaternion.LookRotation((r == 0) ? streetGate.point1 - streetGate.point0 : streetGate.point0 - streetGate.point1, Vector3.up);
 																	Vector3 offset = new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f), 0, UnityEngine.Random.Range(0f, 1f)).normalized;
-																	start += rot * offset * (2 + p * 3);
+																	minePos += rot * offset * (2 + p * 3);
 
 																	// Mines come from the pool and never expire, since
 																	// lifetime is -1. They ignore enemies and have no
@@ -457,7 +457,7 @@ namespace MapGenerator
 																	Mine mine = Pool.Instantiate<Mine>(minePrefab);
                                                                     mine.transform.SetParent(Game.Instance.otherObjects, true);
 																	mine.ignoreEnemies = true;
-																	mine.transform.position = start;
+																	mine.transform.position = minePos;
 																	mine.damage = perk.mineDamage;
                                                                     mine.lifetime = -1;
 																	mine.player = null;

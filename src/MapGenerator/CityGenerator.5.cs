@@ -260,7 +260,8 @@ namespace MapGenerator
             {
                 x = X(i);
                 y = Y(i);
-                if (cells[x, y].isActive && activeBiomes[cells[x, y].biomeIndex].streetDecals.Length != 0)
+                // One biome per cell: each read of biomeIndex picks again at random.
+                if (cells[x, y].isActive && activeBiomes[cells[x, y].biomeIndex] is LevelBiome biome && biome.streetDecals.Length != 0)
                 {
                     List<Cell> neighbours = cells[x, y].GetNeighbors();
 
@@ -270,10 +271,10 @@ namespace MapGenerator
 
                     // Float Random.Range includes the max, and the cast truncates. decalCount (1,
                     // 4) gives 1 to 3 almost always and 4 only on an exact max.
-                    int decalCount = (int)Random.Range(activeBiomes[cells[x, y].biomeIndex].decalCount.x, activeBiomes[cells[x, y].biomeIndex].decalCount.y);
+                    int decalCount = (int)Random.Range(biome.decalCount.x, biome.decalCount.y);
                     for (int j = 0; j < decalCount; j++)
                     {
-                        StreetDecal d = Instantiate(activeBiomes[cells[x, y].biomeIndex].streetDecals[Random.Range(0, activeBiomes[cells[x, y].biomeIndex].streetDecals.Length)]);
+                        StreetDecal d = Instantiate(biome.streetDecals[Random.Range(0, biome.streetDecals.Length)]);
 
                         // Frequency is checked after spawning, so a decal with frequency 0.25
                         // survives roughly one draw in four.
@@ -678,14 +679,14 @@ namespace MapGenerator
                                         }
                                         else
                                         {
-                                            Destroy(propInstance.gameObject);
+                                            DestroyImmediate(propInstance.gameObject);
                                         }
 
                                         break;
                                     // Street cells never hold Crossroads props. Plaza cells place
                                     // them at the cell centre instead.
                                     case LevelProp.LevelPropPlacementType.Crossroads:
-                                        Destroy(propInstance.gameObject);
+                                        DestroyImmediate(propInstance.gameObject);
                                         break;
                                     default:
 
@@ -855,7 +856,7 @@ namespace MapGenerator
                                         }
                                         else
                                         {
-                                            Destroy(propInstance.gameObject);
+                                            DestroyImmediate(propInstance.gameObject);
                                         }
 
                                         break;
@@ -865,7 +866,7 @@ namespace MapGenerator
                                     // Plaza cells only take AlignToWall and Crossroads props.
                                     // Every other drawn type is discarded.
                                     default:
-                                        Destroy(propInstance.gameObject);
+                                        DestroyImmediate(propInstance.gameObject);
                                         break;
                                 }
 

@@ -123,24 +123,24 @@ namespace MapGenerator
 
 
 			/// <summary>
-			/// Reading this property changes biomeWeight, so every read remaps the weight and picks
-			/// again at random. Example: weight 0.3 becomes 0.6 and gives index 1 with probability
-			/// 0.6, else 0; a second read starts from 0.6.
+			/// Every read remaps biomeWeight and picks again at random, leaving biomeWeight as it is.
+			/// Example: weight 0.3 becomes 0.6 and gives index 1 with probability 0.6, else 0.
 			/// </summary>
 			public int biomeIndex
 			{
 				get
 				{
 					int index = 0;
-					if (biomeWeight <= 0.5f)
+					float weight = biomeWeight;
+					if (weight <= 0.5f)
 					{
-						biomeWeight *= 2f;
-						index = Random.Range(0f, 1f) > biomeWeight ? 0 : 1;
+						weight *= 2f;
+						index = Random.Range(0f, 1f) > weight ? 0 : 1;
 					}
 					else
 					{
-						biomeWeight = (biomeWeight - 0.5f) * 2f;
-						index = Random.Range(0f, 1f) > biomeWeight ? 1 : 2;
+						weight = (weight - 0.5f) * 2f;
+						index = Random.Range(0f, 1f) > weight ? 1 : 2;
 					}
 					return index;
 				}

@@ -655,7 +655,6 @@ namespace MapGenerator
                 // however many objectives the level lists.
                 int fuelObjectiveCount = Mathf.Min(1, Session.current.currentLevel.levelData.CountObjectives(LevelObjectiveType.Fuel));
                 int depotObjectiveCount = Mathf.Min(1, Session.current.currentLevel.levelData.CountObjectives(LevelObjectiveType.Depot));
-                CalculateCellDistances();
                 // GENERATE SPAWN AREA
                 bool playerSpawn = false;
                 for (int i = 0; i < cellLength; i++)
@@ -676,7 +675,7 @@ namespace MapGenerator
                             int i1 = 0, i2 = (i1 + 1) % neighbors.Count;
                             float x2;
                             float solveMaxX;
-                            SolveCurve(out solveMaxX, out x2, cells[x, y], neighbors[i1], neighbors[i2], maxX: 0.3333f);
+                            SolveCurve(out solveMaxX, out x2, cells[x, y], neighbors[i1], neighbors[i2], curveSize: 0.3333f);
                             spawnArea.transform.position = GetPoint(cells[x, y], neighbors[i1], neighbors[i2], 0.5f, 0, streetCurve, streetSteepFix, solveMaxX, x2);
                             playerSpawnArea.radius = levelInfo.spacing * 1.5f;
                             spawnArea.transform.parent = transform;
@@ -738,6 +737,10 @@ namespace MapGenerator
                         }
                     }
                 }
+
+                // The biome weights run from the goal to the start, so they are worked out once
+                // the goal has been picked above.
+                CalculateCellDistances();
 
                 for (int i = 0; i < fuelObjectiveCount; ++i)
                 {

@@ -164,7 +164,7 @@ namespace MeshGenerator
             indexBuf.AddRange(indices);
         }
 
-        public void AddQuad(int[] indices)
+        public void AddQuad(params int[] indices)
         {
             if (indices.Length != 4)
             {

@@ -17,6 +17,7 @@ namespace PlatformSupport {
         Float,
         Double,
         String,
-        Guid
+        Guid,
+        Decimal
     }
 }

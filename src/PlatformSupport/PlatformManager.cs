@@ -91,6 +91,7 @@ namespace PlatformSupport
 			if (instance != null && instance != this)
 			{
 				Destroy(this.gameObject);
+				return;
 			}
 			instance = this;
 			DontDestroyOnLoad(gameObject);
@@ -121,7 +122,9 @@ namespace PlatformSupport
 		}
 		void OnDestroy()
 		{
-			achievementManager.Dispose();
+			// A duplicate returns from Awake before it makes a manager of its own.
+			if (achievementManager != null)
+				achievementManager.Dispose();
 			
 			// set the flag
 			if (initialized)

@@ -43,8 +43,8 @@ namespace PlatformSupport
 			{
 				// Include each of the subfields name to get the full name of the stat
 				string ret = name;
-				foreach (Field field in fields)
-					ret += "." + field.name;
+				foreach (Field @field in fields)
+					ret += "." + @field.name;
 				return ret;
 			}
 		}

@@ -6,10 +6,9 @@ namespace Selnoto.PVP
 	{
 		public override void Initialize(PVPGame game)
 		{
-			// Sized for 8 slots. Entries for null players stay null, and UpdateWinnerInfo reads
-			// all 8.
-			playerStats = new PVPPlayerStats[8];
-			for (int i = 0; i < 8; i++)
+			// One entry per player; entries for null players stay null.
+			playerStats = new PVPPlayerStats[game.players.Count];
+			for (int i = 0; i < game.players.Count; i++)
 			{
 				if (null != game.players[i])
 				{
@@ -65,7 +64,7 @@ namespace Selnoto.PVP
 			// Starting from 0 means a match where nobody scores lists every player as a winner,
 			// and the result is Loss.
 			int best = 0;
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < playerStats.Length; i++)
 			{
 				if (playerStats[i].kills > best)
 				{
@@ -75,7 +74,7 @@ namespace Selnoto.PVP
 				}
 			}
 
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < playerStats.Length; i++)
 			{
 				if (playerStats[i].kills == best)
 					winnerInfo.names.Add(playerStats[i].player.name);

@@ -59,9 +59,8 @@ namespace Selnoto.PVP
 			var list = new List<PVPMap>();
 			for (int i = 0; i < Instance.maps.Count; i++)
 			{
-				// Uses a bitwise OR, so this test passes for every map except when both values are
-				// 0 (Deathmatch against a Deathmatch map).
-				if ((gameMode | Instance.maps[i].gameMode) != 0)
+				// Only the maps made for the given mode.
+				if (gameMode == Instance.maps[i].gameMode)
 				list.Add(Instance.maps[i]);
 			}
 			return list;
@@ -309,7 +308,7 @@ namespace Selnoto.PVP
 
 		protected override void Update()
 		{
-			if ((Singleton<Game>.instance.gameState == GameState.Init))
+			if ((Singleton<Game>.instance.gameState == GameState.Loading))
 				Singleton<Game>.instance.gameState = GameState.Running;
 
 			// A timescale of 0, as set by FinishGame, freezes both the clock and the respawn
@@ -361,7 +360,7 @@ namespace Selnoto.PVP
 			if (Time.time > lastPickupDropTime)
 				DropPickup();
 
-			for (int i = 0; i < spawnTimers.Length; i++)
+			for (int i = 0; i < players.Count; i++)
 			{
 				// Clamped at -autoSpawnTime so the auto-spawn test above can match exactly on that
 				// floor.
@@ -396,6 +395,8 @@ namespace Selnoto.PVP
 				if (!players[index].weapons[1].isActive)
 					players[index].weapons[1].Activate(players[index]);
 			respawnMenu.respawnSlots[index].OnPlayerRespawned();
+			if (PVPDatabase.CurrentRuleset.gameType == PVPGameType.PVP)
+				hudElement.playerSlots[index].OnPlayerRespawned();
 		}
 
 		public void FinishGame(FinishPVPGameReason reason, PVPMatchWinnerInfo winner = null)
@@ -527,6 +528,8 @@ namespace Selnoto.PVP
 		public void OnPlayerKilled(PlayerController killer, PlayerController target)
 		{
 			respawnMenu.OnPlayerDead(target);
+			if (PVPDatabase.CurrentRuleset.gameType == PVPGameType.PVP)
+				hudElement.playerSlots[target.info.playerIndex].OnPlayerDied();
 			// Every death starts a respawn timer. Suicides and kills with no killer still count
 			// against the timer but score nothing.
 			spawnTimers[target.info.playerIndex] = modifiers.respawnTime;

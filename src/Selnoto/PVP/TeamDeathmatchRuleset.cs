@@ -7,8 +7,8 @@ namespace Selnoto.PVP
 	{
 		public override void Initialize(PVPGame game)
 		{
-			playerStats = new PVPPlayerStats[8];
-			for (int i = 0; i < 8; i++)
+			playerStats = new PVPPlayerStats[game.players.Count];
+			for (int i = 0; i < game.players.Count; i++)
 			{
 				if (null != game.players[i])
 				{
@@ -30,9 +30,8 @@ namespace Selnoto.PVP
 
 		public override void OnPlayerScored(PlayerController killer, PlayerController target)
 		{
-			// Friendly kills score nothing and are not counted as deaths. The killer is read here
-			// before the null check below.
-			if (killer.info.teamID == target.info.teamID)
+			// Friendly kills score nothing and are not counted as deaths.
+			if (null != killer && killer.info.teamID == target.info.teamID)
 				return;
 			playerStats[target.info.playerIndex].deaths++;
 			if (null != killer)

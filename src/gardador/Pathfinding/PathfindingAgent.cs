@@ -223,10 +223,10 @@ namespace gardador.Pathfinding
 							// and one at 2 or farther gives zero.
 							float forceMet = repulsionForce * Time.deltaTime * (1.0f - Mathf.Clamp(dv.magnitude / repulsionRadius, 0, 1.0f));
 
-							// dv points toward the neighbour, so adding it to avoidanceVector
-							// moves this agent toward the other unit, scaled by closeness.
+							// dv points toward the neighbour, so subtracting it from
+							// avoidanceVector pushes this agent away, scaled by closeness.
 							dv.Normalize();
-							avoidanceVector += dv * forceMet;
+							avoidanceVector -= dv * forceMet;
 						}
 					}
 				}
@@ -436,7 +436,7 @@ namespace gardador.Pathfinding
 			// obstacleAvoidanceDirection is updated here, but only avoidanceVector is applied to
 			// the transform.
 			UpdateObstacleAvoidance();
-			transform.Translate(avoidanceVector * Time.deltaTime);
+			transform.Translate(avoidanceVector * Time.deltaTime, Space.World);
 
 
 			// While stuckResolveTime is positive, the agent walks along stuckResolveDirection with
@@ -638,7 +638,7 @@ namespace gardador.Pathfinding
 			}
 		}
 
-		public PathRequestResult RequestPath(Vector3 target, bool ignoreFloodCheck = false, bool forced = false, float ignoreIfPreviousDestinationCloseThreshold = -1f)
+		public PathRequestResult RequestPath(Vector3 target, bool emergency = false, bool ignoreEmergencyThreshold = false, float engageRadius = -1f)
 		{
 			if (pathRequest == null)
 			{
@@ -656,9 +656,9 @@ namespace gardador.Pathfinding
 
 			// Avoids requeuing when the new target lies within the threshold of the last one. A
 			// value of 0 or below always queues.
-			if (ignoreIfPreviousDestinationCloseThreshold > 0)
+			if (engageRadius > 0)
 			{
-				if (Vector3.Distance(target, lastPathingTarget) < ignoreIfPreviousDestinationCloseThreshold)
+				if (Vector3.Distance(target, lastPathingTarget) < engageRadius)
 				{
 					return PathRequestResult.DestinationWithinRange;
 				}

@@ -60,6 +60,9 @@ namespace gardador.Pathfinding
         {
             pathCalculatorAlive = true;
             asyncPathfinderThread = new Thread(AsyncCalculatePath);
+            // OnDestroy and OnApplicationQuit end the loop; as a background thread it never keeps
+            // the process alive after the player loop has ended.
+            asyncPathfinderThread.IsBackground = true;
             asyncPathfinderThread.Start();
         }
 

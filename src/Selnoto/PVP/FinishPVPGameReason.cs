@@ -1,0 +1,8 @@
+namespace Selnoto.PVP
+{
+	public enum FinishPVPGameReason
+	{
+		ScoreLimitExceeded,
+		TimeLimitExceeded,
+	}
+}
