@@ -487,7 +487,37 @@ namespace Rewired
             }
             return raw * sign;
         }
+        // Like Rewired, action values are read once per frame (at the frame's start, before any script runs): map and
+        // controller changes made during a frame count from the next frame on. A short history serves Down/Up/timed queries.
+        const int History = 128;
+        readonly Dictionary<int, Dictionary<int, float>> snapshots = new Dictionary<int, Dictionary<int, float>>();
+        internal void Snapshot(int frame)
+        {
+            var snap = new Dictionary<int, float>();
+            foreach (var a in ReInput.mapping.actions) snap[a.id] = 0f;
+            foreach (var c in controllers.Controllers)
+            {
+                if (!c.enabled || !c.isConnected) continue;
+                foreach (var m in controllers.maps.all)
+                {
+                    if (!m.enabled || m.controllerType != c.type || m.controllerId != c.id) continue;
+                    foreach (var e in m.elements)
+                    {
+                        if (!e.enabled) continue;
+                        float v = Contribution(c, e, frame);
+                        if (!snap.TryGetValue(e.actionId, out var best) || Math.Abs(v) > Math.Abs(best)) snap[e.actionId] = v;
+                    }
+                }
+            }
+            snapshots[frame] = snap;
+            snapshots.Remove(frame - History);
+        }
         internal float ValueAt(int actionId, int frame)
+        {
+            if (snapshots.TryGetValue(frame, out var snap) && snap.TryGetValue(actionId, out var v)) return v;
+            return Live(actionId, frame);
+        }
+        float Live(int actionId, int frame)
         {
             float best = 0f;
             foreach (var (c, _, e) in Sources(actionId)) { float v = Contribution(c, e, frame); if (Math.Abs(v) > Math.Abs(best)) best = v; }
@@ -704,7 +734,13 @@ namespace Rewired
         static readonly TimeHelper s_Time = new TimeHelper();
         static readonly ConfigHelper s_Config = new ConfigHelper();
         static bool s_Loading;
-        static ReInput() { Runtime.OnReset += ResetAll; }
+        static ReInput() { Runtime.OnReset += ResetAll; Engine.AddFrameStartHook(SnapshotAll); }
+        static void SnapshotAll()
+        {
+            if (s_Players == null) return;
+            int f = Time.frameCount;
+            foreach (var p in s_Players.AllPlayers) p.Snapshot(f);
+        }
         static void Ensure() { if (s_Players == null && !s_Loading) Load(); }
         public static bool isReady { get { Ensure(); return true; } }
         public static PlayerHelper players { get { Ensure(); return s_Players; } }
@@ -906,8 +942,8 @@ namespace UnityEngine.StandIn
             Rewired.ReInput.controllers.joysticks.Remove(j); j.isConnected = false;
             Rewired.ReInput.RaiseDisconnected(args);
         }
-        static int Start => Engine.inFrame ? Time.frameCount : Time.frameCount + 1;
-        /// <summary>Holds a gamepad button (name from Joystick.ElementNames) for one frame.</summary>
+        static int Start => Time.frameCount + 1;
+        /// <summary>Holds a gamepad button (name from Joystick.ElementNames) for one frame: the next frame to run.</summary>
         public static void Press(int id, string element) => Hold(id, element, 1);
         public static void Hold(int id, string element, int frames)
         {

@@ -263,6 +263,7 @@ namespace UnityEngine
             return s;
         }
         public AnimationState this[string name] => State(name, true);
+        internal override void StandInAwake() { if (playAutomatically && clip != null && enabled) Play(clip.name); }
         public bool Play() => Play(clip != null ? clip.name : states.FirstOrDefault()?.name ?? "");
         public bool Play(string animation) { playing = State(animation, true); playing.enabled = true; playing.time = 0; playStart = Time.time; return true; }
         public bool Play(PlayMode mode) => Play();

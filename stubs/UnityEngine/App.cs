@@ -424,13 +424,13 @@ namespace UnityEngine.StandIn
             if (name.Length == 1 && char.IsLetter(name[0])) { key = KeyCode.A + (char.ToLowerInvariant(name[0]) - 'a'); return true; }
             return false;
         }
-        /// <summary>Holds the named key for one frame (the next frame to run, or this one if called inside a frame).</summary>
+        /// <summary>Holds the named key for one frame: the next frame to run (down in it, up in the one after).</summary>
         public static void Press(string keyName) { if (TryParse(keyName, out var k)) Press(k); else Debug.LogWarning("Keys.Press: unknown key '" + keyName + "'"); }
         public static void Press(KeyCode key) => Hold(key, 1);
         /// <summary>Holds a key for the given number of frames.</summary>
         public static void Hold(KeyCode key, int frames)
         {
-            int start = Engine.inFrame ? Frame : Frame + 1;
+            int start = Frame + 1;
             states[key] = new State { downFrame = start, releaseFrame = start + Math.Max(1, frames), upFrame = start + Math.Max(1, frames) };
         }
         public static void Hold(string keyName, int frames) { if (TryParse(keyName, out var k)) Hold(k, frames); }

@@ -63,7 +63,7 @@ namespace UnityEngine
         float Elapsed => (m_Paused ? m_PausedAt : Time.unscaledTime - m_PlayStart) * Math.Abs(pitch);
         public bool isPlaying => m_PlayStart >= 0 && !m_Paused && clip != null && (loop || Elapsed < clip.length) && isActiveAndEnabled;
         public bool isVirtual => false;
-        void Awake() { if (playOnAwake && clip != null && enabled) Play(); }
+        internal override void StandInAwake() { if (playOnAwake && clip != null && enabled) Play(); }
         public void Play() { m_PlayStart = Time.unscaledTime; m_Paused = false; }
         public void Play(ulong delay) => Play();
         public void PlayDelayed(float delay) { m_PlayStart = Time.unscaledTime + delay; m_Paused = false; }

@@ -302,7 +302,7 @@ namespace UnityEngine
             for (int i = m_Particles.Count - 1; i >= 0; i--) { var p = m_Particles[i]; p.remainingLifetime -= dt * d.simulationSpeed; if (p.remainingLifetime <= 0) m_Particles.RemoveAt(i); else m_Particles[i] = p; }
         }
         IEnumerable<ParticleSystem> Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        void Awake() { if (d.playOnAwake) PlaySelf(); }
+        internal override void StandInAwake() { if (d.playOnAwake) PlaySelf(); }
         void PlaySelf() { if (m_Paused) { m_Start = Now - m_PausedAt; m_Paused = false; return; } if (!m_Playing || !m_Emitting) { m_Start = Now; } m_Playing = true; m_Emitting = true; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { foreach (var p in Family(withChildren)) p.PlaySelf(); }

@@ -177,6 +177,7 @@ namespace UnityEngine.StandIn
             if (comp is Collider addedCol) PhysicsGrid.Added(addedCol);
             if (comp is MonoBehaviour && callbacks && suspend == 0) Serial.Fill(comp, false);
             if (callbacks && suspend == 0 && comp is MonoBehaviour m2) RefreshBehaviour(m2);
+            else if (callbacks && suspend == 0) WakeStandIn(comp);
             return comp;
         }
 
@@ -191,7 +192,18 @@ namespace UnityEngine.StandIn
             if (suspend > 0) return;
             foreach (var g in Subtree(go).ToList())
                 foreach (var c in g.components.ToList())
-                    if (c is MonoBehaviour mb && !mb.destroyed) RefreshBehaviour(mb);
+                {
+                    if (c is MonoBehaviour mb) { if (!mb.destroyed) RefreshBehaviour(mb); }
+                    else WakeStandIn(c);
+                }
+        }
+        internal static readonly List<Component> ticking = new List<Component>();
+        internal static void WakeStandIn(Component c)
+        {
+            if (c.standInAwoken || c.destroyed || c.m_GameObject == null || !c.m_GameObject.activeInHierarchy) return;
+            c.standInAwoken = true;
+            if (c.StandInTicks) ticking.Add(c);
+            try { c.StandInAwake(); } catch (Exception e) { Debug.LogException(e); }
         }
         internal static void RefreshBehaviour(Behaviour b)
         {
@@ -453,6 +465,9 @@ namespace UnityEngine.StandIn
                     if (b.destroyed || !b.enabledState) continue;
                     var m = LoopMethods(b.GetType()).update; if (m != null) Call(b, m, null);
                 }
+                ticking.RemoveAll(c => c.destroyed);
+                foreach (var c in ticking.ToList())
+                    if (c.m_GameObject.activeInHierarchy && (!(c is Behaviour bh) || bh.m_Enabled)) { try { c.StandInTick(); } catch (Exception e) { Debug.LogException(e); } }
                 Invoker.Run();
                 Coroutines.Resume(Coroutines.Phase.Update);
                 foreach (var b in LiveBehaviours())
@@ -487,7 +502,7 @@ namespace UnityEngine.StandIn
             suspend = 0; assetMode = 0; quitHandled = false; Visibility.Reset();
             foreach (var g in gameObjects.ToList()) if (!g.destroyed && g.transform.m_Parent == null) { try { DestroyNow(g); } catch (Exception e) { Debug.LogException(e); } }
             foreach (var o in looseObjects.ToList()) o.destroyed = true;
-            gameObjects.Clear(); behaviours.Clear(); looseObjects.Clear(); physicsComponents.Clear(); destroyQueue.Clear(); later.Clear();
+            gameObjects.Clear(); behaviours.Clear(); looseObjects.Clear(); physicsComponents.Clear(); destroyQueue.Clear(); later.Clear(); ticking.Clear();
             Coroutines.ResetAll(); Invoker.ResetAll();
             Time.Reset(); SceneManager.Reset(); Random.Reset(); Application.Reset(); Input.Reset(); Resources.Reset(); Physics.Reset(); Screen.Reset();
             EventSystems.EventSystem.ResetAll(); UI.Selectable.ResetAll(); Joysticks.Reset();

@@ -75,10 +75,8 @@ namespace UnityEngine.AI
         public bool CalculatePath(Vector3 targetPosition, NavMeshPath p) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, p);
         public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit) { hit = new NavMeshHit { position = transform.position }; return false; }
         public bool Raycast(Vector3 targetPosition, out NavMeshHit hit) => NavMesh.Raycast(transform.position, targetPosition, out hit, areaMask);
-        internal static readonly List<NavMeshAgent> agents = new List<NavMeshAgent>();
-        void OnEnable() { agents.Add(this); }
-        void OnDisable() { agents.Remove(this); }
-        void Update()
+        internal override bool StandInTicks => true;
+        internal override void StandInTick()
         {
             if (!m_HasPath || isStopped) { m_Velocity = Vector3.zero; return; }
             var pos = transform.position; var to = m_Destination - pos; to.y = 0; float dist = to.magnitude;

@@ -198,6 +198,12 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject m_GameObject;
+        [NonSerialized] internal bool standInAwoken;
+        /// <summary>Stand-in components' own Awake (play on awake ...), run when their object first becomes active.</summary>
+        internal virtual void StandInAwake() { }
+        /// <summary>Stand-in components that move on their own (NavMeshAgent) are ticked in the Update phase.</summary>
+        internal virtual bool StandInTicks => false;
+        internal virtual void StandInTick() { }
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public override string name { get => m_GameObject != null ? m_GameObject.name : base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
