@@ -7,7 +7,11 @@ using UnityEngine;
 /// </summary>
 public class PlayerModel : MonoBehaviour
 {
-	[HideInInspector]
+	/// <summary>
+	/// Whose colours the parts take; stays null (not serialized) for models that only show
+	/// parts, such as the holomap icons.
+	/// </summary>
+	[System.NonSerialized]
 	public PlayerInfo playerInfo;
 
 	/// <summary>
