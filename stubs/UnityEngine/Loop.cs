@@ -172,7 +172,7 @@ namespace UnityEngine.StandIn
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.components.Add(comp);
-            if (comp is MonoBehaviour mb) behaviours.Add(mb);
+            if (comp is MonoBehaviour mb) { behaviours.Add(mb); Visibility.Register(mb); }
             if (comp is Collider || comp is Rigidbody) physicsComponents.Add(comp);
             if (comp is Collider addedCol) PhysicsGrid.Added(addedCol);
             if (comp is MonoBehaviour && callbacks && suspend == 0) Serial.Fill(comp, false);
@@ -516,6 +516,8 @@ namespace UnityEngine.StandIn
     internal static class Visibility
     {
         static readonly Dictionary<Renderer, bool> state = new Dictionary<Renderer, bool>();
+        static readonly HashSet<GameObject> watched = new HashSet<GameObject>();
+        internal static void Register(MonoBehaviour mb) { if (mb.m_GameObject != null && Wants(mb.m_GameObject)) watched.Add(mb.m_GameObject); }
         static readonly Dictionary<Type, bool> interested = new Dictionary<Type, bool>();
         static bool Wants(GameObject g)
         {
@@ -544,14 +546,15 @@ namespace UnityEngine.StandIn
         }
         internal static void Update()
         {
+            if (watched.Count == 0) return;
+            watched.RemoveWhere(g => g.destroyed);
             var cams = Camera.allCameras;
-            foreach (var g in Engine.gameObjects.ToArray())
+            foreach (var g in watched.ToArray())
             {
-                if (g.destroyed || !g.activeInHierarchy) continue;
+                if (!g.activeInHierarchy) continue;
                 Renderer r = null; foreach (var c in g.components) if (c is Renderer rr && !rr.destroyed) { r = rr; break; }
                 if (r == null) continue;
                 bool was = IsVisible(r);
-                if (!was && !Wants(g)) continue;
                 bool now = Seen(r, cams);
                 if (now == was) continue;
                 state[r] = now;
@@ -559,7 +562,7 @@ namespace UnityEngine.StandIn
             }
             foreach (var k in state.Keys.Where(k => k.destroyed).ToList()) state.Remove(k);
         }
-        internal static void Reset() { state.Clear(); }
+        internal static void Reset() { state.Clear(); watched.Clear(); }
     }
 
     internal static class Coroutines
