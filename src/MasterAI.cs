@@ -718,7 +718,7 @@ public class MasterAI : MonoBehaviour
             // ring.
             float threshold = SpawnThreshold(corners) * 3 + 4;
             Vector3 position = preferredSpawnPosition + new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f), 0, UnityEngine.Random.Range(-0.5f, 0.5f)).normalized * threshold;
-            if (gardador.Pathfinding.PathfindingService.IsSpawnable(position))
+            if (MapGenerator.CityGenerator.current.IsSpawnable(position))
             {
                 artilleryGrenadier.transform.position = position;
                 artilleryGrenadier.transform.rotation = Quaternion.identity;
@@ -745,7 +745,7 @@ public class MasterAI : MonoBehaviour
             Vector2[] corners = Singleton<CameraController>.Instance.GetScaledCorners(1);
             float threshold = SpawnThreshold(corners) * 3 + 4;
             Vector3 position = preferredSpawnPosition + new Vector3(UnityEngine.Random.Range(-0.5f, 0.5f), 0, UnityEngine.Random.Range(-0.5f, 0.5f)).normalized * threshold;
-            if (gardador.Pathfinding.PathfindingService.IsSpawnable(position))
+            if (MapGenerator.CityGenerator.current.IsSpawnable(position))
             {
                 spearGrenadier.transform.position = position;
                 spearGrenadier.transform.rotation = Quaternion.identity;

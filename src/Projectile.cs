@@ -1063,6 +1063,11 @@ public class Projectile : MonoBehaviour
 
     public void DestroyObject()
     {
+        // One hit can reach more than one removal (explode on hit, then the wall or kill branch);
+        // only the first removes the shot, so it explodes once.
+        if (!gameObject.activeSelf)
+            return;
+
         // Unlinks this shot from its chain neighbours before it goes back to the pool. The
         // previous link becomes the newest and its lifeScale of 100 makes its timer run out almost
         // at once, so the chain is taken down one link per frame.
