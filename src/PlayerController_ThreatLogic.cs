@@ -23,6 +23,10 @@ public partial class PlayerController : MonoBehaviour
 		// The frequency sets how far ahead the next update time is placed.
 		lastGoodPositionUpdateTime = Time.time + freqency;
 
+		// Only a city has walkable cells; a PVP arena has none.
+		if (!MapGenerator.CityGenerator.current)
+			return;
+
 		// get good position
 		if (gardador.Pathfinding.PathfindingService.IsWalkable(transform.position))
 		{
