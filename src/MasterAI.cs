@@ -314,6 +314,8 @@ public class MasterAI : MonoBehaviour
         Reset();
 
         preferredSpawnPosition = MapGenerator.CityGenerator.current.spawnArea.transform.position;
+        // The first movement estimate starts from the spawn, not from the origin.
+        oldAveragePlayerPosition = new Vector3(preferredSpawnPosition.x, 0, preferredSpawnPosition.z);
     }
 
     public void Reset()

@@ -1,5 +1,5 @@
 // Stands in for UnityEngine's animation types: AnimationCurve (evaluates its keys: Hermite with tangents), Keyframe, Gradient (evaluates),
-// and Animator/Animation/AnimationClip as plain holders of the values set (no playback).
+// and Animator/Animation/AnimationClip as plain holders of the values set (nothing is posed; Animation runs its states' time).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -244,52 +244,101 @@ namespace UnityEngine
     }
     public class TrackedReference { }
 
-    /// <summary>Legacy Animation: keeps its clips and which one is "playing" (until its length has passed, at speed 1).</summary>
+    /// <summary>Legacy Animation as a holder of its clips, declared as Unity serializes them: the default clip and the clip list, e.g.
+    /// {"type": "UnityEngine.Animation", "fields": {"clip": "Anim/Idle", "clips": [{"name": "Shoot", "length": 0.3}, "Anim/Reload"],
+    /// "playAutomatically": false}} (a clip is a Resources path or an AnimationClip declared in place). Each clip gives a state by
+    /// its name; Play runs a state's time on at its speed each frame (nothing is posed) until a non-looping clip's length has
+    /// passed, as Unity's does.</summary>
     public sealed class Animation : Behaviour, IEnumerable
     {
-        readonly List<AnimationState> states = new List<AnimationState>();
-        [NonSerialized] AnimationState playing; [NonSerialized] float playStart;
+        [SerializeField] AnimationClip[] clips = new AnimationClip[0];
+        [NonSerialized] List<AnimationState> m_States;
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool animatePhysics { get; set; }
         public AnimationCullingType cullingType { get; set; }
         public Bounds localBounds { get; set; }
-        public bool isPlaying => playing != null && (playing.wrapMode == WrapMode.Loop || playing.wrapMode == WrapMode.PingPong || wrapMode == WrapMode.Loop || Time.time - playStart < playing.length / Math.Max(1e-4f, Math.Abs(playing.speed)));
-        AnimationState State(string name, bool create)
+        List<AnimationState> States
         {
-            var s = states.FirstOrDefault(x => x.name == name);
-            if (s == null && create) { s = new AnimationState { name = name, clip = clip != null && clip.name == name ? clip : new AnimationClip { name = name } }; states.Add(s); }
+            get
+            {
+                if (m_States == null)
+                {
+                    m_States = new List<AnimationState>();
+                    foreach (var c in clips) if (c != null) AddState(c, c.name);
+                    if (clip != null) AddState(clip, clip.name);
+                }
+                return m_States;
+            }
+        }
+        AnimationState AddState(AnimationClip c, string name)
+        {
+            var s = States.FirstOrDefault(x => x.name == name);
+            if (s != null) return s;
+            s = new AnimationState { name = name, clip = c, wrapMode = c.wrapMode != WrapMode.Default ? c.wrapMode : wrapMode };
+            States.Add(s);
             return s;
         }
-        public AnimationState this[string name] => State(name, true);
-        internal override void StandInAwake() { if (playAutomatically && clip != null && enabled) Play(clip.name); }
-        public bool Play() => Play(clip != null ? clip.name : states.FirstOrDefault()?.name ?? "");
-        public bool Play(string animation) { playing = State(animation, true); playing.enabled = true; playing.time = 0; playStart = Time.time; return true; }
+        AnimationState State(string name) => name == null ? null : States.FirstOrDefault(x => x.name == name);
+        public AnimationState this[string name] => State(name);
+        public bool isPlaying => States.Any(s => s.enabled);
+        public bool IsPlaying(string name) => State(name)?.enabled == true;
+
+        internal override void StandInAwake() { if (playAutomatically && clip != null && enabled) Play(); }
+        internal override bool StandInTicks => true;
+        internal override void StandInTick()
+        {
+            foreach (var s in States)
+            {
+                if (!s.enabled) continue;
+                s.time += Time.deltaTime * s.speed;
+                var mode = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
+                bool once = mode == WrapMode.Once || mode == WrapMode.Default;
+                if (once && (s.speed >= 0 ? s.time >= s.length : s.time <= 0)) { s.enabled = false; s.time = 0; }
+            }
+        }
+
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string animation)
+        {
+            var s = State(animation);
+            if (s == null && clip != null && clip.name == animation) s = AddState(clip, animation);
+            if (s == null) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!\nPlease attach an animation clip with the name '" + animation + "' to this animation."); return false; }
+            // PlayMode.StopSameLayer: the others stop; a state already playing is not rewound
+            foreach (var o in States) if (o != s && o.layer == s.layer && o.enabled) { o.enabled = false; o.time = 0; }
+            if (!s.enabled) { s.enabled = true; s.time = s.speed < 0 ? s.length : 0; }
+            s.weight = 1f;
+            return true;
+        }
         public bool Play(PlayMode mode) => Play();
         public bool Play(string animation, PlayMode mode) => Play(animation);
         public void CrossFade(string animation) => Play(animation);
         public void CrossFade(string animation, float fadeLength) => Play(animation);
         public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation);
-        public AnimationState PlayQueued(string animation) { Play(animation); return playing; }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return playing; }
-        public AnimationState CrossFadeQueued(string animation) { Play(animation); return playing; }
-        public void Blend(string animation) { }
-        public void Blend(string animation, float targetWeight) { }
-        public void Blend(string animation, float targetWeight, float fadeLength) { }
-        public void Stop() { playing = null; }
-        public void Stop(string name) { if (playing != null && playing.name == name) playing = null; }
-        public void Rewind() { playStart = Time.time; }
-        public void Rewind(string name) { playStart = Time.time; }
+        public AnimationState PlayQueued(string animation) => PlayQueued(animation, QueueMode.CompleteOthers);
+        public AnimationState PlayQueued(string animation, QueueMode queue) { if (!isPlaying || queue == QueueMode.PlayNow) Play(animation); return State(animation); }
+        public AnimationState CrossFadeQueued(string animation) => PlayQueued(animation);
+        public void Blend(string animation) => Blend(animation, 1f);
+        public void Blend(string animation, float targetWeight) { var s = State(animation); if (s != null) { if (!s.enabled) { s.enabled = true; s.time = 0; } s.weight = targetWeight; } }
+        public void Blend(string animation, float targetWeight, float fadeLength) => Blend(animation, targetWeight);
+        public void Stop() { foreach (var s in States) { s.enabled = false; s.time = 0; } }
+        public void Stop(string name) { var s = State(name); if (s != null) { s.enabled = false; s.time = 0; } }
+        public void Rewind() { foreach (var s in States) s.time = 0; }
+        public void Rewind(string name) { var s = State(name); if (s != null) s.time = 0; }
         public void Sample() { }
-        public bool IsPlaying(string name) => isPlaying && playing.name == name;
-        public void AddClip(AnimationClip clip, string newName) { var s = State(newName, true); s.clip = clip; }
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            if (clip == null) return;
+            States.RemoveAll(s => s.name == newName);
+            AddState(clip, newName);
+        }
         public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
-        public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
-        public void RemoveClip(AnimationClip clip) { states.RemoveAll(s => s.clip == clip); }
-        public int GetClipCount() => states.Count;
-        public AnimationClip GetClip(string name) => State(name, false)?.clip;
-        public IEnumerator GetEnumerator() => states.ToList().GetEnumerator();
+        public void RemoveClip(string clipName) { States.RemoveAll(s => s.name == clipName); }
+        public void RemoveClip(AnimationClip clip) { States.RemoveAll(s => s.clip == clip); }
+        public int GetClipCount() => States.Count;
+        public AnimationClip GetClip(string name) => State(name)?.clip;
+        public IEnumerator GetEnumerator() => States.ToList().GetEnumerator();
     }
     public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 }

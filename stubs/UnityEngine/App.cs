@@ -252,7 +252,32 @@ namespace UnityEngine
     public enum ShadowQuality { Disable, HardOnly, All }
     public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
 
-    /// <summary>Layer numbers from one table: Unity's built-in layers, then the layer names the game code uses from 8 up.</summary>
+    /// <summary>Layer numbers from one table: Unity's built-in layers, then the game's layers, numbered so that the literal masks
+    /// and layer numbers in the game code mean what the code means by them:
+    ///   0 Default, 1 TransparentFX, 2 Ignore Raycast, 4 Water, 5 UI (Unity's built-ins; projectiles sit on 2 and every weapon ray skips it)
+    ///   8 Ground                  - the beam casts skip it (~4356 = not 2, 8, 12: Weapon.cs:510, SewerTurret.cs:571), so a wide beam fired
+    ///                               at weapon height does not end on the floor; bullets and grenades still meet it
+    ///   9 BuildingCollider        - the decoy's walk stops at it (8397312 = 9, 13, 23: HoloPlayer.cs:123)
+    ///  10 AIPathfindingAgent      - enemies: every weapon ray hits it
+    ///  11 PlayerCharacter         - every weapon ray hits it
+    ///  12 Collectible             - pickups and planted mines (triggers): every weapon ray skips it (Projectile.cs:739/988, Weapon.cs:510/1824,
+    ///                               LaserSight.cs:12/268, SewerTurret.cs:571)
+    ///  13 AIPathfindingBlock      - decoy obstacle (HoloPlayer.cs:123)
+    ///  14 PropSpacer              - placement spheres: the laser sights and the muzzle check skip it (LaserSight.cs:12/268, Weapon.cs:1824)
+    ///  15 Gate                    - projectiles with ignoreGates skip it (Projectile.cs:991, 32768)
+    ///  16 BuildingProp            - doors, arcs, props: every weapon ray hits it
+    ///  17 RoofProp
+    ///  18 Minimap                 - the minimap's road mesh (no name in the code): the minimap camera draws it in large mode only
+    ///                               (4456448 = 18, 22: Minimap.cs:135)
+    ///  19 InsideBuildingTeleporter - teleport triggers on building faces: the projectile sweep (Projectile.cs:739) and the laser sight
+    ///                               (LaserSight.cs:268) pass them to reach the wall behind
+    ///  20 AIPathfindingWalkable
+    ///  21 InvisibleLevelGeometry
+    ///  22 MinimapIcons            - the minimap camera's layer in small mode (4194304: Minimap.cs:109)
+    ///  23 LevelCollider           - decoy obstacle (HoloPlayer.cs:123)
+    ///  24 HoloMap
+    ///  25 Debris                  - dropped parts: only the laser sight passes them (LaserSight.cs:268)
+    /// Every other layer name the code uses goes by name (NameToLayer/GetMask), so only the numbers above are pinned.</summary>
     [Serializable]
     public struct LayerMask
     {
@@ -261,8 +286,9 @@ namespace UnityEngine
         {
             var n = new string[32];
             n[0] = "Default"; n[1] = "TransparentFX"; n[2] = "Ignore Raycast"; n[4] = "Water"; n[5] = "UI";
-            string[] user = { "AIPathfindingAgent", "AIPathfindingBlock", "AIPathfindingWalkable", "BuildingCollider", "BuildingProp", "Collectible", "Debris", "Gate",
-                "Ground", "HoloMap", "InsideBuildingTeleporter", "InvisibleLevelGeometry", "LevelCollider", "MinimapIcons", "PlayerCharacter", "PropSpacer", "RoofProp" };
+            string[] user = { "Ground", "BuildingCollider", "AIPathfindingAgent", "PlayerCharacter", "Collectible", "AIPathfindingBlock", "PropSpacer", "Gate",
+                "BuildingProp", "RoofProp", "Minimap", "InsideBuildingTeleporter", "AIPathfindingWalkable", "InvisibleLevelGeometry", "MinimapIcons", "LevelCollider",
+                "HoloMap", "Debris" };
             for (int i = 0; i < user.Length; i++) n[8 + i] = user[i];
             return n;
         }

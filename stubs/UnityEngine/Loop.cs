@@ -277,11 +277,21 @@ namespace UnityEngine.StandIn
             }
             foreach (var o in looseObjects.ToList()) if (!o.destroyed && type.IsInstanceOfType(o)) yield return o;
         }
+        /// <summary>Active for GetComponent(s)InChildren/InParent: in a scene, activeInHierarchy; in a prefab asset (never active in a
+        /// scene), its own active flags up to the prefab's root, as Unity looks components up on prefab assets.</summary>
+        internal static bool ActiveForLookup(GameObject g)
+        {
+            if (g.destroyed) return false;
+            if (!g.IsAssetTree()) return g.activeInHierarchy;
+            for (var t = g.transform; t != null; t = t.m_Parent) if (!t.gameObject.m_ActiveSelf) return false;
+            return true;
+        }
+        /// <summary>As Unity's: the object it is called on is always searched; includeInactive decides which children are.</summary>
         internal static IEnumerable<Component> InChildren(GameObject go, Type type, bool includeInactive)
         {
             foreach (var g in Subtree(go))
             {
-                if (!includeInactive && !g.activeInHierarchy) continue;
+                if (!includeInactive && g != go && !ActiveForLookup(g)) continue;
                 foreach (var c in g.components) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
@@ -289,7 +299,7 @@ namespace UnityEngine.StandIn
         {
             for (var t = go.transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                if (!includeInactive && !ActiveForLookup(t.gameObject)) continue;
                 foreach (var c in t.gameObject.components) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
