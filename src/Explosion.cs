@@ -208,11 +208,10 @@ public class Explosion : MonoBehaviour {
                 // damage part of splash
                 if (null != enemy)
                 {
-                    enemy.TakeDamage(damageValue, (enemy.transform.position - position).normalized, playerController, setOnFireProb);
-
-                    // Health at or below zero after the hit counts as a kill; the running count is
-                    // passed so the handler can react to multi-kills.
-                    if (playerController && enemy.health <= 0)
+                    // Only the hit that kills counts, so a second collider of the same enemy (its
+                    // repulsion trigger) or an enemy already dead is not counted again; the running
+                    // count is passed so the handler can react to multi-kills.
+                    if (enemy.TakeDamage(damageValue, (enemy.transform.position - position).normalized, playerController, setOnFireProb).dead && playerController)
                     {
                         killedEnemies++;
 

@@ -9,6 +9,16 @@ public class ResultScreen : MenuView
 {
 	public string nextView = "LevelMenu";
 
+	protected override void OnInitialize()
+	{
+		// Each PlayerResultView child, in order, shows the player slot of its index.
+		int index = 0;
+		foreach (MenuView child in children) {
+			if (child is PlayerResultView)
+				child.slot = Singleton<PlayersManager>.Instance.playerSlots[index++];
+		}
+	}
+
 	public void ReadyStateChanged()
 	{
 		foreach (MenuView child in children) {

@@ -32,7 +32,7 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        internal Collider m_Collider; internal Vector3 m_Point, m_Normal; internal float m_Distance;
+        internal Collider m_Collider; internal Vector3 m_Point, m_Normal; internal float m_Distance; internal int m_FaceID1;   // triangle index + 1 (0: none)
         public Vector3 point { get => m_Point; set => m_Point = value; }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
@@ -40,7 +40,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
         public Transform transform { get { var rb = rigidbody; return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null; } }
         public Vector3 barycentricCoordinate { get; set; }
-        public int triangleIndex => -1;
+        public int triangleIndex => m_FaceID1 - 1;
         public Vector2 textureCoord => Vector2.zero;
         public Vector2 lightmapCoord => Vector2.zero;
     }
@@ -290,10 +290,11 @@ namespace UnityEngine
         }
         static bool Take(Collider c) { if (c.m_Stamp == stamp) return false; c.m_Stamp = stamp; return true; }
         /// <summary>Colliders whose cells meet the box (plus the big ones).</summary>
-        internal static List<Collider> InBox(Bounds b)
+        internal static List<Collider> InBox(Bounds b) => InBox(b, new List<Collider>());
+        internal static List<Collider> InBox(Bounds b, List<Collider> res)
         {
             Flush(); stamp++;
-            var res = new List<Collider>();
+            res.Clear();
             foreach (var c in big) if (Take(c)) res.Add(c);
             var mn = b.min; var mx = b.max;
             int x0 = Math.Max(C(mn.x), worldMin.x), y0 = Math.Max(C(mn.y), worldMin.y), z0 = Math.Max(C(mn.z), worldMin.z);
@@ -310,14 +311,15 @@ namespace UnityEngine
             return res;
         }
         /// <summary>Colliders whose cells lie within <paramref name="grow"/> of the segment (a 3D DDA walk over the cells).</summary>
-        internal static List<Collider> AlongRay(Vector3 o, Vector3 d, float len, float grow)
+        internal static List<Collider> AlongRay(Vector3 o, Vector3 d, float len, float grow, List<Collider> res)
         {
             Flush();
-            if (worldMin.x > worldMax.x) { stamp++; var only = new List<Collider>(); foreach (var c in big) if (Take(c)) only.Add(c); return only; }
+            res.Clear();
+            if (worldMin.x > worldMax.x) { stamp++; foreach (var c in big) if (Take(c)) res.Add(c); return res; }
             // clip the segment to the grid's world box (grown)
             var wb = new Bounds(); wb.SetMinMax(new Vector3(worldMin.x, worldMin.y, worldMin.z) * Cell, new Vector3(worldMax.x + 1, worldMax.y + 1, worldMax.z + 1) * Cell); wb.Expand(grow * 2 + 0.01f);
             float t0 = 0f;
-            if (!wb.Contains(o)) { if (!wb.IntersectRay(new Ray(o, d), out t0) || t0 > len) { stamp++; var only = new List<Collider>(); foreach (var c in big) if (Take(c)) only.Add(c); return only; } }
+            if (!wb.Contains(o)) { if (!wb.IntersectRay(new Ray(o, d), out t0) || t0 > len) { stamp++; foreach (var c in big) if (Take(c)) res.Add(c); return res; } }
             float tEnd = len;
             { // exit distance from the world box
                 float tmax = float.PositiveInfinity; var a = wb.min; var b = wb.max;
@@ -329,9 +331,8 @@ namespace UnityEngine
             // short segments: just the box around them
             var sb = new Bounds(start, Vector3.zero); sb.Encapsulate(start + d * segLen); sb.Expand(grow * 2);
             var ext = sb.size / Cell;
-            if ((ext.x + 1) * (ext.y + 1) * (ext.z + 1) <= 64) return InBox(sb);
+            if ((ext.x + 1) * (ext.y + 1) * (ext.z + 1) <= 64) return InBox(sb, res);
             stamp++;
-            var res = new List<Collider>();
             foreach (var c in big) if (Take(c)) res.Add(c);
             int k = (int)Math.Ceiling(grow / Cell);
             int x = C(start.x), y = C(start.y), z = C(start.z);
@@ -369,13 +370,24 @@ namespace UnityEngine
         public Bounds bounds => IsLive ? GetShape().bounds : new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPoint(Vector3 position) => GetShape().Closest(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Cast(ray.origin, ray.direction, maxDistance, 0, out hitInfo);
+        /// <summary>A ray (radius 0) or sphere cast along unit <paramref name="d"/> against this collider alone. A ray that starts inside
+        /// a solid shape misses it; a sphere cast misses what the sphere overlaps at the start.</summary>
+        internal virtual bool Cast(Vector3 o, Vector3 d, float maxDist, float radius, out RaycastHit hit)
         {
-            hitInfo = default;
-            if (!GetShape().Raycast(ray.origin, ray.direction, maxDistance, 0, out var t, out var n)) return false;
-            hitInfo = new RaycastHit { m_Collider = this, m_Distance = t, m_Point = ray.origin + ray.direction * t, m_Normal = n };
+            hit = default;
+            var s = GetShape();
+            if (s.kind == Shape.Kind.None || !Physics.AabbRay(s.bounds, o, d, maxDist, radius)) return false;
+            if (radius > 0 && Shape.Overlap(Shape.Sphere(o, radius), s)) return false;
+            if (!s.Raycast(o, d, maxDist, radius, out var t, out var n)) return false;
+            var center = o + d * t;
+            var p = radius > 0 ? s.Closest(center) : center;
+            if (radius > 0) { var nn = center - p; if (nn.sqrMagnitude > 1e-10f) n = nn.normalized; }
+            hit = new RaycastHit { m_Collider = this, m_Distance = t, m_Point = p, m_Normal = n };
             return true;
         }
+        /// <summary>Whether the world-space shape meets this collider.</summary>
+        internal virtual bool Overlaps(in Shape s) => Shape.Overlap(s, GetShape());
         internal bool IsLive => !destroyed && m_Enabled && gameObject != null && gameObject.activeInHierarchy;
         internal Shape GetShape()
         {
@@ -422,7 +434,8 @@ namespace UnityEngine
             return Shape.Capsule(c - dir * half, c + dir * half, r);
         }
     }
-    /// <summary>A mesh collider is its mesh's bounds box.</summary>
+    /// <summary>A mesh collider: a convex one is its mesh's bounds box; otherwise its mesh's triangles in world space (TriMesh, rebuilt
+    /// when the mesh or the transform chain changes), with their world box as the broad phase.</summary>
     public class MeshCollider : Collider
     {
         Mesh m_Mesh;
@@ -433,14 +446,52 @@ namespace UnityEngine
         internal override long Salt() { var m = CurrentMesh; return m == null ? 0 : unchecked(m.GetInstanceID() * 7919L + m.m_Version); }
         public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; Changed(); } }
         internal void MeshChanged() => Changed();
-        public bool convex { get; set; }
+        bool m_Convex;
+        [NonSerialized] TriMesh m_Tris;
+        public bool convex { get => m_Convex; set { m_Convex = value; Changed(); } }
         public MeshColliderCookingOptions cookingOptions { get; set; }
         internal override Shape ComputeShape()
         {
             var mesh = CurrentMesh;
             m_SeenMesh = mesh; m_SeenVersion = mesh == null ? -1 : mesh.m_Version;
+            m_Tris = null;
             if (mesh == null) return default;
-            return Shape.FromMatrix(transform.localToWorldMatrix, mesh.bounds.center, mesh.bounds.size);
+            if (m_Convex) return Shape.FromMatrix(transform.localToWorldMatrix, mesh.bounds.center, mesh.bounds.size);
+            m_Tris = TriMesh.Build(mesh, transform.localToWorldMatrix);
+            if (m_Tris.count == 0) { m_Tris = null; return default; }
+            var b = m_Tris.bounds;
+            return Shape.Box(b.center, Vector3.right, Vector3.up, Vector3.forward, b.extents);
+        }
+        internal override bool Cast(Vector3 o, Vector3 d, float maxDist, float radius, out RaycastHit hit)
+        {
+            var s = GetShape(); var tm = m_Tris;
+            if (tm == null) return base.Cast(o, d, maxDist, radius, out hit);
+            hit = default;
+            if (!Physics.AabbRay(s.bounds, o, d, maxDist, radius)) return false;
+            bool back = Physics.queriesHitBackfaces;
+            if (radius <= 0)
+            {
+                if (!tm.Raycast(o, d, maxDist, back, out var t, out var n, out int tri, out var bary)) return false;
+                hit = new RaycastHit { m_Collider = this, m_Distance = t, m_Point = o + d * t, m_Normal = n, m_FaceID1 = tri + 1, barycentricCoordinate = bary };
+                return true;
+            }
+            if (tm.OverlapSphere(o, radius)) return false;
+            if (!tm.SphereCast(o, d, radius, maxDist, back, out var st, out var sn, out var sp, out int stri)) return false;
+            hit = new RaycastHit { m_Collider = this, m_Distance = st, m_Point = sp, m_Normal = sn, m_FaceID1 = stri + 1 };
+            return true;
+        }
+        internal override bool Overlaps(in Shape s)
+        {
+            var own = GetShape(); var tm = m_Tris;
+            if (tm == null) return Shape.Overlap(s, own);
+            if (s.kind == Shape.Kind.None || !s.bounds.Intersects(own.bounds)) return false;
+            switch (s.kind)
+            {
+                case Shape.Kind.Sphere: return tm.OverlapSphere(s.c, s.r);
+                case Shape.Kind.Capsule: return tm.OverlapCapsule(s.a, s.b, s.r);
+                case Shape.Kind.Box: return tm.OverlapBox(s.c, s.u0, s.u1, s.u2, s.e, s.bounds);
+            }
+            return false;
         }
     }
     [Flags] public enum MeshColliderCookingOptions { None = 0, CookForFasterSimulation = 2, EnableMeshCleaning = 4, WeldColocatedVertices = 8 }
@@ -602,31 +653,50 @@ namespace UnityEngine
             foreach (var col in candidates)
                 if (col.IsLive && (layerMask & (1 << col.gameObject.layer)) != 0 && (triggers || !col.isTrigger)) yield return col;
         }
-        static bool AabbRay(in Bounds b, Vector3 o, Vector3 d, float maxDist, float grow)
+        internal static bool AabbRay(in Bounds b, Vector3 o, Vector3 d, float maxDist, float grow)
         {
             var bb = b; if (grow > 0) bb.Expand(grow * 2);
             if (bb.Contains(o)) return true;
             return bb.IntersectRay(new Ray(o, d), out var t) && t <= maxDist;
         }
+        // Candidate lists reused by the queries (no query runs inside another: no game code is called during one).
+        [ThreadStatic] static List<Collider> t_Candidates;
+        static List<Collider> Candidates() => t_Candidates ??= new List<Collider>();
+        static bool HitsTriggers(QueryTriggerInteraction q) => q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+        static bool Passes(Collider col, int layerMask, bool triggers) => col.IsLive && (layerMask & (1 << col.gameObject.layer)) != 0 && (triggers || !col.isTrigger);
+        static readonly Comparison<RaycastHit> byDistance = (a, b) => a.m_Distance.CompareTo(b.m_Distance);
+        /// <summary>Every hit along the ray / sphere sweep, nearest first.</summary>
         static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             var hits = new List<RaycastHit>();
             float len = direction.magnitude; if (len < 1e-9f) return hits;
             var d = direction / len;
             if (float.IsPositiveInfinity(maxDistance) || maxDistance > 1e7f) maxDistance = 1e7f;
-            foreach (var col in Filter(PhysicsGrid.AlongRay(origin, d, maxDistance, radius), layerMask, q))
+            bool triggers = HitsTriggers(q);
+            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates());
+            for (int i = 0; i < cands.Count; i++)
             {
-                var s = col.GetShape();
-                if (s.kind == Shape.Kind.None || !AabbRay(s.bounds, origin, d, maxDistance, radius)) continue;
-                if (radius > 0 && Shape.Overlap(Shape.Sphere(origin, radius), s)) continue; // sphere casts skip what they start in
-                if (!s.Raycast(origin, d, maxDistance, radius, out var t, out var n)) continue;
-                var center = origin + d * t;
-                var p = radius > 0 ? s.Closest(center) : center;
-                if (radius > 0) { var nn = center - p; if (nn.sqrMagnitude > 1e-10f) n = nn.normalized; }
-                hits.Add(new RaycastHit { m_Collider = col, m_Distance = t, m_Point = p, m_Normal = n });
+                var col = cands[i];
+                if (Passes(col, layerMask, triggers) && col.Cast(origin, d, maxDistance, radius, out var h)) hits.Add(h);
             }
-            hits.Sort((a, b) => a.m_Distance.CompareTo(b.m_Distance));
+            hits.Sort(byDistance);
             return hits;
+        }
+        /// <summary>The nearest hit along the ray / sphere sweep.</summary>
+        static bool CastFirst(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q, out RaycastHit hit)
+        {
+            hit = default;
+            float len = direction.magnitude; if (len < 1e-9f) return false;
+            var d = direction / len;
+            if (float.IsPositiveInfinity(maxDistance) || maxDistance > 1e7f) maxDistance = 1e7f;
+            bool triggers = HitsTriggers(q), any = false; float best = maxDistance;
+            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates());
+            for (int i = 0; i < cands.Count; i++)
+            {
+                var col = cands[i];
+                if (Passes(col, layerMask, triggers) && col.Cast(origin, d, best, radius, out var h) && (!any || h.m_Distance < hit.m_Distance)) { hit = h; best = h.m_Distance; any = true; }
+            }
+            return any;
         }
 
         // ---- Raycast ----
@@ -639,9 +709,7 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(origin, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
-            var hits = Cast(origin, direction, 0, maxDistance, layerMask, q);
-            hitInfo = hits.Count > 0 ? hits[0] : default;
-            return hits.Count > 0;
+            return CastFirst(origin, direction, 0, maxDistance, layerMask, q, out hitInfo);
         }
         public static bool Raycast(Ray ray) => Raycast(ray.origin, ray.direction);
         public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray.origin, ray.direction, maxDistance);
@@ -679,9 +747,7 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => SphereCast(origin, radius, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
-            var hits = Cast(origin, direction, radius, maxDistance, layerMask, q);
-            hitInfo = hits.Count > 0 ? hits[0] : default;
-            return hits.Count > 0;
+            return CastFirst(origin, direction, radius, maxDistance, layerMask, q, out hitInfo);
         }
         public static bool SphereCast(Ray ray, float radius) => SphereCast(ray.origin, radius, ray.direction, out _);
         public static bool SphereCast(Ray ray, float radius, float maxDistance) => SphereCast(ray.origin, radius, ray.direction, out _, maxDistance);
@@ -697,7 +763,21 @@ namespace UnityEngine
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereCastNonAlloc(ray.origin, radius, ray.direction, results, maxDistance, layerMask, q);
 
         // ---- overlaps ----
-        static List<Collider> Overlap(Shape s, int layerMask, QueryTriggerInteraction q) => Filter(PhysicsGrid.InBox(s.bounds), layerMask, q).Where(c => Shape.Overlap(s, c.GetShape())).ToList();
+        static List<Collider> Overlap(Shape s, int layerMask, QueryTriggerInteraction q)
+        {
+            var res = new List<Collider>();
+            bool triggers = HitsTriggers(q);
+            var cands = PhysicsGrid.InBox(s.bounds, Candidates());
+            for (int i = 0; i < cands.Count; i++) { var c = cands[i]; if (Passes(c, layerMask, triggers) && c.Overlaps(s)) res.Add(c); }
+            return res;
+        }
+        static bool Any(Shape s, int layerMask, QueryTriggerInteraction q)
+        {
+            bool triggers = HitsTriggers(q);
+            var cands = PhysicsGrid.InBox(s.bounds, Candidates());
+            for (int i = 0; i < cands.Count; i++) { var c = cands[i]; if (Passes(c, layerMask, triggers) && c.Overlaps(s)) return true; }
+            return false;
+        }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(Shape.Sphere(position, radius), layerMask, q).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(Overlap(Shape.Sphere(position, radius), layerMask, q), results);
         static Shape BoxShape(Vector3 center, Vector3 halfExtents, Quaternion orientation) => Shape.Box(center, orientation * Vector3.right, orientation * Vector3.up, orientation * Vector3.forward, new Vector3(Math.Abs(halfExtents.x), Math.Abs(halfExtents.y), Math.Abs(halfExtents.z)));
@@ -706,9 +786,9 @@ namespace UnityEngine
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(Overlap(BoxShape(center, halfExtents, orientation), layerMask, q), results);
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(Shape.Capsule(point0, point1, radius), layerMask, q).ToArray();
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(Overlap(Shape.Capsule(point0, point1, radius), layerMask, q), results);
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(Shape.Sphere(position, radius), layerMask, q).Count > 0;
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(BoxShape(center, halfExtents, orientation.w == 0 && orientation.x == 0 && orientation.y == 0 && orientation.z == 0 ? Quaternion.identity : orientation), layerMask, q).Count > 0;
-        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Overlap(Shape.Capsule(start, end, radius), layerMask, q).Count > 0;
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Any(Shape.Sphere(position, radius), layerMask, q);
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Any(BoxShape(center, halfExtents, orientation.w == 0 && orientation.x == 0 && orientation.y == 0 && orientation.z == 0 ? Quaternion.identity : orientation), layerMask, q);
+        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Any(Shape.Capsule(start, end, radius), layerMask, q);
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => collider.ClosestPoint(point);
         public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)
         {
@@ -740,7 +820,7 @@ namespace UnityEngine
                         if (rb == ra) continue;
                         if (rb != null && !rb.detectCollisions) continue;
                         if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || ignorePairs.Contains(Key(a, b))) continue;
-                        if (!Shape.Overlap(sa, b.GetShape())) continue;
+                        if (!(b is MeshCollider ? b.Overlaps(sa) : a.Overlaps(b.GetShape()))) continue;
                         now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
                     }
                 }

@@ -237,6 +237,9 @@ namespace UnityEngine
         readonly List<int[]> m_Sub = new List<int[]> { new int[0] };
         readonly List<MeshTopology> m_Topo = new List<MeshTopology> { MeshTopology.Triangles };
         public Mesh() { }
+        internal Vector3[] RawVertices => m_Vertices;   // the physics reads these without copies
+        internal List<int[]> RawSub => m_Sub;
+        internal List<MeshTopology> RawTopo => m_Topo;
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); Touch(); } }
         public int vertexCount => m_Vertices.Length;
         public Vector3[] normals { get; set; } = new Vector3[0];
@@ -252,21 +255,21 @@ namespace UnityEngine
         public Bounds bounds { get => m_Bounds; set { m_Bounds = value; Touch(); } }
         public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
         public bool isReadable => true;
-        public int[] triangles { get => m_Sub.SelectMany(s => s).ToArray(); set { m_Sub.Clear(); m_Sub.Add((int[])(value ?? new int[0]).Clone()); m_Topo.Clear(); m_Topo.Add(MeshTopology.Triangles); } }
+        public int[] triangles { get => m_Sub.SelectMany(s => s).ToArray(); set { m_Sub.Clear(); m_Sub.Add((int[])(value ?? new int[0]).Clone()); m_Topo.Clear(); m_Topo.Add(MeshTopology.Triangles); RecalculateBounds(); } }   // as Unity: assigning triangles recalculates the bounds
         public int subMeshCount
         {
             get => m_Sub.Count;
-            set { while (m_Sub.Count < value) { m_Sub.Add(new int[0]); m_Topo.Add(MeshTopology.Triangles); } while (m_Sub.Count > Math.Max(1, value)) { m_Sub.RemoveAt(m_Sub.Count - 1); m_Topo.RemoveAt(m_Topo.Count - 1); } }
+            set { while (m_Sub.Count < value) { m_Sub.Add(new int[0]); m_Topo.Add(MeshTopology.Triangles); } while (m_Sub.Count > Math.Max(1, value)) { m_Sub.RemoveAt(m_Sub.Count - 1); m_Topo.RemoveAt(m_Topo.Count - 1); } Touch(); }
         }
         public int[] GetTriangles(int submesh) => (int[])m_Sub[submesh].Clone();
         public int[] GetIndices(int submesh) => GetTriangles(submesh);
         public MeshTopology GetTopology(int submesh) => m_Topo[submesh];
         public void SetTriangles(int[] tris, int submesh) => SetTriangles(tris, submesh, true);
-        public void SetTriangles(int[] tris, int submesh, bool calculateBounds) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_Sub[submesh] = (int[])tris.Clone(); m_Topo[submesh] = MeshTopology.Triangles; if (calculateBounds) RecalculateBounds(); }
+        public void SetTriangles(int[] tris, int submesh, bool calculateBounds) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_Sub[submesh] = (int[])tris.Clone(); m_Topo[submesh] = MeshTopology.Triangles; if (calculateBounds) RecalculateBounds(); else Touch(); }
         public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh, true);
         public void SetTriangles(List<int> tris, int submesh, bool calculateBounds) => SetTriangles(tris.ToArray(), submesh, calculateBounds);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_Sub[submesh] = (int[])indices.Clone(); m_Topo[submesh] = topology; if (calculateBounds) RecalculateBounds(); }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) { subMeshCount = Math.Max(subMeshCount, submesh + 1); m_Sub[submesh] = (int[])indices.Clone(); m_Topo[submesh] = topology; if (calculateBounds) RecalculateBounds(); else Touch(); }
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(m_Vertices); }
         public void SetNormals(List<Vector3> v) => normals = v.ToArray();
