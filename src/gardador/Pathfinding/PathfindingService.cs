@@ -427,26 +427,15 @@ namespace gardador.Pathfinding
 
                                         int iterations = 0;
 
-                                        // Each step only chooses among the connections of the
-                                        // current node, not from a global open list. The walk can
-                                        // therefore fail with "No next node" while open nodes
-                                        // remain elsewhere.
+                                        // Each step takes the open node with the lowest F among
+                                        // all nodes the search has touched (toReset), so a dead
+                                        // end only fails the request once no open node is left.
                                         while (current != target)
                                         {
                                             iterations++;
 
                                             current.dirty = true;
                                             toReset.Add(current);
-
-                                            // OpenCount counts connections that are not closed, so
-                                            // a node whose neighbours are all closed is a dead end
-                                            // and the request fails.
-                                            if (current.OpenCount == 0)
-                                            {
-                                                Debug.Log("No open nodes at " + iterations);
-                                                currentRequest.status = PathRequest.PathRequestStatus.Failed;
-                                                break;
-                                            }
 
                                             if (current.connections.Count <= 0)
                                             {
@@ -461,14 +450,14 @@ namespace gardador.Pathfinding
                                             PathfindingWaypointNode next = current;
                                             next = null;
 
-                                            for (int i = 0; i < current.connections.Count; i++)
+                                            foreach (PathfindingWaypointNode candidate in toReset)
                                             {
-                                                if (!current.connections[i].closed && current.connections[i].open)
+                                                if (!candidate.closed && candidate.open)
                                                 {
-                                                    if (current.connections[i].F < F)
+                                                    if (candidate.F < F)
                                                     {
-                                                        F = current.connections[i].F;
-                                                        next = current.connections[i];
+                                                        F = candidate.F;
+                                                        next = candidate;
                                                     }
                                                 }
                                             }
@@ -535,13 +524,6 @@ namespace gardador.Pathfinding
                                                         }
                                                     }
                                                 }
-                                            }
-
-                                            if (current.OpenCount == 0)
-                                            {
-                                                Debug.Log("No opens at " + iterations);
-                                                currentRequest.status = PathRequest.PathRequestStatus.Failed;
-                                                break;
                                             }
                                         }
 
