@@ -238,6 +238,7 @@ public class EnemyController : MonoBehaviour {
 				// explosion plays.
 				OnDeath();
 				OnDeathVisual();
+				Singleton<Core>.Instance.enemyDatabase.SpawnXPTokens(transform.position, XPDropCount, Color.white);
 
 				if( splatterEffect )
 				{
