@@ -108,9 +108,23 @@ namespace UnityEngine
                 return p == null ? sceneData != null : p.gameObject.activeInHierarchy;
             }
         }
+        /// <summary>activeInHierarchy as a loop (the physics queries ask it for every candidate).</summary>
+        internal bool ActiveFast
+        {
+            get
+            {
+                for (var g = this; ;)
+                {
+                    if (g.destroyed || g.isAsset || !g.m_ActiveSelf) return false;
+                    var p = g.transform.m_Parent;
+                    if (ReferenceEquals(p, null) || p.destroyed) return g.sceneData != null;
+                    g = p.m_GameObject;
+                }
+            }
+        }
         public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value; }
-        public int layer { get => m_Layer; set => m_Layer = value; }
+        public int layer { get => m_Layer; set { if (m_Layer != value) { m_Layer = value; PhysicsGrid.LayerChanged(this); } } }
         public Scene scene => new Scene(RootSceneData());
         internal SceneData RootSceneData() { var t = transform; while (t.m_Parent != null) t = t.m_Parent; return t.gameObject.sceneData; }
         internal bool IsAssetTree() { var t = transform; while (t.m_Parent != null) t = t.m_Parent; return t.gameObject.isAsset; }

@@ -1,6 +1,6 @@
-// Stands in for UnityEngine's 3D physics, plainly (no solver): colliders as world-space shapes (sphere, box, capsule, mesh as its
-// bounds box), Physics queries with layer masks and trigger handling, Rigidbody integration in the fixed step, and trigger/collision
-// messages between overlapping colliders.
+// Stands in for UnityEngine's 3D physics, plainly (no solver): colliders as world-space shapes (sphere, box, capsule; a mesh
+// collider as its triangles, PhysicsMesh.cs, or its bounds box when convex), Physics queries with layer masks and trigger handling,
+// Rigidbody integration in the fixed step, and trigger/collision messages between overlapping colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,7 +225,10 @@ namespace UnityEngine
     {
         const float Cell = 10f;
         const int MaxCellsPerCollider = 512;
-        static readonly Dictionary<long, List<Collider>> cells = new Dictionary<long, List<Collider>>();
+        // One grid per layer (a query walks only the layers of its mask); a collider sits in the grid of its layer as of insertion,
+        // and a layer change re-buckets it (LayerChanged).
+        static readonly Dictionary<long, List<Collider>>[] layerCells = new Dictionary<long, List<Collider>>[32];
+        static int usedLayers;
         static readonly HashSet<Collider> big = new HashSet<Collider>();
         static readonly HashSet<Collider> dirty = new HashSet<Collider>();
         static readonly HashSet<Transform> moved = new HashSet<Transform>();
@@ -236,12 +239,25 @@ namespace UnityEngine
         static int C(float v) => (int)Math.Floor(v / Cell);
         internal static void Added(Collider c) { colliderCount++; dirty.Add(c); }
         internal static void Changed(Collider c) { if (c.m_Cells != null || c.m_InBig || colliderCount > 0) dirty.Add(c); }
-        internal static void Moved(Transform t) { if (colliderCount > 0) moved.Add(t); }
-        internal static void Reset() { cells.Clear(); big.Clear(); dirty.Clear(); moved.Clear(); colliderCount = 0; MeshCollider.all.Clear(); worldMin = new Vector3Int(int.MaxValue, int.MaxValue, int.MaxValue); worldMax = new Vector3Int(int.MinValue, int.MinValue, int.MinValue); }
+        internal static int moves;   // bumped on every transform change: a collider whose cache saw the current count skips its chain walk
+        internal static void LayerChanged(GameObject go)
+        {
+            if (colliderCount == 0) return;
+            foreach (var comp in go.components) if (comp is Collider c && (c.m_Cells != null || c.m_InBig)) dirty.Add(c);
+        }
+        internal static void Moved(Transform t) { moves++; if (colliderCount > 0) moved.Add(t); }
+        internal static void Reset() { foreach (var d in layerCells) d?.Clear(); usedLayers = 0; big.Clear(); dirty.Clear(); moved.Clear(); colliderCount = 0; MeshCollider.all.Clear(); worldMin = new Vector3Int(int.MaxValue, int.MaxValue, int.MaxValue); worldMax = new Vector3Int(int.MinValue, int.MinValue, int.MinValue); }
         static void Remove(Collider c)
         {
             if (c.m_InBig) { big.Remove(c); c.m_InBig = false; }
-            if (c.m_Cells != null) { foreach (var k in c.m_Cells) if (cells.TryGetValue(k, out var l)) l.Remove(c); c.m_Cells = null; }
+            if (c.m_Cells != null)
+            {
+                var cells = layerCells[c.m_GridLayer];
+                foreach (var k in c.m_Cells)
+                    if (cells.TryGetValue(k, out var l))
+                        for (int i = 0; i < l.Count; i++) if (ReferenceEquals(l[i], c)) { l.RemoveAt(i); break; }
+                c.m_Cells = null;
+            }
         }
         static void Insert(Collider c)
         {
@@ -253,6 +269,8 @@ namespace UnityEngine
             long n = (long)(x1 - x0 + 1) * (y1 - y0 + 1) * (z1 - z0 + 1);
             if (n > MaxCellsPerCollider || n <= 0) { big.Add(c); c.m_InBig = true; return; }
             c.m_Cells = new List<long>((int)n);
+            int layer = c.gameObject.layer & 31; c.m_GridLayer = layer; usedLayers |= 1 << layer;
+            var cells = layerCells[layer] ??= new Dictionary<long, List<Collider>>();
             for (int x = x0; x <= x1; x++) for (int y = y0; y <= y1; y++) for (int z = z0; z <= z1; z++)
                 {
                     long k = Key(x, y, z);
@@ -289,66 +307,83 @@ namespace UnityEngine
             dirty.Clear();
         }
         static bool Take(Collider c) { if (c.m_Stamp == stamp) return false; c.m_Stamp = stamp; return true; }
+        // The layer is read live at query time, so a collider whose layer changes needs no re-bucketing.
+        static bool Layer(Collider c, int mask) { var g = c.m_GameObject; return !ReferenceEquals(g, null) && (mask & (1 << g.layer)) != 0; }
+        static void AddCell(long key, List<Collider> res, int mask)
+        {
+            for (int m = mask & usedLayers; m != 0; m &= m - 1)
+            {
+                if (!layerCells[System.Numerics.BitOperations.TrailingZeroCount(m)].TryGetValue(key, out var l)) continue;
+                for (int i = 0; i < l.Count; i++) { var c = l[i]; if (c.m_Stamp != stamp) { c.m_Stamp = stamp; res.Add(c); } }
+            }
+        }
+        static void AddBig(List<Collider> res, int mask) { foreach (var c in big) if (Layer(c, mask) && Take(c)) res.Add(c); }
         /// <summary>Colliders whose cells meet the box (plus the big ones).</summary>
         internal static List<Collider> InBox(Bounds b) => InBox(b, new List<Collider>());
-        internal static List<Collider> InBox(Bounds b, List<Collider> res)
+        internal static List<Collider> InBox(Bounds b, List<Collider> res, int mask = -1)
         {
             Flush(); stamp++;
             res.Clear();
-            foreach (var c in big) if (Take(c)) res.Add(c);
+            AddBig(res, mask);
             var mn = b.min; var mx = b.max;
             int x0 = Math.Max(C(mn.x), worldMin.x), y0 = Math.Max(C(mn.y), worldMin.y), z0 = Math.Max(C(mn.z), worldMin.z);
             int x1 = Math.Min(C(mx.x), worldMax.x), y1 = Math.Min(C(mx.y), worldMax.y), z1 = Math.Min(C(mx.z), worldMax.z);
             if (x0 > x1 || y0 > y1 || z0 > z1) return res;
             long n = (long)(x1 - x0 + 1) * (y1 - y0 + 1) * (z1 - z0 + 1);
-            if (n > cells.Count)
+            long keys = 0; for (int m = mask & usedLayers; m != 0; m &= m - 1) keys += layerCells[System.Numerics.BitOperations.TrailingZeroCount(m)].Count;
+            if (n > keys)
             {
-                foreach (var kv in cells) foreach (var c in kv.Value) if (Take(c)) res.Add(c);
+                for (int m = mask & usedLayers; m != 0; m &= m - 1)
+                    foreach (var kv in layerCells[System.Numerics.BitOperations.TrailingZeroCount(m)]) foreach (var c in kv.Value) if (Take(c)) res.Add(c);
                 return res;
             }
-            for (int x = x0; x <= x1; x++) for (int y = y0; y <= y1; y++) for (int z = z0; z <= z1; z++)
-                    if (cells.TryGetValue(Key(x, y, z), out var l)) foreach (var c in l) if (Take(c)) res.Add(c);
+            for (int x = x0; x <= x1; x++) for (int y = y0; y <= y1; y++) for (int z = z0; z <= z1; z++) AddCell(Key(x, y, z), res, mask);
             return res;
         }
         /// <summary>Colliders whose cells lie within <paramref name="grow"/> of the segment (a 3D DDA walk over the cells).</summary>
-        internal static List<Collider> AlongRay(Vector3 o, Vector3 d, float len, float grow, List<Collider> res)
+        internal static List<Collider> AlongRay(Vector3 o, Vector3 d, float len, float grow, List<Collider> res, int mask = -1)
         {
             Flush();
             res.Clear();
-            if (worldMin.x > worldMax.x) { stamp++; foreach (var c in big) if (Take(c)) res.Add(c); return res; }
+            if (worldMin.x > worldMax.x) { stamp++; AddBig(res, mask); return res; }
             // clip the segment to the grid's world box (grown)
-            var wb = new Bounds(); wb.SetMinMax(new Vector3(worldMin.x, worldMin.y, worldMin.z) * Cell, new Vector3(worldMax.x + 1, worldMax.y + 1, worldMax.z + 1) * Cell); wb.Expand(grow * 2 + 0.01f);
-            float t0 = 0f;
-            if (!wb.Contains(o)) { if (!wb.IntersectRay(new Ray(o, d), out t0) || t0 > len) { stamp++; foreach (var c in big) if (Take(c)) res.Add(c); return res; } }
-            float tEnd = len;
-            { // exit distance from the world box
-                float tmax = float.PositiveInfinity; var a = wb.min; var b = wb.max;
-                for (int i = 0; i < 3; i++) { if (Math.Abs(d[i]) < 1e-12f) continue; float ta = (a[i] - o[i]) / d[i], tb = (b[i] - o[i]) / d[i]; tmax = Math.Min(tmax, Math.Max(ta, tb)); }
-                tEnd = Math.Min(tEnd, tmax);
-            }
+            float g = grow + 0.01f;
+            float t0 = 0f, tEnd = len;
+            if (!Clip(worldMin.x * Cell - g, (worldMax.x + 1) * Cell + g, o.x, d.x, ref t0, ref tEnd)
+                || !Clip(worldMin.y * Cell - g, (worldMax.y + 1) * Cell + g, o.y, d.y, ref t0, ref tEnd)
+                || !Clip(worldMin.z * Cell - g, (worldMax.z + 1) * Cell + g, o.z, d.z, ref t0, ref tEnd))
+            { stamp++; AddBig(res, mask); return res; }
             var segLen = Math.Max(0f, tEnd - t0);
             var start = o + d * t0;
-            // short segments: just the box around them
-            var sb = new Bounds(start, Vector3.zero); sb.Encapsulate(start + d * segLen); sb.Expand(grow * 2);
-            var ext = sb.size / Cell;
-            if ((ext.x + 1) * (ext.y + 1) * (ext.z + 1) <= 64) return InBox(sb, res);
+            // segments within a few cells: just the box around them
+            var end = start + d * segLen;
+            var mn = Vector3.Min(start, end) - new Vector3(grow, grow, grow); var mx = Vector3.Max(start, end) + new Vector3(grow, grow, grow);
+            if ((long)(C(mx.x) - C(mn.x) + 1) * (C(mx.y) - C(mn.y) + 1) * (C(mx.z) - C(mn.z) + 1) <= 4) { var sb = new Bounds(); sb.SetMinMax(mn, mx); return InBox(sb, res, mask); }
             stamp++;
-            foreach (var c in big) if (Take(c)) res.Add(c);
+            AddBig(res, mask);
             int k = (int)Math.Ceiling(grow / Cell);
             int x = C(start.x), y = C(start.y), z = C(start.z);
             int sx = d.x > 0 ? 1 : -1, sy = d.y > 0 ? 1 : -1, sz = d.z > 0 ? 1 : -1;
-            float Next(float p, float dir, int cell) => Math.Abs(dir) < 1e-12f ? float.PositiveInfinity : (((dir > 0 ? cell + 1 : cell) * Cell) - p) / dir;
             float tx = Next(start.x, d.x, x), ty = Next(start.y, d.y, y), tz = Next(start.z, d.z, z);
             float dx = Math.Abs(d.x) < 1e-12f ? float.PositiveInfinity : Cell / Math.Abs(d.x), dy = Math.Abs(d.y) < 1e-12f ? float.PositiveInfinity : Cell / Math.Abs(d.y), dz = Math.Abs(d.z) < 1e-12f ? float.PositiveInfinity : Cell / Math.Abs(d.z);
             for (int guard = 0; guard < 100000; guard++)
             {
-                for (int ix = -k; ix <= k; ix++) for (int iy = -k; iy <= k; iy++) for (int iz = -k; iz <= k; iz++)
-                            if (cells.TryGetValue(Key(x + ix, y + iy, z + iz), out var l)) foreach (var c in l) if (Take(c)) res.Add(c);
+                if (k == 0) AddCell(Key(x, y, z), res, mask);
+                else for (int ix = -k; ix <= k; ix++) for (int iy = -k; iy <= k; iy++) for (int iz = -k; iz <= k; iz++) AddCell(Key(x + ix, y + iy, z + iz), res, mask);
                 float tn = Math.Min(tx, Math.Min(ty, tz));
                 if (tn > segLen) break;
                 if (tx <= ty && tx <= tz) { x += sx; tx += dx; } else if (ty <= tz) { y += sy; ty += dy; } else { z += sz; tz += dz; }
             }
             return res;
+        }
+        static float Next(float p, float dir, int cell) => Math.Abs(dir) < 1e-12f ? float.PositiveInfinity : (((dir > 0 ? cell + 1 : cell) * Cell) - p) / dir;
+        static bool Clip(float mn, float mx, float o, float d, ref float t0, ref float t1)
+        {
+            if (Math.Abs(d) < 1e-12f) return o >= mn && o <= mx;
+            float ta = (mn - o) / d, tb = (mx - o) / d;
+            if (ta > tb) { var t = ta; ta = tb; tb = t; }
+            if (ta > t0) t0 = ta; if (tb < t1) t1 = tb;
+            return t0 <= t1;
         }
     }
 
@@ -356,7 +391,7 @@ namespace UnityEngine
     {
         bool m_Enabled = true;
         [NonSerialized] long m_CacheVersion = long.MinValue; [NonSerialized] internal Shape m_Cache;
-        [NonSerialized] internal List<long> m_Cells; [NonSerialized] internal bool m_InBig; [NonSerialized] internal int m_Stamp;
+        [NonSerialized] internal List<long> m_Cells; [NonSerialized] internal int m_GridLayer; [NonSerialized] internal bool m_InBig; [NonSerialized] internal int m_Stamp;
         protected void Changed() { m_CacheVersion = long.MinValue; PhysicsGrid.Changed(this); }
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
@@ -376,7 +411,7 @@ namespace UnityEngine
         internal virtual bool Cast(Vector3 o, Vector3 d, float maxDist, float radius, out RaycastHit hit)
         {
             hit = default;
-            var s = GetShape();
+            ref readonly var s = ref GetShape();
             if (s.kind == Shape.Kind.None || !Physics.AabbRay(s.bounds, o, d, maxDist, radius)) return false;
             if (radius > 0 && Shape.Overlap(Shape.Sphere(o, radius), s)) return false;
             if (!s.Raycast(o, d, maxDist, radius, out var t, out var n)) return false;
@@ -388,12 +423,15 @@ namespace UnityEngine
         }
         /// <summary>Whether the world-space shape meets this collider.</summary>
         internal virtual bool Overlaps(in Shape s) => Shape.Overlap(s, GetShape());
-        internal bool IsLive => !destroyed && m_Enabled && gameObject != null && gameObject.activeInHierarchy;
-        internal Shape GetShape()
+        internal bool IsLive => !destroyed && m_Enabled && !ReferenceEquals(m_GameObject, null) && m_GameObject.ActiveFast;
+        [NonSerialized] int m_SeenMoves = -1, m_SeenMeshes = -1;
+        internal ref readonly Shape GetShape()
         {
+            if (m_CacheVersion != long.MinValue && m_SeenMoves == PhysicsGrid.moves && m_SeenMeshes == Mesh.s_Version) return ref m_Cache;
             long sig = unchecked(transform.ChainSignature() * 31 + Salt());
             if (m_CacheVersion != sig) { m_Cache = ComputeShape(); m_CacheVersion = sig; }
-            return m_Cache;
+            m_SeenMoves = PhysicsGrid.moves; m_SeenMeshes = Mesh.s_Version;
+            return ref m_Cache;
         }
         internal virtual Shape ComputeShape() => Shape.Sphere(transform.position, 0);
         internal virtual long Salt() => 0;
@@ -458,13 +496,17 @@ namespace UnityEngine
             if (mesh == null) return default;
             if (m_Convex) return Shape.FromMatrix(transform.localToWorldMatrix, mesh.bounds.center, mesh.bounds.size);
             m_Tris = TriMesh.Build(mesh, transform.localToWorldMatrix);
-            if (m_Tris.count == 0) { m_Tris = null; return default; }
+            if (m_Tris.count == 0)
+            {   // no triangles: the stand-in's primitive meshes carry only their bounds' corners; those keep the bounds box
+                m_Tris = null;
+                return mesh.vertexCount > 0 ? Shape.FromMatrix(transform.localToWorldMatrix, mesh.bounds.center, mesh.bounds.size) : default;
+            }
             var b = m_Tris.bounds;
             return Shape.Box(b.center, Vector3.right, Vector3.up, Vector3.forward, b.extents);
         }
         internal override bool Cast(Vector3 o, Vector3 d, float maxDist, float radius, out RaycastHit hit)
         {
-            var s = GetShape(); var tm = m_Tris;
+            ref readonly var s = ref GetShape(); var tm = m_Tris;
             if (tm == null) return base.Cast(o, d, maxDist, radius, out hit);
             hit = default;
             if (!Physics.AabbRay(s.bounds, o, d, maxDist, radius)) return false;
@@ -482,7 +524,7 @@ namespace UnityEngine
         }
         internal override bool Overlaps(in Shape s)
         {
-            var own = GetShape(); var tm = m_Tris;
+            ref readonly var own = ref GetShape(); var tm = m_Tris;
             if (tm == null) return Shape.Overlap(s, own);
             if (s.kind == Shape.Kind.None || !s.bounds.Intersects(own.bounds)) return false;
             switch (s.kind)
@@ -647,23 +689,31 @@ namespace UnityEngine
         public static void SyncTransforms() { }
         public static void Simulate(float step) => Step(step);
 
-        static IEnumerable<Collider> Filter(List<Collider> candidates, int layerMask, QueryTriggerInteraction q)
-        {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            foreach (var col in candidates)
-                if (col.IsLive && (layerMask & (1 << col.gameObject.layer)) != 0 && (triggers || !col.isTrigger)) yield return col;
-        }
+        /// <summary>Whether the segment o + d t, 0 &lt;= t &lt;= maxDist, meets the box grown by <paramref name="grow"/> (slab test).</summary>
         internal static bool AabbRay(in Bounds b, Vector3 o, Vector3 d, float maxDist, float grow)
         {
-            var bb = b; if (grow > 0) bb.Expand(grow * 2);
-            if (bb.Contains(o)) return true;
-            return bb.IntersectRay(new Ray(o, d), out var t) && t <= maxDist;
+            var c = b.center; var e = b.extents; float t0 = 0, t1 = maxDist;
+            if (!Slab(c.x - e.x - grow, c.x + e.x + grow, o.x, d.x, ref t0, ref t1)) return false;
+            if (!Slab(c.y - e.y - grow, c.y + e.y + grow, o.y, d.y, ref t0, ref t1)) return false;
+            return Slab(c.z - e.z - grow, c.z + e.z + grow, o.z, d.z, ref t0, ref t1);
+        }
+        static bool Slab(float mn, float mx, float o, float d, ref float t0, ref float t1)
+        {
+            if (Math.Abs(d) < 1e-9f) return o >= mn && o <= mx;
+            float inv = 1f / d, ta = (mn - o) * inv, tb = (mx - o) * inv;
+            if (ta > tb) { var s = ta; ta = tb; tb = s; }
+            if (ta > t0) t0 = ta; if (tb < t1) t1 = tb;
+            return t0 <= t1;
         }
         // Candidate lists reused by the queries (no query runs inside another: no game code is called during one).
         [ThreadStatic] static List<Collider> t_Candidates;
         static List<Collider> Candidates() => t_Candidates ??= new List<Collider>();
         static bool HitsTriggers(QueryTriggerInteraction q) => q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-        static bool Passes(Collider col, int layerMask, bool triggers) => col.IsLive && (layerMask & (1 << col.gameObject.layer)) != 0 && (triggers || !col.isTrigger);
+        static bool Passes(Collider col, int layerMask, bool triggers)
+        {
+            var go = col.m_GameObject;
+            return !ReferenceEquals(go, null) && (layerMask & (1 << go.layer)) != 0 && (triggers || !col.isTrigger) && col.IsLive;
+        }
         static readonly Comparison<RaycastHit> byDistance = (a, b) => a.m_Distance.CompareTo(b.m_Distance);
         /// <summary>Every hit along the ray / sphere sweep, nearest first.</summary>
         static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -673,7 +723,7 @@ namespace UnityEngine
             var d = direction / len;
             if (float.IsPositiveInfinity(maxDistance) || maxDistance > 1e7f) maxDistance = 1e7f;
             bool triggers = HitsTriggers(q);
-            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates());
+            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates(), layerMask);
             for (int i = 0; i < cands.Count; i++)
             {
                 var col = cands[i];
@@ -690,7 +740,7 @@ namespace UnityEngine
             var d = direction / len;
             if (float.IsPositiveInfinity(maxDistance) || maxDistance > 1e7f) maxDistance = 1e7f;
             bool triggers = HitsTriggers(q), any = false; float best = maxDistance;
-            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates());
+            var cands = PhysicsGrid.AlongRay(origin, d, maxDistance, radius, Candidates(), layerMask);
             for (int i = 0; i < cands.Count; i++)
             {
                 var col = cands[i];
@@ -767,14 +817,14 @@ namespace UnityEngine
         {
             var res = new List<Collider>();
             bool triggers = HitsTriggers(q);
-            var cands = PhysicsGrid.InBox(s.bounds, Candidates());
+            var cands = PhysicsGrid.InBox(s.bounds, Candidates(), layerMask);
             for (int i = 0; i < cands.Count; i++) { var c = cands[i]; if (Passes(c, layerMask, triggers) && c.Overlaps(s)) res.Add(c); }
             return res;
         }
         static bool Any(Shape s, int layerMask, QueryTriggerInteraction q)
         {
             bool triggers = HitsTriggers(q);
-            var cands = PhysicsGrid.InBox(s.bounds, Candidates());
+            var cands = PhysicsGrid.InBox(s.bounds, Candidates(), layerMask);
             for (int i = 0; i < cands.Count; i++) { var c = cands[i]; if (Passes(c, layerMask, triggers) && c.Overlaps(s)) return true; }
             return false;
         }

@@ -5,9 +5,11 @@ using System;
 
 namespace UnityEngine
 {
+    [System.Runtime.CompilerServices.SkipLocalsInit]
     internal sealed class TriMesh
     {
         public Vector3[] a, b, c, n;   // corners and unit face normals (Cross(b - a, c - a): the front side, as Unity's winding)
+        Vector3[] e1, e2;              // b - a, c - a
         public int[] index;            // the triangle's index in the mesh's triangle list (RaycastHit.triangleIndex)
         public Bounds bounds;
         public int count;
@@ -47,6 +49,8 @@ namespace UnityEngine
                 }
             }
             tm.count = k;
+            tm.e1 = new Vector3[k]; tm.e2 = new Vector3[k];
+            for (int i = 0; i < k; i++) { tm.e1[i] = tm.b[i] - tm.a[i]; tm.e2[i] = tm.c[i] - tm.a[i]; }
             tm.BuildTree();
             return tm;
         }
@@ -148,14 +152,14 @@ namespace UnityEngine
                     for (int i = nstart[id], e = nstart[id] + ncount[id]; i < e; i++)
                     {
                         int t = order[i];
-                        var e1 = b[t] - a[t]; var e2 = c[t] - a[t];
-                        var p = Vector3.Cross(d, e2); float det = Vector3.Dot(e1, p);
+                        var ea = e1[t]; var eb = e2[t];
+                        var p = Vector3.Cross(d, eb); float det = Vector3.Dot(ea, p);
                         if (backfaces ? Math.Abs(det) < 1e-12f : det < 1e-12f) continue;
                         float id2 = 1f / det; var s = o - a[t];
                         float u = Vector3.Dot(s, p) * id2; if (u < 0 || u > 1) continue;
-                        var q = Vector3.Cross(s, e1);
+                        var q = Vector3.Cross(s, ea);
                         float v = Vector3.Dot(d, q) * id2; if (v < 0 || u + v > 1) continue;
-                        float tt = Vector3.Dot(e2, q) * id2;
+                        float tt = Vector3.Dot(eb, q) * id2;
                         if (tt < 0 || tt > tHit) continue;
                         tHit = tt; tri = t; hit = true; bary = new Vector3(1 - u - v, u, v);
                         normal = det > 0 ? n[t] : -n[t];

@@ -353,8 +353,8 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         Mesh m_Mesh;
-        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get { if (m_Mesh == null) m_Mesh = new Mesh(); return m_Mesh; } set => m_Mesh = value; }
+        public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; Mesh.s_Version++; } }   // mesh colliders on this object follow
+        public Mesh mesh { get { if (m_Mesh == null) { m_Mesh = new Mesh(); Mesh.s_Version++; } return m_Mesh; } set { m_Mesh = value; Mesh.s_Version++; } }
     }
 
     public class Renderer : Component

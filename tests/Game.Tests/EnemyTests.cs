@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using gardador.Pathfinding;
+using MapGenerator;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Issue 6: enemies, the director, turrets and pathfinding (levels from CityLevel in CityTests.cs).
+public class EnemyTests
+{
+	static Transform Pool(string name) => CityLevel.masterAI.transform.Find(name);
+
+	/// <summary>A player the director and the enemies can see: only its place and state, no mech.</summary>
+	static PlayerController Player(Vector3 at)
+	{
+		GameObject go = new GameObject("Player");
+		go.SetActive(false);
+		PlayerController player = go.AddComponent<PlayerController>();
+		player.state = PlayerState.Active;
+		player.backstabDamageMultiplier = 1f;
+		go.transform.position = at;
+		CityLevel.game.players.Add(player);
+		return player;
+	}
+
+	/// <summary>Takes an agent of the given type out of the director's pool the way a spawn does.</summary>
+	static AIAgent Spawn<T>(Vector3 at) where T : AIAgent
+	{
+		AIAgent agent = Pool("Unused AI Agents").GetComponentsInChildren<T>(true).First();
+		agent.transform.position = at;
+		agent.OnReuse(null);
+		agent.transform.parent = Pool("Active AI Agents");
+		agent.gameObject.SetActive(true);
+		return agent;
+	}
+
+	static bool Wait(Func<bool> done, int frames = 600)
+	{
+		return GameBoot.RunUntil(() => { if (!done()) Thread.Sleep(1); return done(); }, frames);
+	}
+
+	// Job 4: damage is reported up to the health left; the kill adds the enemy's threat to the
+	// director and the kill weight to the killer, and the agent goes back to its pool. A dead
+	// enemy takes no more damage.
+	[Fact]
+	public void KillAddsThreatAndKillerScoreAndReturnsAgentToPool()
+	{
+		CityLevel.Boot(LevelType.Normal);
+		CityLevel.masterAI.Reset();
+		CityLevel.game.gameState = Game.GameState.Running;
+		PlayerController killer = Player(Vector3.zero);
+
+		AIAgent agent = Spawn<KarhuAI>(new Vector3(5, 0, 5));
+		EnemyController enemy = agent.enemyController;
+		Assert.Equal(3f, enemy.health);
+
+		Projectile.DamageDealt hit = enemy.TakeDamage(1f, agent.transform.forward, killer);
+		Assert.Equal(1f, hit.damage);
+		Assert.False(hit.dead);
+
+		float threat = CityLevel.masterAI.threat;
+		hit = enemy.TakeDamage(10f, agent.transform.forward, killer);
+		Assert.Equal(2f, hit.damage);
+		Assert.True(hit.dead);
+		Assert.Equal(threat + enemy.threatIncreaseOnDeath, CityLevel.masterAI.threat, 4);
+		Assert.Equal(killer.killThreatWeight, killer.dynamicThreatValue);
+		Assert.False(agent.gameObject.activeSelf);
+		Assert.Same(Pool("Unused AI Agents"), agent.transform.parent);
+
+		hit = enemy.TakeDamage(10f, agent.transform.forward, killer);
+		Assert.Equal(0f, hit.damage);
+		Assert.False(hit.dead);
+		Assert.Equal(threat + enemy.threatIncreaseOnDeath, CityLevel.masterAI.threat, 4);
+
+		// Reused from the pool with full health.
+		agent.OnReuse(null);
+		Assert.Equal(3f, enemy.health);
+	}
+
+	// Job 6: the waypoint graph links only points that see each other, a long request is routed
+	// along waypoints, a short one is answered at once with a straight path.
+	[Fact]
+	public void PathRequestsFollowTheWaypointGraph()
+	{
+		CityLevel.Boot(LevelType.Normal);
+		Assert.True(CityLevel.Generate(), CityLevel.Tail());
+		CityGenerator gen = CityLevel.generator;
+		int blocks = PathfindingService.instance.blockMask;
+
+		List<PathfindingService.PathfindingWaypointNode> nodes = gen.activeCells.SelectMany(c => c.waypoints).ToList();
+		Assert.All(nodes.SelectMany(a => a.connections.Select(b => (a, b))), link =>
+		{
+			Vector3 d = link.b.worldPosition - link.a.worldPosition;
+			Assert.False(Physics.Raycast(link.a.worldPosition, d, d.magnitude, blocks));
+			Assert.Contains(link.a, link.b.connections);
+		});
+
+		// Targets that can't be seen in a straight line (a building in between) are queued for the
+		// worker thread, which routes them along the waypoints (slip: its search stepped only among
+		// the current node's links and gave up at the first dead end). Start and targets are
+		// waypoints: the start is the one that reaches the most others, the targets are those it
+		// reaches in the most links.
+		Dictionary<PathfindingService.PathfindingWaypointNode, int> Hops(PathfindingService.PathfindingWaypointNode start)
+		{
+			var hops = new Dictionary<PathfindingService.PathfindingWaypointNode, int> { { start, 0 } };
+			var open = new Queue<PathfindingService.PathfindingWaypointNode>(new[] { start });
+			while (open.Count > 0)
+			{
+				var n = open.Dequeue();
+				foreach (var c in n.connections)
+					if (!hops.ContainsKey(c)) { hops[c] = hops[n] + 1; open.Enqueue(c); }
+			}
+			return hops;
+		}
+		var reach = nodes.Where(n => n.connections.Count > 0).Select(n => (n, hops: Hops(n))).OrderByDescending(r => r.hops.Count).First();
+		Vector3 from = reach.n.worldPosition;
+		List<Vector3> targets = reach.hops.Where(h => h.Value >= 3).OrderByDescending(h => h.Value).Select(h => h.Key.worldPosition)
+			.Where(t => Vector3.Distance(from, t) >= 4 && Physics.Raycast(new Vector3(from.x, 0.2f, from.z), new Vector3(t.x - from.x, 0, t.z - from.z), Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(t.x, 0, t.z)), blocks))
+			.Take(3).ToList();
+		Assert.NotEmpty(targets);
+		foreach (Vector3 to in targets)
+		{
+			PathRequest request = new PathRequest(new GameObject("Requester"));
+			request.Validate();
+			PathfindingService.RequestPath(from, to, request);
+			Assert.Equal(PathRequest.PathRequestStatus.Queued, request.status);
+			Assert.True(Wait(() => !request.isInPipeline, 300), CityLevel.Tail());
+			Assert.Equal(PathRequest.PathRequestStatus.Success, request.status);
+			Assert.True(request.UpdatePath());
+			Assert.False(request.isStraightPath);
+			List<Vector3> points = request.path.wayPoints;
+			Assert.True(points.Count > 2);
+			Assert.Equal(new Vector3(to.x, 0, to.z), points.Last());
+		}
+
+		PathRequest near = new PathRequest(new GameObject("Near"));
+		near.Validate();
+		PathfindingService.RequestPath(from, from + new Vector3(2, 0, 0), near);
+		Assert.Equal(PathRequest.PathRequestStatus.Success, near.status);
+		Assert.True(near.isStraightPath);
+		Assert.Equal(new Vector3(from.x + 2, 0, from.z), near.path.wayPoints.Last());
+	}
+
+	// Job 8: a world-map death squad steps one level toward the selected level once every
+	// deathsquadMoveInterval + 1 level completions, and only into Normal levels.
+	[Fact]
+	public void WorldMapDeathSquadStepsTowardSelectedLevel()
+	{
+		GameBoot.Boot();
+		Session.current.save = new SaveData();
+		Session.current.save.locations.Add(new SaveLocationData());
+		GameObject holoObj = new GameObject("Holomap");
+		holoObj.SetActive(false);
+		MetamapHolo holo = holoObj.AddComponent<MetamapHolo>();
+		holo.group = holoObj.AddComponent<NodeGroup>();
+		LevelType[] types = { LevelType.Normal, LevelType.Normal, LevelType.Normal, LevelType.Gate };
+		NodeItem previous = null;
+		for (int i = 0; i < types.Length; i++)
+		{
+			Session.current.save.locations[0].levels.Add(new SaveLevel { levelType = types[i] });
+			GameObject n = new GameObject("Level " + i);
+			n.SetActive(false);
+			Metamap.LevelNode level = n.AddComponent<Metamap.LevelNode>();
+			level.levelIndex = i;
+			level.worldPosition = new Vector3(i * 10, 0, 0);
+			NodeItem item = n.AddComponent<NodeItem>();
+			if (previous != null) { item.links.Add(previous); previous.links.Add(item); }
+			previous = item;
+			holo.group.nodes.Add(item);
+			holo.levels.Add(level);
+		}
+		holo.group.selectedIndex = 3;
+
+		Metamap.Deathsquad squad = new GameObject("Deathsquad").AddComponent<Metamap.Deathsquad>();
+		squad.holoMap = holo;
+		squad.saveDeathsquad = new SaveDeathsquad { levelIndex = 0 };
+		holo.deathsquads.Add(squad);
+		int interval = ChapterDatabase.GetMetamapDifficultyData(Session.current.save).deathsquadMoveInterval;
+
+		List<int> steps = new List<int>();
+		for (int i = 0; i < 3 * (interval + 1); i++)
+		{
+			squad.MoveToNextLevel();
+			steps.Add(squad.levelIndex);
+		}
+		List<int> expected = new List<int>();
+		for (int i = 0; i < 3 * (interval + 1); i++)
+			expected.Add(Math.Min(2, (i + 1) / (interval + 1)));
+		Assert.Equal(expected, steps);
+		Assert.Equal(holo.levels[2].worldPosition, squad.transform.position);
+	}
+
+	/// <summary>A generated level with the game started and one player standing in the spawn area.</summary>
+	static PlayerController RunningLevel(LevelType type = LevelType.Normal, int deathsquadIndex = -1, Action<LevelDifficultyInfo> difficulty = null, Action before = null)
+	{
+		CityLevel.Boot(type, deathsquadIndex: deathsquadIndex);
+		difficulty?.Invoke(Session.current.currentLevel.difficultyInfo);
+		before?.Invoke();
+		Assert.True(CityLevel.Generate(), CityLevel.Tail());
+		CityLevel.game.StartGame();
+		return Player(CityLevel.generator.spawnArea.transform.position);
+	}
+
+	// Job 1: the director pools the locale's enemies at level start; threat grows to its peak,
+	// fades to nothing and grows again.
+	[Fact]
+	public void DirectorPoolsEnemiesAndRunsThreatCycle()
+	{
+		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.minibossFrequency = 0; d.domeChance = 0; d.artilleryAmount = 0; });
+		MasterAI ai = CityLevel.masterAI;
+		// Spawns are aimed around where the players head; on the first frame that is still the
+		// spawn (slip: the movement estimate started from the origin and threw the aim far off).
+		GameBoot.Frames(1);
+		Vector3 aim = (Vector3)typeof(MasterAI).GetField("preferredSpawnPosition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ai);
+		Assert.True(Vector3.Distance(aim, player.transform.position) < 5, "aim " + aim + " player " + player.transform.position);
+		string[] pooled = Pool("Unused AI Agents").GetComponentsInChildren<AIAgent>(true).Select(a => a.name.Replace("(Clone)", "")).Distinct().ToArray();
+		Assert.Subset(new HashSet<string>(pooled), new HashSet<string> { "Shooter", "Nombot", "RiotShield", "Grenadier" });
+		ai.levelMaxThreat = 2;
+		ai.levelThreatIncreaseRate = 4;
+		ai.levelMaxThreatTime = 0.5f;
+		ai.levelThreatDissipationRate = 4;
+
+		Assert.True(Wait(() => ai.threat >= 2, 120), "threat " + ai.threat);
+		Assert.True(Wait(() => ai.threat == 0, 240), "threat " + ai.threat);
+		Assert.True(Wait(() => ai.threat > 0, 240), "threat " + ai.threat);
+
+		// Squads spawning at spawnable points away from the players is not checked: on these
+		// small maps the ring outside the camera view mostly misses the few open cells, so the
+		// first squad comes at a random time.
+	}
+
+	// Job 2: at the peak a turret that would take long to aggro turns aggressive at once, and the
+	// artillery is called in (the grenadier looks for a place off screen). The miniboss through the
+	// teleport spawner is not checked: on these small maps no place was found for it.
+	[Fact]
+	public void ThreatPeakTurnsTurretsAggressiveAndCallsArtillery()
+	{
+		SewerTurret turret = null;
+		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.domeChance = 0; }, before: () =>
+		{
+			turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/SewerTurret")).GetComponent<SewerTurret>();
+			turret.status = StaticDefence.StaticDefenceStatus.Searching;
+			turret.attackThreshold = 1000;
+		});
+		turret.transform.position = player.transform.position + new Vector3(3, 0, 0);
+		GameBoot.Frames(60);
+		Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, turret.status);
+		Assert.False(GameBoot.Logged("Searching for suitable spawn point for artillery grenadier"));
+
+		CityLevel.masterAI.MaximizeThreat();
+		Assert.True(Wait(() => turret.status == StaticDefence.StaticDefenceStatus.Aggressive, 120), "turret " + turret.status);
+		Assert.True(GameBoot.Logged("Searching for suitable spawn point for artillery grenadier"));
+	}
+
+	// Job 5: a sewer turret aggroes on a player in range, fires at it, and when destroyed leaves
+	// a wreck in its place.
+	[Fact]
+	public void SewerTurretAggroesFiresAndBecomesWreck()
+	{
+		CityLevel.Boot(LevelType.Normal);
+		CityLevel.game.gameState = Game.GameState.Running;
+		SewerTurret turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/SewerTurret")).GetComponent<SewerTurret>();
+		turret.status = StaticDefence.StaticDefenceStatus.Searching;
+		PlayerController player = Player(new Vector3(40, 0, 0));
+		GameBoot.Frames(90);
+		Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, turret.status);
+
+		player.transform.position = new Vector3(5, 0, 0);
+		Assert.True(Wait(() => turret.status == StaticDefence.StaticDefenceStatus.Aggressive, 180), "turret " + turret.status);
+		Assert.True(Wait(() => Object.FindObjectsOfType<Projectile>().Any(p => p.gameObject.activeInHierarchy && p.netId == -128), 400), CityLevel.Tail());
+		// Its bullets live as long as they take to fly the turret's range (slip: speed/range).
+		Projectile shot = Object.FindObjectsOfType<Projectile>().First(p => p.gameObject.activeInHierarchy && p.netId == -128);
+		Assert.Equal(shot.lifetime / (turret.projectileRange / (shot.baseSpeed * turret.projectileSpeed)), shot.lifeScale, 4);
+
+		Vector3 at = turret.transform.position;
+		turret.ReceiveDamage(turret.health);
+		Assert.Equal(StaticDefence.StaticDefenceStatus.Destroyed, turret.status);
+		GameBoot.Frames(1);
+		Assert.False(turret);
+		Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Wreck") && t.gameObject.activeInHierarchy && t.position == at);
+	}
+
+	// Job 7: on a death-squad level the arena trigger starts the event when every player is in
+	// it; the survive countdown runs out and the level completes.
+	[Fact]
+	public void DeathSquadArenaTriggerStartsSurvivalAndCountdownCompletes()
+	{
+		PlayerController player = RunningLevel(deathsquadIndex: 0, difficulty: d => { d.deathsquadEncounterTime = 1; d.levelMaxThreat = 1000; });
+		DeathSquadArenaTrigger trigger = new GameObject("Arena").AddComponent<DeathSquadArenaTrigger>();
+		trigger.radius = 5;
+		trigger.transform.position = player.transform.position + new Vector3(1, 0, 0);
+		GameBoot.Frames(1);
+		Assert.True(trigger.isTriggered);
+		Assert.True(CityLevel.masterAI.deathSquadActive);
+		Assert.Equal(Objective.ObjectiveStatus.Success, MasterAI.deathSquadIncomingObjective.status);
+		Assert.Contains(Object.FindObjectsOfType<Objective>(), o => o.data.id == "SURVIVE_DEATHSQUAD");
+
+		Assert.True(Wait(() => GameBoot.Logged("Death squad event completed!"), 200), CityLevel.Tail());
+		Assert.True(CityLevel.masterAI.deathSquadCompleted);
+		Assert.False(CityLevel.masterAI.deathSquadActive);
+		// A second later Game.LevelCompleted runs; it books the players' parts and experience,
+		// which these bare test players don't have, so the test stops here.
+	}
+
+	// Job 3: a squad that sees a player takes it as its target and splits. Whether its ranged
+	// units then open fire within a few seconds varies from map to map here (in some runs they
+	// fire within half a second, in others not in ten), so the shots are not checked; nor are the
+	// hits, the test player having no mech.
+	[Fact]
+	public void SquadSeeingPlayerEngagesAndSplits()
+	{
+		RunningLevel(difficulty: d => { d.spawnRate = 1000; });
+		CityGenerator gen = CityLevel.generator;
+		int blocks = PathfindingService.instance.blockMask;
+		// Two walkable points 6 to 14 units apart in plain view: the player at one, the squad at the other.
+		List<Vector3> points = gen.activeCells.SelectMany(c => c.waypoints).Select(w => w.worldPosition).Where(gen.IsWalkable).ToList();
+		var link = points.SelectMany(a => points.Select(b => (a, b)))
+			.First(l => Vector3.Distance(l.a, l.b) > 6 && Vector3.Distance(l.a, l.b) < 14 && !Physics.Linecast(l.a + Vector3.up, l.b + Vector3.up, blocks));
+		PlayerController player = CityLevel.game.players[0];
+		player.transform.position = new Vector3(link.a.x, 0, link.a.z);
+
+		EnemySquad squad = EnemySquad.GetSquad();
+		squad.transform.position = new Vector3(link.b.x, 0, link.b.z);
+		for (int i = 0; i < 4; i++)
+		{
+			AIAgent agent = Pool("Unused AI Agents").GetComponentsInChildren<KarhuAI>(true).First();
+			agent.transform.position = squad.GetUnitPosition(i, 0.1f);
+			agent.OnReuse(squad);
+			agent.transform.parent = Pool("Active AI Agents");
+			agent.gameObject.SetActive(true);
+		}
+		squad.Activate();
+
+		Assert.True(Wait(() => squad.primaryTarget == player || EnemySquadsTargeting(player), 120), CityLevel.Tail());
+		// The squad (one type) splits in two on engaging: one unit leaves, three stay.
+		Assert.Equal(3, squad.members.Count);
+		Assert.Contains(Object.FindObjectsOfType<EnemySquad>(), s => s != squad && s.members.Count == 1);
+	}
+
+	static bool EnemySquadsTargeting(PlayerController player) =>
+		Object.FindObjectsOfType<EnemySquad>().Any(s => s.primaryTarget == player);
+
+	// Job 6, slip: the search takes the best open node anywhere, so a dead end near the target
+	// does not end it (it stepped only among the current node's links and gave up there). A small
+	// graph off the streets: from S the dead end D looks best, the way round goes through A.
+	[Fact]
+	public void PathSearchBacksOutOfADeadEnd()
+	{
+		CityLevel.Boot(LevelType.Normal);
+		Assert.True(CityLevel.Generate(), CityLevel.Tail());
+		CityGenerator gen = CityLevel.generator;
+		Vector3 s = Enumerable.Range(0, 12 * 12).Select(i => new Vector3(12 * (i % 12), 0, 12 * (i / 12)))
+			.First(p => Enumerable.Range(0, 3).All(k => gen.GetCellAt(p + new Vector3(12 * k, 0, 0)) is CityGenerator.Cell c && !c.isActive && c.waypoints.Count == 0));
+		PathfindingService.PathfindingWaypointNode Node(Vector3 at)
+		{
+			var n = new PathfindingService.PathfindingWaypointNode { worldPosition = at, rootCell = gen.GetCellAt(at) };
+			n.rootCell.AddWaypointNode(n);
+			return n;
+		}
+		var S = Node(s);
+		var D = Node(s + new Vector3(6, 0, 0));
+		var A = Node(s + new Vector3(5, 0, 6));
+		var T = Node(s + new Vector3(24, 0, 0));
+		PathfindingService.PathfindingWaypointNode.Connect(S, D);
+		PathfindingService.PathfindingWaypointNode.Connect(S, A);
+		PathfindingService.PathfindingWaypointNode.Connect(A, T);
+		// A wall between S and T, so the request is not answered with a straight path.
+		GameObject wall = new GameObject("Wall");
+		wall.layer = LayerMask.NameToLayer("BuildingCollider");
+		wall.transform.position = s + new Vector3(14, 0, 0);
+		wall.AddComponent<BoxCollider>().size = new Vector3(1, 4, 1);
+
+		PathRequest request = new PathRequest(new GameObject("Requester"));
+		request.Validate();
+		PathfindingService.RequestPath(S.worldPosition, T.worldPosition, request);
+		Assert.Equal(PathRequest.PathRequestStatus.Queued, request.status);
+		Assert.True(Wait(() => !request.isInPipeline, 300), CityLevel.Tail());
+		Assert.Equal(PathRequest.PathRequestStatus.Success, request.status);
+		Assert.True(request.UpdatePath());
+		Assert.Contains(A.worldPosition, request.path.wayPoints);
+		Assert.DoesNotContain(D.worldPosition, request.path.wayPoints);
+	}
+}
