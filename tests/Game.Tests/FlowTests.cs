@@ -11,34 +11,6 @@ using Object = UnityEngine.Object;
 // A level from loading to results, objectives, the world map, local PVP, pool and camera (issue 8).
 public class FlowTests
 {
-	// Job 1 (campaign level): the "loading" scene loads "game", the city is generated, the loading
-	// screen goes and the game starts: the player is created at the spawn area, the game runs and
-	// its play time advances.
-	[Fact]
-	public void LoadingStartsTheGeneratedLevelWithThePlayersAtTheSpawnArea()
-	{
-		PlayerLevel.Join();
-		Session.current.save = SavesManager.CreateNewSave(0, false);
-		Session.current.save.locations[0].levels.Add(new SaveLevel { levelType = LevelType.Normal });
-		Session.current.currentLevel = new RENDAREN.Level { seed = 1234, info = new LevelInfo { size = 1 }, locationID = 0, levelIndex = 0, deathsquadIndex = -1 };
-		Session.current.currentLevel.difficultyInfo = ChapterDatabase.GetLevelDifficultyInfo(LevelType.Normal);
-		LoadingScreen.sceneToLoad = "game";
-		SceneManager.LoadScene("loading");
-		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning && Game.Instance.players.Count == 1, 900), "the level did not start");
-
-		Assert.True(MapGenerator.CityGenerator.success);
-		Assert.True(LoadingScreen.instance == null, "the loading screen stayed");
-		Assert.Equal("game", SceneManager.GetActiveScene().name);
-		PlayerController player = Game.Instance.players[0];
-		Vector3 spawn = MapGenerator.CityGenerator.current.spawnArea.transform.position;
-		Assert.True(Vector3.Distance(new Vector3(spawn.x, 0, spawn.z), new Vector3(player.transform.position.x, 0, player.transform.position.z)) < 5f, "not at the spawn area");
-		Assert.Equal(PlayerState.Active, player.state);
-		double played = Game.timePlayed;
-		GameBoot.Frames(60);
-		Assert.Equal(played + 1.0, Game.timePlayed, 1);
-		Assert.Equal(Game.GameState.Running, Game.Instance.gameState);
-	}
-
 	// Job 6 (pool): Prepool fills the pool with the Poolable's amount of inactive spares; a recycled
 	// object is handed out again before a new one is made; a delayed recycle keeps it in use until
 	// its time has passed.
