@@ -125,6 +125,15 @@ public static class GameBoot
 		return false;
 	}
 
+	public static string[] Files(string pattern) => Directory.GetFiles(DataPath, pattern, SearchOption.AllDirectories);
+
+	public static void WaitForSaveList()
+	{
+		bool done = false;
+		SavesManager.WaitForSaveList(ok => done = true);
+		Assert.True(RunUntil(() => done, 120), "save list never loaded");
+	}
+
 	public static void Frames(int n) { for (int i = 0; i < n; i++) Runtime.Frame(); }
 
 	public static bool Logged(string part) { lock (Log) return Log.Any(l => l.Contains(part)); }

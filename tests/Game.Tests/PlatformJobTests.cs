@@ -16,15 +16,6 @@ public class PlatformJobTests
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Logged("TitleScreen::FadeOut completed")), "title screen never took input");
 	}
 
-	static string[] Files(string pattern) => Directory.GetFiles(GameBoot.DataPath, pattern, SearchOption.AllDirectories);
-
-	static void WaitForSaveList()
-	{
-		bool done = false;
-		SavesManager.WaitForSaveList(ok => done = true);
-		Assert.True(GameBoot.RunUntil(() => done, 120), "save list never loaded");
-	}
-
 	[Fact]
 	public void BootInitializesCoreAppliesSettingsAndOpensTheTitleScreen()
 	{
@@ -46,7 +37,7 @@ public class PlatformJobTests
 		settings.fpsLimit = 30;
 		settings.enableCopyrightedMusic = false;
 		settings.Save();
-		Assert.True(GameBoot.RunUntil(() => Files("settings.bdm").Any(f => new FileInfo(f).Length > 0), 10));
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("settings.bdm").Any(f => new FileInfo(f).Length > 0), 10));
 
 		GameBoot.Boot(keepData: true);
 
@@ -62,14 +53,14 @@ public class PlatformJobTests
 	public void SaveIsCreatedListedLoadedAndDeleted()
 	{
 		GameBoot.Boot();
-		WaitForSaveList();
+		GameBoot.WaitForSaveList();
 		SaveData created = SavesManager.CreateNewSave(2, false);
 		SavesManager.SaveGame(created);
-		Assert.True(GameBoot.RunUntil(() => Files("*.save").Length == 1, 10));
-		Assert.Equal("Saves", Path.GetFileName(Path.GetDirectoryName(Files("*.save")[0])));
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("*.save").Length == 1, 10));
+		Assert.Equal("Saves", Path.GetFileName(Path.GetDirectoryName(GameBoot.Files("*.save")[0])));
 
 		GameBoot.Boot(keepData: true);
-		WaitForSaveList();
+		GameBoot.WaitForSaveList();
 		SaveInfo info = Assert.Single(SavesManager.saveInfos);
 		Assert.Equal(created.file, info.file);
 		Assert.Equal(2, info.difficulty);
@@ -84,7 +75,7 @@ public class PlatformJobTests
 		Assert.True(GameBoot.Logged("Save '" + info.file + "' Loaded"));
 
 		SavesManager.DeleteSave(info.file);
-		Assert.True(GameBoot.RunUntil(() => Files("*.save").Length == 0, 10));
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("*.save").Length == 0, 10));
 		Assert.Empty(SavesManager.saveInfos);
 	}
 
@@ -95,7 +86,7 @@ public class PlatformJobTests
 		Session.current.save = SavesManager.CreateNewSave(1);
 		ItemInfo.UnlockItem("Railgun", UnlockDuration.Forever);
 		SavesManager.UpdateProgress(0.5f);
-		Assert.True(GameBoot.RunUntil(() => Files("profile.bdm").Length == 1, 10));
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("profile.bdm").Length == 1, 10));
 
 		GameBoot.Boot(keepData: true);
 

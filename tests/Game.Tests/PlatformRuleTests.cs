@@ -8,15 +8,6 @@ using Xunit;
 // The rules and error paths the platform and data jobs rest on.
 public class PlatformRuleTests
 {
-	static string[] Files(string pattern) => Directory.GetFiles(GameBoot.DataPath, pattern, SearchOption.AllDirectories);
-
-	static void WaitForSaveList()
-	{
-		bool done = false;
-		SavesManager.WaitForSaveList(ok => done = true);
-		Assert.True(GameBoot.RunUntil(() => done, 120), "save list never loaded");
-	}
-
 	[Fact]
 	public void BrokenSettingsFilesGiveTheDefaultsAndTheGameStillStarts()
 	{
@@ -24,8 +15,8 @@ public class PlatformRuleTests
 		Settings.current.soundVolume = 0.3f;
 		Settings.current.fpsLimit = 30;
 		Settings.current.Save();
-		Assert.True(GameBoot.RunUntil(() => Files("settings.bdm").Length > 0, 10));
-		string[] files = Files("settings.bdm");
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("settings.bdm").Length > 0, 10));
+		string[] files = GameBoot.Files("settings.bdm");
 		File.WriteAllText(files[0], "this is not a settings file");
 		for (int i = 1; i < files.Length; i++)
 			File.WriteAllBytes(files[i], BDM.Array(new[] { 1, 2, 3 }).GetBytes());   // a tag, but no object
@@ -41,21 +32,21 @@ public class PlatformRuleTests
 	public void SaveFilesThatAreNotSavesAreSkippedAndTheRestListedNewestFirst()
 	{
 		GameBoot.Boot();
-		WaitForSaveList();
+		GameBoot.WaitForSaveList();
 		SaveData older = SavesManager.CreateNewSave(0);
 		SavesManager.SaveGame(older);
 		GameBoot.Frames(2);
 		SaveData newer = SavesManager.CreateNewSave(1);
 		SavesManager.SaveGame(newer);
-		Assert.True(GameBoot.RunUntil(() => Files("*.save").Length == 2, 10));
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("*.save").Length == 2, 10));
 		Assert.NotEqual(older.file, newer.file);
-		string folder = Path.GetDirectoryName(Files("*.save")[0]);
+		string folder = Path.GetDirectoryName(GameBoot.Files("*.save")[0]);
 		File.WriteAllBytes(Path.Combine(folder, "empty.save"), new byte[0]);
 		File.WriteAllBytes(Path.Combine(folder, "array.save"), BDM.Array(new[] { 1, 2 }).GetBytes());
 		File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a save name");
 
 		GameBoot.Boot(keepData: true);
-		WaitForSaveList();
+		GameBoot.WaitForSaveList();
 
 		Assert.Equal(new[] { newer.file, older.file }, SavesManager.saveInfos.Select(i => i.file));
 		Assert.True(GameBoot.Logged("SaveInfo 'empty.save'"));
