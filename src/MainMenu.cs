@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Title menu; only Campaign, Settings and Quit are added to the list, though Versus and Credits
-/// are still handled on click.
+/// Title menu; Campaign, Versus, Settings and Quit are added to the list, though Credits is still
+/// handled on click.
 /// </summary>
 public class MainMenu : MenuView {
 	private const string CONTINUE = "CONTINUE";
@@ -21,6 +21,7 @@ public class MainMenu : MenuView {
 		itemTemplate.gameObject.SetActive(false);
 
 		AddListItem(CAMPAIGN);
+		AddListItem(VERSUS);
 		AddListItem(SETTINGS);
 		AddListItem(QUIT);
 

@@ -31,7 +31,7 @@ public class MenuTests
 	}
 
 	// Job 1: splash, the menu scene and the title; a key joins player one and the main menu shows
-	// its three items with the first one selected.
+	// its four items with the first one selected.
 	[Fact]
 	public void BootToTitleAndJoin()
 	{
@@ -44,7 +44,7 @@ public class MenuTests
 		Keys.Press("Return");
 		Assert.True(GameBoot.RunUntil(() => Shown("MainMenu"), 120), "no main menu");
 		Assert.False(Shown("TitleScreen"));
-		Assert.Equal(new[] { "CAMPAIGN", "SETTINGS", "QUIT" }, Texts("MainMenu"));
+		Assert.Equal(new[] { "CAMPAIGN", "VERSUS", "SETTINGS", "QUIT" }, Texts("MainMenu"));
 		Assert.True(View("MainMenu").GetComponent<MainMenu>().menuList.Get<UIButton>(0).isSelected);
 		Assert.True(PlayersManager.mainSlot.isActive);
 		Assert.Equal(1, PlayersManager.GetActivePlayerCount());
@@ -74,7 +74,7 @@ public class MenuTests
 	public void SettingsChangeIsSavedOnLeaving()
 	{
 		ToMainMenu();
-		Key("DownArrow");
+		Key("DownArrow"); Key("DownArrow");
 		Key("Return");
 		Assert.True(Shown("Settings"));
 		Assert.Contains("DISPLAY", Texts("Settings"));
@@ -242,7 +242,7 @@ public class MenuTests
 	public void KeyBindingRebindsAnAction()
 	{
 		ToMainMenu();
-		Key("DownArrow");
+		Key("DownArrow"); Key("DownArrow");
 		Key("Return");
 		for (int i = 0; i < 3; i++) Key("DownArrow");
 		Key("Return");
@@ -379,7 +379,7 @@ public class MenuTests
 	public void CreditsScrollAndReturnToSettings()
 	{
 		ToMainMenu();
-		Key("DownArrow");
+		Key("DownArrow"); Key("DownArrow");
 		Key("Return");
 		for (int i = 0; i < 4; i++) Key("DownArrow");
 		Key("Return");
