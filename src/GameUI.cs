@@ -60,7 +60,7 @@ public class GameUI : MenuView
     protected override void OnInitialize()
     {
        instance = this;
-       if(Session.current.currentLevel.isTutorial)
+       if(!Singleton<Game>.Instance.isCompetitve && Session.current.currentLevel.isTutorial)
         {
             Instantiate(tutorialPopupsPrefab, transform);
         }

@@ -311,7 +311,8 @@ public partial class PlayerController : MonoBehaviour
 		
 		if (Singleton<Game>.Exists)
 		{
-			if(teleportToGroup)
+			// Regrouping needs the city (PathfindingService.IsSpawnable), which a versus map has not.
+			if(teleportToGroup && !Singleton<Game>.Instance.isCompetitve)
 				TeleportToGroup();
 		}
 
@@ -682,8 +683,8 @@ public partial class PlayerController : MonoBehaviour
 		if (movementSpeed_ > 0)
 		{
 			// Converts the input into the legs' yaw convention. This is also the direction Dash
-			// uses.
-			lastMovementDirection = (Mathf.Atan2(-movementInput.y, movementInput.x) * Mathf.Rad2Deg) + 90;
+			// uses; kept while there is no input, so a dash from standing follows the last walk.
+			if (movementInput.sqrMagnitude > 0) lastMovementDirection = (Mathf.Atan2(-movementInput.y, movementInput.x) * Mathf.Rad2Deg) + 90;
 			model.PlayWalkAnimation(movementInput.magnitude * walkAnimationSpeedModifier * speedModifier);
 		}
 		else
@@ -1203,7 +1204,7 @@ public partial class PlayerController : MonoBehaviour
 			
 			// The reported damage is capped at the remaining health. With damage 3 and health 1,
 			// the result is 1.
-			damageDealt.damage = damage - Mathf.Max(0.0f, damage - health);
+			damageDealt.damage = Mathf.Min(damage, health);
 			
 			bleedAmount = oilBleedScale * damage;
 			

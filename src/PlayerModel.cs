@@ -110,6 +110,11 @@ public class PlayerModel : MonoBehaviour
 	{
 		if (HasPart(position))
 		{
+			// A pooled arm comes back as it went: its weapon is deactivated here, so the next
+			// owner activates it for itself (else it keeps firing for this player).
+			Weapon weapon = parts[(int)position].weapon;
+			if (null != weapon && weapon.isActive)
+				weapon.Deactivate();
 			Pool.Destroy(Drop(position));
 		}
 		if (null == obj)

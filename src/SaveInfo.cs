@@ -38,7 +38,10 @@ public class SaveInfo
         {
             BDM tag = new BDM(bytes);
             if (!tag.isObject)
+            {
+                Debug.LogError("SaveInfo '" + file + "': not a save (no object tag)");
                 return false;
+            }
 
             locationID = tag.GetIntValue("locationID");
             difficulty = tag.GetIntValue("difficulty");

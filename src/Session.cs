@@ -45,8 +45,9 @@ public class Session
     {
         get
         {
-            // Throws when save is null, so use it only while the session is playing a save.
-            return save.difficultyLevel;
+            // With no save (a versus match from the main menu) the neutral Normal difficulty, the
+            // new game's default.
+            return save != null ? save.difficultyLevel : 1;
         }
     }
 

@@ -286,19 +286,23 @@ public class Settings
             if (bindings.Contains("keyboard"))
             {
                 var kMaps = bindings["keyboard"];
+                // Entries already given a saved key are skipped, so an action with two keys gets
+                // its second saved key on its second entry.
+                var applied = new System.Collections.Generic.HashSet<int>();
                 for (int i = 0; i < kMaps.length; ++i)
                 {
                     //Remove from opposite map
                     DeleteActionMap(mouseMap, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0));
-                    var actionMap = GetActionMap(keyboardMap, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0));
+                    var actionMap = GetActionMap(keyboardMap, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0), applied);
                     if (actionMap != null)
                     {
                         keyboardMap.ReplaceElementMap(new ElementAssignment((KeyCode)kMaps[i].GetShortValue("element", 0), ModifierKeyFlags.None, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0), actionMap.id));
                     }
                     else
                     {
-                        keyboardMap.CreateElementMap(new ElementAssignment((KeyCode)kMaps[i].GetShortValue("element", 0), ModifierKeyFlags.None, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0)));
+                        keyboardMap.CreateElementMap(new ElementAssignment((KeyCode)kMaps[i].GetShortValue("element", 0), ModifierKeyFlags.None, kMaps[i].GetShortValue("actionId", 0), (Pole)kMaps[i].GetByteValue("axisContribution", 0)), out actionMap);
                     }
+                    applied.Add(actionMap.id);
                 }
             }
             if (bindings.Contains("mouse"))
@@ -363,11 +367,11 @@ public class Settings
     /// An entry is matched by action id together with axis pole, so the positive and negative
     /// directions of one action are kept apart.
     /// </summary>
-    ActionElementMap GetActionMap(ControllerMap map, int actionId, Pole axisContribution)
+    ActionElementMap GetActionMap(ControllerMap map, int actionId, Pole axisContribution, System.Collections.Generic.HashSet<int> skip = null)
     {
         foreach (var mapping in map.AllMaps)
         {
-            if (mapping.actionId == actionId && mapping.axisContribution == axisContribution)
+            if (mapping.actionId == actionId && mapping.axisContribution == axisContribution && (skip == null || !skip.Contains(mapping.id)))
             {
                 return mapping;
             }

@@ -2,7 +2,8 @@
 // the scene file Data/Resources/Scenes/<name>.json, written in the prefab format of the stand-in's Resources
 // reader), loads "splash" and runs frames until Application.Quit or --frames N. Standard input feeds the
 // stand-in keyboard: one key name a line (Return, Escape, UpArrow, W ...), "wait N" lets N frames pass, and
-// "screen" prints the active UI (each active Text and each active UIButton's label).
+// "screen" prints the active UI (each active Text and each active UIButton's label, the selected one marked);
+// "pad" lines connect and drive stand-in gamepads (see Pad).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -34,25 +35,63 @@ public static class Program
 		var reader = new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true };
 		reader.Start();
 
+		// Piped input is taken in step with the frames (so a run repeats); typed input as it comes.
+		Run(() => (piped ? lines.TryTake(out string l, -1) : lines.TryTake(out l)) ? l : null, frames, !piped);
+		return 0;
+	}
+
+	/// <summary>Runs frames until Application.Quit or `frames` frames (-1: no end), then ends the run as the player
+	/// does when it closes (OnApplicationQuit, everything destroyed: the game's worker threads end). next gives the
+	/// next input line, or null when there is none (yet); each line is taken by Line. realTime paces the frames at
+	/// ~60 a second.</summary>
+	public static void Run(Func<string> next, int frames, bool realTime = false)
+	{
 		int wait = 0;
 		for (int frame = 0; (frames < 0 || frame < frames) && !Runtime.QuitRequested; frame++)
 		{
-			// Piped input is taken in step with the frames (so a run repeats); typed input as it comes.
-			while (wait == 0)
-			{
-				string line;
-				if (piped ? !lines.TryTake(out line, -1) : !lines.TryTake(out line)) break;
-				line = line.Trim();
-				if (line.Length == 0) continue;
-				if (line == "screen") PrintScreen();
-				else if (line.StartsWith("wait ")) wait = int.Parse(line.Substring(5));
-				else { Keys.Press(line); wait = 1; }
-			}
+			string line;
+			while (wait == 0 && (line = next()) != null)
+				wait = Line(line);
 			Runtime.Frame();
 			if (wait > 0) wait--;
-			if (!piped) Thread.Sleep(16);
+			if (realTime) Thread.Sleep(16);
 		}
-		return 0;
+		Runtime.Shutdown();
+	}
+
+	/// <summary>One input line: a key name presses that key (held one frame, then up one frame, so the next
+	/// press is a new one), "hold KEY F" holds it F frames (the next line goes on after one frame), "mouse X Y"
+	/// puts the mouse at screen pixel X,Y (the keyboard player aims with it; LeftMouse/RightMouse click), "wait N"
+	/// lets N frames pass, "screen" prints the active UI, "pad ..." drives a gamepad (see Pad). Returns the
+	/// frames to run before the next line is taken.</summary>
+	public static int Line(string line)
+	{
+		line = line.Trim();
+		if (line.Length == 0) return 0;
+		if (line == "screen") { PrintScreen(); return 0; }
+		if (line.StartsWith("wait ")) return int.Parse(line.Substring(5));
+		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (words[0] == "pad") return Pad(words);
+		if (words[0] == "hold" && words.Length == 3) { Keys.Hold(words[1], int.Parse(words[2])); return 1; }
+		if (words[0] == "mouse" && words.Length == 3) { Keys.mousePosition = new Vector3(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture), 0); return 1; }
+		Keys.Press(line);
+		return 2;
+	}
+
+	// Stand-in gamepads: "pad attach" connects one (ids count from 0); "pad N <element>" presses a button of
+	// pad N as a key is pressed; "pad N hold <element> F" holds it F frames; "pad N axis <element> V" sets a
+	// stick or trigger (-1..1) until set again. Element names as in Rewired.Joystick.ElementNames ("A",
+	// "Start", "D-Pad Down", "Left Stick X", "Right Trigger" ...). A hold or an axis lets the next line go on
+	// after one frame, so other input can come while it lasts.
+	static int Pad(string[] words)
+	{
+		if (words.Length == 2 && words[1] == "attach") { Console.WriteLine("pad " + Joysticks.Attach() + " attached"); return 1; }
+		int id = int.Parse(words[1]);
+		string element = string.Join(" ", words.Skip(3).Take(words.Length - 4));
+		if (words[2] == "hold") { Joysticks.Hold(id, element, int.Parse(words[words.Length - 1])); return 1; }
+		if (words[2] == "axis") { Joysticks.SetAxis(id, element, float.Parse(words[words.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); return 1; }
+		Joysticks.Press(id, string.Join(" ", words.Skip(2)));
+		return 2;
 	}
 
 	public static void RegisterScenes()
@@ -82,7 +121,8 @@ public static class Program
 		if (button == null) return;
 		foreach (Component b in Object.FindObjectsOfType(button).Cast<Component>())
 			if (b.gameObject.activeInHierarchy)
-				Console.WriteLine("button " + PathOf(b.transform) + ": " + ((button.GetField("textElement").GetValue(b) as Text)?.text ?? ""));
+				Console.WriteLine("button " + PathOf(b.transform) + ": " + ((button.GetField("textElement").GetValue(b) as Text)?.text ?? "")
+					+ ((bool)button.GetProperty("isSelected").GetValue(b) ? "  (selected)" : ""));
 	}
 
 	static string PathOf(Transform t)

@@ -71,8 +71,8 @@ namespace MapGenerator
                             break;
                         }
                         Cell pickedCell = gateSpawnCells[UnityEngine.Random.Range(0, gateSpawnCells.Count)];
-                        // A cell next to the goal is passed over but stays in the list, so it can
-                        // be picked again.
+                        // A cell next to the goal is passed over and dropped from the list (kept,
+                        // it was picked forever once only such cells were left).
                         if (!pickedCell.NeighborIsGoal)
                         {
                             // place stuff
@@ -92,6 +92,7 @@ namespace MapGenerator
                             pickedCell.disallowGate = true;
                             done = true;
                         }
+                        else gateSpawnCells.Remove(pickedCell);
                     }
                 }
                 // The counters are static, so they are reset before the objective is generated

@@ -102,6 +102,9 @@ namespace UnityEngine.StandIn
         public static void Frame() => Engine.Frame();
         /// <summary>True once Application.Quit was called.</summary>
         public static bool QuitRequested => Application.s_Quit;
+        /// <summary>Ends the run as the player does when it closes (unless the game's own Application.Quit already did):
+        /// OnApplicationQuit on every live behaviour, Application.quitting, then everything is destroyed.</summary>
+        public static void Shutdown() => Engine.Shutdown();
         /// <summary>Folder Resources.Load reads from.</summary>
         public static string ResourcesRoot { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Resources");
         /// <summary>Destroys everything and resets time, scenes, input, Random and the stand-in's statics.</summary>
@@ -498,6 +501,7 @@ namespace UnityEngine.StandIn
         }
 
         static bool quitHandled;
+        internal static void Shutdown() { if (!quitHandled) Quit(); }
         /// <summary>As Unity does when the player quits: OnApplicationQuit on every live behaviour, Application.quitting, then everything is destroyed.</summary>
         static void Quit()
         {

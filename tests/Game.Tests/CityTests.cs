@@ -24,9 +24,10 @@ public static class CityLevel
 		LevelInfo.MapPreferredDirection direction = LevelInfo.MapPreferredDirection.LeftToRight, params LevelObjectiveType[] objectives)
 	{
 		GameBoot.Boot();
-		// The window boxes on every building storey would each add four waypoints to the graph
-		// (WindowProp is a LevelProp; the data leaves ignorePathfinding off), which makes the
-		// waypoint linking take close to a minute here.
+		// The window boxes on every building storey each add four waypoints to the graph
+		// (WindowProp is a LevelProp; the data leaves ignorePathfinding off, as their corners in
+		// front of the facades are waypoints that street points see, which IsSpawnable needs),
+		// which makes the waypoint linking take close to a minute here.
 		Resources.Load<GameObject>("Props/WindowBox").GetComponent<LevelProp>().ignorePathfinding = true;
 
 		Session.current.save = new SaveData();
@@ -175,14 +176,19 @@ public class CityTests
 		Assert.All(buildings.SelectMany(b => b.GetComponentsInChildren<Renderer>()), r => Assert.True(r.enabled));
 	}
 
-	// Job 1: the layout comes from the seed alone (the weather rolled before seeding aside).
+	// Job 1: the layout comes from the seed alone: cells, gates and props (the weather is rolled
+	// before seeding). The generator seeds Random once and then yields while it raises buildings;
+	// whatever else draws Random in those frames shifts everything after. In the game that is the
+	// music player when a track ends (MusicPlayer.PlayRandomMusic); the generator does not guard
+	// against it (no Random.state save/restore), so the music is given no playlist here.
 	[Fact]
 	public void SameSeedGivesSameLayout()
 	{
 		CityLevel.Boot(LevelType.Normal, seed: 777);
-		CityGenerator.EXCLUDE_BUILDINGS = true;
-		Assert.True(CityLevel.Generate(preview: true, testbench: true), CityLevel.Tail());
+		Singleton<MusicPlayer>.Instance.ChangePlaylist(null);
+		Assert.True(CityLevel.Generate(testbench: true), CityLevel.Tail());
 		string first = Layout(CityLevel.generator);
+		Assert.Contains("gate", first);
 		// Reading a cell's biome rolls its index but leaves its weight alone (slip: each read
 		// changed the weight).
 		float[] weights = CityLevel.generator.activeCells.Select(c => c.biomeWeight).ToArray();
@@ -190,17 +196,31 @@ public class CityTests
 		Assert.Equal(weights, CityLevel.generator.activeCells.Select(c => c.biomeWeight).ToArray());
 
 		CityLevel.generator.Cleanup();
-		Assert.True(CityLevel.Generate(preview: true, testbench: true), CityLevel.Tail());
+		Assert.True(CityLevel.Generate(testbench: true), CityLevel.Tail());
 		Assert.Equal(first, Layout(CityLevel.generator));
 
 		CityLevel.generator.Cleanup();
 		CityLevel.generator.levelInfo.seed = 778;
-		Assert.True(CityLevel.Generate(preview: true, testbench: true), CityLevel.Tail());
+		Assert.True(CityLevel.Generate(testbench: true), CityLevel.Tail());
 		Assert.NotEqual(first, Layout(CityLevel.generator));
 	}
 
 	static string Layout(CityGenerator gen) =>
-		string.Join(";", gen.activeCells.Select(c => c.x + "," + c.y + ":" + c.cellType + ":" + c.centerPont));
+		string.Join(";", gen.activeCells.Select(c => c.x + "," + c.y + ":" + c.cellType + ":" + c.centerPont))
+		+ string.Concat(gen.GetComponentsInChildren<StreetGate>().Select(g => ";gate" + g.transform.position))
+		+ string.Concat(gen.GetComponentsInChildren<LevelProp>().Select(p => ";" + p.name + p.transform.position));
+
+	// Slip: a gate level whose last candidate cells all lie next to the goal hung the loading: the
+	// generator pick passed such a cell over but kept it in the list (this small map has room for
+	// two of the three generators).
+	[Fact]
+	public void GateLevelWithTooFewCellsForItsGeneratorsGenerates()
+	{
+		CityLevel.Boot(LevelType.Gate, seed: 2);
+		Assert.True(CityLevel.Generate(testbench: true), CityLevel.Tail());
+		Assert.InRange(GateGenerator.GATEGENERATORCOUNT, 1, Session.current.currentLevel.difficultyInfo.gateGeneratorCount - 1);
+		Assert.Equal(GateGenerator.GATEGENERATORCOUNT, CityLevel.All<GateGenerator>().Length);
+	}
 
 	// Job 2: a gate level places the mega gate and its generators; with a fuel objective it gets
 	// a fuel station, and the goal and the reach-the-end objective wait.

@@ -230,12 +230,12 @@ public class CombatTests
 		Assert.InRange(beside.health, 7.01f, 9.99f);
 	}
 
-	// Job 1 (control): keys move the mech, the run button makes it faster, each fire button fires
-	// its own arm, and an ability button activates the ability on it.
+	// Job 1 (control): keys move the mech, the run button makes it faster and each fire button
+	// fires its own arm.
 	[Fact]
-	public void KeysMoveRunFireBothArmsAndUseAnAbility()
+	public void KeysMoveRunAndFireBothArms()
 	{
-		PlayerController player = PlayerLevel.Start(slot => slot.info.abilities.Add(new Ability("Immortal") { button = Ability.Button.One }));
+		PlayerController player = PlayerLevel.Start();
 		Vector3 start = player.transform.position;
 		Keys.Hold("D", 30);
 		PlayerLevel.Frames(0.5f);
@@ -257,12 +257,51 @@ public class CombatTests
 		Keys.Hold("LeftControl", 6);
 		PlayerLevel.Frames(0.1f);
 		Assert.True(player.weapons[1].ammo < right);
+	}
 
-		float energy = player.activeAbilities.energy;
-		Keys.Press("Alpha1");
+	// Job 1 (aim, melee, dash, ability buttons): the mouse turns the torso toward the point under
+	// it, the melee key zaps the enemy in front (not the one behind); a dash goes the way the mech
+	// last walked, even from standing, and hurts the enemy in its path; each of the three ability
+	// keys uses the ability on its button, and one without the energy for it does nothing.
+	[Fact]
+	public void MouseAimsMeleeZapsDashHitsAndEachAbilityKeyWorks()
+	{
+		PlayerController player = PlayerLevel.Start(slot =>
+		{
+			slot.info.abilities.Add(new Ability("Dash") { button = Ability.Button.One });
+			slot.info.abilities.Add(new Ability("Taunt") { button = Ability.Button.Two });
+			slot.info.abilities.Add(new Ability("Stealth") { button = Ability.Button.Three });
+		});
+		Vector3 at = player.transform.position;
+		Keys.mousePosition = Camera.main.WorldToScreenPoint(at + new Vector3(0f, 1f, -6f));   // aim plane is y 1
+		EnemyController ahead = Enemy(at + new Vector3(0f, 0f, -1.5f), 10f), behind = Enemy(at + new Vector3(0f, 0f, 1.5f), 10f);
+		PlayerLevel.Frames(0.5f);
+		Assert.InRange(Mathf.Repeat(player.torsoRotation, 360f), 178f, 182f);   // facing -z
+		Keys.Press("V");
 		PlayerLevel.Frames(0.1f);
-		Assert.True(player.isImmortal);
-		Assert.True(player.activeAbilities.energy < energy);
+		Assert.Equal(10f - 1f, ahead.health);
+		Assert.Equal(10f, behind.health);
+
+		Keys.Hold("A", 6);
+		PlayerLevel.Frames(0.2f);
+		at = player.transform.position;
+		EnemyController inPath = Enemy(at + new Vector3(-2.5f, 0f, 0f), 10f);
+		Keys.Press("Alpha1");
+		PlayerLevel.Frames(0.4f);
+		Assert.True(player.transform.position.x < at.x - 2f, "the dash did not follow the last walk");
+		Assert.Equal(10f - 1f, inPath.health);
+
+		Keys.Press("Alpha2");
+		PlayerLevel.Frames(0.1f);
+		Assert.True(player.externalThreatValue > 0f);                      // taunting
+		Assert.True(player.activeAbilities.energy < 2f);                   // 3 - 1 - 1, recharging
+		Keys.Press("Alpha3");
+		PlayerLevel.Frames(0.1f);
+		Assert.False(player.isStealthed);                                  // costs 2
+		player.activeAbilities.energy = player.activeAbilities.maxEnergy;
+		Keys.Press("Alpha3");
+		PlayerLevel.Frames(0.1f);
+		Assert.True(player.isStealthed);
 	}
 
 	// Job 2 (damage): TakeDamage scales by the difficulty (Casual takes half), armour and the
@@ -507,5 +546,168 @@ public class CombatTests
 		GameBoot.Frames(20);
 		Assert.True(shot.GetComponent<Rigidbody>().velocity.x < 0f, "the shot did not bounce");
 		Assert.True(shot.transform.position.x < dome.transform.position.x - 1f);
+	}
+
+	// Job 3 (bursts, spread): a timed burst fires its rounds one at a time, ammoInterval apart, for
+	// a single round of the clip; with Even spread the shots are spaced evenly edge to edge.
+	[Fact]
+	public void BurstFiresOverTimeForOneRoundWithEvenSpread()
+	{
+		GameBoot.Boot();
+		Weapon weapon = WeaponDatabase.Create("Bolter", true).weapon;
+		WeaponInfo info = weapon.info.Clone();
+		info.fireType = Weapon.FireType.SingleFire;
+		info.ammoFired = 3; info.ammoInterval = 0.1f; info.burstSize = 1;
+		info.spreadType = Weapon.SpreadType.Even; info.spread = 20f;
+		weapon.info = info;
+		weapon.Activate(null);
+		weapon.HandleInput(true, false, 0f);
+		Runtime.Frame();
+		Assert.Single(Object.FindObjectsOfType<Projectile>());
+		Assert.Equal(19, weapon.ammo);
+		for (int i = 0; i < 14; i++) { weapon.HandleInput(true, false, 0f); Runtime.Frame(); }
+		Projectile[] shots = Object.FindObjectsOfType<Projectile>();
+		Assert.Equal(19, weapon.ammo);
+		Assert.Equal(new[] { -10f, 0f, 10f }, shots.Select(p => p.GetComponent<Rigidbody>().velocity)
+			.Select(v => Mathf.Round(Mathf.Atan2(v.z, v.x) * Mathf.Rad2Deg)).OrderBy(a => a));
+	}
+
+	// Job 3 (heat): a held shield heats a step a shot; at the clip size it overheats, drops the
+	// dome and cools back to zero over the reload time before it can be raised again.
+	[Fact]
+	public void ShieldOverheatsDropsAndCoolsDown()
+	{
+		GameBoot.Boot();
+		Weapon shield = WeaponDatabase.Create("Shield", false).weapon;
+		shield.Activate(null);
+		for (int i = 0; i < 240 && !shield.isReloading; i++) { shield.HandleInput(true, false, 0f); Runtime.Frame(); }
+		Assert.True(shield.isReloading, "the shield never overheated");
+		Assert.Equal(5f, shield.heat, 1);
+		GameBoot.Frames(2);
+		Assert.False(shield.isShieldActive);
+		Frames(1f);
+		Assert.True(shield.isReloading);
+		Frames(0.6f);
+		Assert.False(shield.isReloading);
+		Assert.Equal(0f, shield.heat);
+		Assert.True(GameBoot.RunUntil(() => { shield.HandleInput(true, false, 0f); return shield.isShieldActive; }, 30));
+	}
+
+	// Minefield: the thrown mines fall, plant themselves on the ground as triggers, and one goes
+	// off when an enemy walks into it, hurting it.
+	[Fact]
+	public void MinesLandArmAndGoOffOnAnEnemy()
+	{
+		PlayerController player = PlayerLevel.Start(slot => slot.info.abilities.Add(new Ability("Minefield") { button = Ability.Button.One }));
+		Physics.gravity = new Vector3(0f, -9.81f, 0f);   // mines fall; the player's Y is frozen
+		Keys.Press("Alpha1");
+		Frames(1.5f);
+		Mine[] mines = Object.FindObjectsOfType<Mine>();
+		Assert.Equal(3, mines.Length);
+		Assert.All(mines, m => Assert.True(m.transform.position.y == 0f && m.sphereCollider.isTrigger && m.GetComponent<Rigidbody>().isKinematic));
+
+		EnemyController enemy = Enemy(mines[0].transform.position + new Vector3(0f, 0f, -5f), 10f);
+		for (int i = 0; i < 10 && mines[0].gameObject.activeSelf; i++) { enemy.transform.position += new Vector3(0f, 0f, 0.5f); Frames(0.05f); }
+		Assert.False(mines[0].gameObject.activeSelf);
+		Assert.InRange(enemy.health, 8f, 9.99f);
+		Assert.Equal(2, Object.FindObjectsOfType<Mine>().Length);
+	}
+
+	// Artillery: the ability key throws a beacon; where it lands a strike comes down around it and
+	// the blasts hurt the enemy there; the beacon goes when the strike is done.
+	[Fact]
+	public void ArtilleryBeaconStrikeComesDownAndDamages()
+	{
+		PlayerController player = PlayerLevel.Start(slot => slot.info.abilities.Add(new Ability("Artillery") { button = Ability.Button.One }));
+		Physics.gravity = new Vector3(0f, -9.81f, 0f);   // the beacon is thrown in an arc; the player's Y is frozen
+		// The level's ground box, as the city generator sizes it (top at height 0).
+		BoxCollider ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") }.AddComponent<BoxCollider>();
+		ground.size = new Vector3(100f, 10f, 100f);
+		ground.center = new Vector3(0f, -5f, 0f);
+		Keys.Press("Alpha1");
+		PlayerLevel.Frames(0.1f);
+		ArtilleryBeacon beacon = Object.FindObjectsOfType<ArtilleryBeacon>().Single();
+		Assert.True(GameBoot.RunUntil(() => beacon.transform.position.y <= 0f, 120), "the beacon did not come down");
+		// The stand-in has no resting contact: the beacon is stopped where it lands.
+		beacon.body.isKinematic = true;
+		beacon.transform.position = new Vector3(beacon.transform.position.x, 0f, beacon.transform.position.z);
+		EnemyController enemy = Enemy(beacon.transform.position, 10f);
+		PlayerLevel.Frames(3f);
+		Assert.NotEmpty(Object.FindObjectsOfType<ArtilleryGrenade>());
+		PlayerLevel.Frames(3.5f);
+		Assert.Empty(Object.FindObjectsOfType<ArtilleryGrenade>());
+		Assert.False(beacon.gameObject.activeSelf);
+		Assert.InRange(enemy.health, 0f, 8f);                // 4 grenades of 2 within radius 3
+		Assert.Equal(player.maxHealth, player.health);       // thrown well out of the blasts
+	}
+
+	// Job 4 (targets): a shot nobody owns hurts the player it hits (halved on Casual) and a shot
+	// hurts the prop it hits.
+	[Fact]
+	public void ShotsHitPlayersAndProps()
+	{
+		PlayerController player = PlayerLevel.Start();
+		Weapon bolter = WeaponDatabase.Create("Bolter", true).weapon;
+		bolter.Activate(null);
+		bolter.root.transform.position = player.transform.position + new Vector3(-6f, 0f, 0f);
+		float health = player.health;
+		bolter.HandleInput(true, false, 0f);
+		Runtime.Frame();
+		bolter.HandleInput(false, false, 0f);
+		GameBoot.Frames(30);
+		Assert.Equal(health - 0.5f * 0.5f, player.health, 3);
+
+		GameBoot.Frames(30);
+		LevelProp crate = Object.Instantiate(Resources.Load<GameObject>("Props/Crate"), bolter.transform.position + new Vector3(0f, -0.6f, -5f), Quaternion.identity).GetComponent<LevelProp>();
+		GameBoot.Frames(2);
+		bolter.HandleInput(true, false, 90f);   // toward -z
+		Runtime.Frame();
+		bolter.HandleInput(false, false, 90f);
+		GameBoot.Frames(30);
+		Assert.Equal(1f - 0.5f, crate.health, 3);
+	}
+
+	// Job 4 (stick, split): a spear sticks in the enemy it hits and moves with it; a splitting shot
+	// that kills goes on as two shots at +-45 degrees with half the damage each.
+	[Fact]
+	public void SpearsStickAndKillingShotsSplit()
+	{
+		PlayerController player = PlayerLevel.Start();
+		Weapon spear = WeaponDatabase.Create("Speargun", true).weapon;
+		spear.Activate(null);
+		spear.root.transform.position = player.transform.position + new Vector3(-6f, 0f, 4f);
+		EnemyController target = Enemy(spear.transform.position + new Vector3(6f, 0f, 0f), 10f);
+		spear.HandleInput(true, false, 0f);
+		Runtime.Frame();
+		spear.HandleInput(false, false, 0f);
+		Projectile stuck = Object.FindObjectsOfType<Projectile>().Single();
+		GameBoot.Frames(20);
+		Assert.Equal(Vector3.zero, stuck.GetComponent<Rigidbody>().velocity);
+		Vector3 offset = stuck.transform.position - target.transform.position;
+		target.transform.position += new Vector3(0f, 0f, 1f);
+		GameBoot.Frames(2);
+		Assert.True(stuck.gameObject.activeSelf);
+		Assert.True((stuck.transform.position - target.transform.position - offset).magnitude < 0.01f, "the spear did not follow");
+
+		MasterAI.Instance.Reset();
+		Weapon bolter = WeaponDatabase.Create("Bolter", false).weapon;
+		bolter.Activate(null);
+		bolter.root.transform.position = player.transform.position + new Vector3(-6f, 0f, -4f);
+		Vector3 muzzle = bolter.transform.position;
+		EnemyController weak = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Enemies/Shooter"), new Vector3(muzzle.x + 3f, 0f, muzzle.z), Quaternion.identity).GetComponent<EnemyController>();
+		GameBoot.Frames(2);
+		weak.health = 0.1f;
+		bolter.HandleInput(true, false, 0f);
+		Runtime.Frame();
+		bolter.HandleInput(false, false, 0f);
+		Projectile shot = Object.FindObjectsOfType<Projectile>().Single(p => p != stuck);
+		shot.splitOnHit = true;        // as a splitting shot's prefab sets it
+		shot.destroyOnHit = false;
+		Assert.True(GameBoot.RunUntil(() => weak.health <= 0f, 30));
+		GameBoot.Frames(2);
+		Projectile[] split = Object.FindObjectsOfType<Projectile>().Where(p => p != stuck).ToArray();
+		Assert.Equal(2, split.Length);
+		Assert.All(split, p => Assert.Equal(0.25f, p.damage, 3));
+		Assert.Equal(90f, Vector3.Angle(split[0].GetComponent<Rigidbody>().velocity, split[1].GetComponent<Rigidbody>().velocity), 0);
 	}
 }

@@ -228,14 +228,10 @@ public class EnemyTests
 		Assert.True(Wait(() => ai.threat == 0, 240), "threat " + ai.threat);
 		Assert.True(Wait(() => ai.threat > 0, 240), "threat " + ai.threat);
 
-		// Squads spawning at spawnable points away from the players is not checked: on these
-		// small maps the ring outside the camera view mostly misses the few open cells, so the
-		// first squad comes at a random time.
 	}
 
 	// Job 2: at the peak a turret that would take long to aggro turns aggressive at once, and the
-	// artillery is called in (the grenadier looks for a place off screen). The miniboss through the
-	// teleport spawner is not checked: on these small maps no place was found for it.
+	// artillery is called in (the grenadier looks for a place off screen).
 	[Fact]
 	public void ThreatPeakTurnsTurretsAggressiveAndCallsArtillery()
 	{
@@ -306,10 +302,8 @@ public class EnemyTests
 		// which these bare test players don't have, so the test stops here.
 	}
 
-	// Job 3: a squad that sees a player takes it as its target and splits. Whether its ranged
-	// units then open fire within a few seconds varies from map to map here (in some runs they
-	// fire within half a second, in others not in ten), so the shots are not checked; nor are the
-	// hits, the test player having no mech.
+	// Job 3: a squad that sees a player takes it as its target and splits (the attacks and hits:
+	// EnemyKindsAttackAndHurtThePlayer).
 	[Fact]
 	public void SquadSeeingPlayerEngagesAndSplits()
 	{
@@ -339,6 +333,104 @@ public class EnemyTests
 		// The squad (one type) splits in two on engaging: one unit leaves, three stay.
 		Assert.Equal(3, squad.members.Count);
 		Assert.Contains(Object.FindObjectsOfType<EnemySquad>(), s => s != squad && s.members.Count == 1);
+	}
+
+	/// <summary>A campaign level as the loading screen starts it (see FlowTests): generated, with the
+	/// keyboard player's mech at the spawn; no squads come by themselves and the level's turrets are
+	/// switched off, so every hit on the player is from the enemies a test places.</summary>
+	static PlayerController LiveLevel()
+	{
+		PlayerLevel.Join();
+		Resources.Load<GameObject>("Props/WindowBox").GetComponent<LevelProp>().ignorePathfinding = true;
+		SaveData save = Session.current.save = SavesManager.CreateNewSave(0, false);
+		save.locations[0].levels.Add(new SaveLevel { levelType = LevelType.Normal });
+		LevelInfo info = ChapterDatabase.GetLayoutData(save).chapters[0].levels[0];
+		info.size = 2;
+		Session.current.currentLevel = new RENDAREN.Level { seed = 1234, info = info, locationID = 0, levelIndex = 0, deathsquadIndex = -1 };
+		Session.current.currentLevel.difficultyInfo = ChapterDatabase.GetLevelDifficultyInfo(LevelType.Normal);
+		Session.current.currentLevel.difficultyInfo.spawnRate = 1000;
+		Core.Instance.loadLastSeed = true;
+		LoadingScreen.sceneToLoad = "game";
+		UnityEngine.SceneManagement.SceneManager.LoadScene("loading");
+		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning, 60 * 30), "the level did not start");
+		foreach (StaticDefence turret in Object.FindObjectsOfType<StaticDefence>())
+			turret.gameObject.SetActive(false);
+		return Game.Instance.players[0];
+	}
+
+	// Job 3: each kind of enemy, spotting the player from a few steps away, attacks with its own
+	// weapon and the player's mech takes damage: the shooter's and grenadier's bullets, the riot
+	// shield's delayed melee hit, the bosses' pellets and grenades, the in-range GunAttack and
+	// MeleeAttack jobs of units roaming without a squad, and last the nombot's blast (it can end
+	// the mech). Data slips: the enemy bullet's baseSpeed 15 times each shooter's projectileSpeed
+	// 15 made 225 u/s shots whose hit ray, cast from a step (4.5 u) behind, struck the wall behind
+	// the shooter; the bosses' spread 20/30 is added to the aim as a sideways offset (0.15/0.35
+	// meant), so their shots flew off at up to 87 degrees.
+	[Fact]
+	public void EnemyKindsAttackAndHurtThePlayer()
+	{
+		PlayerController player = LiveLevel();
+		CityGenerator gen = CityGenerator.current;
+		int blocks = PathfindingService.instance.blockMask;
+		Vector3 at = player.transform.position;
+		Vector3 dir = Enumerable.Range(0, 16).Select(k => Quaternion.Euler(0, k * 22.5f, 0) * Vector3.forward)
+			.First(d => gen.IsWalkable(at + d * 4) && !Physics.Linecast(at + Vector3.up * 0.5f, at + d * 4 + Vector3.up * 0.5f, blocks));
+		Transform pool = MasterAI.Instance.transform.Find("Unused AI Agents");
+		Transform active = MasterAI.Instance.transform.Find("Active AI Agents");
+
+		AIAgent Place(Type kind, float distance, EnemySquad squad = null)
+		{
+			// Minibosses are not pooled: made from their prefab and hidden as SpawnMiniboss does.
+			AIAgent agent = (AIAgent)pool.GetComponentsInChildren(kind, true).FirstOrDefault();
+			if (!agent)
+			{
+				agent = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Enemies/" + kind.Name)).GetComponent<AIAgent>();
+				agent.gameObject.SetActive(false);
+			}
+			agent.transform.position = at + dir * distance;
+			agent.transform.rotation = Quaternion.LookRotation(-dir);
+			if (squad) squad.transform.position = agent.transform.position;
+			agent.OnReuse(squad);
+			agent.transform.parent = active;
+			agent.gameObject.SetActive(true);
+			return agent;
+		}
+		void HurtsPlayer(AIAgent agent, Type job)
+		{
+			player.health = player.maxHealth;
+			float taken = player.stats.damageTaken;
+			Assert.True(GameBoot.RunUntil(() => player.stats.damageTaken > taken, 300), agent.name + " did not hurt the player; at " + Vector3.Distance(agent.transform.position, player.transform.position) + " " + string.Join(",", agent.activeJobs.Select(j => j.GetType().Name + ":" + j.status + ":" + j.debugStatus)) + " dome " + MasterAI.Instance.currentMinibossDome + " hp " + player.health + " active " + player.isActive + "\n" + string.Join("\n", GameBoot.Log.TakeLast(8)));
+			if (job != null)
+				Assert.True(agent.HasActiveJob(job), agent.name + ": " + string.Join(",", agent.activeJobs.Select(j => j.GetType().Name)));
+			if (agent.GetComponent<Miniboss>()) Object.Destroy(agent.gameObject);
+			else MasterAI.Instance.PoolAIAgent(agent);
+			GameBoot.Frames(1);
+		}
+
+		// Squads of one, as the director spawns them: the unit spots the player and takes its attack job.
+		foreach ((Type kind, Type job, float distance) in new[] { (typeof(KarhuAI), typeof(RangedAI), 4f), (typeof(GrenadierAI), typeof(RangedAI), 4f), (typeof(RiotShieldAI), typeof(MeleeAI), 1.5f) })
+		{
+			EnemySquad squad = EnemySquad.GetSquad();
+			AIAgent agent = Place(kind, distance, squad);
+			squad.Activate();
+			HurtsPlayer(agent, job);
+		}
+		// Minibosses come alone (as the teleport spawner shows them) and run their own jobs.
+		HurtsPlayer(Place(typeof(MinibossShotgunner), 4), typeof(ShotgunnerMinibossAI));
+		HurtsPlayer(Place(typeof(MinibossGrenadier), 4), typeof(GrenadierMinibossAI));
+		// Without a squad to alert, UnitBaseBehavior adds a GunAttack each tick the player is in reach.
+		AIAgent shooter = Place(typeof(KarhuAI), 4);
+		shooter.AssignJob(new UnitBaseBehavior());
+		shooter.AddJob(new MovementSteering());
+		HurtsPlayer(shooter, null);
+		AIAgent shield = Place(typeof(RiotShieldAI), 1.5f);
+		shield.AssignJob(new MeleeAttack { attackTarget = player.transform });
+		HurtsPlayer(shield, null);
+
+		EnemySquad nombots = EnemySquad.GetSquad();
+		AIAgent nombot = Place(typeof(NombotAI), 4, nombots);
+		nombots.Activate();
+		HurtsPlayer(nombot, null);   // gone in its blast
 	}
 
 	static bool EnemySquadsTargeting(PlayerController player) =>

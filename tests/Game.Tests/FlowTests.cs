@@ -42,6 +42,52 @@ public class FlowTests
 		Assert.Equal(3, PoolManager.instance.GetPoolSize(prefab));
 	}
 
+	static T Copy<T>(T o) => (T)typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(o, null);
+
+	/// <summary>As the loadout menu starts the level chosen on the world map: a save with the level,
+	/// the current level from the chapter data (a copy made small, with the stored seed as a restart
+	/// reuses it), then "loading" loads "game"; runs until the game is running.</summary>
+	static LevelInfo LoadLevel(LevelType type, bool tutorial = false, params LevelObjective[] objectives)
+	{
+		PlayerLevel.Join(pads: 1);
+		// The window boxes would make the waypoint linking take close to a minute (see CityLevel).
+		Resources.Load<GameObject>("Props/WindowBox").GetComponent<LevelProp>().ignorePathfinding = true;
+		SaveData save = Session.current.save = SavesManager.CreateNewSave(0, false);
+		save.locations[0].levels.Add(new SaveLevel { levelType = type });
+		save.locations[0].levels[0].objectives.AddRange(objectives);
+		LevelInfo info = Copy(ChapterDatabase.GetLayoutData(save).chapters[0].levels[0]);
+		info.size = 2;
+		Session.current.currentLevel = new RENDAREN.Level { seed = 1234, info = info, ring = 0, locationID = 0, levelIndex = 0, deathsquadIndex = -1, isTutorial = tutorial };
+		Session.current.currentLevel.difficultyInfo = ChapterDatabase.GetLevelDifficultyInfo(type);
+		Core.Instance.loadLastSeed = true;
+		Physics.gravity = Vector3.zero;   // no ground contact in the stand-in's physics
+		LoadingScreen.sceneToLoad = "game";
+		SceneManager.LoadScene("loading");
+		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning, 60 * 30), "the level did not start:\n" + string.Join("\n", GameBoot.Log.TakeLast(15)));
+		return info;
+	}
+
+	// Job 1 (campaign level): "loading" loads "game", the level generates, the players are created
+	// at the spawn area, the game runs and its time advances.
+	[Fact]
+	public void LoadingGeneratesTheLevelAndStartsThePlayersAtTheSpawn()
+	{
+		LevelInfo info = LoadLevel(LevelType.Normal);
+		Game game = Game.Instance;
+		Assert.Equal("game", SceneManager.GetActiveScene().name);
+		Assert.True(LoadingScreen.instance == null, "the loading screen stayed");
+		Assert.True(MapGenerator.CityGenerator.success);
+		Assert.Equal(1234, info.seed);
+		Assert.Equal(2, game.players.Count);
+		Vector3 spawn = MapGenerator.CityGenerator.current.spawnArea.transform.position;
+		float radius = MapGenerator.CityGenerator.current.spawnArea.GetComponent<PlayerSpawnArea>().radius;
+		Assert.All(game.players, p => Assert.InRange(Vector3.Distance(p.transform.position, spawn), 0f, radius + 0.5f));
+		Assert.Equal(Game.GameState.Running, game.gameState);
+		double time = Game.timePlayed;
+		PlayerLevel.Frames(1f);
+		Assert.InRange(Game.timePlayed - time, 0.9, 1.1);
+	}
+
 	// PVP rules: a kill scores for the killer (and his team) and counts a death for the target; a
 	// teammate's kill scores nothing and counts no death; a death with no killer counts only the
 	// death. (Score limits off here: reaching one ends the match, see the match test.)
@@ -128,16 +174,12 @@ public class FlowTests
 		Assert.Equal(0f, Time.timeScale);
 	}
 
-	// The keyboard player and a gamepad join; then the lobby's start: "loading" loads
-	// "localmultiplayer" and the match starts.
-	static PVPGame StartMatch(PVPGame.PVPGameMode mode, PVPGameModifiers modifiers)
+	// The keyboard player and a gamepad join (no campaign save in the session); then the lobby's
+	// start: "loading" loads "localmultiplayer" and the match starts.
+	static PVPGame StartMatch(PVPGame.PVPGameMode mode, PVPGameModifiers modifiers, int secondTeam = 1)
 	{
 		PlayerLevel.Join(pads: 1);
-
-		// A campaign save is loaded in this session: without one every hit in the match throws (see
-		// the report: Session.difficultyLevel with no save, read by PlayerController.TakeDamage).
-		Session.current.save = SavesManager.CreateNewSave(1, false);
-		PlayersManager.GetSlot(1).info.teamID = 1;   // the lobby card's team choice
+		PlayersManager.GetSlot(1).info.teamID = secondTeam;   // the lobby card's team choice
 		PVPDatabase.preferredGameMode = (int)mode;
 		PVPDatabase.SelectMap(PVPDatabase.GetMaps(mode)[0]);
 		PVPDatabase.gameModifiers = modifiers;
@@ -154,11 +196,10 @@ public class FlowTests
 	{
 		for (int i = 0; i < 10 && !target.isDead; i++)
 		{
-			var dd = target.TakeDamage(100f, DamageSource.PlayerWeapon, "Bolter", killer);
-			Debug.Log("hit " + dd.damage + " hp " + target.health + " st " + target.state + " head " + target.model.HasPart(Part.Position.Head) + " L " + target.model.HasPart(Part.Position.LeftArm) + " R " + target.model.HasPart(Part.Position.RightArm) + " inv " + target.isInvulnerable);
+			target.TakeDamage(100f, DamageSource.PlayerWeapon, "Bolter", killer);
 			PlayerLevel.Frames(target.invulnerabilityTime + 0.1f);
 		}
-		Assert.True(target.isDead, string.Join("\n", GameBoot.Log.Where(l => l.StartsWith("hit")).Take(30)));
+		Assert.True(target.isDead, "not killed");
 	}
 
 	// Job 5 (PVP): a deathmatch scores a kill for the killer, respawns the dead after the respawn
@@ -172,6 +213,13 @@ public class FlowTests
 			playerScoreLimit = 2, respawnTime = 1f, playerHealthMultiplier = 1f, friendlyFireMultiplier = 0.5f, itemDropFrequency = 15f,
 		});
 		PlayerController one = match.players[0], two = match.players[1];
+		// A player out of the fixed view is left there (regrouping is co-op's; it needs a city).
+		Vector3 away = two.transform.position + new Vector3(200f, 0, 0);
+		two.transform.position = away;
+		GameBoot.Frames(5);
+		Assert.Equal(away, two.transform.position);
+		Assert.DoesNotContain(GameBoot.Log, l => l.Contains("Exception"));
+
 		Kill(two, one);
 		Assert.Equal(1, match.ruleset.playerStats[0].kills);
 		Assert.Equal(1, match.ruleset.playerStats[1].deaths);
@@ -182,6 +230,62 @@ public class FlowTests
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(match.ruleset.resultScreen.gameObject.activeSelf);
 		Assert.Equal("PLAYER 1 WINS!", PVPScreenAnnouncer.instance.announceText.text);
+	}
+
+	static void Key(string key, int frames = 10) { Keys.Press(key); GameBoot.Frames(frames); }
+	static void Pad(string button, int frames = 10) { Joysticks.Press(PlayerLevel.pad, button); GameBoot.Frames(frames); }
+
+	// Job 5 (lobby): VERSUS on the main menu opens the lobby; a gamepad joins; the keyboard player
+	// sets the game mode, the score limit, his loadout and team, the gamepad player his team; both
+	// ready, and "loading" loads "localmultiplayer": the match runs with those settings.
+	[Fact]
+	public void LobbySetsTheMatchAndStartsIt()
+	{
+		GameBoot.Boot();
+		// The lobby edits the modifiers object in place: this start's own copy, so the defaults the
+		// next (test) start gets back stay as they are.
+		PVPDatabase.gameModifiers = Copy(PVPDatabase.gameModifiers);
+		int scoreLimit = PVPDatabase.gameModifiers.teamScoreLimit;
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Logged("TitleScreen::FadeOut completed")), "no title screen");
+		Keys.Press("Return");
+		Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<MainMenu>()?.isVisible == true, 120), "no main menu");
+		Key("DownArrow");
+		Key("Return");
+		PVPSetupMenu lobby = Object.FindObjectOfType<PVPSetupMenu>();
+		Assert.True(lobby.isVisible, "no lobby");
+		PlayerLevel.pad = Joysticks.Attach();
+		Pad("A");
+		Assert.Equal(2, PlayersManager.GetActivePlayerCount());
+
+		Key("Q");                     // to the settings: GAME MODE
+		Key("RightArrow");            // team deathmatch
+		Key("DownArrow");             // LEVEL
+		Key("DownArrow");             // SCORE LIMIT
+		Key("RightArrow");
+		Key("E");                     // back to the player card
+		Key("UpArrow");               // the other team
+		Pad("D-Pad Right");           // the gamepad player's next loadout
+		Key("Return");
+		Pad("A");
+		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.Instance is PVPGame && Game.isRunning
+			&& Game.Instance.players.Count(p => p.gameObject.activeSelf && p.isActive) == 2, 600), "the match did not start");
+		GameBoot.Frames(2);
+		var match = (PVPGame)Game.Instance;
+		var team = Assert.IsType<TeamDeathmatchRuleset>(match.ruleset);
+		Assert.Equal("TeamArena", PVPDatabase.selectedMap.name);
+		Assert.Single(Object.FindObjectsOfType<PVPMap>());
+		Assert.Equal(scoreLimit + 1, PVPDatabase.gameModifiers.teamScoreLimit);
+		Assert.Equal(new[] { 1, 0 }, team.teams.Select(t => t.index));
+		PVPLoadout loadout = PVPDatabase.Instance.loadouts[1];
+		Assert.Equal(PartDatabase.GetIndex(loadout.leftArm), match.players[1].info.parts[0]);
+		Assert.NotEqual(PartDatabase.GetIndex(loadout.leftArm), match.players[0].info.parts[0]);
+		Assert.DoesNotContain(GameBoot.Log, l => l.Contains("Exception"));
+
+		// No campaign save in this session: a hit lands at the neutral difficulty.
+		PlayerController target = match.players[1];
+		float health = target.health;
+		target.TakeDamage(0.1f, DamageSource.PlayerWeapon, "Bolter", match.players[0]);
+		Assert.Equal(health - 0.1f, target.health, 3);
 	}
 
 	static MetamapHolo ShowWorldMap(int seed)
@@ -320,7 +424,168 @@ public class FlowTests
 		Assert.Equal(fuel + station.fuelAmount + refund, Session.current.save.fuel, 1);
 	}
 
-	// Job 5 (PVP): a team deathmatch ends on its time limit; holding Continue on the results starts a
+	// Job 2 (supply depot, mega gate): in a gate level with a depot objective the depot puts out its
+	// (locked) item when the game starts; a player takes it; destroying every generator brings the
+	// mega gate down; reaching the goal with the item unlocks it in the save.
+	[Fact]
+	public void GateFallsWithItsGeneratorsAndADepotItemKeptIsUnlocked()
+	{
+		LoadLevel(LevelType.Gate, false, new LevelObjective { type = LevelObjectiveType.Depot, item = "Flechette" });
+		ItemInfo flechette = PartDatabase.GetItem("Flechette");
+		flechette.unlockable = true;   // the data locks no item; the world map's depots offer locked ones
+		PlayerController one = Game.Instance.players[0];
+		Part item = Object.FindObjectsOfType<Part>().Single(p => p.isDroppedByDepot);
+		Assert.Same(flechette, item.itemInfo);
+		Assert.InRange(Vector3.Distance(item.transform.position, Object.FindObjectOfType<SupplyDepot>().transform.position), 0f, 1.5f);
+		item.transform.position = one.transform.position;   // brought to the player (walking to a pickup: CombatTests)
+		PlayerLevel.Frames(0.1f);
+		Keys.Hold("E", 90);
+		PlayerLevel.Frames(1.5f);
+		Assert.Contains(one.weapons, w => w.info == flechette);
+
+		MegaGate gate = Object.FindObjectOfType<MegaGate>();
+		GateGenerator[] generators = Object.FindObjectsOfType<GateGenerator>();
+		Assert.Equal(GateGenerator.GATEGENERATORCOUNT, generators.Length);
+		foreach (GateGenerator generator in generators)
+		{
+			GateGeneratorCooler vent = generator.GetComponentsInChildren<GateGeneratorCooler>()[0];
+			vent.TakeDamage(1000f, one, vent.transform.position);
+			generator.TakeDamage(generator.health, one, generator.transform.position);
+		}
+		Assert.True(gate);
+		PlayerLevel.Frames(0.1f);
+		Assert.False(gate, "the mega gate stayed");
+		Assert.Equal(Objective.ObjectiveStatus.Success, ObjectiveManager.Instance.GetComponentsInChildren<Objective>(true).Single(o => o.data.id == "DESTROY_GATE_GENERATOR").status);
+
+		Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
+		foreach (PlayerController player in Game.Instance.players)
+			player.transform.position = WalkableAround(goal, 1f);
+		CameraController.Instance.ResetPosition();
+		PlayerLevel.Frames(0.2f);
+		Assert.Equal(Game.GameState.LevelCompleted, Game.Instance.gameState);
+		Assert.True(flechette.isUnlocked);
+		Assert.Contains("Flechette", Session.current.save.unlocks);
+	}
+
+	// Job 2 (tutorial steps): the players walking to the tutorial's triggers run its steps in order:
+	// the enemies step brings the tutorial enemies, the next waits until they are destroyed and
+	// opens the starter gate, and so on to the generator step.
+	[Fact]
+	public void TutorialStepsRunInOrderAsThePlayersReachTheTriggers()
+	{
+		LoadLevel(LevelType.Tutorial, tutorial: true);
+		Tutorial tutorial = Tutorial.Instance;
+		TutorialTrigger[] triggers = Object.FindObjectsOfType<TutorialTrigger>().OrderBy(t => t.state).ToArray();
+		Assert.Equal(Enum.GetValues<Tutorial.TutorialState>(), triggers.Select(t => t.state));
+		Assert.False(tutorial.started);
+
+		foreach (TutorialTrigger trigger in triggers)
+		{
+			// A trigger near the one before may have run its step already.
+			if (trigger)
+			{
+				foreach (PlayerController player in Game.Instance.players)
+					player.transform.position = WalkableAround(trigger.transform.position, 2f);
+				CameraController.Instance.ResetPosition();
+				PlayerLevel.Frames(0.2f);
+			}
+			if (trigger.state == Tutorial.TutorialState.Artillery)
+			{
+				// Waits for the tutorial enemies.
+				Assert.Equal(Tutorial.TutorialState.Enemies, tutorial.state);
+				Assert.True(MasterAI.Instance.activeEnemyCount > 0);
+				Assert.True(tutorial.starterGate.barrier.activeSelf);
+				foreach (EnemyController enemy in Object.FindObjectsOfType<EnemyController>())
+					enemy.TakeDamage(1000f, Vector3.forward, Game.Instance.players[0], 0f);
+				PlayerLevel.Frames(0.5f);
+				Assert.False(tutorial.starterGate.barrier.activeSelf);
+			}
+			Assert.True(tutorial.state >= trigger.state, trigger.state + " not reached: " + tutorial.state);
+			Assert.False(trigger);
+		}
+		Assert.Equal(Tutorial.TutorialState.Generator, tutorial.state);
+	}
+
+	/// <summary>A walkable point at the distance from the centre: a player moved onto a spot that is
+	/// not is put back at his last good position (PlayerController.UpdateGoodPosition).</summary>
+	static Vector3 WalkableAround(Vector3 centre, float distance)
+	{
+		for (int i = 0; i < 32; i++)
+		{
+			Vector3 p = centre + Quaternion.Euler(0, i * 360f / 32, 0) * Vector3.forward * distance;
+			p.y = 0;
+			if (gardador.Pathfinding.PathfindingService.IsWalkable(p)) return p;
+		}
+		throw new Exception("nothing walkable " + distance + " from " + centre);
+	}
+
+	// Job 2 (energy stations, vote pillar): in the core level, with its vents destroyed a player
+	// reaches an energy station's pad and is supercharged; ramming the pillar's shield drops it; the
+	// pillar destroyed, the crash screen types its message, then the players fight a last
+	// deathmatch whose survivor is crowned and handed to the end screen.
+	[Fact]
+	public void VotePillarFallsToASuperchargedRamAndTheSurvivorIsCrowned()
+	{
+		LoadLevel(LevelType.Core);
+		PlayerController one = Game.Instance.players[0], two = Game.Instance.players[1];
+		EnergyStation station = Object.FindObjectOfType<EnergyStation>();
+		VotePillar pillar = VotePillar.instance;
+		Assert.Equal(Objective.ObjectiveStatus.InProgress, EnergyStation.getSuperchargedObjective.status);
+
+		foreach (GateGeneratorCooler vent in station.GetComponentsInChildren<GateGeneratorCooler>())
+			vent.TakeDamage(1000f, one, vent.transform.position);
+		one.transform.position = WalkableAround(station.transform.position, 1.3f);   // on the pad's edge
+		two.transform.position = WalkableAround(station.transform.position, 4f);
+		CameraController.Instance.ResetPosition();   // on screen: no regrouping
+		PlayerLevel.Frames(0.1f);
+		Assert.True(one.isSupercharged, "not supercharged at the station");
+		Assert.Equal(Objective.ObjectiveStatus.Success, EnergyStation.getSuperchargedObjective.status);
+
+		Assert.True(pillar.shieldCollider.enabled);
+		one.transform.position = WalkableAround(pillar.transform.position, 4.3f);    // against the shield
+		two.transform.position = WalkableAround(pillar.transform.position, 7f);
+		CameraController.Instance.ResetPosition();
+		PlayerLevel.Frames(0.1f);
+		Assert.False(pillar.shieldCollider.enabled, "the ram did not drop the shield");
+		Assert.False(one.isSupercharged);
+		pillar.TakeDamage(pillar.health, one, pillar.transform.position);
+		Assert.True(GameBoot.RunUntil(() => VotePillarDestroyedScreen.instance.gameObject.activeSelf, 60 * 10), "no crash screen");
+		Assert.True(GameBoot.RunUntil(() => !VotePillarDestroyedScreen.instance.gameObject.activeSelf, 60 * 15), "the crash screen stayed");
+		Assert.Contains("FATAL ERROR: Connection to HelOS main vote pillar lost", VotePillarDestroyedScreen.instance.errorMessage);
+		Assert.EndsWith("Have a nice day!", VotePillarDestroyedScreen.instance.errorMessage);
+
+		Assert.False(GameBoot.Logged("is new overlord"));
+		Kill(two, one);
+		GameBoot.Frames(2);
+		Assert.True(GameBoot.Logged(one.name + " is new overlord! hurrah!"));
+		Assert.True(one.isImmortal);
+	}
+
+	// Job 2 (ending): the end screen types its readout for the new overlord; then the level is
+	// complete, the reserved reward XP given, the win recorded, the locale completed and the game
+	// saved, and the next locale's level menu shows.
+	[Fact]
+	public void EndScreenReadoutCompletesTheLocaleAndSaves()
+	{
+		PlayerController player = PlayerLevel.Start();
+		SaveData save = Session.current.save;
+		save.isNewSave = false;   // as a save already stored: the level menu does not save it again
+		player.reservedXP = 30f;  // the rewards reserved when the last deathmatch began
+		var exp = player.info.exp;
+		EndGameScreen.instance.BeginOutput(player);
+		PlayerLevel.Frames(3f);
+		Assert.Contains("bot." + player.info.name + ".cracked.nokey:", EndGameScreen.instance.text.text);
+		Assert.True(GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == "menu" && Object.FindObjectOfType<LevelMenu>()?.isVisible == true, 60 * 40), "not on to the level menu");
+		Assert.EndsWith("HelOS city takeover complete." + new string('.', 7), EndGameScreen.instance.text.text);
+		Assert.True(save.locations[0].completed);
+		Assert.Equal(1, save.locationID);
+		Assert.Equal(1, save.stats.wins);
+		Assert.Equal(exp + 30, player.info.exp);
+		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("*.save").Length == 1, 300), "not saved");
+	}
+
+	// Job 5 (PVP): a team deathmatch ends on its time limit; both players on one team and no kill
+	// is no win (it was announced as the team's win); holding Continue on the results starts a
 	// rematch: the match loads again and runs (time no longer stopped) from zero.
 	[Fact]
 	public void TeamDeathmatchEndsOnTheTimeLimitAndRematches()
@@ -328,8 +593,8 @@ public class FlowTests
 		PVPGame match = StartMatch(PVPGame.PVPGameMode.TeamDeathmatch, new PVPGameModifiers
 		{
 			timeLimit = 3f, teamScoreLimit = 5, respawnTime = 1f, playerHealthMultiplier = 1f, itemDropFrequency = 15f,
-		});
-		Assert.IsType<TeamDeathmatchRuleset>(match.ruleset);
+		}, secondTeam: 0);
+		Assert.Single(Assert.IsType<TeamDeathmatchRuleset>(match.ruleset).teams);
 		Assert.True(GameBoot.RunUntil(() => match.gameState == Game.GameState.GameOver, 60 * 4), "the time limit did not end the match");
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(match.ruleset.resultScreen.gameObject.activeSelf);

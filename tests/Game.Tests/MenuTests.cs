@@ -162,6 +162,151 @@ public class MenuTests
 		Key("Return");
 		Assert.True(Shown("LoadoutMenu"));
 	}
+	// Job 2 (load): a saved game is listed on the next start below the new-game row; Return on it
+	// loads it from storage and opens its world map, with the saved city, fuel and map.
+	[Fact]
+	public void SavedGameLoadsIntoItsWorldMap()
+	{
+		ToLevelMenu();
+		SaveData saved = Session.current.save;
+		Assert.Single(SaveFiles());
+
+		ToMainMenu(keepData: true);
+		Keys.Press("Return");
+		Assert.True(GameBoot.RunUntil(() => Shown("LoadGame"), 120), "no save list");
+		Key("DownArrow");
+		Key("Return");
+		Assert.True(GameBoot.RunUntil(() => Shown("LevelMenu") && !MetamapHolo.isGenerating && Session.current.currentLevel != null, 600), "no world map");
+		Assert.True(GameBoot.Logged("Loading save: " + saved.file));
+		Assert.NotSame(saved, Session.current.save);
+		Assert.Equal(saved.file, Session.current.save.file);
+		Assert.Equal(saved.fuel, Session.current.save.fuel);
+		Assert.Equal(saved.locations[0].seed, Session.current.save.locations[0].seed);
+		Assert.Equal(saved.selectedLevel, View("LevelMenu").GetComponent<LevelMenu>().holoMap.group.selectedIndex);
+	}
+
+	/// <summary>Back to the world map as the game goes there after a level (Menu.Load), once it is
+	/// generated and the enemy turn is over.</summary>
+	static LevelMenu ReturnToLevelMenu()
+	{
+		LevelMenu old = Object.FindObjectOfType<LevelMenu>();
+		Menu.Load("menu", "LevelMenu");
+		Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<LevelMenu>() is LevelMenu m && m != old && m.holoMap.levels.Count > 0
+			&& !MetamapHolo.isGenerating && !LevelMenu.isTransitioning && !Session.current.save.locationData.enemyTurn, 600), "no world map");
+		return View("LevelMenu").GetComponent<LevelMenu>();
+	}
+
+	/// <summary>A joined player and a new Normal save whose first city has the given map seed, on the world map.</summary>
+	static LevelMenu NewSaveOnLevelMenu(int seed)
+	{
+		ToMainMenu();
+		Settings.current.metamapIntro = Settings.current.loadoutIntro = Settings.current.abilityIntro = true;
+		Session.current.save = SavesManager.CreateNewSave(1, false);
+		Session.current.save.locations[0].seed = seed;
+		return ReturnToLevelMenu();
+	}
+
+	// Job 3 (after a level): the start level is entered, completed, and the game returns to the world map.
+	// On the enemy turn a death squad spawns, as the completed-level count reaches its spawn delay;
+	// the completed level and the levels linked to it are open, the rest locked, and the city can no
+	// longer be switched. Return does not enter the completed level again; an arrow moves the
+	// selection to a linked level, which becomes the current level and lists its side missions.
+	[Fact]
+	public void EnemyTurnAndSelectionAfterALevel()
+	{
+		LevelMenu menu = NewSaveOnLevelMenu(12345);
+		SaveData save = Session.current.save;
+		int start = save.selectedLevel;
+		foreach (NodeItem link in menu.holoMap.group.nodes[start].links)
+		{
+			link.node.levelData.objectives.Clear();
+			link.node.levelData.objectives.Add(new LevelObjective { type = LevelObjectiveType.Fuel });
+			link.node.levelData.objectives.Add(new LevelObjective { type = LevelObjectiveType.Depot, item = "Visor" });
+		}
+		MetamapDifficultyData.DeathsquadData spawn = ChapterDatabase.GetMetamapDifficultyData(save).deathsquads[0];
+		Key("Return");
+		Assert.True(Shown("LoadoutMenu"));
+		save.locationData.levelsCompleted = spawn.spawnDelay - 1;
+		save.CompleteLevel();
+
+		menu = ReturnToLevelMenu();
+		NodeGroup group = menu.holoMap.group;
+		Assert.Equal(spawn.spawnAmount, save.locationData.deathsquads.Count);
+		var open = group.nodes[start].links.Select(n => n.node.levelIndex).Append(start).OrderBy(i => i);
+		Assert.Equal(open, group.nodes.Where(n => !n.locked).Select(n => n.node.levelIndex).OrderBy(i => i));
+		Assert.False(menu.nextCityButton.gameObject.activeSelf);
+		Key("Return");
+		Assert.True(Shown("LevelMenu"));
+		Assert.False(menu.loadoutButton.gameObject.activeSelf);
+
+		Key("LeftArrow", 30);
+		Assert.Contains(group.selectedNode, group.nodes[start].links);
+		Assert.Equal(LevelType.Normal, group.selectedNode.node.levelType);
+		Assert.Equal(group.selectedIndex, Session.current.currentLevel.levelIndex);
+		float fuel = ChapterDatabase.GetLevelDifficultyInfo(LevelType.Normal).fuelStationFuelAmount * ChapterDatabase.Instance.playerAmountDifficultyModifiers[0];
+		PartInfo visor = PartDatabase.GetItem("Visor") as PartInfo;
+		Assert.Equal(new[] { "Depot", "Side Mission", "Hack Fuel Station", ((int)fuel).ToString(), "Steal " + visor.type + ": " + visor.displayName, visor.fuelConsumption.ToString() },
+			Texts("LevelMenu").Where(t => t != "" && t != "OUTSKIRTS" && t != "LOADOUT" && !t.Contains("$")));
+		Assert.True(menu.loadoutButton.gameObject.activeSelf);
+	}
+
+	// Job 3 (switching city): on a new save the next-city key (E) takes the world map to the next
+	// city: its name shows, its map is generated and its start level becomes the current level;
+	// the previous-city key (Q) brings back the first city. The last city, the final one, is left
+	// out of the cycle.
+	[Fact]
+	public void CitySwitchOnANewSave()
+	{
+		LevelMenu menu = NewSaveOnLevelMenu(12345);
+		var locales = MapGenerator.Locales.LocaleManager.Instance.locales;
+		Assert.True(locales.Count > 2, "no second city before the final one");
+		Assert.True(menu.nextCityButton.gameObject.activeSelf);
+
+		Key("E");
+		Assert.True(GameBoot.RunUntil(() => !MetamapHolo.isGenerating && !LevelMenu.isTransitioning, 600), "no map of the next city");
+		Assert.Equal(1, Session.current.save.locationID);
+		Assert.Contains(locales[1].name.ToUpper(), Texts("LevelMenu"));
+		Assert.Equal(1, menu.holoMap.generatedLocationID);
+		Assert.Equal(1, Session.current.currentLevel.locationID);
+		Assert.True(menu.holoMap.selectedLevelNode.isStart);
+
+		Key("Q");
+		Assert.True(GameBoot.RunUntil(() => !MetamapHolo.isGenerating && !LevelMenu.isTransitioning, 600), "no map of the first city");
+		Assert.Equal(0, Session.current.save.locationID);
+		Assert.Equal(0, Session.current.currentLevel.locationID);
+		Assert.Contains(locales[0].name.ToUpper(), Texts("LevelMenu"));
+	}
+
+	// Rule (enemy turn, Deathsquad.MoveToNextLevel): a squad moves one level toward the selected
+	// level only every (move interval + 1) turns; a squad that steps onto the completed level locks
+	// every other level, and the loadout opens on that level as a death-squad level.
+	[Fact]
+	public void DeathSquadReachingTheCompletedLevelLocksTheMap()
+	{
+		LevelMenu menu = NewSaveOnLevelMenu(12345);
+		SaveData save = Session.current.save;
+		int start = save.selectedLevel;
+		int interval = ChapterDatabase.GetMetamapDifficultyData(save).deathsquadMoveInterval;
+		int[] links = menu.holoMap.group.nodes[start].links.Where(n => n.node.levelType == LevelType.Normal).Select(n => n.node.levelIndex).ToArray();
+		save.locationData.deathsquads.Add(new SaveDeathsquad { levelIndex = links[0], step = interval });
+		save.locationData.deathsquads.Add(new SaveDeathsquad { levelIndex = links[1], step = 0 });
+		Key("Return");
+		save.CompleteLevel();
+
+		menu = ReturnToLevelMenu();
+		Assert.Equal(start, save.locationData.deathsquads[0].levelIndex);
+		Assert.Equal(links[1], save.locationData.deathsquads[1].levelIndex);
+		Assert.Equal(1, save.locationData.deathsquads[1].step);
+		Assert.True(menu.deathsquadLevel);
+		Assert.Equal(new[] { start }, menu.holoMap.group.nodes.Where(n => !n.locked).Select(n => n.node.levelIndex));
+		Key("UpArrow", 30);
+		Key("LeftArrow", 30);
+		Assert.Equal(start, menu.holoMap.group.selectedIndex);
+		Assert.Equal(0, Session.current.currentLevel.deathsquadIndex);
+		Key("Return");
+		Assert.True(Shown("LoadoutMenu"));
+	}
+
 	// Job 4: the loadout of the one player: the page shows the chosen parts and the fuel left;
 	// Return readies the player, which takes the loadout's fuel consumption from the save, and all
 	// players ready launches the level through the loading scene.
@@ -183,6 +328,31 @@ public class MenuTests
 		Assert.Equal(fuel - slot.info.reservedFuel, Session.current.save.fuel, 3);
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Logged("Loading game"), 300), "the level was not launched");
 	}
+	// Job 4 (part and weapon choices): on the loadout the right-arrow key steps the left arm to the
+	// next unlocked weapon: the slot's part and the item title follow; E goes on
+	// to the right arm, whose list starts at its current weapon.
+	[Fact]
+	public void LoadoutItemKeysChangeTheSlotsParts()
+	{
+		ToLevelMenu();
+		Key("Return");
+		Assert.True(Shown("Loadout"));
+		GameBoot.Frames(10);
+		PlayerInfo info = PlayersManager.mainSlot.info;
+		LoadoutPage page = View("Loadout").GetComponent<LoadoutPage>();
+		ItemInfo[] weapons = PartDatabase.GetArray(Part.Type.Arm);
+		int at = Array.FindIndex(weapons, w => w.index == info.parts[0]);
+		ItemInfo next = weapons[(at + 1) % weapons.Length];
+
+		Key("RightArrow", 30);
+		Assert.Equal(next.index, info.parts[0]);
+		Assert.Equal(next.displayName, page.itemScroll.titleText.text);
+
+		Key("E", 30);
+		Assert.Equal((int)Part.Position.RightArm, info.selectedCategory);
+		Assert.Equal(weapons.First(w => w.index == info.parts[1]).displayName, page.itemScroll.titleText.text);
+	}
+
 	// Job 5: a player with ability points enters the loadout on the ability tree. The selected
 	// ability is owned at its first tier, so UPGRADE is offered; Return spends a point on it, U
 	// undoes the upgrade and gives the point back.
@@ -212,6 +382,76 @@ public class MenuTests
 		Assert.Equal(tier, slot.info.GetAbility(id).tier);
 		Assert.Equal(2, slot.info.abilityPoints);
 	}
+	// Job 5 (bind): B on an owned active ability opens the bind popup, which names the ability on
+	// each button; the ability key 1 binds the selected ability to the first button and the ability
+	// that held it takes the selected one's old button (a swap); U undoes the swap.
+	[Fact]
+	public void AbilityTreeBindSwapsButtonsAndUndo()
+	{
+		ToLevelMenu();
+		PlayerInfo info = PlayersManager.mainSlot.info;
+		AbilityTree tree = Singleton<Core>.Instance.abilityDatabase.GetAbilityTrees()[0];
+		AbilityInfo first = tree.rows[0][0], other = tree.rows[1].First(a => a.isActive);
+		info.UpgradeAbility(first.id);
+		info.UpgradeAbility(other.id);
+		info.SetAbilityButton(other.id, Ability.Button.One);
+		info.abilityPoints = 1;
+		Key("Return");
+		Assert.True(Shown("Abilities"));
+		GameBoot.Frames(10);
+		AbilityPage page = View("Abilities").GetComponent<AbilityPage>();
+		Assert.Equal(first.id, page.treeViews[0].selectedAbilityView.ability.id);
+
+		Key("B");
+		Assert.True(page.infoView.bindPopup.activeSelf);
+		Assert.Equal(new[] { other.displayName, "[EMPTY]", "[EMPTY]" }, page.bindButtons.Select(b => b.textElement.text));
+		Key("Alpha1");
+		Assert.False(page.infoView.bindPopup.activeSelf);
+		Assert.Equal(Ability.Button.One, info.GetAbility(first.id).button);
+		Assert.Equal(Ability.Button.None, info.GetAbility(other.id).button);
+
+		Key("U");
+		Assert.Equal(Ability.Button.None, info.GetAbility(first.id).button);
+		Assert.Equal(Ability.Button.One, info.GetAbility(other.id).button);
+	}
+
+	// Rule (AbilityPage.UpgradeAbility, mended slip): a newly bought active ability takes the first
+	// free button, Three included; with all three taken it takes the button of the first bound
+	// ability, which is unbound; one undo reverts both the purchase and the unbinding.
+	[Fact]
+	public void NewActiveAbilityTakesAFreeButtonElseTheFirstBound()
+	{
+		ToLevelMenu();
+		PlayerInfo info = PlayersManager.mainSlot.info;
+		AbilityTree tree = Singleton<Core>.Instance.abilityDatabase.GetAbilityTrees()[0];
+		AbilityInfo[] actives = tree.rows.SelectMany(r => r).Where(a => a.isActive).ToArray();
+		info.UpgradeAbility(actives[0].id);
+		info.SetAbilityButton(actives[0].id, Ability.Button.One);
+		info.UpgradeAbility(actives[1].id);
+		info.SetAbilityButton(actives[1].id, Ability.Button.Two);
+		info.abilityPoints = 2;
+		Key("Return");
+		Assert.True(Shown("Abilities"));
+		GameBoot.Frames(10);
+		NodeGroup group = View("Abilities").GetComponent<AbilityPage>().treeViews[0].group;
+		void Buy(AbilityInfo ability)
+		{
+			group.Select(group.nodes.FindIndex(n => n.GetComponent<AbilityItemView>().ability == ability));
+			Key("Return");
+		}
+
+		Buy(actives[2]);
+		Assert.Equal(Ability.Button.Three, info.GetAbility(actives[2].id).button);
+		Buy(actives[3]);
+		Assert.Equal(Ability.Button.One, info.GetAbility(actives[3].id).button);
+		Assert.Equal(Ability.Button.None, info.GetAbility(actives[0].id).button);
+
+		Key("U");
+		Assert.Null(info.GetAbility(actives[3].id));
+		Assert.Equal(Ability.Button.One, info.GetAbility(actives[0].id).button);
+		Assert.Equal(1, info.abilityPoints);
+	}
+
 	// Job 6: C on the loadout opens the codex: it lists the codex entries and shows the first
 	// one's content; Down selects the next entry and its content replaces the text.
 	[Fact]
@@ -234,10 +474,12 @@ public class MenuTests
 		Key("DownArrow", 30);
 		Assert.Equal(items[1].content, content.text);
 	}
-	// Job 8: Settings > CONTROLS > BINDINGS lists the gameplay actions (Move Left first for the
-	// keyboard player); on the Interact row Return waits for a key and K replaces E in the
-	// keyboard's Gameplay map; holding K then interacts; leaving saves the bindings with the
-	// settings and the next start applies them.
+	// Job 8: Settings > CONTROLS > BINDINGS lists the gameplay actions, Move Left first for the
+	// keyboard player; Return on it waits for a key and K replaces A, the first of Move Left's two
+	// keys (LeftArrow the second), in the keyboard's Gameplay map; holding K then moves left;
+	// leaving saves the bindings with the settings and the next start applies them to the same
+	// entries, so K moves left again (mended: every saved key of an action went onto its first
+	// entry).
 	[Fact]
 	public void KeyBindingRebindsAnAction()
 	{
@@ -251,27 +493,28 @@ public class MenuTests
 		Key("Return");
 		Assert.True(Shown("Bindings"));
 		Assert.Equal(new[] { "Move Left", "Move Right", "Move Up", "Move Down", "Fire Left" }, Texts("Bindings").Take(5));
-		for (int i = 0; i < 9; i++) Key("DownArrow");
-		var row = View("Bindings").GetComponentsInChildren<ListBindingItem>().First(r => r.uiButton.isSelected);
-		Assert.Equal("Interact", row.textElement.text);
 		Rewired.Player player = PlayersManager.mainSlot.input;
-		var map = player.controllers.maps.GetMap(Rewired.ControllerType.Keyboard, 0, "Gameplay", "Default");
-		Assert.Equal(new[] { KeyCode.E }, map.GetElementMapsWithAction(RewiredActions.Interact).Select(e => e.keyCode));
+		KeyCode[] MoveLeft() => player.controllers.maps.GetMap(Rewired.ControllerType.Keyboard, 0, "Gameplay", "Default")
+			.GetElementMapsWithAction(RewiredActions.MoveX).Where(e => e.axisContribution == Rewired.Pole.Negative).Select(e => e.keyCode).ToArray();
+		Assert.Equal(new[] { KeyCode.A, KeyCode.LeftArrow }, MoveLeft());
 
 		Key("Return");
 		Key("K");
-		Assert.Equal(new[] { KeyCode.K }, map.GetElementMapsWithAction(RewiredActions.Interact).Select(e => e.keyCode));
+		Assert.Equal(new[] { KeyCode.K, KeyCode.LeftArrow }, MoveLeft());
 		Keys.Hold("K", 3);
 		GameBoot.Frames(1);
-		Assert.True(player.GetButton(RewiredActions.Interact));
+		Assert.True(player.GetAxis(RewiredActions.MoveX) < 0);
 
 		GameBoot.Frames(5);
 		Key("Escape");
 		Assert.False(Shown("Bindings"));
 
 		ToMainMenu(keepData: true);
-		map = PlayersManager.mainSlot.input.controllers.maps.GetMap(Rewired.ControllerType.Keyboard, 0, "Gameplay", "Default");
-		Assert.Equal(new[] { KeyCode.K }, map.GetElementMapsWithAction(RewiredActions.Interact).Select(e => e.keyCode));
+		player = PlayersManager.mainSlot.input;
+		Assert.Equal(new[] { KeyCode.K, KeyCode.LeftArrow }, MoveLeft());
+		Keys.Hold("K", 3);
+		GameBoot.Frames(1);
+		Assert.True(player.GetAxis(RewiredActions.MoveX) < 0);
 	}
 	// Job 9: in a level the HUD has one PlayerHUD per slot, the first for the joined player; Escape
 	// pauses (game state, time scale, the pause list); QUIT opens the quit prompt and Back returns
@@ -308,6 +551,26 @@ public class MenuTests
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Game.GameState.Running, Game.Instance.gameState);
 	}
+	// Job 9 (HUD values): the player's HUD shows the player's level and one ability item per bound
+	// ability, and its energy gauge follows the player's energy.
+	[Fact]
+	public void PlayerHUDShowsLevelAbilitiesAndEnergy()
+	{
+		PlayerController player = PlayerLevel.Start(slot =>
+		{
+			slot.info.abilities.Add(new Ability("Dash") { button = Ability.Button.One });
+			slot.info.abilities.Add(new Ability("Taunt") { button = Ability.Button.Two });
+		});
+		GameBoot.Frames(2);
+		PlayerHUD hud = GameHUD.Instance.huds[0];
+		Assert.Equal(player.info.level.ToString(), hud.playerLevelText.text);
+		Assert.Equal(new[] { "Dash", "Taunt" }, hud.GetComponentsInChildren<AbilityItemHUD>().Select(a => a.ability.info.id).OrderBy(id => id));
+
+		player.activeAbilities.energy = player.activeAbilities.maxEnergy / 4;
+		GameBoot.Frames(1);
+		Assert.InRange(hud.energyFillImage.fillAmount, 0.2f, 0.3f);
+	}
+
 	// Rule (PlayerPageManager.OnReadyButtonClick): readying without enough fuel for the loadout is
 	// refused: the player stays unready, no fuel is taken and nothing is launched.
 	[Fact]
@@ -391,16 +654,19 @@ public class MenuTests
 		Assert.True(GameBoot.RunUntil(() => !Shown("Credits") && Shown("Settings"), 1200), "the credits did not end");
 		Assert.Null(Credits.continueToMenu);
 	}
-	// Job 9 (minimap): M switches the minimap to the large map (perspective camera rendering into
+	// Job 9 (minimap): the small map's camera is over the player; M
+	// switches the minimap to the large map (perspective camera rendering into
 	// the full-screen target, large view up, small view down) and back; pausing forces it small.
 	[Fact]
 	public void MinimapTogglesLargeAndPauseForcesSmall()
 	{
-		PlayerLevel.Start();
+		PlayerController player = PlayerLevel.Start();
 		MiniMap map = MiniMap.instance;
 		GameBoot.Frames(2);
 		Assert.Equal(MiniMap.MinimapMode.Small, map.mode);
 		Assert.True(map.mapCamera.orthographic);
+		Vector3 over = map.mapCamera.transform.position - Vector3.up * map.smallModeZoom + Vector3.forward * map.smallModeOffset;
+		Assert.True(Vector3.Distance(player.transform.position, over) < 0.5f, "the small map is not over the player");
 
 		Key("M", 2);
 		Assert.Equal(MiniMap.MinimapMode.Large, map.mode);
@@ -415,6 +681,24 @@ public class MenuTests
 		Assert.True(map.mapCamera.orthographic);
 		Assert.Null(map.mapCamera.targetTexture);
 	}
+	// Job 9 (minimap values): generating a city builds the minimap's road mesh, centred on the
+	// mean of the active cells and spanning their extent.
+	[Fact]
+	public void MinimapRoadMeshFollowsTheCity()
+	{
+		CityLevel.Boot(LevelType.Normal);
+		Assert.True(CityLevel.Generate(), CityLevel.Tail());
+		MiniMap map = MiniMap.instance;
+		var cells = CityLevel.generator.activeCells;
+		Vector3 centre = cells.Aggregate(Vector3.zero, (a, c) => a + c.centerPont) / cells.Count;
+		Assert.True(Vector3.Distance(centre, map.transform.position) < 0.01f);
+		Bounds mesh = map.GetComponent<MeshFilter>().sharedMesh.bounds;
+		Vector3 middle = map.transform.TransformPoint(mesh.center);
+		Assert.InRange(middle.x, cells.Min(c => c.centerPont.x), cells.Max(c => c.centerPont.x));
+		Assert.InRange(middle.z, cells.Min(c => c.centerPont.z), cells.Max(c => c.centerPont.z));
+		Assert.True(mesh.size.x > 0 && mesh.size.z > 0, "no road mesh");
+	}
+
 	// Job 9 (disconnect): the second player's gamepad is pulled in a level: the game pauses and the
 	// disconnect popup names that player; holding Back for about a second drops the player and
 	// opens the pause menu for the keyboard player (the dropped player's mech self-destructs).

@@ -412,9 +412,9 @@ namespace Selnoto.PVP
 
 			if (winner != null)
 			{
-				// Only one name counts as a win; any other count, including a best score of 0 with
-				// everyone tied, is announced as a tie.
-				if (winner.names.Count == 1)
+				// Only one name with a score counts as a win; any other count, or a best score of
+				// 0 (a Loss), is announced as a tie.
+				if (winner.names.Count == 1 && winner.endResult == PVPGameEndResult.Victory)
 				{
 					PVPScreenAnnouncer.instance.Announce(winner.names[0].ToUpper() + " WINS!", 1f);
 				}
