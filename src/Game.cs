@@ -625,6 +625,9 @@ public class Game : Singleton<Game>
 
 		if (Session.current.currentLevel.isTutorial)
 		{
+			// The first tutorial played is saved to settings, so later new games skip it.
+			Settings.current.tutorialMapPlayed = true;
+			Settings.current.Save();
 			gameState = GameState.LevelCompleted;
 			Time.timeScale = 0f;
 			Game.instance.ExitToMenu("LevelMenu");

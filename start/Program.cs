@@ -3,7 +3,7 @@
 // reader), loads "splash" and runs frames until Application.Quit or --frames N. Standard input feeds the
 // stand-in keyboard: one key name a line (Return, Escape, UpArrow, W ...), "wait N" lets N frames pass, and
 // "screen" prints the active UI (each active Text and each active UIButton's label, the selected one marked);
-// "pad" lines connect and drive stand-in gamepads (see Pad).
+// "hold", "mouse" and "pad" lines hold keys, place the mouse and drive stand-in gamepads (see Line and Pad).
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

@@ -245,7 +245,7 @@ public class FlowTests
 		// The lobby edits the modifiers object in place: this start's own copy, so the defaults the
 		// next (test) start gets back stay as they are.
 		PVPDatabase.gameModifiers = Copy(PVPDatabase.gameModifiers);
-		int scoreLimit = PVPDatabase.gameModifiers.teamScoreLimit;
+		int scoreLimit = PVPDatabase.gameModifiers.playerScoreLimit;   // the toggle shows this one
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Logged("TitleScreen::FadeOut completed")), "no title screen");
 		Keys.Press("Return");
 		Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<MainMenu>()?.isVisible == true, 120), "no main menu");

@@ -183,6 +183,13 @@ public class MenuTests
 		Assert.Equal(saved.fuel, Session.current.save.fuel);
 		Assert.Equal(saved.locations[0].seed, Session.current.save.locations[0].seed);
 		Assert.Equal(saved.selectedLevel, View("LevelMenu").GetComponent<LevelMenu>().holoMap.group.selectedIndex);
+
+		// Back (Backspace) on the world map is the main slot's MAIN MENU button: it saves and leaves.
+		DateTime written = System.IO.File.GetLastWriteTimeUtc(SaveFiles()[0]);
+		System.Threading.Thread.Sleep(20);
+		Key("Backspace");
+		Assert.True(Shown("MainMenu"));
+		Assert.True(GameBoot.RunUntil(() => System.IO.File.GetLastWriteTimeUtc(SaveFiles()[0]) > written, 60), "not saved");
 	}
 
 	/// <summary>Back to the world map as the game goes there after a level (Menu.Load), once it is

@@ -624,7 +624,8 @@ namespace gardador.Pathfinding
         {
             CityGenerator.Cell cell = CityGenerator.current.GetCellAt(p);
 
-            if (cell.isActive)
+            // GetCellAt gives null off the grid (e.g. a teleport spot jittered past the map edge).
+            if (cell != null && cell.isActive)
             {
                 if (cell.waypoints.Count == 0) return false;
 
