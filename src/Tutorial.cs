@@ -41,6 +41,9 @@ public class Tutorial : Singleton<Tutorial>
     {
         // Set at once, so Tutorial.Exists holds while the level is generated.
         instance = this;
+        // The city generator leaves the AI override to the tutorial: its enemies are the scripted
+        // ones, so the director's threat, spawns and artillery stay off.
+        Singleton<Core>.Instance.overrides.enableAI = false;
     }
 
     /// <summary>

@@ -629,6 +629,28 @@ namespace UnityEngine
             return any;
         }
 
+        /// <summary>Landing, the stand-in's one contact response (no solver otherwise): a falling body whose non-trigger
+        /// collider would pass this step into a static non-trigger collider below it (one its layer collides with) stops
+        /// on top of it, at rest: no bounce, no sliding (the game's dropped parts "fall and rest upright", PickUp.Attach;
+        /// thrown beacons and mines land). Bodies moving sideways or up, and kinematic or Y-frozen ones, are not touched.</summary>
+        bool Land(Vector3 step)
+        {
+            float best = float.PositiveInfinity;
+            foreach (Collider c in Engine.InChildren(gameObject, typeof(Collider), false))
+            {
+                if (!c.IsLive || c.isTrigger || c.attachedRigidbody != this) continue;
+                var b = c.GetShape().bounds;
+                var from = new Vector3(b.center.x, b.min.y + 0.01f, b.center.z);
+                foreach (var h in Physics.RaycastAll(from, Vector3.down, 0.01f - step.y, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+                    if (h.collider.attachedRigidbody == null && !Physics.GetIgnoreLayerCollision(c.gameObject.layer, h.collider.gameObject.layer) && h.distance < best)
+                        best = h.distance;
+            }
+            if (float.IsPositiveInfinity(best)) return false;
+            transform.position += new Vector3(0, 0.01f - best, 0);
+            velocity = Vector3.zero;
+            return true;
+        }
+
         internal void Integrate(float dt)
         {
             if (isKinematic || m_Sleeping) return;
@@ -639,6 +661,7 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
             velocity = v;
+            if (v.y < 0 && Land(v * dt)) return;
             if (v != Vector3.zero) transform.position += v * dt;
             var w = angularVelocity * Mathf.Clamp01(1f - angularDrag * dt);
             if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0;

@@ -36,7 +36,7 @@ public static class CityLevel
 		foreach (LevelObjectiveType o in objectives)
 			level.objectives.Add(new LevelObjective { type = o });
 		Session.current.save.locations[0].levels.Add(level);
-		LevelInfo info = new LevelInfo { size = 2, seed = seed, startBiomeID = 0, middleBiomeID = 0, endBiomeID = 0, maxPropsPerNode = 2, branchCount = 2, preferredDirection = direction };
+		LevelInfo info = new LevelInfo { size = 2, spacing = 3, seed = seed, startBiomeID = 0, middleBiomeID = 0, endBiomeID = 0, maxPropsPerNode = 2, branchCount = 2, preferredDirection = direction };
 		Session.current.currentLevel = new RENDAREN.Level
 		{
 			seed = seed,

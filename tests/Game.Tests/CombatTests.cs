@@ -627,10 +627,8 @@ public class CombatTests
 		Keys.Press("Alpha1");
 		PlayerLevel.Frames(0.1f);
 		ArtilleryBeacon beacon = Object.FindObjectsOfType<ArtilleryBeacon>().Single();
-		Assert.True(GameBoot.RunUntil(() => beacon.transform.position.y <= 0f, 120), "the beacon did not come down");
-		// The stand-in has no resting contact: the beacon is stopped where it lands.
-		beacon.body.isKinematic = true;
-		beacon.transform.position = new Vector3(beacon.transform.position.x, 0f, beacon.transform.position.z);
+		Assert.True(GameBoot.RunUntil(() => beacon.body.velocity == Vector3.zero, 120), "the beacon did not come down");
+		Assert.InRange(beacon.transform.position.y, 0f, 0.5f);   // it lands on the ground box and rests there
 		EnemyController enemy = Enemy(beacon.transform.position, 10f);
 		PlayerLevel.Frames(3f);
 		Assert.NotEmpty(Object.FindObjectsOfType<ArtilleryGrenade>());

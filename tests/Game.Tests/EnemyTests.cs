@@ -229,32 +229,18 @@ public class EnemyTests
 		Assert.True(Wait(() => ai.threat > 0, 240), "threat " + ai.threat);
 	}
 
-	/// <summary>Moves the player to the walkable waypoint whose ring of the given radius has the
-	/// most spawnable points, and lets the director's aim (which leads the players) settle there.</summary>
-	static void StandWhereRingIsOpen(PlayerController player, float radius)
-	{
-		CityGenerator gen = CityLevel.generator;
-		player.transform.position = gen.activeCells.SelectMany(c => c.waypoints).Select(w => new Vector3(w.worldPosition.x, 0, w.worldPosition.z)).Where(gen.IsWalkable)
-			.OrderByDescending(p => Enumerable.Range(0, 72).Count(a => gen.IsSpawnable(p + Quaternion.Euler(0, a * 5, 0) * Vector3.forward * radius))).First();
-		GameBoot.Frames(300);
-	}
-
 	// Job 1: while the threat grows the director sends squads from points on spawnable ground on
 	// the ring just outside the camera view (the game scene's camera: 20 degree view, 82 back,
-	// ring ~33 u), away from the players, every unit out of sight. Spawnable ground is rare on
-	// these small maps (a point needs a linked waypoint of its cell in sight; the window-box
-	// waypoints in front of the facades, which the fixture leaves out for speed, are most of
-	// those): the player stands where the ring crosses most of it.
+	// ring ~33 u), away from the players, every unit out of sight.
 	[Fact]
 	public void DirectorSpawnsSquadsAtSpawnablePointsAwayFromPlayers()
 	{
-		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.minibossFrequency = 0; d.domeChance = 0; d.artilleryAmount = 0; },
-			before: () => Resources.Load<GameObject>("Props/WindowBox").GetComponent<LevelProp>().ignorePathfinding = false);
+		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.minibossFrequency = 0; d.domeChance = 0; d.artilleryAmount = 0; });
 		CameraController view = Singleton<CameraController>.Instance;
 		view.fieldOfView = 20;
 		view.UpdateTransformPosition();
 		view.ResetPosition();
-		StandWhereRingIsOpen(player, 32.5f);
+		GameBoot.Frames(1);
 		MasterAI ai = CityLevel.masterAI;
 		Assert.Equal(0, ai.activeEnemyCount);
 		Session.current.currentLevel.difficultyInfo.spawnRate = 0.2f;
@@ -265,17 +251,16 @@ public class EnemyTests
 		Assert.All(squad.members, m => Assert.False(view.IsVisible(m.transform.position)));
 	}
 
-	// Job 2: at the peak a turret that would take long to aggro turns aggressive at once, and the
-	// artillery is called in (the grenadier looks for a place off screen). The miniboss the peak
-	// sends arrives through the pooled teleport spawner: made hidden (as SpawnMiniboss does), shown
-	// with its job after the effect, the spawner pooled after its lifetime. (The director's own
-	// boss spawn needs open spawnable ground 12-16 u from the players, hardly ever found on these
-	// small maps: see the report.)
+	// Job 2: at the peak a turret that would take long to aggro turns aggressive at once, the
+	// artillery is called in (the grenadier looks for a place off screen) and the director sends
+	// its miniboss (SpawnMiniboss: open spawnable ground 12-16 u from where the players head). It
+	// arrives through the pooled teleport spawner: hidden, shown with its job after the effect, the
+	// spawner pooled after its lifetime.
 	[Fact]
 	public void ThreatPeakTurnsTurretsAggressiveCallsArtilleryAndTeleportsMiniboss()
 	{
 		SewerTurret turret = null;
-		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.domeChance = 0; }, before: () =>
+		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.domeChance = 0; d.minibossFrequency = 1; d.minibossMaxThreat = 5; }, before: () =>
 		{
 			turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/SewerTurret")).GetComponent<SewerTurret>();
 			turret.status = StaticDefence.StaticDefenceStatus.Searching;
@@ -285,24 +270,25 @@ public class EnemyTests
 		GameBoot.Frames(60);
 		Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, turret.status);
 		Assert.False(GameBoot.Logged("Searching for suitable spawn point for artillery grenadier"));
+		Assert.Empty(Object.FindObjectsOfType<TeleportSpawner>());
 
 		CityLevel.masterAI.MaximizeThreat();
+		TeleportSpawner spawner = null;
+		Assert.True(Wait(() => (spawner = Object.FindObjectsOfType<TeleportSpawner>().FirstOrDefault()) != null, 100), "no place for the miniboss; " + CityLevel.Tail());
+		AIAgent boss = spawner.spawnObjects.Single();
+		Assert.NotNull(boss.GetComponent<Miniboss>());
+		Assert.False(boss.gameObject.activeSelf);
+		Assert.InRange(Vector3.Distance(boss.transform.position, player.transform.position), 12f - 5f, 16f + 5f);
+		Assert.True(CityLevel.generator.IsSpawnable(boss.transform.position));
 		Assert.True(Wait(() => turret.status == StaticDefence.StaticDefenceStatus.Aggressive, 120), "turret " + turret.status);
 		Assert.True(GameBoot.Logged("Searching for suitable spawn point for artillery grenadier"));
 
-		Vector3 at = player.transform.position + new Vector3(0, 0, 4);
-		AIAgent boss = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Enemies/MinibossGrenadier").GetComponent<AIAgent>(), at, Quaternion.identity);
-		boss.gameObject.SetActive(false);
-		TeleportSpawner spawner = global::Pool.Instantiate<TeleportSpawner>(Core.Instance.enemyDatabase.teleportSpawner);
-		spawner.transform.position = at;
-		spawner.spawnObjects.Add(boss);
-		spawner.gameObject.SetActive(true);
-		GameBoot.Frames(30);
-		Assert.False(boss.gameObject.activeSelf);
-		Assert.True(Wait(() => boss.gameObject.activeSelf, 60), "the miniboss was not shown");
+		Vector3 at = boss.transform.position;
+		Assert.True(Wait(() => boss.gameObject.activeSelf, 120), "the miniboss was not shown");
 		Assert.Equal(at, boss.transform.position);
-		Assert.True(boss.HasActiveJob(typeof(GrenadierMinibossAI)));
+		Assert.True(boss.HasActiveJob(typeof(GrenadierMinibossAI)) || boss.HasActiveJob(typeof(ShotgunnerMinibossAI)), boss.name);
 		Assert.Empty(spawner.spawnObjects);
+		Object.Destroy(boss.gameObject);   // its fight is another test's (EnemyKindsAttackAndHurtThePlayer)
 		Assert.True(Wait(() => !spawner.gameObject.activeSelf, 60 * 4), "the spawner stayed");
 	}
 
