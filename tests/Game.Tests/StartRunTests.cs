@@ -125,31 +125,27 @@ public class StartRunTests
 		Assert.True(worker.Join(2000), "the pathfinding worker still runs");
 	}
 
+	// Run 2, the part that plays every time: CAMPAIGN > NEW GAME starts the tutorial; the player, spawned on the
+	// street inside the spawn area (not put back to the map origin), aims east with the mouse a little north of
+	// itself (the right arm fires from beside the body) and fires the Bolter at the tutorial enemies coming down
+	// the street until one dies, then walks east down the street without running into buildings.
 	[Fact]
-	public void ProbeTutorial()
+	public void NewGameTutorialPlayerShootsAnEnemyAndWalksDownTheStreet()
 	{
-		var o = new System.Text.StringBuilder();
-		GameBoot.Reset(false); GameBoot.Start();
-		foreach (var l in Keys("Return", "wait 30", "Return")) { int w = Program.Line(l); for (int i = 0; i < Math.Max(w,1); i++) Runtime.Frame(); }
-		GameBoot.RunUntil(() => GameBoot.Logged("Level loaded"), 800);
-		GameBoot.Frames(30);
-		var cg = MapGenerator.CityGenerator.current;
-		var pl = UnityEngine.Object.FindObjectsOfType<PlayerController>()[0];
-		var sc = cg.spawnArea.transform.position; o.AppendLine("spawn " + sc);
-		o.AppendLine("SCR " + Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up) + " +z1 " + Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up + Vector3.forward) + " +z3 " + Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up + Vector3.forward * 3) + " +x25+z3 " + Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up + Vector3.right * 25 + Vector3.forward * 3) + " +x25-z3 " + Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up + Vector3.right * 25 - Vector3.forward * 3));
-		{ var sa = cg.spawnArea.GetComponent<PlayerSpawnArea>(); int bad = 0; for (int k = 0; k < 400; k++) if (!gardador.Pathfinding.PathfindingService.IsWalkable(sa.GetSpawnPosition())) bad++; o.AppendLine("unwalkable spawns " + bad + "/400"); }
-		foreach (float x in new[]{822f, 825f, 828f, 831f, 834f}) { float hi = 0, lo = 0; while (hi < 5 && gardador.Pathfinding.PathfindingService.IsWalkable(new Vector3(x, 0, sc.z + hi + 0.05f))) hi += 0.05f; while (lo > -5 && gardador.Pathfinding.PathfindingService.IsWalkable(new Vector3(x, 0, sc.z + lo - 0.05f))) lo -= 0.05f; o.AppendLine($"WALL x{x} north {hi:F2} south {lo:F2} centre {sc.z:F2}"); }
-		for (float dz = 1.6f; dz >= -1.6f; dz -= 0.2f) { var row = new System.Text.StringBuilder($"{dz,5:F1} "); for (float x = 822; x <= 900; x += 1f) { var q = new Vector3(x, 0, sc.z + dz); row.Append(gardador.Pathfinding.PathfindingService.IsWalkable(q) ? "." : "x"); } o.AppendLine(row.ToString()); }
-		string[] script = File.ReadAllLines("/tmp/tutorial-script.txt");
-		int si = 0, wait = 0;
-		for (int f = 0; f < (Environment.GetEnvironmentVariable("PROBEF") == null ? 1500 : int.Parse(Environment.GetEnvironmentVariable("PROBEF"))); f++) {
-			while (wait == 0 && si < script.Length) wait = Program.Line(script[si++]);
-			Runtime.Frame(); if (wait > 0) wait--;
-			if (f % 30 == 0) { var pp = pl.transform.position; o.AppendLine($"f{f} {pp} walk {gardador.Pathfinding.PathfindingService.IsWalkable(pp)} state {(Tutorial.Instance.started ? Tutorial.Instance.state.ToString() : "-")} popup {(TutorialPopups.Exists && TutorialPopups.Instance.isVisible)} enemies {MasterAI.Instance.activeEnemyCount} cars {string.Join(",", Tutorial.Instance.tutorialCars.Select(c => c ? c.health.ToString("F1") : "x"))} en {string.Join(",", UnityEngine.Object.FindObjectsOfType<EnemyController>().Where(e => e.gameObject.activeInHierarchy).Select(e => e.transform.position.x.ToString("F0") + "/" + e.transform.position.z.ToString("F0") + "h" + e.health.ToString("F1")))} ammo {pl.weapons[0]?.ammo}/{pl.weapons[1]?.ammo} {pl.weapons[0]?.info?.id}/{pl.weapons[1]?.info?.id} scr {Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up)} scrE {Camera.main.WorldToScreenPoint(pl.transform.position + Vector3.up + Vector3.right * 10)} torso {typeof(PlayerController).GetField("torsoRotation", BindingFlags.Instance|BindingFlags.NonPublic|BindingFlags.Public)?.GetValue(pl)} game {Game.Instance.gameState}"); }
-		}
-		lock (GameBoot.Log) o.AppendLine(string.Join("\n", GameBoot.Log.SkipWhile(l => !l.Contains("Level loaded")).Where(l => !l.Contains("Teleporting") && !l.Contains("Steam stand-in")).Take(120)));
-		o.AppendLine("teleports " + GameBoot.Log.Count(l => l.Contains("Teleporting")));
-		System.IO.File.WriteAllText("/tmp/tutorial-probe.txt", o.ToString());
-		Runtime.Shutdown();
+		Vector3 spawn = default, start = default, last = default; float radius = 0;
+		Action watch = () =>
+		{
+			if (!Game.Exists || !Game.isRunning || Game.Instance.players.Count == 0) return;
+			last = Game.Instance.players[0].transform.position;
+			if (start == default) { start = last; spawn = MapGenerator.CityGenerator.current.spawnArea.transform.position; radius = MapGenerator.CityGenerator.current.spawnArea.GetComponent<PlayerSpawnArea>().radius; }
+		};
+		Runtime.AfterFrame += watch;
+		try { Start(1830, false, Keys("Return", "wait 30", "Return", "wait 400", "mouse 1149 585", "hold LeftControl 1000", "wait 1000", "hold D 160", "wait 160")); }
+		finally { Runtime.AfterFrame -= watch; }
+		Assert.True(GameBoot.Logged("Tutorial state: Enemies"));
+		Assert.True(Vector3.Distance(start, spawn) <= radius, "spawned at " + start + ", spawn area at " + spawn);
+		Assert.True(GameBoot.Logged("SendEnemyKilled("), "no tutorial enemy killed");
+		Assert.True(last.x - start.x > 15f, "walked from " + start + " to " + last);
+		Assert.False(GameBoot.Logged("Teleporting Player"));
 	}
 }
