@@ -264,10 +264,10 @@ namespace UnityEngine
         }
 
         // ---- overlaps ----
-        public bool OverlapSphere(Vector3 p, float r)
+        /// <summary>True once test holds for a triangle whose node box meets the query box qmn..qmx.</summary>
+        bool AnyTriangle(Vector3 qmn, Vector3 qmx, Func<int, bool> test)
         {
             if (count == 0) return false;
-            Vector3 qmn = p - new Vector3(r, r, r), qmx = p + new Vector3(r, r, r);
             Span<int> stack = stackalloc int[128]; int sp = 0; stack[sp++] = 0;
             while (sp > 0)
             {
@@ -276,62 +276,26 @@ namespace UnityEngine
                 if (ncount[id] > 0)
                 {
                     for (int i = nstart[id], e = nstart[id] + ncount[id]; i < e; i++)
-                    {
-                        int t = order[i];
-                        if ((ClosestOnTriangle(p, a[t], b[t], c[t]) - p).sqrMagnitude <= r * r) return true;
-                    }
+                        if (test(order[i])) return true;
                 }
                 else if (sp + 2 <= stack.Length) { stack[sp++] = id + 1; stack[sp++] = nright[id]; }
             }
             return false;
         }
-        public bool OverlapCapsule(Vector3 p0, Vector3 p1, float r)
-        {
-            if (count == 0) return false;
-            Vector3 qmn = Vector3.Min(p0, p1) - new Vector3(r, r, r), qmx = Vector3.Max(p0, p1) + new Vector3(r, r, r);
-            Span<int> stack = stackalloc int[128]; int sp = 0; stack[sp++] = 0;
-            while (sp > 0)
-            {
-                int id = stack[--sp];
-                if (!BoxBox(nmin[id], nmax[id], qmn, qmx)) continue;
-                if (ncount[id] > 0)
-                {
-                    for (int i = nstart[id], e = nstart[id] + ncount[id]; i < e; i++)
-                    {
-                        int t = order[i];
-                        if (SegmentTriangleSqr(p0, p1, a[t], b[t], c[t], n[t]) <= r * r) return true;
-                    }
-                }
-                else if (sp + 2 <= stack.Length) { stack[sp++] = id + 1; stack[sp++] = nright[id]; }
-            }
-            return false;
-        }
+        public bool OverlapSphere(Vector3 p, float r) =>
+            AnyTriangle(p - new Vector3(r, r, r), p + new Vector3(r, r, r), t => (ClosestOnTriangle(p, a[t], b[t], c[t]) - p).sqrMagnitude <= r * r);
+        public bool OverlapCapsule(Vector3 p0, Vector3 p1, float r) =>
+            AnyTriangle(Vector3.Min(p0, p1) - new Vector3(r, r, r), Vector3.Max(p0, p1) + new Vector3(r, r, r), t => SegmentTriangleSqr(p0, p1, a[t], b[t], c[t], n[t]) <= r * r);
         /// <summary>An oriented box (centre, unit axes, half extents) against the triangles: the separating axis test.</summary>
-        public bool OverlapBox(Vector3 cen, Vector3 u0, Vector3 u1, Vector3 u2, Vector3 e, Bounds worldBox)
-        {
-            if (count == 0) return false;
-            Vector3 qmn = worldBox.min, qmx = worldBox.max;
-            Span<int> stack = stackalloc int[128]; int sp = 0; stack[sp++] = 0;
-            while (sp > 0)
+        public bool OverlapBox(Vector3 cen, Vector3 u0, Vector3 u1, Vector3 u2, Vector3 e, Bounds worldBox) =>
+            AnyTriangle(worldBox.min, worldBox.max, t =>
             {
-                int id = stack[--sp];
-                if (!BoxBox(nmin[id], nmax[id], qmn, qmx)) continue;
-                if (ncount[id] > 0)
-                {
-                    for (int i = nstart[id], en = nstart[id] + ncount[id]; i < en; i++)
-                    {
-                        int t = order[i];
-                        Vector3 da = a[t] - cen, db = b[t] - cen, dc = c[t] - cen;
-                        var v0 = new Vector3(Vector3.Dot(da, u0), Vector3.Dot(da, u1), Vector3.Dot(da, u2));
-                        var v1 = new Vector3(Vector3.Dot(db, u0), Vector3.Dot(db, u1), Vector3.Dot(db, u2));
-                        var v2 = new Vector3(Vector3.Dot(dc, u0), Vector3.Dot(dc, u1), Vector3.Dot(dc, u2));
-                        if (TriAabb(v0, v1, v2, e)) return true;
-                    }
-                }
-                else if (sp + 2 <= stack.Length) { stack[sp++] = id + 1; stack[sp++] = nright[id]; }
-            }
-            return false;
-        }
+                Vector3 da = a[t] - cen, db = b[t] - cen, dc = c[t] - cen;
+                var v0 = new Vector3(Vector3.Dot(da, u0), Vector3.Dot(da, u1), Vector3.Dot(da, u2));
+                var v1 = new Vector3(Vector3.Dot(db, u0), Vector3.Dot(db, u1), Vector3.Dot(db, u2));
+                var v2 = new Vector3(Vector3.Dot(dc, u0), Vector3.Dot(dc, u1), Vector3.Dot(dc, u2));
+                return TriAabb(v0, v1, v2, e);
+            });
         /// <summary>Triangle (in the box's frame) against the box [-h, h] (Akenine-Möller's 13 axes).</summary>
         static bool TriAabb(Vector3 v0, Vector3 v1, Vector3 v2, Vector3 h)
         {
