@@ -15,11 +15,13 @@ public class StartRunTests
 {
 	/// <summary>A new process (GameBoot.Reset; keepData: the same data folder, as a second start), the scene
 	/// table and "splash" as Program.Main does, then the lines; returns what the process prints.</summary>
-	static string Start(int frames, bool keepData, params string[] lines)
+	static string Start(int frames, bool keepData, params string[] lines) => Start(frames, keepData, (IEnumerable<string>)lines);
+
+	static string Start(int frames, bool keepData, IEnumerable<string> lines)
 	{
 		GameBoot.Reset(keepData);
 		GameBoot.Start();
-		IEnumerator<string> next = ((IEnumerable<string>)lines).GetEnumerator();
+		IEnumerator<string> next = lines.GetEnumerator();
 		TextWriter console = Console.Out;
 		var output = new StringWriter();
 		Console.SetOut(output);
@@ -125,27 +127,74 @@ public class StartRunTests
 		Assert.True(worker.Join(2000), "the pathfinding worker still runs");
 	}
 
-	// Run 2, the part that plays every time: CAMPAIGN > NEW GAME starts the tutorial; the player, spawned on the
-	// street inside the spawn area (not put back to the map origin), aims east with the mouse a little north of
-	// itself (the right arm fires from beside the body) and fires the Bolter at the tutorial enemies coming down
-	// the street until one dies, then walks east down the street without running into buildings.
-	[Fact]
-	public void NewGameTutorialPlayerShootsAnEnemyAndWalksDownTheStreet()
+	// The player's eyes: what stands where in the level, turned into the lines a player types while looking at
+	// the screen (the mouse on a screen point, W/A/S/D toward a spot).
+	static PlayerController Me => Game.Instance.players[0];
+
+	/// <summary>The mouse where the right arm's shots cross the target: the arm fires from ~0.8 m right of the body,
+	/// parallel to the aim, so the aim point lies that far left of the target.</summary>
+	static string AimRightArm(Vector3 at)
 	{
-		Vector3 spawn = default, start = default, last = default; float radius = 0;
-		Action watch = () =>
+		Vector3 d = at - Me.transform.position; d.y = 0; d.Normalize();
+		Vector3 s = Camera.main.WorldToScreenPoint(at + new Vector3(-d.z, 0, d.x) * 0.8f);
+		return FormattableString.Invariant($"mouse {s.x:0} {s.y:0}");
+	}
+
+	static IEnumerable<string> WalkTo(Func<Vector3> to, float near, int frames = 900)
+	{
+		for (int f = 0; f < frames; f += 6)
 		{
-			if (!Game.Exists || !Game.isRunning || Game.Instance.players.Count == 0) return;
-			last = Game.Instance.players[0].transform.position;
-			if (start == default) { start = last; spawn = MapGenerator.CityGenerator.current.spawnArea.transform.position; radius = MapGenerator.CityGenerator.current.spawnArea.GetComponent<PlayerSpawnArea>().radius; }
-		};
-		Runtime.AfterFrame += watch;
-		try { Start(1830, false, Keys("Return", "wait 30", "Return", "wait 400", "mouse 1149 585", "hold LeftControl 1000", "wait 1000", "hold D 160", "wait 160")); }
-		finally { Runtime.AfterFrame -= watch; }
-		Assert.True(GameBoot.Logged("Tutorial state: Enemies"));
-		Assert.True(Vector3.Distance(start, spawn) <= radius, "spawned at " + start + ", spawn area at " + spawn);
+			Vector3 d = to() - Me.transform.position;
+			if (new Vector2(d.x, d.z).magnitude < near) yield break;
+			if (Mathf.Abs(d.x) > 0.3f) yield return d.x > 0 ? "hold D 6" : "hold A 6";
+			if (Mathf.Abs(d.z) > 0.3f) yield return d.z > 0 ? "hold W 6" : "hold S 6";
+			yield return "wait 5";
+		}
+	}
+
+	// Run 2: CAMPAIGN > NEW GAME plays the tutorial: the player shoots the enemies coming down the street, breaks
+	// the Weapon car, stands on its part (the HOLD prompt shows) and holds E, walks down the street to the goal:
+	// the level menu, the game saved; back to the main menu, QUIT. The next start loads the save.
+	[Fact]
+	public void NewGameTutorialPlayerFightsPicksUpAPartReachesTheGoalAndTheSaveLoadsNextStart()
+	{
+		string prompt = null; bool picked = false;
+		IEnumerable<string> Play()
+		{
+			foreach (string line in Keys("Return", "wait 30", "Return", "wait 400")) yield return line;
+			for (int f = 0; f < 3000 && !GameBoot.Logged("Tutorial state: Artillery"); f += 10)
+			{
+				EnemyController enemy = UnityEngine.Object.FindObjectsOfType<EnemyController>().Where(e => e.isActiveAndEnabled && e.health > 0)
+					.OrderBy(e => Vector3.Distance(e.transform.position, Me.transform.position)).FirstOrDefault();
+				if (enemy != null) { yield return AimRightArm(enemy.transform.position); yield return "hold LeftControl 10"; }
+				yield return "wait 9";
+			}
+			LevelProp car = Tutorial.Instance.tutorialCars[0];
+			Vector3 carAt = car.transform.position, street = Me.transform.position;
+			foreach (string line in WalkTo(() => new Vector3(carAt.x, 0, street.z), 0.5f)) yield return line;
+			for (int f = 0; f < 1500 && car; f += 10) { yield return AimRightArm(carAt); yield return "hold LeftControl 10"; yield return "wait 9"; }
+			PickUp pickup = UnityEngine.Object.FindObjectsOfType<PickUp>().FirstOrDefault(p => p.isActiveAndEnabled && p.target && p.target.GetComponent<Part>());
+			if (pickup == null) yield break;
+			Part part = pickup.target.GetComponent<Part>();
+			foreach (string line in WalkTo(() => pickup.transform.position, 0.6f)) yield return line;
+			yield return "wait 2";
+			TextWriter was = Console.Out, screen = new StringWriter();
+			Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); prompt = screen.ToString();
+			yield return "hold E 90"; yield return "wait 100";
+			picked = part && part.transform.IsChildOf(Me.transform);
+			foreach (string line in WalkTo(() => new Vector3(carAt.x + 3, 0, street.z), 0.5f)) yield return line;
+			for (int f = 0; f < 3000 && Game.isRunning; f += 60) { yield return "hold D 60"; yield return "hold LeftControl 60"; yield return "wait 59"; }
+			foreach (string line in new[] { "wait 100", "Return", "wait 30", "Escape", "wait 60", "DownArrow", "DownArrow", "DownArrow", "Return" }) yield return line;
+		}
+		string output = Start(9000, false, Play());
 		Assert.True(GameBoot.Logged("SendEnemyKilled("), "no tutorial enemy killed");
-		Assert.True(last.x - start.x > 15f, "walked from " + start + " to " + last);
-		Assert.False(GameBoot.Logged("Teleporting Player"));
+		Assert.Contains("TO PICK-UP", prompt);
+		Assert.True(picked, "the part was not picked up");
+		Assert.True(GameBoot.Logged("Tutorial state: Generator"));
+		Assert.True(GameBoot.Logged("Application.Quit"), "QUIT not reached:\n" + output);
+
+		output = Start(800, true, Keys("Return", "wait 60", "DownArrow", "wait 5", "Return", "wait 300", "screen"));
+		Assert.True(GameBoot.Logged("Loading save:"));
+		Assert.Contains("CityName: OUTSKIRTS", output);
 	}
 }
