@@ -609,6 +609,30 @@ public class FlowTests
 		Assert.Equal(Game.GameState.Running, rematch.gameState);
 	}
 
+	// Job 5 (PVP drops): at the item drop rate a part drops on a pickup point of the arena, falls and
+	// rests on its floor, and a player standing on it holding Interact takes it.
+	[Fact]
+	public void MatchDropsAPartOnTheArenaFloorAndAPlayerPicksItUp()
+	{
+		PVPGame match = StartMatch(PVPGame.PVPGameMode.Deathmatch, new PVPGameModifiers
+		{
+			playerScoreLimit = 5, respawnTime = 1f, playerHealthMultiplier = 1f, itemDropRate = 1f, itemDropFrequency = 1f,
+		});
+		Physics.gravity = new Vector3(0, -9.81f, 0);   // the players' bodies keep their height (data)
+		PickUp drop = null;
+		Assert.True(GameBoot.RunUntil(() => (drop = Object.FindObjectsOfType<PickUp>().FirstOrDefault(p => p.target && p.target.GetComponent<Part>())) != null, 60 * 3), "nothing dropped");
+		Part part = drop.target.GetComponent<Part>();
+		GameBoot.Frames(60);
+		Assert.InRange(part.transform.position.y, -1f, 0.5f);   // its collider on the floor
+
+		PlayerController one = match.players[0];
+		one.transform.position = new Vector3(part.transform.position.x, one.transform.position.y, part.transform.position.z);
+		GameBoot.Frames(2);
+		Keys.Hold("E", 90);
+		GameBoot.Frames(91);
+		Assert.True(part.transform.IsChildOf(one.transform), "the part was not picked up");
+	}
+
 	// Job 3 (pause and quit): the pause key stops the game and shows the pause menu; QUIT and then
 	// the prompt's Quit save the game and go back to the level menu. (Space submits: Return would
 	// also unpause, see the report.)

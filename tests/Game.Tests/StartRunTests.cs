@@ -158,15 +158,18 @@ public class StartRunTests
 	[Fact]
 	public void NewGameTutorialPlayerFightsPicksUpAPartReachesTheGoalAndTheSaveLoadsNextStart()
 	{
-		string prompt = null; bool picked = false;
+		string prompt = null, fight = "no level"; bool picked = false;
 		IEnumerable<string> Play()
 		{
-			foreach (string line in Keys("Return", "wait 30", "Return", "wait 400")) yield return line;
+			foreach (string line in Keys("Return", "wait 30", "Return")) yield return line;
+			for (int f = 0; f < 3000 && !(Game.Exists && Game.isRunning && Game.Instance.players.Count > 0); f++) yield return null;
 			for (int f = 0; f < 3000 && !GameBoot.Logged("Tutorial state: Artillery"); f += 10)
 			{
 				EnemyController enemy = UnityEngine.Object.FindObjectsOfType<EnemyController>().Where(e => e.isActiveAndEnabled && e.health > 0)
 					.OrderBy(e => Vector3.Distance(e.transform.position, Me.transform.position)).FirstOrDefault();
+				fight = enemy == null ? "no enemy" : "nearest enemy " + Vector3.Distance(enemy.transform.position, Me.transform.position) + " m";
 				if (enemy != null) { yield return AimRightArm(enemy.transform.position); yield return "hold LeftControl 10"; }
+				if (enemy != null && f > 600 && Vector3.Distance(enemy.transform.position, Me.transform.position) > 12f) yield return "hold D 10";
 				yield return "wait 9";
 			}
 			LevelProp car = Tutorial.Instance.tutorialCars[0];
@@ -187,7 +190,7 @@ public class StartRunTests
 			foreach (string line in new[] { "wait 100", "Return", "wait 30", "Escape", "wait 60", "DownArrow", "DownArrow", "DownArrow", "Return" }) yield return line;
 		}
 		string output = Start(9000, false, Play());
-		Assert.True(GameBoot.Logged("SendEnemyKilled("), "no tutorial enemy killed");
+		Assert.True(GameBoot.Logged("SendEnemyKilled("), "no tutorial enemy killed: " + fight);
 		Assert.Contains("TO PICK-UP", prompt);
 		Assert.True(picked, "the part was not picked up");
 		Assert.True(GameBoot.Logged("Tutorial state: Generator"));
