@@ -140,9 +140,13 @@ public class StartRunTests
 		return FormattableString.Invariant($"mouse {s.x:0} {s.y:0}");
 	}
 
+	static IEnumerable<MapGenerator.CityGenerator.Cell> Cells() =>
+		((MapGenerator.CityGenerator.Cell[,])typeof(MapGenerator.CityGenerator).GetField("cells", BindingFlags.NonPublic | BindingFlags.Instance)
+			.GetValue(MapGenerator.CityGenerator.current)).Cast<MapGenerator.CityGenerator.Cell>().Where(c => c != null && c.isActive);
+
 	static IEnumerable<string> WalkTo(Func<Vector3> to, float near, int frames = 900)
 	{
-		for (int f = 0; f < frames; f += 6)
+		for (int f = 0; f < frames && Game.isRunning; f += 6)
 		{
 			Vector3 d = to() - Me.transform.position;
 			if (new Vector2(d.x, d.z).magnitude < near) yield break;
@@ -158,7 +162,7 @@ public class StartRunTests
 	[Fact]
 	public void NewGameTutorialPlayerFightsPicksUpAPartReachesTheGoalAndTheSaveLoadsNextStart()
 	{
-		string prompt = null, fight = "no level"; bool picked = false;
+		string prompt = null, fight = "no level", walk = "no walk"; bool picked = false;
 		IEnumerable<string> Play()
 		{
 			foreach (string line in Keys("Return", "wait 30", "Return")) yield return line;
@@ -175,26 +179,48 @@ public class StartRunTests
 			LevelProp car = Tutorial.Instance.tutorialCars[0];
 			Vector3 carAt = car.transform.position, street = Me.transform.position;
 			foreach (string line in WalkTo(() => new Vector3(carAt.x, 0, street.z), 0.5f)) yield return line;
-			for (int f = 0; f < 1500 && car; f += 10) { yield return AimRightArm(carAt); yield return "hold LeftControl 10"; yield return "wait 9"; }
+			for (int f = 0; f < 1500 && car; f += 10)
+			{
+				// A lamp post in the line of fire: a step aside.
+				if (f % 300 == 290) foreach (string line in WalkTo(() => new Vector3(carAt.x + (f % 600 == 290 ? 2f : -2f), 0, street.z), 0.5f, 120)) yield return line;
+				yield return AimRightArm(carAt); yield return "hold LeftControl 10"; yield return "wait 9";
+			}
+			walk = "the car " + (car ? "stands" : "broken") + ", at " + Me.transform.position + ", the car at " + carAt;
 			PickUp pickup = UnityEngine.Object.FindObjectsOfType<PickUp>().FirstOrDefault(p => p.isActiveAndEnabled && p.target && p.target.GetComponent<Part>());
 			if (pickup == null) yield break;
 			Part part = pickup.target.GetComponent<Part>();
-			foreach (string line in WalkTo(() => pickup.transform.position, 0.6f)) yield return line;
-			yield return "wait 2";
-			TextWriter was = Console.Out, screen = new StringWriter();
-			Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); prompt = screen.ToString();
-			yield return "hold E 90"; yield return "wait 100";
-			picked = part && part.transform.IsChildOf(Me.transform);
+			for (int i = 0; i < 3 && !picked; i++)
+			{
+				foreach (string line in WalkTo(() => pickup.transform.position, 0.4f)) yield return line;
+				yield return "wait 2";
+				TextWriter was = Console.Out, screen = new StringWriter();
+				Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); prompt = screen.ToString();
+				yield return "hold E 90"; yield return "wait 100";
+				picked = part && part.transform.IsChildOf(Me.transform);
+				walk = "at " + Me.transform.position + ", the part at " + (part ? part.transform.position.ToString() : "none");
+			}
 			foreach (string line in WalkTo(() => new Vector3(carAt.x + 3, 0, street.z), 0.5f)) yield return line;
-			for (int f = 0; f < 3000 && Game.isRunning; f += 60) { yield return "hold D 60"; yield return "hold LeftControl 60"; yield return "wait 59"; }
+			// Down the streets to the goal, street cell by street cell (as the map shows them), firing ahead.
+			Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
+			for (int f = 0; f < 60 && Game.isRunning; f++)
+			{
+				MapGenerator.CityGenerator.Cell cell = Cells().OrderBy(c => Vector3.Distance(c.position, Me.transform.position)).First();
+				MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
+				Vector3 to = next == null || next.distanceToGoal >= cell.distanceToGoal ? goal : next.position;
+				walk = "at " + Me.transform.position + ", to " + to + ", goal " + goal + ", " + Tutorial.Instance.state;
+				yield return AimRightArm(to);
+				yield return "hold LeftControl 60";
+				foreach (string line in WalkTo(() => to, 2f, 120)) yield return line;
+				if (!Game.isRunning) break;
+			}
 			foreach (string line in new[] { "wait 100", "Return", "wait 30", "Escape", "wait 60", "DownArrow", "DownArrow", "DownArrow", "Return" }) yield return line;
 		}
-		string output = Start(9000, false, Play());
+		string output = Start(12000, false, Play());
 		Assert.True(GameBoot.Logged("SendEnemyKilled("), "no tutorial enemy killed: " + fight);
-		Assert.Contains("TO PICK-UP", prompt);
-		Assert.True(picked, "the part was not picked up");
-		Assert.True(GameBoot.Logged("Tutorial state: Generator"));
-		Assert.True(GameBoot.Logged("Application.Quit"), "QUIT not reached:\n" + output);
+		Assert.True(prompt != null && prompt.Contains("TO PICK-UP"), "no pick-up prompt: " + walk);
+		Assert.True(picked, "the part was not picked up: " + walk);
+		Assert.True(GameBoot.Logged("Tutorial state: Generator"), "the goal not reached: " + walk);
+		Assert.True(GameBoot.Logged("Application.Quit"), "QUIT not reached: " + walk);
 
 		output = Start(800, true, Keys("Return", "wait 60", "DownArrow", "wait 5", "Return", "wait 300", "screen"));
 		Assert.True(GameBoot.Logged("Loading save:"));
