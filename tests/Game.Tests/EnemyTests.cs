@@ -143,6 +143,19 @@ public class EnemyTests
 		Assert.Equal(PathRequest.PathRequestStatus.Success, near.status);
 		Assert.True(near.isStraightPath);
 		Assert.Equal(new Vector3(from.x + 2, 0, from.z), near.path.wayPoints.Last());
+
+		// A request still queued when the next map's generation starts (Cleanup clears
+		// CityGenerator.current) fails on the worker thread instead of ending it and the process.
+		Time.timeScale = 0f;
+		GameBoot.Frames(1);   // the worker pauses with the game
+		PathRequest stale = new PathRequest(new GameObject("Stale"));
+		stale.Validate();
+		PathfindingService.RequestPath(from, targets[0], stale);
+		gen.Cleanup();
+		gen.gameObject.SetActive(false);   // no new map yet
+		Time.timeScale = 1f;
+		Assert.True(Wait(() => !stale.isInPipeline, 300));
+		Assert.Equal(PathRequest.PathRequestStatus.Failed, stale.status);
 	}
 
 	// Job 8: a world-map death squad steps one level toward the selected level once every

@@ -351,8 +351,11 @@ namespace gardador.Pathfinding
                                 // Endpoints are matched to the nearest waypoint of the cell that
                                 // holds them, not the nearest waypoint on the map, so a closer
                                 // waypoint in a neighbouring cell is never picked.
-                                CityGenerator.Cell cell_from = CityGenerator.current.GetCellAt(currentRequest.from_w);
-                                CityGenerator.Cell cell_to = CityGenerator.current.GetCellAt(currentRequest.to_w);
+                                // The main thread clears CityGenerator.current when a new map is
+                                // generated: a request left from the old map fails.
+                                CityGenerator generator = CityGenerator.current;
+                                CityGenerator.Cell cell_from = generator == null ? null : generator.GetCellAt(currentRequest.from_w);
+                                CityGenerator.Cell cell_to = generator == null ? null : generator.GetCellAt(currentRequest.to_w);
 
                                 if(cell_from == null || cell_to == null) {
                                     this.currentRequest.status = PathRequest.PathRequestStatus.Failed;
