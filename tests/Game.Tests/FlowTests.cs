@@ -7,6 +7,7 @@ using Selnoto.PVP;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameBoot;
 
 // A level from loading to results, objectives, the world map, local PVP, pool and camera (issue 8).
 public class FlowTests
@@ -130,8 +131,6 @@ public class FlowTests
 		Assert.Equal(new[] { 1, 1, 1, 0 }, dm.playerStats.Select(s => s.deaths));
 	}
 
-	static bool Showing(string view) => GameUI.Instance.GetViewByName(view).isVisible;
-
 	// Jobs 2 and 3 (goal area, level end): the level completes only when the living players stand
 	// in the goal area; completion adds the collected XP, records the win, completes the level in
 	// the save, freezes time and shows the result screen.
@@ -232,7 +231,6 @@ public class FlowTests
 		Assert.Equal("PLAYER 1 WINS!", PVPScreenAnnouncer.instance.announceText.text);
 	}
 
-	static void Key(string key, int frames = 10) { Keys.Press(key); GameBoot.Frames(frames); }
 	static void Pad(string button, int frames = 10) { Joysticks.Press(PlayerLevel.pad, button); GameBoot.Frames(frames); }
 
 	// Job 5 (lobby): VERSUS on the main menu opens the lobby; a gamepad joins; the keyboard player

@@ -138,6 +138,16 @@ public static class GameBoot
 
 	public static bool Logged(string part) { lock (Log) return Log.Any(l => l.Contains(part)); }
 
+	/// <summary>A key pressed as the start presses it, then the frames.</summary>
+	public static void Key(string key, int frames = 10) { Keys.Press(key); Frames(frames); }
+
+	/// <summary>The active menu view of that name, or null.</summary>
+	public static MenuView View(string name) =>
+		UnityEngine.Object.FindObjectsOfType<MenuView>().FirstOrDefault(v => v.name == name && v.gameObject.activeInHierarchy);
+
+	/// <summary>Whether the game UI shows that view.</summary>
+	public static bool Showing(string view) => GameUI.Instance.GetViewByName(view).isVisible;
+
 	/// <summary>Fresh process (see Reset), start, and frames until Core logs its initialization.
 	/// beforeStart runs between the reset and the start (e.g. to change a data asset loaded with Resources.Load).</summary>
 	public static void Boot(bool keepData = false, Action beforeStart = null)

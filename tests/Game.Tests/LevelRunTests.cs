@@ -4,15 +4,11 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameBoot;
 
 // Issue 10, runs 3 and 4: whole runs from the start, level menu -> loadout -> level -> result -> save.
 public class LevelRunTests
 {
-	static MenuView View(string name) =>
-		Object.FindObjectsOfType<MenuView>().FirstOrDefault(v => v.name == name && v.gameObject.activeInHierarchy);
-
-	static void Key(string key, int frames = 10) { Keys.Press(key); GameBoot.Frames(frames); }
-
 	/// <summary>Boot, join on the title, CAMPAIGN, NEW GAME (Normal): the world map of the new save
 	/// (tutorial played and intros seen, as in a player's settings after the first game).</summary>
 	static void ToLevelMenu()
@@ -78,8 +74,6 @@ public class LevelRunTests
 		}
 		squad.Activate();
 	}
-
-	static bool Showing(string view) => GameUI.Instance.GetViewByName(view).isVisible;
 
 	// Run 3: two local players (keyboard, and a gamepad that joins in the loadout) ready up and the
 	// standard level from the level menu starts; a squad from the director's pools attacks them and

@@ -6,20 +6,16 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameBoot;
 
 // Menus driven by keys from the start (issue 9): title and join, saves, level menu, loadout,
 // abilities, codex, settings, bindings, pause and the rest.
 public class MenuTests
 {
-	static MenuView View(string name) =>
-		Object.FindObjectsOfType<MenuView>().FirstOrDefault(v => v.name == name && v.gameObject.activeInHierarchy);
-
 	static bool Shown(string name) => View(name) != null;
 
 	static string[] Texts(string view) =>
 		View(view).GetComponentsInChildren<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)).Select(t => t.text).ToArray();
-
-	static void Key(string key, int frames = 10) { Keys.Press(key); GameBoot.Frames(frames); }
 
 	/// <summary>Boot, the title screen, Return joins the keyboard player: the main menu is up.</summary>
 	static void ToMainMenu(bool keepData = false)

@@ -140,10 +140,6 @@ public class StartRunTests
 		return FormattableString.Invariant($"mouse {s.x:0} {s.y:0}");
 	}
 
-	static IEnumerable<MapGenerator.CityGenerator.Cell> Cells() =>
-		((MapGenerator.CityGenerator.Cell[,])typeof(MapGenerator.CityGenerator).GetField("cells", BindingFlags.NonPublic | BindingFlags.Instance)
-			.GetValue(MapGenerator.CityGenerator.current)).Cast<MapGenerator.CityGenerator.Cell>().Where(c => c != null && c.isActive);
-
 	static IEnumerable<string> WalkTo(Func<Vector3> to, float near, int frames = 900)
 	{
 		for (int f = 0; f < frames && Game.isRunning; f += 6)
@@ -204,7 +200,7 @@ public class StartRunTests
 			Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
 			for (int f = 0; f < 60 && Game.isRunning; f++)
 			{
-				MapGenerator.CityGenerator.Cell cell = Cells().OrderBy(c => Vector3.Distance(c.position, Me.transform.position)).First();
+				MapGenerator.CityGenerator.Cell cell = MapGenerator.CityGenerator.current.activeCells.OrderBy(c => Vector3.Distance(c.position, Me.transform.position)).First();
 				MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
 				Vector3 to = next == null || next.distanceToGoal >= cell.distanceToGoal ? goal : next.position;
 				walk = "at " + Me.transform.position + ", to " + to + ", goal " + goal + ", " + Tutorial.Instance.state;
