@@ -578,9 +578,13 @@ namespace UnityEngine
         public void ResetProjectionMatrix() => m_Projection = null;
         public Matrix4x4 worldToCameraMatrix { get => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix; set { } }
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        // Every camera made, so main and allCameras (read by each renderer's isVisible every frame) need not look through every object.
+        static readonly List<Camera> s_Made = new List<Camera>();
+        public Camera() { s_Made.Add(this); }
+        static IEnumerable<Camera> Enabled() { s_Made.RemoveAll(c => c.destroyed); return s_Made.Where(c => c.enabled && c.m_GameObject != null && c.m_GameObject.activeInHierarchy && !c.m_GameObject.IsAssetTree()).ToList(); }
+        public static Camera main => Enabled().FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera current => main;
-        public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+        public static Camera[] allCameras => Enabled().ToArray();
         public static int allCamerasCount => allCameras.Length;
         public static int GetAllCameras(Camera[] cameras) { var a = allCameras; int n = Math.Min(a.Length, cameras.Length); Array.Copy(a, cameras, n); return n; }
 
