@@ -654,6 +654,7 @@ public class Game : Singleton<Game>
 		foreach (PlayerController player in players)
 		{
 			player.info.AddExp(player.info.collectedExp);
+			player.info.collectedExp = 0;
 		}
 
 		gameState = GameState.LevelCompleted;

@@ -1767,6 +1767,9 @@ public partial class PlayerController : MonoBehaviour
 			if (null != spawnArea)
 			{
 				transform.position = spawnArea.GetSpawnPosition();
+				// A point of the circle off the street sends the player back to the area's centre
+				// (UpdateGoodPosition), not to the world origin.
+				lastGoodPosition = spawnArea.transform.position;
 			}
 			else
 			{

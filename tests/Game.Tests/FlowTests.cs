@@ -69,7 +69,7 @@ public class FlowTests
 	}
 
 	// Job 1 (campaign level): "loading" loads "game", the level generates, the players are created
-	// at the spawn area, the game runs and its time advances.
+	// at the spawn area (and kept on the map), the game runs and its time advances.
 	[Fact]
 	public void LoadingGeneratesTheLevelAndStartsThePlayersAtTheSpawn()
 	{
@@ -83,6 +83,16 @@ public class FlowTests
 		Vector3 spawn = MapGenerator.CityGenerator.current.spawnArea.transform.position;
 		float radius = MapGenerator.CityGenerator.current.spawnArea.GetComponent<PlayerSpawnArea>().radius;
 		Assert.All(game.players, p => Assert.InRange(Vector3.Distance(p.transform.position, spawn), 0f, radius + 0.5f));
+		// The spawn circle reaches past the street on some maps: a player placed off it goes back to
+		// the spawn area's centre, not to the world's origin.
+		PlayerController late = Object.Instantiate(game.playerPrefab, game.playerObjects);
+		late.SetInfo(game.players[0].info);
+		late.Respawn();
+		late.transform.position = Enumerable.Range(0, 360).Select(i => spawn + Quaternion.Euler(0, i * 10, 0) * Vector3.forward * (5f + i / 36))
+			.First(p => MapGenerator.CityGenerator.current.GetCellAt(p) != null && !gardador.Pathfinding.PathfindingService.IsWalkable(p));   // the nearest, in the camera's view
+		PlayerLevel.Frames(0.05f);
+		Assert.Equal(spawn, late.transform.position);
+		Object.Destroy(late.gameObject);
 		Assert.Equal(Game.GameState.Running, game.gameState);
 		double time = Game.timePlayed;
 		PlayerLevel.Frames(1f);
@@ -132,7 +142,7 @@ public class FlowTests
 	}
 
 	// Jobs 2 and 3 (goal area, level end): the level completes only when the living players stand
-	// in the goal area; completion adds the collected XP, records the win, completes the level in
+	// in the goal area; completion adds the collected XP (once), records the win, completes the level in
 	// the save, freezes time and shows the result screen.
 	[Fact]
 	public void ReachingTheGoalCompletesTheLevel()
@@ -149,6 +159,7 @@ public class FlowTests
 		Assert.Equal(Game.GameState.LevelCompleted, PlayerLevel.game.gameState);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal(50, player.info.exp);
+		Assert.Equal(0, player.info.collectedExp);   // spent: the next level's completion does not add it again
 		Assert.Equal(1, save.stats.wins);
 		Assert.Equal(0, save.locationData.lastCompletedLevel);
 		Assert.Equal(1, save.locationData.levelsCompleted);

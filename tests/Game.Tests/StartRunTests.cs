@@ -222,4 +222,114 @@ public class StartRunTests
 		Assert.True(GameBoot.Logged("Loading save:"));
 		Assert.Contains("CityName: OUTSKIRTS", output);
 	}
+
+	// Run 3: CAMPAIGN > NEW GAME (Casual) after the first game, the world map's first level with a gamepad
+	// joined in the loadout. Both players go down the streets toward the goal, the keyboard player firing at
+	// the nearest enemy, the pad player following, each rebuilding the other; the director's squads attack.
+	// Played until a kill has counted and a part is lost, each try ending in game over or completion (the
+	// result screen, then the game-over screen's Continue back to the loadout); back to the main menu
+	// (saved), QUIT. The next start loads the save: every try's end, the kills, the parts lost and the XP.
+	[Fact]
+	public void TwoPlayersPlayTheFirstLevelUntilAKillAndALostPartAndTheSaveKeepsTheirStats()
+	{
+		int tries = 0, kills = 0, lost = 0, wins = 0; bool attacked = false; string at = "no level", ends = "";
+		var xp = new (double exp, int level)[2];
+		IEnumerable<string> Play()
+		{
+			foreach (string line in Keys()) yield return line;
+			// A player's settings after the first game: the tutorial played, the intros seen.
+			Settings.current.tutorialMapPlayed = Settings.current.metamapIntro = Settings.current.loadoutIntro = Settings.current.abilityIntro = true;
+			Settings.current.enableStoryScreen = false;
+			foreach (string line in new[] { "Return", "wait 30", "LeftArrow", "wait 5", "Return" }) yield return line;   // CAMPAIGN, Casual, NEW GAME
+			for (int f = 0; f < 1200 && !(GameBoot.View("LevelMenu") != null && !LevelMenu.isTransitioning); f++) yield return null;
+			foreach (string line in new[] { "wait 30", "Return", "wait 30", "pad attach", "wait 2", "pad 0 Start", "wait 30" }) yield return line;
+			while (tries < 4 && (kills == 0 || lost == 0))
+			{
+				tries++;
+				yield return "Return"; yield return "pad 0 A";   // both READY
+				for (int f = 0; f < 6000 && !(Game.Exists && Game.isRunning && Game.Instance.players.Count == 2); f++) yield return null;
+				Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
+				EnemyController[] enemies = null;
+				for (int f = 0; f < 12000 && Game.isRunning; f += 10)
+				{
+					PlayerController me = Me, mate = Game.Instance.players[1], lead = me.isActive ? me : mate;
+					if (f % 300 == 0) enemies = UnityEngine.Object.FindObjectsOfType<EnemyController>(true);
+					EnemyController enemy = enemies.Where(e => e && e.isActiveAndEnabled && e.health > 0).OrderBy(e => Vector3.Distance(e.transform.position, lead.transform.position)).FirstOrDefault();
+					bool near = enemy != null && Vector3.Distance(enemy.transform.position, lead.transform.position) < 14f;
+					attacked |= near;
+					MapGenerator.CityGenerator.Cell cell = MapGenerator.CityGenerator.current.activeCells.OrderBy(c => Vector3.Distance(c.position, lead.transform.position)).First();
+					MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
+					Vector3 to = next == null || next.distanceToGoal >= cell.distanceToGoal ? goal : next.position;
+					at = "try " + tries + ", frame " + f + ": " + me.state + " at " + me.transform.position + ", " + mate.state + " at " + mate.transform.position + ", to " + to;
+					if (me.isActive)
+					{
+						Vector3 d = (mate.state == PlayerState.Inactive ? mate.transform.position : to) - me.transform.position;
+						yield return AimRightArm(near ? enemy.transform.position : to);
+						if (near) { yield return "hold LeftControl 10"; yield return "hold Space 10"; }
+						if (mate.state == PlayerState.Inactive && new Vector2(d.x, d.z).magnitude < 1.2f) yield return "E";
+						else
+						{
+							if (Mathf.Abs(d.x) > 0.3f) yield return d.x > 0 ? "hold D 10" : "hold A 10";
+							if (Mathf.Abs(d.z) > 0.3f) yield return d.z > 0 ? "hold W 10" : "hold S 10";
+							if (!near) yield return "hold LeftShift 10";
+						}
+					}
+					if (mate.isActive)
+					{
+						Vector3 d = me.transform.position - (me.isActive ? new Vector3(1.5f, 0, 0) : Vector3.zero) - mate.transform.position; d.y = 0;
+						if (!me.isActive && d.magnitude < 1.2f) d = Vector3.zero;
+						if (d.magnitude > 1f) d.Normalize(); else d = Vector3.zero;
+						yield return FormattableString.Invariant($"pad 0 axis Left Stick X {d.x:0.00}");
+						yield return FormattableString.Invariant($"pad 0 axis Left Stick Y {d.z:0.00}");
+						if (!me.isActive && d == Vector3.zero) yield return "pad 0 A";
+						// Fires at the nearest enemy when the keyboard player is not in the line of fire.
+						Vector3 aim = near ? enemy.transform.position - mate.transform.position : Vector3.zero, mine = me.transform.position - mate.transform.position;
+						bool clear = near && (!me.isActive || Vector3.Angle(aim, mine) > 30f || mine.magnitude > aim.magnitude);
+						if (clear) { aim.y = 0; aim.Normalize(); yield return FormattableString.Invariant($"pad 0 axis Right Stick X {aim.x:0.00}"); yield return FormattableString.Invariant($"pad 0 axis Right Stick Y {aim.z:0.00}"); }
+						yield return "pad 0 axis Right Trigger " + (clear ? "1" : "0");
+					}
+					yield return "wait 9";
+				}
+				yield return "pad 0 axis Left Stick X 0"; yield return "pad 0 axis Left Stick Y 0"; yield return "pad 0 axis Right Trigger 0";
+				kills += Game.Instance.players.Sum(p => p.stats.kills);
+				lost += Game.Instance.players.Sum(p => p.stats.partsLost);
+				if (Game.Instance.gameState == Game.GameState.LevelCompleted) wins++;
+				ends += " {" + Game.Instance.gameState + ", " + at + ", " + kills + " kills, " + lost + " parts lost}";
+				for (int f = 0; f < 600 && !GameBoot.Showing("Result"); f++) yield return null;
+				foreach (string line in new[] { "wait 30", "Return", "pad 0 A" }) yield return line;
+				for (int f = 0; f < 600 && !GameBoot.Showing("GameOver"); f++) yield return null;
+				yield return "Return";   // Continue
+				for (int f = 0; f < 600 && GameBoot.View("LoadoutMenu") == null; f++) yield return null;
+				yield return "wait 60";
+			}
+			for (int i = 0; i < 2; i++) xp[i] = (PlayersManager.GetSlot(i).info.exp, PlayersManager.GetSlot(i).info.level);
+			// Back (Escape is Help here) to the level menu and to the main menu, which saves; QUIT.
+			yield return "Backspace";
+			for (int f = 0; f < 600 && !(GameBoot.View("LevelMenu") != null && !LevelMenu.isTransitioning); f++) yield return null;
+			foreach (string line in new[] { "wait 30", "Backspace" }) yield return line;
+			for (int f = 0; f < 600 && GameBoot.View("MainMenu") == null; f++) yield return null;
+			TextWriter was = Console.Out, screen = new StringWriter();
+			Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); ends += "\n" + screen;
+			foreach (string line in new[] { "wait 30", "DownArrow", "DownArrow", "DownArrow", "Return" }) yield return line;
+		}
+		Start(200000, false, Play());
+		Assert.True(attacked, "no enemy came: " + ends);
+		Assert.True(kills > 0 && lost > 0, "tries:" + ends);
+		Assert.True(GameBoot.Logged("Application.Quit"), "QUIT not reached: " + ends);
+
+		var loaded = new (double exp, int level)[2];
+		IEnumerable<string> Load()
+		{
+			foreach (string line in Keys("Return", "wait 60", "DownArrow", "wait 5", "Return", "wait 300")) yield return line;
+			for (int i = 0; i < 2; i++) loaded[i] = (PlayersManager.GetSlot(i).info.exp, PlayersManager.GetSlot(i).info.level);
+		}
+		Start(800, true, Load());
+		Assert.True(GameBoot.Logged("Loading save:"));
+		SaveData save = Session.current.save;
+		Assert.Equal(tries, save.stats.wins + save.stats.losses);
+		Assert.Equal(wins, save.stats.wins);
+		Assert.Equal(kills, save.playerStats.Sum(p => p.kills));
+		Assert.Equal(lost, save.playerStats.Sum(p => p.partsLost));
+		Assert.Equal(xp, loaded);
+	}
 }
