@@ -87,9 +87,11 @@ public class FlowTests
 		// the spawn area's centre, not to the world's origin.
 		PlayerController late = Object.Instantiate(game.playerPrefab, game.playerObjects);
 		late.SetInfo(game.players[0].info);
+		late.teleportToGroup = false;   // (off the camera's view he would be taken to the others)
 		late.Respawn();
 		late.transform.position = Enumerable.Range(0, 360).Select(i => spawn + Quaternion.Euler(0, i * 10, 0) * Vector3.forward * (5f + i / 36))
-			.First(p => MapGenerator.CityGenerator.current.GetCellAt(p) != null && !gardador.Pathfinding.PathfindingService.IsWalkable(p));   // the nearest, in the camera's view
+			.First(p => MapGenerator.CityGenerator.current.GetCellAt(p) != null && !gardador.Pathfinding.PathfindingService.IsWalkable(p)
+				&& !Physics.OverlapSphere(p, 1f).Any(c => c.GetComponent<BuildingTeleporter>()));   // (a building's teleporter takes him to the others)
 		PlayerLevel.Frames(0.05f);
 		Assert.Equal(spawn, late.transform.position);
 		Object.Destroy(late.gameObject);
