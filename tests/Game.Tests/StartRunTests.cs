@@ -226,7 +226,8 @@ public class StartRunTests
 
 	// Run 3: CAMPAIGN > NEW GAME (Casual) after the first game, the world map's first level with a gamepad
 	// joined in the loadout. Both players go down the streets toward the goal, the keyboard player firing at
-	// the nearest enemy, the pad player following, each rebuilding the other; the director's squads attack.
+	// the nearest enemy (or ahead when something stops him), the pad player following and firing past him,
+	// each rebuilding the other; the director's squads attack.
 	// Played until a kill has counted and a part is lost, each try ending in game over or completion (the
 	// result screen, then the game-over screen's Continue back to the loadout); back to the main menu
 	// (saved), QUIT. The next start loads the save: every try's end, the kills, the parts lost and the XP.
@@ -250,10 +251,11 @@ public class StartRunTests
 				yield return "Return"; yield return "pad 0 A";   // both READY
 				for (int f = 0; f < 6000 && !(Game.Exists && Game.isRunning && Game.Instance.players.Count == 2); f++) yield return null;
 				Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
-				EnemyController[] enemies = null;
+				EnemyController[] enemies = null; Vector3 last = Me.transform.position; bool stuck = false;
 				for (int f = 0; f < 12000 && Game.isRunning; f += 10)
 				{
 					PlayerController me = Me, mate = Game.Instance.players[1], lead = me.isActive ? me : mate;
+					if (f % 120 == 0) { stuck = Vector3.Distance(last, me.transform.position) < 1f; last = me.transform.position; }
 					if (f % 300 == 0) enemies = UnityEngine.Object.FindObjectsOfType<EnemyController>(true);
 					EnemyController enemy = enemies.Where(e => e && e.isActiveAndEnabled && e.health > 0).OrderBy(e => Vector3.Distance(e.transform.position, lead.transform.position)).FirstOrDefault();
 					bool near = enemy != null && Vector3.Distance(enemy.transform.position, lead.transform.position) < 14f;
@@ -266,13 +268,13 @@ public class StartRunTests
 					{
 						Vector3 d = (mate.state == PlayerState.Inactive ? mate.transform.position : to) - me.transform.position;
 						yield return AimRightArm(near ? enemy.transform.position : to);
-						if (near) { yield return "hold LeftControl 10"; yield return "hold Space 10"; }
+						if (near || (stuck && mate.state != PlayerState.Inactive)) { yield return "hold LeftControl 10"; yield return "hold Space 10"; }   // (stuck: a street gate or a car in the way)
 						if (mate.state == PlayerState.Inactive && new Vector2(d.x, d.z).magnitude < 1.2f) yield return "E";
 						else
 						{
 							if (Mathf.Abs(d.x) > 0.3f) yield return d.x > 0 ? "hold D 10" : "hold A 10";
 							if (Mathf.Abs(d.z) > 0.3f) yield return d.z > 0 ? "hold W 10" : "hold S 10";
-							if (!near) yield return "hold LeftShift 10";
+							if (!near && !stuck) yield return "hold LeftShift 10";
 						}
 					}
 					if (mate.isActive)
