@@ -581,7 +581,7 @@ namespace UnityEngine
         // Every camera made, so main and allCameras (read by each renderer's isVisible every frame) need not look through every object.
         static readonly List<Camera> s_Made = new List<Camera>();
         public Camera() { s_Made.Add(this); }
-        static IEnumerable<Camera> Enabled() { s_Made.RemoveAll(c => c.destroyed); return s_Made.Where(c => c.enabled && c.m_GameObject != null && c.m_GameObject.activeInHierarchy && !c.m_GameObject.IsAssetTree()).ToList(); }
+        static IEnumerable<Camera> Enabled() { s_Made.RemoveAll(c => c.destroyed); return s_Made.Where(c => c.enabled && c.m_GameObject != null && c.m_GameObject.activeInHierarchy && !c.m_GameObject.IsAssetTree()); }
         public static Camera main => Enabled().FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera current => main;
         public static Camera[] allCameras => Enabled().ToArray();

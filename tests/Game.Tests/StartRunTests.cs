@@ -152,6 +152,24 @@ public class StartRunTests
 		}
 	}
 
+	/// <summary>Where to walk from the spot toward the goal: the next street cell, as the map shows them (its
+	/// neighbour nearer the goal), or the goal itself from its cell.</summary>
+	static Vector3 NextStreetCell(Vector3 from)
+	{
+		MapGenerator.CityGenerator generator = MapGenerator.CityGenerator.current;
+		MapGenerator.CityGenerator.Cell cell = generator.activeCells.OrderBy(c => Vector3.Distance(c.position, from)).First();
+		MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
+		return next == null || next.distanceToGoal >= cell.distanceToGoal ? generator.goalArea.transform.position : next.position;
+	}
+
+	/// <summary>What `screen` prints now.</summary>
+	static string Screen()
+	{
+		TextWriter was = Console.Out, screen = new StringWriter();
+		Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was);
+		return screen.ToString();
+	}
+
 	// Run 2: CAMPAIGN > NEW GAME plays the tutorial: the player shoots the enemies coming down the street, breaks
 	// the Weapon car, stands on its part (the HOLD prompt shows) and holds E, walks down the street to the goal:
 	// the level menu, the game saved; back to the main menu, QUIT. The next start loads the save.
@@ -190,8 +208,7 @@ public class StartRunTests
 			{
 				foreach (string line in WalkTo(() => pickup.transform.position, 0.4f)) yield return line;
 				yield return "wait 2";
-				TextWriter was = Console.Out, screen = new StringWriter();
-				Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); prompt = screen.ToString();
+				prompt = Screen();
 				yield return "hold E 90"; yield return "wait 100";
 				picked = part && part.transform.IsChildOf(Me.transform);
 				walk = "at " + Me.transform.position + ", the part at " + (part ? part.transform.position.ToString() : "none");
@@ -201,9 +218,7 @@ public class StartRunTests
 			Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
 			for (int f = 0; f < 60 && Game.isRunning; f++)
 			{
-				MapGenerator.CityGenerator.Cell cell = MapGenerator.CityGenerator.current.activeCells.OrderBy(c => Vector3.Distance(c.position, Me.transform.position)).First();
-				MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
-				Vector3 to = next == null || next.distanceToGoal >= cell.distanceToGoal ? goal : next.position;
+				Vector3 to = NextStreetCell(Me.transform.position);
 				walk = "at " + Me.transform.position + ", to " + to + ", goal " + goal + ", " + Tutorial.Instance.state;
 				yield return AimRightArm(to);
 				yield return "hold LeftControl 60";
@@ -250,7 +265,6 @@ public class StartRunTests
 				tries++;
 				yield return "Return"; yield return "pad 0 A";   // both READY
 				for (int f = 0; f < 6000 && !(Game.Exists && Game.isRunning && Game.Instance.players.Count == 2); f++) yield return null;
-				Vector3 goal = MapGenerator.CityGenerator.current.goalArea.transform.position;
 				EnemyController[] enemies = null; Vector3 last = Me.transform.position; bool stuck = false;
 				for (int f = 0; f < 12000 && Game.isRunning; f += 10)
 				{
@@ -260,9 +274,7 @@ public class StartRunTests
 					EnemyController enemy = enemies.Where(e => e && e.isActiveAndEnabled && e.health > 0).OrderBy(e => Vector3.Distance(e.transform.position, lead.transform.position)).FirstOrDefault();
 					bool near = enemy != null && Vector3.Distance(enemy.transform.position, lead.transform.position) < 14f;
 					attacked |= near;
-					MapGenerator.CityGenerator.Cell cell = MapGenerator.CityGenerator.current.activeCells.OrderBy(c => Vector3.Distance(c.position, lead.transform.position)).First();
-					MapGenerator.CityGenerator.Cell next = cell.GetNeighbors().Where(c => c.isActive).OrderBy(c => c.distanceToGoal).FirstOrDefault();
-					Vector3 to = next == null || next.distanceToGoal >= cell.distanceToGoal ? goal : next.position;
+					Vector3 to = NextStreetCell(lead.transform.position);
 					at = "try " + tries + ", frame " + f + ": " + me.state + " at " + me.transform.position + ", " + mate.state + " at " + mate.transform.position + ", to " + to;
 					if (me.isActive)
 					{
@@ -311,8 +323,7 @@ public class StartRunTests
 			for (int f = 0; f < 600 && !(GameBoot.View("LevelMenu") != null && !LevelMenu.isTransitioning); f++) yield return null;
 			foreach (string line in new[] { "wait 30", "Backspace" }) yield return line;
 			for (int f = 0; f < 600 && GameBoot.View("MainMenu") == null; f++) yield return null;
-			TextWriter was = Console.Out, screen = new StringWriter();
-			Console.SetOut(screen); Program.Line("screen"); Console.SetOut(was); ends += "\n" + screen;
+			ends += "\n" + Screen();
 			foreach (string line in new[] { "wait 30", "DownArrow", "DownArrow", "DownArrow", "Return" }) yield return line;
 		}
 		Start(200000, false, Play());
