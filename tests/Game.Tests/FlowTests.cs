@@ -327,6 +327,7 @@ public class FlowTests
 		Assert.True(map.layers.Count > 1 && location.levels.Count > 1, "no rings of levels");
 		Assert.Equal(map.levels.Count, location.levels.Count);
 		Assert.Equal(location.selectedLevel, Session.current.currentLevel.levelIndex);
+		Assert.NotEmpty(map.levels.Single(l => l.isCoreLevel).nodeItem.links);   // a campaign can reach the core
 
 		ShowWorldMap(12345);
 		map = Object.FindObjectOfType<MetamapHolo>();

@@ -24,7 +24,7 @@ public class LevelRunTests
 		Assert.True(GameBoot.RunUntil(() => View("LoadGame") != null, 120), "no save list");
 		GameBoot.Frames(5);
 		Keys.Press("Return");
-		Assert.True(GameBoot.RunUntil(() => View("LevelMenu") != null && !LevelMenu.isTransitioning && Session.current.currentLevel != null, 600), "no world map");
+		Assert.True(GameBoot.RunUntil(() => View("LevelMenu") != null && !LevelMenu.isTransitioning && !MetamapHolo.isGenerating && Session.current.currentLevel != null, 600), "no world map");
 	}
 
 	static readonly System.Reflection.MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -202,7 +202,24 @@ public class LevelRunTests
 		Objective destroy = ObjectiveNamed("DESTROY_GATE_GENERATOR");
 		Assert.Equal(Objective.ObjectiveStatus.InProgress, ObjectiveNamed("MAP_REACH_END").status);
 
-		// His shots (their flight is CombatTests' job): every vent, then the generator.
+		// A raised vent stands outside the dome: he stands 3 m beyond it with his right arm (LeftControl, ~0.8 m
+		// right of his body) on the line through the vent and the generator and fires along it in bursts (an
+		// empty clip reloads when the trigger is pressed again); it takes him more than one of its rises.
+		GateGeneratorCooler first = generators[0].GetComponentsInChildren<GateGeneratorCooler>()[0];
+		Vector3 centre = Flat(first.owner.transform.position), side = Flat(first.transform.position) - centre;
+		Vector3 right = Vector3.Cross(side.normalized, Vector3.up) * 0.8f;   // right of a mech facing the generator
+		player.transform.position = centre + side.normalized * (side.magnitude + 3f) - right;
+		int frame = 0;
+		Assert.True(GameBoot.RunUntil(() =>
+		{
+			first.Rise();
+			Keys.mousePosition = Camera.main.WorldToScreenPoint(centre - right + Vector3.up);   // (the camera follows him there)
+			if (frame++ % 30 == 0) Keys.Hold(KeyCode.LeftControl, 20);
+			return first.health <= 0;
+		}, 900), "the vent was not shot: " + first.health);
+		Assert.False(first.owner.shieldDome.enabled);
+
+		// His shots on the rest (their flight is CombatTests' job): every vent, then the generator.
 		foreach (GateGenerator generator in generators)
 		{
 			foreach (GateGeneratorCooler vent in generator.GetComponentsInChildren<GateGeneratorCooler>())

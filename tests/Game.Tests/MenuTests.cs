@@ -131,7 +131,8 @@ public class MenuTests
 		Assert.True(GameBoot.RunUntil(() => Shown("LoadGame"), 120), "no save list");
 		GameBoot.Frames(5);
 		Keys.Press("Return");
-		Assert.True(GameBoot.RunUntil(() => Shown("LevelMenu") && !LevelMenu.isTransitioning && Session.current.currentLevel != null, 600), "no world map");
+		Assert.True(GameBoot.RunUntil(() => Shown("LevelMenu") && !LevelMenu.isTransitioning && !MetamapHolo.isGenerating && Session.current.currentLevel != null, 600), "no world map");
+		GameBoot.Frames(10);
 		return View("LevelMenu").GetComponent<LevelMenu>();
 	}
 
