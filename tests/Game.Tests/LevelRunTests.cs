@@ -25,6 +25,7 @@ public class LevelRunTests
 		GameBoot.Frames(5);
 		Keys.Press("Return");
 		Assert.True(GameBoot.RunUntil(() => View("LevelMenu") != null && !LevelMenu.isTransitioning && !MetamapHolo.isGenerating && Session.current.currentLevel != null, 600), "no world map");
+		GameBoot.Frames(10);
 	}
 
 	static readonly System.Reflection.MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
