@@ -220,6 +220,17 @@ public class LevelRunTests
 		}, 900), "the vent was not shot: " + first.health);
 		Assert.False(first.owner.shieldDome.enabled);
 
+		// With its other vents down too, his bursts along the same line pass the broken vent and hit the generator.
+		foreach (GateGeneratorCooler vent in first.owner.GetComponentsInChildren<GateGeneratorCooler>())
+			vent.TakeDamage(1000f, player, vent.transform.position);
+		float full = first.owner.health;
+		Assert.True(GameBoot.RunUntil(() =>
+		{
+			Keys.mousePosition = Camera.main.WorldToScreenPoint(centre - right + Vector3.up);
+			if (frame++ % 30 == 0) Keys.Hold(KeyCode.LeftControl, 20);
+			return first.owner.health < full;
+		}, 300), "the generator was not hit");
+
 		// His shots on the rest (their flight is CombatTests' job): every vent, then the generator.
 		foreach (GateGenerator generator in generators)
 		{
