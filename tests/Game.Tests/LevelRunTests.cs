@@ -203,13 +203,19 @@ public class LevelRunTests
 		Objective destroy = ObjectiveNamed("DESTROY_GATE_GENERATOR");
 		Assert.Equal(Objective.ObjectiveStatus.InProgress, ObjectiveNamed("MAP_REACH_END").status);
 
-		// A raised vent stands outside the dome: he stands 3 m beyond it with his right arm (LeftControl, ~0.8 m
-		// right of his body) on the line through the vent and the generator and fires along it in bursts (an
-		// empty clip reloads when the trigger is pressed again); it takes him more than one of its rises.
-		GateGeneratorCooler first = generators[0].GetComponentsInChildren<GateGeneratorCooler>()[0];
-		Vector3 centre = Flat(first.owner.transform.position), side = Flat(first.transform.position) - centre;
-		Vector3 right = Vector3.Cross(side.normalized, Vector3.up) * 0.8f;   // right of a mech facing the generator
-		player.transform.position = centre + side.normalized * (side.magnitude + 3f) - right;
+		// A raised vent stands outside the dome: he stands 3 m beyond one (away from the street gates, which
+		// close across the street) with his right arm (LeftControl, ~0.8 m right of his body) on the line through
+		// the vent and the generator and fires along it in bursts (an empty clip reloads when the trigger is
+		// pressed again); it takes him more than one of its rises.
+		Vector3 centre = default, side = default, right = default;
+		GateGeneratorCooler first = generators.SelectMany(g => g.GetComponentsInChildren<GateGeneratorCooler>()).First(vent =>
+		{
+			centre = Flat(vent.owner.transform.position); side = Flat(vent.transform.position) - centre;
+			right = Vector3.Cross(side.normalized, Vector3.up) * 0.8f;   // right of a mech facing the generator
+			player.transform.position = centre + side.normalized * (side.magnitude + 3f) - right;
+			return Object.FindObjectsOfType<StreetGate>().All(g => Vector3.Distance(Flat(g.transform.position), player.transform.position) > 8f)
+				&& !Physics.CheckSphere(player.transform.position + Vector3.up, 1.5f, LayerMask.GetMask("AIPathfindingBlock", "BuildingCollider"));
+		});
 		int frame = 0;
 		Assert.True(GameBoot.RunUntil(() =>
 		{
@@ -220,16 +226,10 @@ public class LevelRunTests
 		}, 900), "the vent was not shot: " + first.health);
 		Assert.False(first.owner.shieldDome.enabled);
 
-		// With its other vents down too, his bursts along the same line pass the broken vent and hit the generator.
-		foreach (GateGeneratorCooler vent in first.owner.GetComponentsInChildren<GateGeneratorCooler>())
-			vent.TakeDamage(1000f, player, vent.transform.position);
-		float full = first.owner.health;
-		Assert.True(GameBoot.RunUntil(() =>
-		{
-			Keys.mousePosition = Camera.main.WorldToScreenPoint(centre - right + Vector3.up);
-			if (frame++ % 30 == 0) Keys.Hold(KeyCode.LeftControl, 20);
-			return first.owner.health < full;
-		}, 300), "the generator was not hit");
+		// The broken vent takes no more shots: a shot's sweep along the same line (the projectile's layers and
+		// thickness) meets no vent on its way to the generator.
+		Vector3 arm = player.transform.position + right + Vector3.up * 1.2f;
+		Assert.DoesNotContain(Physics.SphereCastAll(arm, 0.15f, Flat(centre - arm), Vector3.Distance(Flat(arm), centre), ~4100), hit => hit.collider.GetComponent<GateGeneratorCooler>() != null);
 
 		// His shots on the rest (their flight is CombatTests' job): every vent, then the generator.
 		foreach (GateGenerator generator in generators)
@@ -279,6 +279,15 @@ public class LevelRunTests
 		Assert.Equal(Objective.ObjectiveStatus.Success, disable.status);
 		Assert.False(player.isSupercharged);
 
+		// While the shield is down his bursts at the pillar hit it; the rest of its health as his shots.
+		float full = pillar.health;
+		int frame = 0;
+		Assert.True(GameBoot.RunUntil(() =>
+		{
+			Keys.mousePosition = Camera.main.WorldToScreenPoint(Flat(pillar.transform.position) + Vector3.up + Vector3.back * 0.8f);   // (his right arm fires ~0.8 m right of his body)
+			if (frame++ % 30 == 0) Keys.Hold(KeyCode.LeftControl, 20);
+			return pillar.health < full;
+		}, 240), "the pillar was not hit");
 		pillar.TakeDamage(pillar.health, player, pillar.transform.position);
 		Assert.True(pillar.health <= 0);
 		Assert.Equal(Objective.ObjectiveStatus.Success, finish.status);
