@@ -165,8 +165,85 @@ public class LevelRunTests
 		Assert.Equal(xp, (info.exp, info.level));
 	}
 
+	/// <summary>The selected level on a small map; the loadout's READY launches it.</summary>
+	static Game Launch()
+	{
+		SmallMap();
+		Key("Return");
+		Assert.NotNull(View("LoadoutMenu"));
+		Key("Return");
+		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning, 3000), "the level did not start");
+		GameBoot.Frames(30);
+		return Game.Instance;
+	}
+
+	/// <summary>From the level menu: the level to play next on the way to the core, selected as the stick does
+	/// (the start level on a new save, then the unlocked level linked to the last one won that lies nearest the
+	/// core), launched.</summary>
+	static Game LaunchNext()
+	{
+		MetamapHolo map = View("LevelMenu").GetComponent<LevelMenu>().holoMap;
+		var steps = map.levels.Where(l => l.levelType == LevelType.Core).ToDictionary(l => l.nodeItem, l => 0);   // links to the core
+		var queue = new System.Collections.Generic.Queue<NodeItem>(steps.Keys);
+		while (queue.Count > 0)
+		{
+			NodeItem node = queue.Dequeue();
+			foreach (NodeItem link in node.links.Where(l => !steps.ContainsKey(l))) { steps[link] = steps[node] + 1; queue.Enqueue(link); }
+		}
+		NodeItem next = map.lastCompletedLevel == null ? map.group.selectedNode
+			: map.lastCompletedLevel.nodeItem.links.Where(l => !l.locked && steps.ContainsKey(l)).OrderBy(l => steps[l]).First();
+		Assert.False(next.locked);
+		map.group.Select(next);
+		GameBoot.Frames(5);
+		Assert.Equal(next.node.levelIndex, Session.current.currentLevel.levelIndex);
+		return Launch();
+	}
+
+	/// <summary>The player at the goal: the level completes; the result screen, the game-over screen's Continue
+	/// to the loadout, and Back to the level menu (its enemy turn over).</summary>
+	static void ReachTheGoal(Game game)
+	{
+		game.players[0].transform.position = MapGenerator.CityGenerator.current.goalArea.transform.position;
+		Assert.True(GameBoot.RunUntil(() => game.gameState == Game.GameState.LevelCompleted, 60), "the level did not complete");
+		Assert.True(GameBoot.RunUntil(() => Showing("Result"), 60), "no result screen");
+		GameBoot.Frames(30);
+		Key("Return");
+		Assert.True(GameBoot.RunUntil(() => Showing("GameOver"), 60), "the result screen did not go on");
+		Key("Return");
+		Assert.True(GameBoot.RunUntil(() => View("LoadoutMenu") != null, 300), "not back in the loadout");
+		GameBoot.Frames(60);
+		Key("Backspace");
+		Assert.True(GameBoot.RunUntil(() => View("LevelMenu") != null && !LevelMenu.isTransitioning && !MetamapHolo.isGenerating && !Session.current.save.locationData.enemyTurn, 600), "not back in the level menu");
+		GameBoot.Frames(10);
+	}
+
+	// Run 4 from a new save: each level won opens the levels linked to it, and the way to the core leads through
+	// gate levels (their generators down as in the test below, the end of the map reached: the save's progress
+	// moves on) to the core level with its pillar.
+	[Fact]
+	public void WinsFromANewSaveOpenTheWayThroughTheGateLevelsToTheCore()
+	{
+		ToLevelMenu();
+		int gates = 0;
+		for (Game game = LaunchNext(); Session.current.currentLevel.levelType != LevelType.Core; game = LaunchNext())
+		{
+			Assert.True(Session.current.save.locationData.levelsCompleted < 6, "the core was not reached");
+			if (Session.current.currentLevel.levelType == LevelType.Gate) gates++;
+			foreach (GateGenerator generator in Object.FindObjectsOfType<GateGenerator>())
+			{
+				foreach (GateGeneratorCooler vent in generator.GetComponentsInChildren<GateGeneratorCooler>())
+					vent.TakeDamage(1000f, game.players[0], vent.transform.position);
+				generator.TakeDamage(generator.health, game.players[0], generator.transform.position);
+			}
+			ReachTheGoal(game);
+		}
+		Assert.Equal(2, gates);   // the core's ring and the ring around it
+		Assert.True(Session.current.save.locationData.progress > 0f, "no progress");
+		Assert.NotNull(VotePillar.instance);
+	}
+
 	/// <summary>From the level menu, the first level of the given type selected (as the stick does once
-	/// it is unlocked), on a small map; the loadout's READY launches it.</summary>
+	/// it is unlocked), launched.</summary>
 	static Game LaunchLevel(LevelType type)
 	{
 		ToLevelMenu();
@@ -176,13 +253,7 @@ public class LevelRunTests
 		menu.holoMap.group.Select(index);
 		GameBoot.Frames(5);
 		Assert.Equal(type, Session.current.currentLevel.levelType);
-		SmallMap();
-		Key("Return");
-		Assert.NotNull(View("LoadoutMenu"));
-		Key("Return");
-		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning, 3000), "the level did not start");
-		GameBoot.Frames(30);
-		return Game.Instance;
+		return Launch();
 	}
 
 	static Objective ObjectiveNamed(string name) =>
