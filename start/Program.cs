@@ -4,9 +4,14 @@
 // stand-in keyboard: one key name a line (Return, Escape, UpArrow, W ...), "wait N" lets N frames pass, and
 // "screen" prints the active UI (each active Text and each active UIButton's label, the selected one marked);
 // "hold", "mouse" and "pad" lines hold keys, place the mouse and drive stand-in gamepads (see Line and Pad).
+// --import-sheets does the Unity editor's part instead: the databases' sheet imports (see ImportSheets).
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,14 +26,23 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		int frames = -1;
+		bool import = false;
+		string password = null;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
-			else { Console.Error.WriteLine("usage: start [--frames N]  (keys on standard input)"); return 2; }
+			else if (args[i] == "--import-sheets") { import = true; if (i + 1 < args.Length && !args[i + 1].StartsWith("--")) password = args[++i]; }
+			else { Console.Error.WriteLine("usage: start [--frames N] [--import-sheets [PASSWORD]]  (keys on standard input)"); return 2; }
 		}
 
 		RegisterScenes();
 		SceneManager.LoadScene("splash");
+		if (import)
+		{
+			ImportSheets(Path.Combine(Runtime.ResourcesRoot, "Sheets"), password);
+			Runtime.Shutdown();
+			return 0;
+		}
 
 		bool piped = Console.IsInputRedirected;
 		var lines = new BlockingCollection<string>();
@@ -92,6 +106,46 @@ public static class Program
 		if (words[2] == "axis") { Joysticks.SetAxis(id, element, float.Parse(words[words.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); return 1; }
 		Joysticks.Press(id, string.Join(" ", words.Skip(2)));
 		return 2;
+	}
+
+	/// <summary>The Unity editor's import buttons: once Core is up, the sheet server stand-in serves the worksheets
+	/// under root (root/spreadsheet id/sheet.json) on the Spreadsheet asset's address, with the asset's password;
+	/// each database's Fetch* asks for its worksheets (with password, when given, in place of the asset's); frames
+	/// run until the ContinuationManager has handed on every answer; then the databases' values are printed, one
+	/// line an item. A refused or missing sheet shows as the error the import logs.</summary>
+	public static void ImportSheets(string root, string password)
+	{
+		bool ready = false;
+		Core.CallAfterInit(() => ready = true);
+		while (!ready) Runtime.Frame();
+		Core core = Core.Instance;
+		Spreadsheet sheet = core.weaponDatabase.spreadsheet;
+		var jobs = (ICollection)typeof(ContinuationManager).GetField("jobs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		using (new SheetServer(root, sheet.password, new Uri(sheet.webServiceUrl).Port))
+		{
+			sheet.password = password ?? sheet.password;
+			core.weaponDatabase.FetchWeaponData();
+			core.partDatabase.FetchEquipmentData();
+			core.partDatabase.FetchPowerUpData();
+			core.chapterDatabase.FetchChapterData();
+			core.chapterDatabase.FetchLevelDifficultyData();
+			core.enemyDatabase.FetchEnemyData();
+			core.enemyDatabase.FetchTurretData();
+			while (jobs.Count > 0) { Runtime.Frame(); Thread.Sleep(1); }
+		}
+		ChapterDatabase chapters = core.chapterDatabase;
+		var lines = core.weaponDatabase.items.Select(w => $"weapon {w.id}: name {w.name}, reload {w.reloadTime}, fire rate {w.fireRate}, ammo fired {w.ammoFired}, clip {w.clipSize}, damage {w.damage}, range {w.range}, spread {w.spread}, drop rate {w.dropRate}, unlockable {w.unlockable}")
+			.Concat(core.partDatabase.items.Select(p => $"part {p.id}: name {p.name}, slot {p.type}, health {p.health}, toughness {p.toughness}, speed {p.speed}, acceleration {p.acceleration}, drop rate {p.dropRate}, fuel consumption {p.fuelConsumption}, unlockable {p.unlockable}"))
+			.Concat(core.partDatabase.powerUps.Select(p => $"power-up {p.id}: type {p.type}, value {p.value}, drop rate {p.dropRate}"))
+			.Concat(core.locationDatabase.locales.SelectMany((locale, i) => chapters.layoutData[i].chapters.SelectMany((c, n) => c.levels.Select(l =>
+				$"level {locale.name} chapter {n + 1} {l.name}: seed {l.seed}, size {l.size}, branches {l.branchCount}, max building height {l.maxBuildingHeight}, direction {l.preferredDirection}"))
+				.Concat((chapters.levelDifficultyData[i]?.data ?? new List<LevelDifficultyInfo>()).Select(d =>
+				$"level difficulty {locale.name} {d.levelType} {d.difficulty}: completion XP {d.LevelCompletionXP}, max enemy units {d.maxEnemyUnits}, unit max threat {d.unitMaxThreat}, gate generators {d.gateGeneratorCount}"))))
+			.Concat(core.enemyDatabase.enemyPrefabs.Select(a => $"enemy {a.name}: threat value {a.threatValue}, walk speed {a.walkSpeed}, health {a.GetComponent<EnemyController>()?.health}, XP drops {a.GetComponent<EnemyController>()?.XPDropCount}"))
+			.Concat(core.enemyDatabase.sewerTurretPrefabs.Select(t => $"sewer turret {t.name}: fire rate {t.fireRate}, search range {t.searchRange}, projectile damage {t.projectileDamage}, health {t.health}"))
+			.Concat(core.enemyDatabase.wallTurretPrefabs.Select(t => $"wall turret {t.name}: fire rate {t.fireRate}, search range {t.searchRange}, projectile damage {t.projectileDamage}, health {t.health}"));
+		foreach (string line in lines)
+			Console.WriteLine(line);
 	}
 
 	public static void RegisterScenes()

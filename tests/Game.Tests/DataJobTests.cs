@@ -112,17 +112,34 @@ public class DataJobTests
 		["WallTurrets"] = "[{\"Name\":\"WallTurret\",\"searchRange\":\"9\"}]",
 	};
 
-	internal static SheetServer Serve(Spreadsheet spreadsheet) => Serve(spreadsheet, sheets);
-
 	internal static SheetServer Serve(Spreadsheet spreadsheet, Dictionary<string, string> sheets)
+	{
+		var server = new SheetServer(Write(spreadsheet, sheets), spreadsheet.password);
+		spreadsheet.webServiceUrl = server.Url;
+		return server;
+	}
+
+	static string Write(Spreadsheet spreadsheet, Dictionary<string, string> sheets)
 	{
 		string root = Path.Combine(GameBoot.DataPath, "sheets");
 		Directory.CreateDirectory(Path.Combine(root, spreadsheet.spreadsheetId));
 		foreach (var sheet in sheets)
 			File.WriteAllText(Path.Combine(root, spreadsheet.spreadsheetId, sheet.Key + ".json"), sheet.Value);
-		var server = new SheetServer(root, spreadsheet.password);
-		spreadsheet.webServiceUrl = server.Url;
-		return server;
+		return root;
+	}
+
+	/// <summary>The start's --import-sheets (Program.ImportSheets) over the worksheets above, the Spreadsheet
+	/// asset's address on a free port; returns what it printed.</summary>
+	static string Import(string password = null)
+	{
+		Spreadsheet spreadsheet = Core.Instance.weaponDatabase.spreadsheet;
+		spreadsheet.webServiceUrl = "http://127.0.0.1:" + SheetServer.FreePort() + "/";
+		TextWriter console = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try { Program.ImportSheets(Write(spreadsheet, sheets), password); }
+		finally { Console.SetOut(console); }
+		return output.ToString();
 	}
 
 	[Fact]
@@ -130,21 +147,10 @@ public class DataJobTests
 	{
 		GameBoot.Boot();
 		Core core = Core.Instance;
-		using (Serve(core.weaponDatabase.spreadsheet))
-		{
-			core.weaponDatabase.FetchWeaponData();
-			core.partDatabase.FetchEquipmentData();
-			core.partDatabase.FetchPowerUpData();
-			core.chapterDatabase.FetchChapterData();
-			core.chapterDatabase.FetchLevelDifficultyData();
-			core.enemyDatabase.FetchEnemyData();
-			core.enemyDatabase.FetchTurretData();
-			int locales = core.locationDatabase.locales.Count;
-			// The part imports log nothing: they are waited for by their result.
-			Assert.True(GameBoot.RunUntilSeconds(() => GameBoot.Log.Count(l => l.Contains("Data Received")) == 4 + 2 * locales
-				&& core.partDatabase.Get("Antenna") != null && core.partDatabase.powerUps.Any(p => p.value == 2f), 20), "not every sheet arrived");
-		}
+		string output = Import();
 
+		Assert.Contains("weapon Harpoon: name Harpoon,", output);
+		Assert.Contains("enemy Shooter: threat value 3,", output);
 		Assert.Equal(3.5f, core.weaponDatabase.GetWeapon("Railgun").fireRate);
 		Assert.Equal(8, core.weaponDatabase.GetWeapon("Harpoon").index);
 		Assert.Equal(2.5f, core.partDatabase.Get("Plated").health);
@@ -169,13 +175,9 @@ public class DataJobTests
 	{
 		GameBoot.Boot();
 		WeaponDatabase weapons = Core.Instance.weaponDatabase;
-		using (Serve(weapons.spreadsheet))
-		{
-			weapons.spreadsheet.password = "not the password";
-			weapons.FetchWeaponData();
-			Assert.True(GameBoot.RunUntilSeconds(() => GameBoot.Logged("Incorrect Password."), 20));
-		}
-		Assert.False(GameBoot.Logged("Weapon Data Received"));
+		Import("not the password");
+		Assert.True(GameBoot.Logged("Incorrect Password."));
+		Assert.False(GameBoot.Logged("Data Received"));
 		Assert.Equal(8, weapons.items.Count);
 		Assert.NotEqual(3.5f, weapons.GetWeapon("Railgun").fireRate);
 	}
