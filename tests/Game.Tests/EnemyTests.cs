@@ -148,6 +148,7 @@ public class EnemyTests
 		// CityGenerator.current) fails on the worker thread instead of ending it and the process.
 		Time.timeScale = 0f;
 		GameBoot.Frames(1);   // the worker pauses with the game
+		System.Threading.Thread.Sleep(200);   // a worker that passed its pause check before the frame comes round and sees it
 		PathRequest stale = new PathRequest(new GameObject("Stale"));
 		stale.Validate();
 		PathfindingService.RequestPath(from, targets[0], stale);
