@@ -141,5 +141,9 @@ public class AbilityTreeView : MonoBehaviour
 			item.ApplyColors(1);
 			item.SetFill(0);
 		}
+		// The tree's nodes take the items' locked state, so the arrows skip locked abilities.
+		foreach (AbilityItemView item in items) {
+			item.GetComponent<NodeItem>().locked = item.locked;
+		}
 	}
 }

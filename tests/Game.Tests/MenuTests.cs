@@ -419,6 +419,58 @@ public class MenuTests
 		Assert.Equal(Ability.Button.One, info.GetAbility(other.id).button);
 	}
 
+	// Job 5 (keys): with three points the arrows move over the tree's open abilities (Down stays on
+	// Dash while row 1 is locked), Return buys the selected one, B and the ability key 2 bind it to
+	// the second button and close the popup, E goes to the next tree; Backspace back to the main
+	// menu saves, and the save loaded at the next start holds them (mended: the tree's selection
+	// range was shorter than its spacing, so no arrow found an ability, and locked ones were not
+	// skipped).
+	[Fact]
+	public void AbilityTreeArrowsChooseWhatIsBoughtAndBoundAndTheSaveKeepsIt()
+	{
+		ToLevelMenu();
+		AbilityTree[] trees = Singleton<Core>.Instance.abilityDatabase.GetAbilityTrees();
+		AbilityInfo dash = trees[0].rows[0][0], bolt = trees[0].rows[0][1], other = trees[1].rows[0][0];
+		PlayersManager.mainSlot.info.abilityPoints = 3;
+		Key("Return");
+		Assert.True(Shown("Abilities"));
+		GameBoot.Frames(10);
+		AbilityPage page = View("Abilities").GetComponent<AbilityPage>();
+
+		Key("DownArrow");
+		Assert.Equal(dash.displayName + " I", page.infoView.titleText.text);
+		Key("Return");
+		Key("RightArrow");
+		Assert.Equal(bolt.displayName + " I", page.infoView.titleText.text);
+		Key("Return");
+		Key("LeftArrow");
+		Key("B");
+		Assert.True(page.infoView.bindPopup.activeSelf);
+		Key("Alpha2");
+		Assert.False(page.infoView.bindPopup.activeSelf);
+		Key("E", 30);
+		Key("Return");
+		Assert.Equal(0, PlayersManager.mainSlot.info.abilityPoints);
+		Key("Backspace");
+		Key("Backspace");
+		Assert.True(GameBoot.RunUntil(() => Shown("LevelMenu") && !LevelMenu.isTransitioning, 300), "no world map");
+		GameBoot.Frames(10);
+		Key("Backspace");
+		Assert.True(Shown("MainMenu"));
+
+		ToMainMenu(keepData: true);
+		Keys.Press("Return");
+		Assert.True(GameBoot.RunUntil(() => Shown("LoadGame"), 120), "no save list");
+		Key("DownArrow");
+		Key("Return");
+		Assert.True(GameBoot.RunUntil(() => Shown("LevelMenu") && Session.current.currentLevel != null, 600), "no world map");
+		PlayerInfo info = PlayersManager.mainSlot.info;
+		Assert.Equal(Ability.Button.Two, info.GetAbility(dash.id).button);
+		Assert.NotNull(info.GetAbility(bolt.id));
+		Assert.NotNull(info.GetAbility(other.id));
+		Assert.Equal(0, info.abilityPoints);
+	}
+
 	// Rule (AbilityPage.UpgradeAbility, mended slip): a newly bought active ability takes the first
 	// free button, Three included; with all three taken it takes the button of the first bound
 	// ability, which is unbound; one undo reverts both the purchase and the unbinding.
