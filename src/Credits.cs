@@ -59,7 +59,7 @@ public class Credits : MenuView
 
 	protected override void OnShow()
 	{
-		parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate();
+		parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(true, false, false);
 		// Starts the content one half-height below the bottom of its parent, so the first line
 		// enters from below. With a 1080 parent and 3000 content, y = -540 - 1500 = -2040.
 		content.anchoredPosition = new Vector2(0f, (content.parent as RectTransform).rect.height * -0.5f - content.rect.height * 0.5f);

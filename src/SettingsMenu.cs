@@ -428,7 +428,7 @@ public class SettingsMenu : MenuView
 	{
 		if (!Singleton<Game>.Exists)
 		{
-			parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(true, true);
+			parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(true, true, false);
 		}
 		UpdateResolutions();
 

@@ -64,8 +64,9 @@ public class MenuTests
 		Assert.DoesNotContain(Directory.GetFiles(GameBoot.DataPath, "*", SearchOption.AllDirectories), f => f.Contains("Saves"));
 	}
 
-	// Job 7: Settings > DISPLAY, down to LOCK MOUSE TO WINDOW, right turns it ON; leaving the
-	// settings saves them, and the next start reads them back.
+	// Job 7: Settings > DISPLAY, down to LOCK MOUSE TO WINDOW, right turns it ON; Escape goes back
+	// to the category list, a second one leaves the settings (mended: the player slot's MAIN MENU
+	// button took the first Escape too), which saves them, and the next start reads them back.
 	[Fact]
 	public void SettingsChangeIsSavedOnLeaving()
 	{
@@ -81,6 +82,8 @@ public class MenuTests
 		Assert.Equal(1, Settings.current.mouseLock);
 		Assert.Contains("ON", Texts("Settings"));
 		Key("Escape");
+		Assert.True(Shown("Settings"));
+		Assert.Contains("DISPLAY", Texts("Settings"));
 		Key("Escape");
 		Assert.True(Shown("MainMenu"));
 		Assert.NotEmpty(Directory.GetFiles(GameBoot.DataPath, "settings.bdm", SearchOption.AllDirectories));
@@ -692,8 +695,9 @@ public class MenuTests
 		Assert.False(Shown(screen.name));
 		Assert.True(Shown(screen.nextView));
 	}
-	// Job 9 (credits): Settings > CREDITS shows the credits, which scroll up and, once past the
-	// top, fade back to the settings menu they were opened from.
+	// Job 9 (credits): Settings > CREDITS shows the credits; Escape goes back to the settings
+	// (mended: the player slot's MAIN MENU button took it too); opened again, they scroll up and,
+	// once past the top, fade back to the settings menu they were opened from.
 	[Fact]
 	public void CreditsScrollAndReturnToSettings()
 	{
@@ -701,6 +705,11 @@ public class MenuTests
 		Key("DownArrow"); Key("DownArrow");
 		Key("Return");
 		for (int i = 0; i < 4; i++) Key("DownArrow");
+		Key("Return");
+		Assert.True(Shown("Credits"));
+		Key("Escape");
+		Assert.True(GameBoot.RunUntil(() => !Shown("Credits") && Shown("Settings"), 120), "Escape did not go back to the settings");
+		Assert.False(Shown("MainMenu"));
 		Key("Return");
 		Assert.True(Shown("Credits"));
 		RectTransform content = View("Credits").GetComponent<Credits>().content;
