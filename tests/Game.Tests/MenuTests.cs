@@ -95,8 +95,9 @@ public class MenuTests
 		Directory.GetFiles(GameBoot.DataPath, "*", SearchOption.AllDirectories).Where(f => f.Contains("Saves")).ToArray();
 
 	// Saves: once the tutorial is played a new game is written at once and goes through the story
-	// screen; the next start lists it below the new-game row; Delete and Yes remove it from storage
-	// and from the list.
+	// screen, which types its line within a few seconds (mended: no speed in menu.json, one
+	// character a second); the next start lists it below the new-game row; Delete and Yes remove
+	// it from storage and from the list.
 	[Fact]
 	public void LaterNewGameIsSavedListedAndDeleted()
 	{
@@ -108,6 +109,8 @@ public class MenuTests
 		Keys.Press("Return");
 		Assert.True(GameBoot.RunUntil(() => Shown("StoryScreen"), 120), "no story screen");
 		Assert.False(string.IsNullOrEmpty(StoryScreen.storyText));
+		Text story = View("StoryScreen").GetComponent<StoryScreen>().printer.text;
+		Assert.True(GameBoot.RunUntil(() => story.text == StoryScreen.storyText, 150), "the story line was not typed within 2.5 s: " + story.text);
 		Assert.True(GameBoot.RunUntil(() => SaveFiles().Length == 1, 120), "no save written");
 		Assert.Equal(1, Session.current.save.difficultyLevel);
 
