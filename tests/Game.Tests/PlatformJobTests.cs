@@ -167,6 +167,27 @@ public class PlatformJobTests
 		Assert.Equal(0f, joystick.GetVibration(0) + joystick.GetVibration(1));
 	}
 
+	// A pad player's reload (X) rumbles his pad (mended: the Reload pulse entries' side was None, which
+	// the left or right side a weapon sends never matched).
+	[Fact]
+	public void APadPlayersReloadStartsARumblePulse()
+	{
+		PlayerLevel.Start(pads: 1);
+		PlayerController mate = PlayerLevel.game.players[1];
+		Joystick joystick = mate.info.input.controllers.Joysticks[0];
+		Joysticks.SetAxis(PlayerLevel.pad, "Left Trigger", 1f);
+		GameBoot.Frames(20);
+		Joysticks.SetAxis(PlayerLevel.pad, "Left Trigger", 0f);
+		GameBoot.Frames(30);
+		Assert.True(mate.weapons[0].heat > 0f, "the left arm did not fire");
+		Assert.Equal(0f, joystick.GetVibration(0) + joystick.GetVibration(1));
+
+		Joysticks.Press(PlayerLevel.pad, "X");
+		GameBoot.Frames(2);
+		Assert.True(mate.weapons[0].isReloading);
+		Assert.True(joystick.GetVibration(0) > 0f && joystick.GetVibration(1) > 0f, "no reload pulse");
+	}
+
 	[Fact]
 	public void MusicSwitchesPlaylistsMenuSoundsPlayAndVolumesMapThroughTheCurve()
 	{
