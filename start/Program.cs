@@ -92,7 +92,7 @@ public static class Program
 		return 2;
 	}
 
-	// Stand-in gamepads: "pad attach" connects one (ids count from 0); "pad N <element>" presses a button of
+	// Stand-in gamepads: "pad attach" connects one (ids count from 0), "pad N detach" unplugs it; "pad N <element>" presses a button of
 	// pad N as a key is pressed; "pad N hold <element> F" holds it F frames; "pad N axis <element> V" sets a
 	// stick or trigger (-1..1) until set again. Element names as in Rewired.Joystick.ElementNames ("A",
 	// "Start", "D-Pad Down", "Left Stick X", "Right Trigger" ...). A hold or an axis lets the next line go on
@@ -101,6 +101,7 @@ public static class Program
 	{
 		if (words.Length == 2 && words[1] == "attach") { Console.WriteLine("pad " + Joysticks.Attach() + " attached"); return 1; }
 		int id = int.Parse(words[1]);
+		if (words.Length == 3 && words[2] == "detach") { Joysticks.Detach(id); return 1; }
 		string element = string.Join(" ", words.Skip(3).Take(words.Length - 4));
 		if (words[2] == "hold") { Joysticks.Hold(id, element, int.Parse(words[words.Length - 1])); return 1; }
 		if (words[2] == "axis") { Joysticks.SetAxis(id, element, float.Parse(words[words.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); return 1; }

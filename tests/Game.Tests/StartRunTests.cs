@@ -95,6 +95,15 @@ public class StartRunTests
 		Assert.True(GameBoot.Logged("2 maps generated"), string.Join("\n", GameBoot.Log.TakeLast(10)));
 	}
 
+	// Run 8 (issue 17): a pad joins player one on the title; the line `pad 0 detach` unplugs it and the
+	// disconnect popup names that player.
+	[Fact]
+	public void PadDetachLineShowsTheDisconnectPopupForItsPlayer()
+	{
+		string output = Start(300, false, "wait 200", "pad attach", "pad 0 Start", "wait 30", "pad 0 detach", "wait 5", "screen");
+		Assert.Contains("text Menu/Disconnect/Name: Player 1", output);
+	}
+
 	// Run 7: a key that no map binds and a name that is no key change nothing on the main menu; a file in
 	// the save folder that is not a save is skipped (logged) and CAMPAIGN still lists the new-game row.
 	[Fact]
