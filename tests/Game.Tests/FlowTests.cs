@@ -214,9 +214,9 @@ public class FlowTests
 		Assert.True(target.isDead, "not killed");
 	}
 
-	// Job 5 (PVP): a deathmatch scores a kill for the killer, respawns the dead after the respawn
-	// time, ends when the score limit is reached (time stops, the winner is announced) and shows
-	// the results.
+	// Job 5 (PVP): the HUD shows one score per player; a deathmatch scores a kill for the killer,
+	// respawns the dead after the respawn time, ends when the score limit is reached (time stops,
+	// the winner is announced) and shows the results.
 	[Fact]
 	public void DeathmatchScoresRespawnsAndEndsOnTheScoreLimit()
 	{
@@ -225,6 +225,7 @@ public class FlowTests
 			playerScoreLimit = 2, respawnTime = 1f, playerHealthMultiplier = 1f, friendlyFireMultiplier = 0.5f, itemDropFrequency = 15f,
 		});
 		PlayerController one = match.players[0], two = match.players[1];
+		Assert.Equal(2, match.hudElement.GetComponentsInChildren<PVPHUDPlayerSlot>().Length);
 		// A player out of the fixed view is left there (regrouping is co-op's; it needs a city).
 		Vector3 away = two.transform.position + new Vector3(200f, 0, 0);
 		two.transform.position = away;
