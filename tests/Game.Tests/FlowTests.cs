@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Selnoto.PVP;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using static GameBoot;
@@ -214,9 +215,10 @@ public class FlowTests
 		Assert.True(target.isDead, "not killed");
 	}
 
-	// Job 5 (PVP): the HUD shows one score per player; a deathmatch scores a kill for the killer,
-	// respawns the dead after the respawn time, ends when the score limit is reached (time stops,
-	// the winner is announced) and shows the results.
+	// Job 5 (PVP): the HUD shows one score per player; a deathmatch scores a kill for the killer;
+	// after the respawn time the dead player's prompt names the action that respawns him (his
+	// melee); the match ends when the score limit is reached (time stops, the winner is announced)
+	// and the results show.
 	[Fact]
 	public void DeathmatchScoresRespawnsAndEndsOnTheScoreLimit()
 	{
@@ -236,7 +238,12 @@ public class FlowTests
 		Kill(two, one);
 		Assert.Equal(1, match.ruleset.playerStats[0].kills);
 		Assert.Equal(1, match.ruleset.playerStats[1].deaths);
-		Assert.True(GameBoot.RunUntil(() => two.gameObject.activeSelf && two.isActive, 60 * 8), "the dead player did not respawn");
+		GameObject prompt = match.respawnMenu.respawnSlots[1].respawnPrompt;
+		Assert.True(GameBoot.RunUntil(() => prompt.activeSelf, 60 * 2), "no respawn prompt");
+		Assert.Equal("PRESS MELEE TO RESPAWN", prompt.GetComponentInChildren<Text>().text);
+		Assert.False(two.gameObject.activeSelf && two.isActive);
+		Pad("Right Stick Button", 2);   // the pad's Melee
+		Assert.True(two.gameObject.activeSelf && two.isActive, "the dead player did not respawn");
 
 		Kill(two, one);
 		Assert.Equal(Game.GameState.GameOver, match.gameState);
