@@ -218,7 +218,7 @@ public class FlowTests
 	// Job 5 (PVP): the HUD shows one score per player; a deathmatch scores a kill for the killer;
 	// after the respawn time the dead player's prompt names the action that respawns him (his
 	// melee); the match ends when the score limit is reached (time stops, the winner is announced)
-	// and the results show.
+	// and the results show the winner and each player's kills, then (E) his deaths.
 	[Fact]
 	public void DeathmatchScoresRespawnsAndEndsOnTheScoreLimit()
 	{
@@ -250,6 +250,12 @@ public class FlowTests
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(match.ruleset.resultScreen.gameObject.activeSelf);
 		Assert.Equal("PLAYER 1 WINS!", PVPScreenAnnouncer.instance.announceText.text);
+		var results = Assert.IsType<DeathmatchResultScreen>(match.ruleset.resultScreen);
+		Assert.Equal("Player 1 WINS!", results.winnerNameText.text);
+		Assert.Equal(new[] { "2", "0" }, results.statsChart.GetComponentsInChildren<Text>(true).Take(2).Select(t => t.text));
+		Key("E");
+		Assert.Equal("Deaths", results.statScroll.titleText.text);
+		Assert.Equal(new[] { "0", "2" }, results.statsChart.GetComponentsInChildren<Text>(true).Take(2).Select(t => t.text));
 	}
 
 	static void Pad(string button, int frames = 10) { Joysticks.Press(PlayerLevel.pad, button); GameBoot.Frames(frames); }
@@ -605,8 +611,9 @@ public class FlowTests
 	}
 
 	// Job 5 (PVP): a team deathmatch ends on its time limit; both players on one team and no kill
-	// is no win (it was announced as the team's win); holding Continue on the results starts a
-	// rematch: the match loads again and runs (time no longer stopped) from zero.
+	// is no win (it was announced as the team's win; the results say THAT WAS PATHETIC!); holding
+	// Continue on the results starts a rematch: the match loads again and runs (time no longer
+	// stopped) from zero.
 	[Fact]
 	public void TeamDeathmatchEndsOnTheTimeLimitAndRematches()
 	{
@@ -619,6 +626,7 @@ public class FlowTests
 		Assert.Equal(0f, Time.timeScale);
 		Assert.True(match.ruleset.resultScreen.gameObject.activeSelf);
 		Assert.Equal("TIE!", PVPScreenAnnouncer.instance.announceText.text);
+		Assert.Equal("THAT WAS PATHETIC!", Assert.IsType<DeathmatchResultScreen>(match.ruleset.resultScreen).winnerNameText.text);
 
 		Keys.Hold("Return", 90);
 		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.Instance != match && Game.isRunning, 60 * 5), "no rematch");

@@ -61,7 +61,7 @@ public class StartRunTests
 	// Run 5: VERSUS opens the lobby, a gamepad joins, the keyboard player sets SCORE LIMIT to 1 (Q to the
 	// settings, down to it, left to Unlimited, right once; E back to the card), both ready; the match starts,
 	// the pad player aims at the keyboard player and fires: the kill reaches the score limit, the winner is
-	// announced, time stops and the results show.
+	// announced, time stops and the results show, with the winner's name.
 	[Fact]
 	public void VersusDeathmatchFromTheMainMenuEndsOnItsScoreLimit()
 	{
@@ -82,6 +82,7 @@ public class StartRunTests
 		Assert.Equal("1", ValueAfter(output, "SCORE LIMIT"));
 		Assert.Contains("Loading localmultiplayer", output);
 		Assert.Contains("Announcer/Text: PLAYER 2 WINS!", output);
+		Assert.Contains("ResultScreen/WinnerName: Player 2 WINS!", output);
 		Assert.True(results, "no results");
 		Assert.Equal(0f, Time.timeScale);
 	}
