@@ -54,6 +54,7 @@ public class ArtilleryGrenadierAI : AIJob
                 isHanging = false;
                 nextStrikeTime = Time.time + striker.restrikeTime;
                 agent.currentMovementSpeed = agent.runSpeed;
+                Debug.Log("Artillery grenadier calls " + striker.beaconType + " on " + targetPosition + ", " + Vector3.Distance(transform.position, targetPosition) + " u away");
 
                 switch (striker.beaconType)
                 {

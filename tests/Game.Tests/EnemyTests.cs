@@ -219,6 +219,16 @@ public class EnemyTests
 		return Player(CityLevel.generator.spawnArea.transform.position);
 	}
 
+	/// <summary>The camera rig with the game scene's view (20 degrees), whose extent sets the director's spawn rings.</summary>
+	static CameraController GameView()
+	{
+		CameraController view = Singleton<CameraController>.Instance;
+		view.fieldOfView = 20;
+		view.UpdateTransformPosition();
+		view.ResetPosition();
+		return view;
+	}
+
 	// Job 1: the director pools the locale's enemies at level start; threat grows to its peak,
 	// fades to nothing and grows again.
 	[Fact]
@@ -250,10 +260,7 @@ public class EnemyTests
 	public void DirectorSpawnsSquadsAtSpawnablePointsAwayFromPlayers()
 	{
 		PlayerController player = RunningLevel(difficulty: d => { d.spawnRate = 1000; d.minibossFrequency = 0; d.domeChance = 0; d.artilleryAmount = 0; });
-		CameraController view = Singleton<CameraController>.Instance;
-		view.fieldOfView = 20;
-		view.UpdateTransformPosition();
-		view.ResetPosition();
+		CameraController view = GameView();
 		GameBoot.Frames(1);
 		MasterAI ai = CityLevel.masterAI;
 		Assert.Equal(0, ai.activeEnemyCount);
@@ -269,7 +276,9 @@ public class EnemyTests
 	// artillery is called in (the grenadier looks for a place off screen) and the director sends
 	// its miniboss (SpawnMiniboss: open spawnable ground 12-16 u from where the players head). It
 	// arrives through the pooled teleport spawner: hidden, shown with its job after the effect, the
-	// spawner pooled after its lifetime.
+	// spawner pooled after its lifetime. The artillery grenadier, placed three camera extents off
+	// (~90 u in the game's view), calls its strike on the player from there (slip: its data had a
+	// grenadier's gun range, 6 u, and it seldom got that close across the gated streets).
 	[Fact]
 	public void ThreatPeakTurnsTurretsAggressiveCallsArtilleryAndTeleportsMiniboss()
 	{
@@ -280,6 +289,7 @@ public class EnemyTests
 			turret.status = StaticDefence.StaticDefenceStatus.Searching;
 			turret.attackThreshold = 1000;
 		});
+		GameView();
 		turret.transform.position = player.transform.position + new Vector3(3, 0, 0);
 		GameBoot.Frames(60);
 		Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, turret.status);
@@ -304,6 +314,11 @@ public class EnemyTests
 		Assert.Empty(spawner.spawnObjects);
 		Object.Destroy(boss.gameObject);   // its fight is another test's (EnemyKindsAttackAndHurtThePlayer)
 		Assert.True(Wait(() => !spawner.gameObject.activeSelf, 60 * 4), "the spawner stayed");
+
+		ArtilleryStrike strike = null;
+		Assert.True(Wait(() => (strike = Object.FindObjectOfType<ArtilleryStrike>()) != null, 300), "no strike; " + CityLevel.Tail());
+		Assert.True(GameBoot.Logged("Artillery grenadier calls Artillery"));
+		Assert.InRange(Vector3.Distance(new Vector3(strike.transform.position.x, 0, strike.transform.position.z), player.transform.position), 0f, 2f);
 	}
 
 	// Job 5: a sewer turret aggroes on a player in range, fires at it, and when destroyed leaves
