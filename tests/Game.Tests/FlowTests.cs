@@ -452,22 +452,27 @@ public class FlowTests
 
 	// Job 2 (supply depot, mega gate): in a gate level with a depot objective the depot puts out its
 	// (locked) item when the game starts; a player takes it; destroying every generator brings the
-	// mega gate down; reaching the goal with the item unlocks it in the save.
+	// mega gate down; reaching the goal with the item unlocks it: the Railgun's depot condition
+	// lasts forever, so the profile holds it, and the loadout's list (the unlocked arms) has it.
+	// The world map's depots offer locked items only (slip: the data locked none).
 	[Fact]
 	public void GateFallsWithItsGeneratorsAndADepotItemKeptIsUnlocked()
 	{
-		LoadLevel(LevelType.Gate, false, new LevelObjective { type = LevelObjectiveType.Depot, item = "Flechette" });
-		ItemInfo flechette = PartDatabase.GetItem("Flechette");
-		flechette.unlockable = true;   // the data locks no item; the world map's depots offer locked ones
+		LoadLevel(LevelType.Gate, false, new LevelObjective { type = LevelObjectiveType.Depot, item = "Railgun" });
+		var offered = Session.GenerateDepotItemArray();
+		Assert.Contains("Railgun", offered);
+		Assert.All(offered, id => Assert.False(PartDatabase.GetItem(id).isUnlocked, id));
+		ItemInfo railgun = PartDatabase.GetItem("Railgun");
+		Assert.DoesNotContain(railgun, PartDatabase.GetArray(Part.Type.Arm));
 		PlayerController one = Game.Instance.players[0];
 		Part item = Object.FindObjectsOfType<Part>().Single(p => p.isDroppedByDepot);
-		Assert.Same(flechette, item.itemInfo);
+		Assert.Same(railgun, item.itemInfo);
 		Assert.InRange(Vector3.Distance(item.transform.position, Object.FindObjectOfType<SupplyDepot>().transform.position), 0f, 1.5f);
 		item.transform.position = one.transform.position;   // brought to the player (walking to a pickup: CombatTests)
 		PlayerLevel.Frames(0.1f);
 		Keys.Hold("E", 90);
 		PlayerLevel.Frames(1.5f);
-		Assert.Contains(one.weapons, w => w.info == flechette);
+		Assert.Contains(one.weapons, w => w.info == railgun);
 
 		MegaGate gate = Object.FindObjectOfType<MegaGate>();
 		GateGenerator[] generators = Object.FindObjectsOfType<GateGenerator>();
@@ -489,8 +494,9 @@ public class FlowTests
 		CameraController.Instance.ResetPosition();
 		PlayerLevel.Frames(0.2f);
 		Assert.Equal(Game.GameState.LevelCompleted, Game.Instance.gameState);
-		Assert.True(flechette.isUnlocked);
-		Assert.Contains("Flechette", Session.current.save.unlocks);
+		Assert.True(railgun.isUnlocked);
+		Assert.Contains("Railgun", SavesManager.userData.unlocks);
+		Assert.Contains(railgun, PartDatabase.GetArray(Part.Type.Arm));
 	}
 
 	// Job 2 (tutorial steps): the players walking to the tutorial's triggers run its steps in order:

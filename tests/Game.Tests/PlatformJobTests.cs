@@ -84,6 +84,7 @@ public class PlatformJobTests
 	{
 		GameBoot.Boot();
 		Session.current.save = SavesManager.CreateNewSave(1);
+		Assert.False(PartDatabase.GetItem("Railgun").isUnlocked);   // locked in the data
 		ItemInfo.UnlockItem("Railgun", UnlockDuration.Forever);
 		SavesManager.UpdateProgress(0.5f);
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("profile.bdm").Length == 1, 10));
@@ -91,6 +92,7 @@ public class PlatformJobTests
 		GameBoot.Boot(keepData: true);
 
 		Assert.Contains("Railgun", SavesManager.userData.unlocks);
+		Assert.True(PartDatabase.GetItem("Railgun").isUnlocked);   // for every save of the profile
 		Assert.Equal(0.5f, SavesManager.userData.progress[1]);
 	}
 
