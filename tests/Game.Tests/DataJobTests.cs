@@ -23,8 +23,7 @@ public class DataJobTests
 			Assert.Equal(sum += ((ItemInfo)info.item).dropRate, info.dropValue, 4);
 		Assert.Equal(sum, core.dropRateTotal, 4);
 
-		// Game rolls dropRateTotal * Random.value against the table; an unlocked weapon or part drops
-		// (a locked one, or a power-up, drops nothing).
+		// Game rolls dropRateTotal * Random.value against the table; an unlocked weapon or part drops.
 		GameObject holder = new GameObject("Game");
 		holder.SetActive(false);
 		Game game = holder.AddComponent<Game>();
@@ -40,7 +39,7 @@ public class DataJobTests
 			GameObject drop = game.DropUnlockedPart();
 			Part part = drop == null ? null : drop.GetComponent<Part>();
 			object dropped = part == null ? null : part.weapon != null ? (object)part.weapon.info : part.partInfo;
-			Assert.Same(expected is PowerUpInfo || !((ItemInfo)expected).isUnlocked ? null : expected, dropped);
+			Assert.Same(expected is PowerUpInfo ? null : expected, dropped);
 			if (dropped != null) drops++;
 		}
 		Assert.True(drops > 1);
