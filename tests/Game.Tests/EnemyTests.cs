@@ -288,6 +288,8 @@ public class EnemyTests
 			turret = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Turrets/SewerTurret")).GetComponent<SewerTurret>();
 			turret.status = StaticDefence.StaticDefenceStatus.Searching;
 			turret.attackThreshold = 1000;
+			foreach (AIAgent miniboss in Singleton<Core>.Instance.locationDatabase.CurrentLocation().minibosses)
+				miniboss.GetComponent<Miniboss>().domePrefab = null;   // (its dome over the player can cover the spot checked below)
 		});
 		GameView();
 		turret.transform.position = player.transform.position + new Vector3(3, 0, 0);
