@@ -134,12 +134,7 @@ public class DataJobTests
 	{
 		Spreadsheet spreadsheet = Core.Instance.weaponDatabase.spreadsheet;
 		spreadsheet.webServiceUrl = "http://127.0.0.1:" + SheetServer.FreePort() + "/";
-		TextWriter console = Console.Out;
-		var output = new StringWriter();
-		Console.SetOut(output);
-		try { Program.ImportSheets(Write(spreadsheet, sheets), password); }
-		finally { Console.SetOut(console); }
-		return output.ToString();
+		return GameBoot.Printed(() => Program.ImportSheets(Write(spreadsheet, sheets), password));
 	}
 
 	[Fact]

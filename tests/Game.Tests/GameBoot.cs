@@ -141,6 +141,17 @@ public static class GameBoot
 	/// <summary>A key pressed as the start presses it, then the frames.</summary>
 	public static void Key(string key, int frames = 10) { Keys.Press(key); Frames(frames); }
 
+	/// <summary>What run printed to standard output (the start's screen lines and prints).</summary>
+	public static string Printed(Action run)
+	{
+		TextWriter console = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try { run(); }
+		finally { Console.SetOut(console); }
+		return output.ToString();
+	}
+
 	/// <summary>The active menu view of that name, or null.</summary>
 	public static MenuView View(string name) =>
 		UnityEngine.Object.FindObjectsOfType<MenuView>().FirstOrDefault(v => v.name == name && v.gameObject.activeInHierarchy);

@@ -22,12 +22,7 @@ public class StartRunTests
 		GameBoot.Reset(keepData);
 		GameBoot.Start();
 		IEnumerator<string> next = lines.GetEnumerator();
-		TextWriter console = Console.Out;
-		var output = new StringWriter();
-		Console.SetOut(output);
-		try { Program.Run(() => next.MoveNext() ? next.Current : null, frames); }
-		finally { Console.SetOut(console); }
-		return output.ToString();
+		return GameBoot.Printed(() => Program.Run(() => next.MoveNext() ? next.Current : null, frames));
 	}
 
 	static string[] Keys(params string[] lines) => new[] { "wait 200", "Return", "wait 30" }.Concat(lines).ToArray();
