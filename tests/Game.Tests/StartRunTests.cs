@@ -256,6 +256,7 @@ public class StartRunTests
 	{
 		int tries = 0, kills = 0, lost = 0, wins = 0; bool attacked = false; string at = "no level", ends = "";
 		var xp = new (double exp, int level)[2];
+		bool Ready(int slot) => GameUI.Instance.GetViewByName("Result").children.OfType<PlayerResultView>().ElementAt(slot).ready;
 		IEnumerable<string> Play()
 		{
 			foreach (string line in Keys()) yield return line;
@@ -316,7 +317,10 @@ public class StartRunTests
 				if (Game.Instance.gameState == Game.GameState.LevelCompleted) wins++;
 				ends += " {" + Game.Instance.gameState + ", " + at + ", " + kills + " kills, " + lost + " parts lost}";
 				for (int f = 0; f < 600 && !GameBoot.Showing("Result"); f++) yield return null;
-				foreach (string line in new[] { "wait 30", "Return", "pad 0 A" }) yield return line;
+				// Both READY; a Space (Continue) held by the last steps may already have readied the keyboard player.
+				yield return "wait 30";
+				if (!Ready(0)) yield return "Return";
+				if (!Ready(1)) yield return "pad 0 A";
 				for (int f = 0; f < 600 && !GameBoot.Showing("GameOver"); f++) yield return null;
 				yield return "Return";   // Continue
 				for (int f = 0; f < 600 && GameBoot.View("LoadoutMenu") == null; f++) yield return null;
