@@ -258,6 +258,21 @@ public class FlowTests
 		Assert.Equal(new[] { "0", "2" }, results.statsChart.GetComponentsInChildren<Text>(true).Take(2).Select(t => t.text));
 	}
 
+	// Issue 23: at the default PLAYER HEALTH the pad player's gamepad stays still until he is hit (the
+	// low-health pulse is for health under the code's threshold); a hit gives the Damage pulse.
+	[Fact]
+	public void DefaultMatchRumblesThePadOnlyOnceItsPlayerIsHit()
+	{
+		PVPGame match = StartMatch(PVPGame.PVPGameMode.Deathmatch, PVPDatabase.gameModifiers);
+		PlayerController target = match.players[1];
+		Rewired.Joystick joystick = target.info.input.controllers.Joysticks[0];
+		float rumble = 0f;
+		for (int i = 0; i < 60 * 4; i++) { GameBoot.Frames(1); rumble = Mathf.Max(rumble, joystick.GetVibration(0), joystick.GetVibration(1)); }
+		Assert.Equal(0f, rumble);
+		target.TakeDamage(0.05f, DamageSource.PlayerWeapon, "Bolter", match.players[0]);
+		Assert.Equal(0.6f, joystick.GetVibration(0), 3);   // the Damage pulse's power
+	}
+
 	static void Pad(string button, int frames = 10) { Joysticks.Press(PlayerLevel.pad, button); GameBoot.Frames(frames); }
 
 	// Job 5 (lobby): VERSUS on the main menu opens the lobby; a gamepad joins; the keyboard player
