@@ -112,7 +112,8 @@ public static class Program
 	/// <summary>The Unity editor's import buttons: once Core is up, the sheet server stand-in serves the worksheets
 	/// under root (root/spreadsheet id/sheet.json) on the Spreadsheet asset's address, with the asset's password;
 	/// each database's Fetch* asks for its worksheets (with password, when given, in place of the asset's); frames
-	/// run until the ContinuationManager has handed on every answer; then the databases' values are printed, one
+	/// run until the ContinuationManager has handed on every answer; the parts database loads its files from the
+	/// working folder (its other editor buttons); then the databases' values are printed, one
 	/// line an item. A refused or missing sheet shows as the error the import logs.</summary>
 	public static void ImportSheets(string root, string password)
 	{
@@ -134,6 +135,8 @@ public static class Program
 			core.enemyDatabase.FetchTurretData();
 			while (jobs.Count > 0) { Runtime.Frame(); Thread.Sleep(1); }
 		}
+		core.partDatabase.LoadEquipmentData();   // the editor's load buttons: Equipment.json, Powerups.json in the working folder
+		core.partDatabase.LoadPowerUpData();
 		ChapterDatabase chapters = core.chapterDatabase;
 		var lines = core.weaponDatabase.items.Select(w => $"weapon {w.id}: name {w.name}, reload {w.reloadTime}, fire rate {w.fireRate}, ammo fired {w.ammoFired}, clip {w.clipSize}, damage {w.damage}, range {w.range}, spread {w.spread}, drop rate {w.dropRate}, unlockable {w.unlockable}")
 			.Concat(core.partDatabase.items.Select(p => $"part {p.id}: name {p.name}, slot {p.type}, health {p.health}, toughness {p.toughness}, speed {p.speed}, acceleration {p.acceleration}, drop rate {p.dropRate}, fuel consumption {p.fuelConsumption}, unlockable {p.unlockable}"))

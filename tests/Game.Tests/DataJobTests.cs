@@ -177,24 +177,26 @@ public class DataJobTests
 		Assert.NotEqual(3.5f, weapons.GetWeapon("Railgun").fireRate);
 	}
 
+	// --import-sheets loads Equipment.json and Powerups.json from the working folder after the fetches, as the
+	// editor's load buttons do: their values stand over the worksheets' and are printed.
 	[Fact]
-	public void EquipmentAndPowerUpFilesAreLoadedFromTheWorkingFolder()
+	public void ImportLoadsEquipmentAndPowerUpFilesFromTheWorkingFolderAfterTheSheets()
 	{
 		GameBoot.Boot();
 		PartDatabase parts = Core.Instance.partDatabase;
-		string cwd = Directory.GetCurrentDirectory();
+		string cwd = Directory.GetCurrentDirectory(), output;
 		try
 		{
 			Directory.SetCurrentDirectory(GameBoot.DataPath);
-			File.WriteAllText("Equipment.json", sheets["Equipment"]);
-			File.WriteAllText("Powerups.json", sheets["Powerups"]);
-			parts.LoadEquipmentData();
-			parts.LoadPowerUpData();
+			File.WriteAllText("Equipment.json", "[{\"Id\":\"Plated\",\"Health\":\"3.25\"}]");
+			File.WriteAllText("Powerups.json", "[{\"Id\":\"Fuel\",\"Value\":\"4\"}]");
+			output = Import();
 		}
 		finally { Directory.SetCurrentDirectory(cwd); }
 
-		Assert.Equal(2.5f, parts.Get("Plated").health);
-		Assert.Equal(6, parts.Get("Antenna").index);
-		Assert.Equal(2f, parts.powerUps.Single(p => p.id == "Fuel").value);
+		Assert.Contains("slot Torso, health 3.25,", output);
+		Assert.Contains("power-up Fuel: type Fuel, value 4,", output);
+		Assert.Equal(3.25f, parts.Get("Plated").health);
+		Assert.Equal(6, parts.Get("Antenna").index);   // the sheet's new part stays
 	}
 }
