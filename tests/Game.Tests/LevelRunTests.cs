@@ -31,12 +31,12 @@ public class LevelRunTests
 	static readonly System.Reflection.MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
 	/// <summary>The selected level on a small map (size 4: a few seconds to generate here) with a fixed seed.</summary>
-	static void SmallMap()
+	static void SmallMap(int seed = 1234)
 	{
 		RENDAREN.Level level = Session.current.currentLevel;
 		level.info = (LevelInfo)clone.Invoke(level.info, null);
 		level.info.size = 4;
-		level.seed = 1234;
+		level.seed = seed;
 		Core.Instance.loadLastSeed = true;   // as a restart does: the level's seed, not the clock's
 	}
 
@@ -166,15 +166,42 @@ public class LevelRunTests
 	}
 
 	/// <summary>The selected level on a small map; the loadout's READY launches it.</summary>
-	static Game Launch()
+	static Game Launch(int seed = 1234)
 	{
-		SmallMap();
+		SmallMap(seed);
 		Key("Return");
 		Assert.NotNull(View("LoadoutMenu"));
 		Key("Return");
 		Assert.True(GameBoot.RunUntil(() => Game.Exists && Game.isRunning, 3000), "the level did not start");
 		GameBoot.Frames(30);
 		return Game.Instance;
+	}
+
+	// Issue 23: a standard level from the level menu holds gate defences (the gates' perks: a minefield, sewer
+	// turrets or wall turrets); a player who comes near a gate turret draws its fire.
+	[Fact]
+	public void StandardLevelHoldsGateDefencesAndAGateTurretFiresAtANearPlayer()
+	{
+		ToLevelMenu();
+		Game game = Launch(seed: 3);   // (a gate of this small map rolls sewer turrets; 1234's gets a minefield)
+		Assert.Equal(LevelType.Normal, Session.current.currentLevel.levelType);
+		StreetGate[] gates = Object.FindObjectsOfType<StreetGate>();
+		StaticDefence[] turrets = gates.SelectMany(g => g.turrets ?? new Transform[0]).Select(t => t.GetComponent<StaticDefence>())
+			.Concat(Object.FindObjectsOfType<WallTurret>().Where(t => t.name == "Perk_WallTurret")).ToArray();
+		Assert.NotEmpty(turrets);
+		Assert.All(turrets, t => Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, t.status));
+
+		// He stands in the street in view of the turret, within its range.
+		StaticDefence turret = turrets[0];
+		int walls = LayerMask.GetMask("Gate", "BuildingCollider");
+		Vector3 at = Flat(turret.transform.position);
+		Vector3 spot = Enumerable.Range(0, 36 * 5).Select(i => at + Quaternion.Euler(0, i * 10f, 0) * Vector3.forward * (4f + i / 36))
+			.First(p => MapGenerator.CityGenerator.current.IsSpawnable(p) && !Physics.Linecast(at + Vector3.up, p + Vector3.up, walls));
+		PlayerController player = game.players[0];
+		player.transform.position = spot;
+		Assert.True(GameBoot.RunUntil(() => turret.status == StaticDefence.StaticDefenceStatus.Aggressive, 60 * 3), "the turret did not turn on him: " + turret.status);
+		Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.gameObject.activeInHierarchy && p.netId == Projectile.ENEMY_BULLET_ID
+			&& Vector3.Distance(Flat(p.transform.position), at) < 3f), 60 * 3), "the turret did not fire");
 	}
 
 	/// <summary>From the level menu: the level to play next on the way to the core, selected as the stick does
