@@ -186,19 +186,15 @@ public class LevelRunTests
 		Game game = Launch(seed: 3);   // (a gate of this small map rolls sewer turrets; 1234's gets a minefield)
 		Assert.Equal(LevelType.Normal, Session.current.currentLevel.levelType);
 		StreetGate[] gates = Object.FindObjectsOfType<StreetGate>();
-		StaticDefence[] turrets = gates.SelectMany(g => g.turrets ?? new Transform[0]).Select(t => t.GetComponent<StaticDefence>())
+		StaticDefence[] turrets = gates.SelectMany(g => g.turrets).Select(t => t.GetComponent<StaticDefence>())
 			.Concat(Object.FindObjectsOfType<WallTurret>().Where(t => t.name == "Perk_WallTurret")).ToArray();
 		Assert.NotEmpty(turrets);
 		Assert.All(turrets, t => Assert.Equal(StaticDefence.StaticDefenceStatus.Searching, t.status));
 
-		// He stands in the street in view of the turret, within its range.
+		// He stands on a street point in view of the turret, within its range (15 u).
 		StaticDefence turret = turrets[0];
-		int walls = LayerMask.GetMask("Gate", "BuildingCollider");
 		Vector3 at = Flat(turret.transform.position);
-		Vector3 spot = Enumerable.Range(0, 36 * 5).Select(i => at + Quaternion.Euler(0, i * 10f, 0) * Vector3.forward * (4f + i / 36))
-			.First(p => MapGenerator.CityGenerator.current.IsSpawnable(p) && !Physics.Linecast(at + Vector3.up, p + Vector3.up, walls));
-		PlayerController player = game.players[0];
-		player.transform.position = spot;
+		game.players[0].transform.position = SpawnPointNear(at);
 		Assert.True(GameBoot.RunUntil(() => turret.status == StaticDefence.StaticDefenceStatus.Aggressive, 60 * 3), "the turret did not turn on him: " + turret.status);
 		Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.gameObject.activeInHierarchy && p.netId == Projectile.ENEMY_BULLET_ID
 			&& Vector3.Distance(Flat(p.transform.position), at) < 3f), 60 * 3), "the turret did not fire");
