@@ -237,15 +237,15 @@ public class AudioCore : MonoBehaviour
     }
 
     /// <summary>
-    /// Finished sources go back into the idle queue; paused ones count as not playing and are moved
-    /// too.
+    /// Finished sources go back into the idle queue; while audio is paused, sources stay in the
+    /// playing list.
     /// </summary>
     void Update()
     {
         for (int i = 0; i < playingSources.Count; i++)
         {
             AudioSource src = playingSources[i];
-            if (!src.isPlaying)
+            if (!src.isPlaying && !isPaused)
             {
                 sources.Enqueue(src);
                 playingSources.RemoveAt(i);

@@ -35,8 +35,10 @@ public class LoadingScreen : MonoBehaviour
 	void Start()
 	{
 		instance_ = this;
-		// The level is loaded from a paused game too (restart, rematch), so time runs again.
+		// The level is loaded from a paused game too (restart, rematch), so time and audio run
+		// again.
 		Time.timeScale = 1f;
+		AudioCore.isPaused = false;
 		// Kept with its whole canvas over the level's scene until the level is loaded.
 		DontDestroyOnLoad(transform.root.gameObject);
 

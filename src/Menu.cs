@@ -3,8 +3,10 @@ using UnityEngine;
 public class Menu {
 
 	public static void Load(string scene, string menu = null) {
-		// Resets time scale so a scene loaded from a paused menu does not start frozen.
+		// Resets time scale and the audio pause so a scene loaded from a paused menu does not
+		// start frozen.
 		Time.timeScale = 1;
+		AudioCore.isPaused = false;
 		Singleton<Core>.Instance.targetMenu = menu;
 		UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
 	}

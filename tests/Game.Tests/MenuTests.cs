@@ -591,9 +591,12 @@ public class MenuTests
 		Assert.Equal(4, GameHUD.Instance.huds.Count);
 		Assert.Same(PlayersManager.mainSlot, GameHUD.Instance.huds[0].slot);
 		Assert.True(GameHUD.Instance.huds[0].gameObject.activeSelf);
+		AudioClip clip = new AudioClip { length = 60f };
+		AudioSource sound = AudioCore.Play(clip);
 
 		Key("Escape");
 		Assert.True(Shown("Pause"));
+		Assert.False(sound.isPlaying);
 		Assert.Equal(Game.GameState.Paused, Game.Instance.gameState);
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal(new[] { "CONTINUE", "SETTINGS", "QUIT" }, Texts("Pause"));
@@ -612,6 +615,7 @@ public class MenuTests
 		Assert.False(Shown("Pause"));
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(Game.GameState.Running, Game.Instance.gameState);
+		Assert.True(sound.isPlaying && sound.clip == clip, "the sound paused with the game did not resume");
 	}
 	// Job 9 (HUD values): the player's HUD shows the player's level and one ability item per bound
 	// ability, and its energy gauge follows the player's energy.
