@@ -453,7 +453,7 @@ public class BDM
 		if (type_ != Type.Object) throw new Exception("Invalid type: " + type_);
 		Type type = TypeOf(val);
 		BDM _val = null;
-		if (type == Type.Array || type == Type.Object)
+		if (val is BDM)
         {
 			_val = val as BDM;
         }
@@ -499,7 +499,9 @@ public class BDM
 	public void Insert<T>(int index, T val)
 	{
 		if (type_ != Type.Array) throw new Exception("Invalid type: " + type_);
-		if (TypeOf(val) != arrayType_) throw new Exception("Invalid array type: " + arrayType_);
+		Type type = TypeOf(val);
+		if ((arrayType_ == Type.False || arrayType_ == Type.True) && (type == Type.False || type == Type.True)) { }
+		else if (type != arrayType_) throw new Exception("Invalid array type: " + arrayType_);
 		switch (arrayType_)
 		{
 			case Type.False:
@@ -526,7 +528,9 @@ public class BDM
 	public void Set<T>(int index, T val)
 	{
 		if (type_ != Type.Array) throw new Exception("Invalid type: " + type_);
-		if (TypeOf(val) != arrayType_) throw new Exception("Invalid array type: " + arrayType_);
+		Type type = TypeOf(val);
+		if ((arrayType_ == Type.False || arrayType_ == Type.True) && (type == Type.False || type == Type.True)) { }
+		else if (type != arrayType_) throw new Exception("Invalid array type: " + arrayType_);
 		switch (arrayType_)
 		{
 			case Type.False:
@@ -555,7 +559,7 @@ public class BDM
 		if (type_ != Type.Object) throw new Exception("Invalid type: " + type_);
 		Type type = TypeOf(val);
 		BDM _val = null;
-		if (type == Type.Array || type == Type.Object)
+		if (val is BDM)
         {
 			_val = val as BDM;
         }
