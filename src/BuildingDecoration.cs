@@ -11,6 +11,8 @@ public class BuildingDecoration : MonoBehaviour
 
     private bool testedSurroundings;
 
+    private bool removed;
+
     /// <summary>
     /// The overlap test runs once, on the first frame the game is running.
     /// </summary>
@@ -24,13 +26,13 @@ public class BuildingDecoration : MonoBehaviour
                 if (col)
                 {
                     // The box is the collider's size in world orientation and position.
-                    Collider[] mask = Physics.OverlapBox(transform.TransformPoint(col.center), col.size * 0.5f, transform.rotation);
+                    Collider[] mask = Physics.OverlapBox(transform.TransformPoint(col.center), Vector3.Scale(col.size * 0.5f, transform.lossyScale), transform.rotation);
                     for (int i = 0; i < mask.Length; i++)
                     {
                         if (mask[i].gameObject != gameObject)
                         {
                             BuildingDecoration deco = mask[i].gameObject.GetComponent<BuildingDecoration>();
-                            if (deco)
+                            if (deco && !deco.removed)
                             {
                                 // Lower priority neighbours are removed; equal or higher priority
                                 // removes this one.
@@ -39,10 +41,12 @@ public class BuildingDecoration : MonoBehaviour
                                     // The destroyed neighbour is marked tested so it does not run
                                     // its own check first.
                                     deco.testedSurroundings = true;
+                                    deco.removed = true;
                                     Destroy(deco.gameObject);
                                 }
                                 else
                                 {
+                                    removed = true;
                                     Destroy(gameObject);
                                     return;
                                 }
