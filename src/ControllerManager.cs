@@ -235,6 +235,7 @@ public class ControllerManager : MonoBehaviour
 			instance.SetKeyboardAndMouseEnabled(player, false);
 		foreach (Joystick joystick in player.controllers.Joysticks)
 		{
+			ReInput.players.GetSystemPlayer().controllers.AddController(joystick, false);
 			if (instance.assignedJoysticks.Contains(joystick.id))
 				instance.assignedJoysticks.Remove(joystick.id);
 		}
