@@ -47,7 +47,19 @@ public class EnemyController : MonoBehaviour {
     /// Created on first access, so an enemy without a StatusEffects component gets one added the
     /// first time anything reads this.
     /// </summary>
-    public StatusEffects statusEffects { get { return statusEffects_ ?? (statusEffects_ = gameObject.AddComponent<StatusEffects>()); } }
+    public StatusEffects statusEffects
+    {
+        get
+        {
+            if (statusEffects_ == null)
+            {
+                statusEffects_ = GetComponent<StatusEffects>();
+                if (statusEffects_ == null)
+                    statusEffects_ = gameObject.AddComponent<StatusEffects>();
+            }
+            return statusEffects_;
+        }
+    }
 
     /// <summary>
     /// Cache to the AI agent controlling this enemy
@@ -277,9 +289,12 @@ public class EnemyController : MonoBehaviour {
 		if( Settings.current.goreType == GoreType.Normal && splatterEffect )
 			splatterEffect.Play(1f);
 
-        // No null check, so this throws if no AIAgent exists on the enemy.
-        aiAgent.OnDeath();
-        aiAgent.OnDestroyed();
+        // Enemies without an AIAgent skip agent notification.
+        if (null != aiAgent)
+        {
+            aiAgent.OnDeath();
+            aiAgent.OnDestroyed();
+        }
     }
 
 	/// <summary>
