@@ -300,14 +300,18 @@ public class Game : Singleton<Game>
 
 	public void TeleportToGroup(PlayerController player) {
 		Vector3 average = Vector3.zero;
+		int others = 0;
 		foreach (PlayerController p in players) {
 			if (p != player) {
 				average += p.transform.position;
+				others++;
 			}
 		}
-		// Divides by the player count minus one, which assumes the given player is in the list.
-		// With only one player this divides by zero.
-		average /= players.Count - 1;
+		// Divides by the number of other players; with none, the player stays where it is.
+		if (others == 0) {
+			return;
+		}
+		average /= others;
 
 		player.transform.position = average;
 	}
