@@ -42,7 +42,7 @@ public class GateDome : MonoBehaviour
 
     void Update()
     {
-        // The shader height eases toward 12 while enabled and 512 while off; the thresholds 11 and
+        // The shader height eases toward 12 while enabled and 512 while off; the thresholds 13 and
         // 511 below rely on these targets being approached but never reached exactly.
         effectHeight = Mathf.Lerp(effectHeight, isEnabled ? 12 : 512, Time.deltaTime * 10f);
         domeRenderer.material.SetFloat("_Height", effectHeight);
@@ -63,7 +63,7 @@ public class GateDome : MonoBehaviour
 
             // The collider waits until the dome has visibly closed to within one unit of its
             // target height.
-            if (effectHeight >= 11f)
+            if (effectHeight <= 13f)
                 colliderObject.SetActive(true);
         }
         else if (effectHeight >= 511f)
