@@ -50,6 +50,7 @@ public class HeatDistortAnimator : MonoBehaviour
         timeOffset = Random.Range(-1000f, 1000f);
         rangeOffset = Random.Range(-0.2f, 0.2f);
         StartCoroutine(Animate());
+        transform.position = position;
     }
 
     IEnumerator Animate()
