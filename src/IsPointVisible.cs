@@ -12,9 +12,9 @@ public class IsPointVisible : AIJob
 	{
 		// assuming FOV angle of 360deg
 		var dist = Vector3.Distance(transform.position, targetPoint.position);
-		// Reports Failure only when no blocking layer is hit, so success means something blocks
+		// Reports Failure only when a blocking layer is hit, so success means nothing blocks
 		// the line to the point.
-		if (!Physics.Raycast(
+		if (Physics.Raycast(
 			transform.position + new Vector3(0.0f, 0.25f, 0.0f),
 			targetPoint.position - transform.position, dist,
 			1 << LayerMask.NameToLayer("AIPathfindingBlock")))
