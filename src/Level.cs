@@ -526,8 +526,9 @@ public class Level : MonoBehaviour {
         /// <summary>
         /// Vertex 0 is the node position, and 1 to 8 run up, upRight, right, downRight, down,
         /// downLeft, left, upLeft. Each offset defaults to half the spacing (4 units for spacing
-        /// 8). It is replaced by half the distance to the neighbour when that index is valid. An
-        /// invalid index throws, is caught and keeps the default. Neighbour positions are read, so
+        /// 8). It is replaced by half the distance to the neighbour when that index is valid and
+        /// does not wrap to the map's other side. An invalid index throws, is caught and keeps the
+        /// default. Neighbour positions are read, so
         /// every position must be set before any node runs this.
         /// </summary>
         internal void CalculateCorners(float spacing, LevelNode[] nodeArray) {
@@ -536,14 +537,14 @@ public class Level : MonoBehaviour {
             cornerVertices[0] = Vector3.zero;
 
             //neighboring points
-            Vector3 up = new Vector3(0, 0, spacing * 0.5f);
-            Vector3 upRight = new Vector3(spacing * 0.5f, 0, spacing * 0.5f);
+            Vector3 up = new Vector3(0, 0, -spacing * 0.5f);
+            Vector3 upRight = new Vector3(spacing * 0.5f, 0, -spacing * 0.5f);
             Vector3 right = new Vector3(spacing * 0.5f, 0, 0f);
-            Vector3 downRight = new Vector3(spacing * 0.5f, 0, -spacing * 0.5f);
-            Vector3 down = new Vector3(0, 0, -spacing * 0.5f);
-            Vector3 downLeft = new Vector3(-spacing * 0.5f, 0, -spacing * 0.5f);
+            Vector3 downRight = new Vector3(spacing * 0.5f, 0, spacing * 0.5f);
+            Vector3 down = new Vector3(0, 0, spacing * 0.5f);
+            Vector3 downLeft = new Vector3(-spacing * 0.5f, 0, spacing * 0.5f);
             Vector3 left = new Vector3(-spacing * 0.5f, 0, 0f);
-            Vector3 upLeft = new Vector3(-spacing * 0.5f, 0, spacing * 0.5f);
+            Vector3 upLeft = new Vector3(-spacing * 0.5f, 0, -spacing * 0.5f);
             
             try {
                 up = (nodeArray[this.neighbors[1]].position - this.position) * 0.5f;
@@ -552,7 +553,8 @@ public class Level : MonoBehaviour {
 
             }
             try {
-                right = (nodeArray[this.neighbors[4]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[4]].gridY == this.gridY)
+                    right = (nodeArray[this.neighbors[4]].position - this.position) * 0.5f;
             }
             catch {
 
@@ -564,32 +566,37 @@ public class Level : MonoBehaviour {
 
             }
             try {
-                left = (nodeArray[this.neighbors[3]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[3]].gridY == this.gridY)
+                    left = (nodeArray[this.neighbors[3]].position - this.position) * 0.5f;
             }
             catch {
 
             }
 
             try {
-                upRight = (nodeArray[this.neighbors[2]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[2]].gridX == this.gridX + 1)
+                    upRight = (nodeArray[this.neighbors[2]].position - this.position) * 0.5f;
             }
             catch {
 
             }
             try {
-                downRight = (nodeArray[this.neighbors[7]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[7]].gridX == this.gridX + 1)
+                    downRight = (nodeArray[this.neighbors[7]].position - this.position) * 0.5f;
             }
             catch {
 
             }
             try {
-                downLeft = (nodeArray[this.neighbors[5]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[5]].gridX == this.gridX - 1)
+                    downLeft = (nodeArray[this.neighbors[5]].position - this.position) * 0.5f;
             }
             catch {
 
             }
             try {
-                upLeft = (nodeArray[this.neighbors[0]].position - this.position) * 0.5f;
+                if (nodeArray[this.neighbors[0]].gridX == this.gridX - 1)
+                    upLeft = (nodeArray[this.neighbors[0]].position - this.position) * 0.5f;
             }
             catch {
             }
