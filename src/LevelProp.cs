@@ -21,8 +21,8 @@ public class LevelProp : MonoBehaviour, iDestroyableObject
     {
         /// <summary>
         /// This value sets bit 0 of every nibble (0x11111111), so the bits 2 to 2048 are mostly not
-        /// set. Because of that, IsPlacementTypeOf on the default value passes only for the types
-        /// whose bits happen to be included.
+        /// set. Because of that, IsPlacementTypeOf treats the default value as matching every
+        /// type.
         /// </summary>
         Any = 286331153,
         AlignToWall = 1,
@@ -61,7 +61,7 @@ public class LevelProp : MonoBehaviour, iDestroyableObject
     public bool IsPlacementTypeOf(LevelPropPlacementType t)
     {
         // Every bit of t must be present, so a combined t needs all of its flags.
-        return (placementType & t) == t;
+        return placementType == LevelPropPlacementType.Any || (placementType & t) == t;
     }
 
     public static LevelPropPlacementType GetRandomType()

@@ -432,7 +432,7 @@ namespace MapGenerator
                                 if (null == prefab) break;
 
                                 // make sure it fits
-                                if ((prefab.placementType & LevelProp.LevelPropPlacementType.ParkCenter) == LevelProp.LevelPropPlacementType.ParkCenter)
+                                if (prefab.IsPlacementTypeOf(LevelProp.LevelPropPlacementType.ParkCenter))
                                 {
                                     propInstance = Instantiate(prefab, zone.AVGCenter, Quaternion.LookRotation(zone.AVGNormal, Vector3.up), Singleton<Game>.Instance.otherObjects);
 
@@ -626,9 +626,9 @@ namespace MapGenerator
                                 propInstance.placementCriteria = indexRand;
 
                                 // The randomly drawn placement type must be fully contained in the
-                                // prefab's placementType flags. Any bit missing from the prefab
-                                // rejects it.
-                                if ((checkVal & propInstance.placementType) != checkVal)
+                                // prefab's placementType flags, or the prefab keeps the default
+                                // Any. Any bit missing from the prefab rejects it.
+                                if (!propInstance.IsPlacementTypeOf(checkVal))
                                 {
                                     Destroy(propInstance.gameObject);
                                     continue;
@@ -821,7 +821,7 @@ namespace MapGenerator
 
                                 propInstance.placementCriteria = indexRand;
 
-                                if ((checkVal & propInstance.placementType) != checkVal)
+                                if (!propInstance.IsPlacementTypeOf(checkVal))
                                 {
                                     Destroy(propInstance.gameObject);
                                     continue;
