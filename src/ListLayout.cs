@@ -164,7 +164,7 @@ public class ListLayout : MonoBehaviour
             if (keepPosition)
             {
                 Vector2 pos = rectTransform.anchoredPosition;
-                pos -= (newSize - size) * 0.5f;
+                pos += (newSize - size) * 0.5f;
                 rectTransform.anchoredPosition = pos;
             }
             rectTransform.sizeDelta = newSize;
