@@ -517,10 +517,10 @@ namespace MapGenerator
 			ProceduralMesh proceduralMesh = gameObject.AddComponent<ProceduralMesh>();
 			Vector3[] array = new Vector3[4]
 			{
-				new Vector3(width * -0.5f, height * -0.5f, 0f),
-				new Vector3(width * 0.5f, height * -0.5f, 0f),
-				new Vector3(width * 0.5f, height * 0.5f, 0f),
-				new Vector3(width * -0.5f, height * 0.5f, 0f)
+				new Vector3(width * -0.5f, 0f, 0f),
+				new Vector3(width * 0.5f, 0f, 0f),
+				new Vector3(width * 0.5f, height, 0f),
+				new Vector3(width * -0.5f, height, 0f)
 			};
 			proceduralMesh.material = materialSet.wallBase;
 			Color color = Color.Lerp(wallColor, Color.black, 0.5f);
@@ -595,8 +595,8 @@ namespace MapGenerator
 			for (int i = 0; i < array.Length; i++)
 			{
 				// The glass corners are pushed back by depth so the pane sits at the back of the
-				// recess.
-				array[i] += new Vector3(0f, 0f, 0f - depth);
+				// recess, and lowered by height/2 to offset the glass object's lift.
+				array[i] += new Vector3(0f, height * -0.5f, 0f - depth);
 			}
 			AddQuad(proceduralMesh, array, Vector3.one, WindowColor(materialSet));
 			proceduralMesh.EndEditMesh();
