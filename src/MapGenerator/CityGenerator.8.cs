@@ -510,7 +510,7 @@ namespace MapGenerator
                     // The sign of the dot product decides the side. A crossing on the +Cross(up,
                     // B−A) side, or no crossing at all with perpMid at zero, is treated as no
                     // overlap.
-                    if (Vector3.Dot((perpMid - Vector3.Lerp(A, B, 0.5f)).normalized, Vector3.Cross(Vector3.up, (B - A).normalized)) > 0)
+                    if (!perpOverlap || Vector3.Dot((perpMid - Vector3.Lerp(A, B, 0.5f)).normalized, Vector3.Cross(Vector3.up, (B - A).normalized)) > 0)
                     {
                         perpOverlap = false;
                     }
