@@ -947,7 +947,7 @@ namespace MapGenerator
             Quaternion rot = prop.transform.localRotation;
             prop.transform.localRotation = Quaternion.identity;
             Bounds bounds = prop.GetBounds();
-            prop.transform.rotation = rot;
+            prop.transform.localRotation = rot;
 
             PathfindingService.PathfindingWaypointNode node = new PathfindingService.PathfindingWaypointNode();
 
