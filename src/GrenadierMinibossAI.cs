@@ -280,11 +280,11 @@ public class GrenadierMinibossAI : AIJob
 	{
 		// Returns true only if some player outweighs the current target.
 		bool pickedDifferentPlayer = false;
-		var newTarget = currentTarget;
+		var newTarget = (null != currentTarget && currentTarget.isActive) ? currentTarget : null;
 		// Seeding with the current target's weight means a player must score strictly higher to
 		// take over, so ties keep the current target. -1 lets any player win when there is no
-		// target.
-		float best = (null == currentTarget) ? -1 : CalculateTargetWeight(currentTarget);
+		// active target.
+		float best = (null == newTarget) ? -1 : CalculateTargetWeight(newTarget);
 		for(int i = 0; i < Game.Instance.players.Count; i++)
 		{
 			if(Game.Instance.players[i].isActive)

@@ -102,10 +102,10 @@ public class MeleeAI : AIJob
 	{
 		// iterate over the existing targets and find the one that generates the highest value
 		bool pickedDifferentPlayer = false;
-		var pickedPlayer = currentTarget;
+		var pickedPlayer = (null != currentTarget && currentTarget.isActive) ? currentTarget : null;
 		// Holds the best weight found so far despite its name; seeding with the current target
 		// keeps it on ties.
-		float minValue = (null == currentTarget) ? -1 : CalculateTargetWeight(currentTarget);
+		float minValue = (null == pickedPlayer) ? -1 : CalculateTargetWeight(pickedPlayer);
 		for(int i = 0; i < Game.Instance.players.Count; i++)
 		{
 			if(Game.Instance.players[i].isActive)

@@ -150,8 +150,8 @@ public class ShotgunnerMinibossAI : AIJob
     bool PickTarget()
 	{
 		bool changed = false;
-        PlayerController targetCandidate = currentTarget;
-		float highestWeight = (null == currentTarget) ? -1f : CalculateTargetWeight(currentTarget);
+        PlayerController targetCandidate = (null != currentTarget && currentTarget.isActive) ? currentTarget : null;
+		float highestWeight = (null == targetCandidate) ? -1f : CalculateTargetWeight(targetCandidate);
 		
 		for (int i=0; i<Game.Instance.players.Count; ++i) {
 			if (!Game.Instance.players[i].isActive) continue;
