@@ -55,6 +55,7 @@ public class MeleeAttack : AIJob
 		// movement
 		if (Time.time > lastPathUpdateTime)
 		{
+			agent.pathfindingAgent.RequestPath(attackTarget.position);
 			lastPathUpdateTime = Time.time + pathUpdateFrequency;
 		}
 
