@@ -556,7 +556,7 @@ public class MenuView : MonoBehaviour
 		{
 			Show_();
 		}
-		FadeIn(true);
+		FadeIn(instant);
 	}
 	public void Show( string menu, bool instant = false )
 	{
@@ -600,7 +600,7 @@ public class MenuView : MonoBehaviour
 	
 	public void Hide( bool instant = false )
 	{
-		FadeOut(true);
+		FadeOut(instant);
 		
 		if ( GetFlag(Flags.Popup) && parent )
 		{
