@@ -250,6 +250,7 @@ namespace MeshGenerator
             // Create mesh
             if (null == mesh)
                 mesh = new Mesh();
+            mesh.Clear();
 
             // Fill mesh with data
             Vector3[]  verts   = new Vector3[vertexBuf.Count];
