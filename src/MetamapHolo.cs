@@ -293,6 +293,7 @@ public class MetamapHolo : MonoBehaviour
 		gameObjects.Clear();
 
 		levels.Clear();
+		vertices.Clear();
 		group.Clear();
 
 		generatedLocationID = locationID;
@@ -1382,8 +1383,8 @@ public class MetamapHolo : MonoBehaviour
 			for(int b = 0; b < bounds; b++)
 			{
 				Vector3 randPos = node.worldPosition;
-				float randAngle = Mathf.Atan2(-node.worldPosition.z, -node.worldPosition.x);
-				randAngle += UnityEngine.Random.Range(-(maxAngle-minAngle), maxAngle-minAngle);
+				float randAngle = Mathf.Atan2(node.worldPosition.z, node.worldPosition.x);
+				randAngle += UnityEngine.Random.Range(-(maxAngle-minAngle), maxAngle-minAngle) * Mathf.Deg2Rad;
 				randPos = new Vector3(Mathf.Cos(randAngle), 0, Mathf.Sin(randAngle)) * (randPos.magnitude + UnityEngine.Random.Range(-0.25f,0.25f)*unitSize);
 				
 				GameObject holoBuilding = new GameObject("Holo Building");
