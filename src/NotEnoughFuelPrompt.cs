@@ -24,8 +24,8 @@ public class NotEnoughFuelPrompt : MonoBehaviour
 		isVisible = false;
 		isAnimating = false;
 		text.enabled = false;
-		// StopCoroutine by name does not stop a coroutine started from an IEnumerator.
-		StopCoroutine("Animate");
+		// Animate is the only coroutine this component runs.
+		StopAllCoroutines();
 	}
 
 	public void PlayAnimation(float visibleTime = 0.5f, float hiddenTime = 0.2f, float totalAnimationTime = 5f)
