@@ -191,6 +191,7 @@ namespace PlatformSupport
 		public StatEvent Clone()
 		{
 			StatEvent e = new StatEvent();
+			e.eventId = eventId;
 			e.fieldIndex = fieldIndex;
 			e.constant = constant;
 			e.op = op;
