@@ -203,10 +203,10 @@ public class PlayerMeleeAttack : MonoBehaviour
 		{
 			ticker += Time.deltaTime;			
 			
-			// Uses the backing field, so the playerController getter must have run before this, as
-			// Attack already does.
-			Vector3 velocity1 = (Quaternion.Euler(0, playerController_.torsoRotation - spread * 0.5f * spreadMultiplier, 0) * Vector3.forward).normalized;			
-			Vector3 velocity2 = (Quaternion.Euler(0, playerController_.torsoRotation + spread * 0.5f * spreadMultiplier, 0) * Vector3.forward).normalized;			
+			// Uses the playerController getter, so the controller is fetched even if nothing has
+			// read it yet.
+			Vector3 velocity1 = (Quaternion.Euler(0, playerController.torsoRotation - spread * 0.5f * spreadMultiplier, 0) * Vector3.forward).normalized;			
+			Vector3 velocity2 = (Quaternion.Euler(0, playerController.torsoRotation + spread * 0.5f * spreadMultiplier, 0) * Vector3.forward).normalized;			
 			for (int i=0; i<bolts.Length; i++)
 			{
 				bolts[i].transform.position =  this.transform.position + Vector3.up * Random.value + velocity1 * (minRange + Random.Range(0f, maxRange) * rangeMultiplier);	
