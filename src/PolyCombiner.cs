@@ -171,7 +171,7 @@ public class PolyCombiner
                     }
                 }
             }
-        } while (intersectionGiven == false);
+        } while (intersectionGiven);
 
         
         finalEdges.Clear();
