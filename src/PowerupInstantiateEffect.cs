@@ -46,11 +46,13 @@ public class PowerupInstantiateEffect : Poolable
         // Only the first particle system is played, but all of them get the colour, so the array
         // must not be empty.
         particleSystems[0].Play();
-        // Lerp toward 0 only nears zero, so this loop ends once height is small enough to round to
-        // 0 or go negative. A pointerFadeSpeed of 0 keeps it running forever.
+        // Lerp toward 0 only nears zero, so once a step no longer changes height it is snapped to
+        // 0 and the loop ends. A pointerFadeSpeed of 0 keeps it running forever.
         while (height > 0)
         {
-            height = Mathf.Lerp(height, 0, Time.deltaTime * pointerFadeSpeed);
+            float t = Time.deltaTime * pointerFadeSpeed;
+            float next = Mathf.Lerp(height, 0, t);
+            height = (t > 0 && next == height) ? 0 : next;
             currentColor = Color.Lerp(currentColor, Color.black, Time.deltaTime * pointerFadeSpeed);
             pointerLine.SetPosition(0, Vector3.up * height);
             pointerLine.SetColors(Color.black, currentColor);
@@ -71,11 +73,13 @@ public class PowerupInstantiateEffect : Poolable
         currentColor = color;
 
         particleSystems[0].Play();
-        // As in the spawn effect, Lerp gets ever closer to startHeight, so the loop runs until
-        // float rounding reaches it.
+        // As in the spawn effect, Lerp gets ever closer to startHeight, so once a step no longer
+        // changes height it is snapped to startHeight.
         while (height < startHeight)
         {
-            height = Mathf.Lerp(height, startHeight, Time.deltaTime * pointerFadeSpeed);
+            float t = Time.deltaTime * pointerFadeSpeed;
+            float next = Mathf.Lerp(height, startHeight, t);
+            height = (t > 0 && next == height) ? startHeight : next;
             currentColor = Color.Lerp(currentColor, Color.black, Time.deltaTime * pointerFadeSpeed);
             pointerLine.SetPosition(0, Vector3.up * height);
             pointerLine.SetColors(Color.black, currentColor);
