@@ -49,14 +49,14 @@ public class ProjectileTrail : MonoBehaviour {
 			// above the maximum. For example, with 8 allowed, a ninth trail that has lived for
 			// more than 5 seconds is removed from the count.
 			if(activeTrailCount > ProjectileHitVFXManager.instance.trailOptimizationMaxTrails) {
-				if(lifeTime > ProjectileHitVFXManager.instance.trailOptimizationLifetimeThreshold) {
+				if(!isOptimized && lifeTime > ProjectileHitVFXManager.instance.trailOptimizationLifetimeThreshold) {
 					OnBeginOptimize();
 				}
 			} else {
-				// optimizedTime grows whenever the count is at or below the maximum, whether the
-				// trail is optimized or not.
+				// optimizedTime grows whenever the count is at or below the maximum; it starts
+				// from zero when the trail is optimized.
 				optimizedTime += Time.deltaTime;
-				if(optimizedTime > ProjectileHitVFXManager.instance.trailOptimizationLifetimeThreshold) {
+				if(isOptimized && optimizedTime > ProjectileHitVFXManager.instance.trailOptimizationLifetimeThreshold) {
 					OnDoneOptimizing();
 				}
 			}
@@ -74,6 +74,7 @@ public class ProjectileTrail : MonoBehaviour {
 
 	protected virtual void OnBeginOptimize() {
 		activeTrailCount--;
+		optimizedTime = 0f;
 		isOptimized = true;
 	}
 
