@@ -341,16 +341,17 @@ public class RingMesh : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Pushes every setting into the generator and rebuilds the mesh in place; the mesh is found or
+	/// Pushes every setting into the generator and rebuilds the mesh in place; the mesh is
 	/// created once and then reused.
 	/// </summary>
 	public void Commit()
 	{
 		if (null == mesh)
 		{
-			// An existing shared mesh is reused, so other objects sharing it see the rebuilt
-			// geometry too.
-			mesh = GetComponent<MeshFilter>().sharedMesh;
+			// A new mesh is made for this component, so other objects and mesh assets keep
+			// their own geometry.
+			mesh = new Mesh();
+			GetComponent<MeshFilter>().sharedMesh = mesh;
 			if (null == mesh)
 			{
 				GetComponent<MeshFilter>().mesh = (mesh = new Mesh());
