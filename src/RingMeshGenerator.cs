@@ -319,8 +319,8 @@ public class RingMeshGenerator {
                 uv[i * segmentVertexCount + detailSplits * 2 + 3] = new Vector2(spriteRect.xMin + uvW, uvOut);
             }
         } else {
-            // Line spreads the sprite across segments + 1 slices, so the last slice is never used.
-            float uvW = spriteRect.width / (segments + 1);
+            // Line spreads the sprite across one slice per segment.
+            float uvW = spriteRect.width / segments;
 
             if (dividedSegments) {
                 float uvIn = invert ? spriteRect.yMax : spriteRect.yMin;
@@ -337,8 +337,8 @@ public class RingMeshGenerator {
                 }
             } else {
                 for (int i = 0; i < segments + 1; i++) {
-                    uv[i * 2] = new Vector2(spriteRect.xMin + uvW * i, spriteRect.yMin);
-                    uv[i * 2 + 1] = new Vector2(spriteRect.xMin + uvW * i, spriteRect.yMax);
+                    uv[i * 2] = new Vector2(spriteRect.xMin + uvW * i, invert ? spriteRect.yMax : spriteRect.yMin);
+                    uv[i * 2 + 1] = new Vector2(spriteRect.xMin + uvW * i, invert ? spriteRect.yMin : spriteRect.yMax);
                 }
             }
         }
