@@ -176,25 +176,35 @@ public class ScreenManager : MonoBehaviour
             var display             = ScreenManager.displays[monitorIndex];
             // On several monitors the window is first moved onto the target display so Unity goes
             // fullscreen there.
-            if (fullScreen && ScreenManager.displays.Count > 1)
+            if (mode != WindowMode.Windowed && ScreenManager.displays.Count > 1)
                 ScreenManager.WindowsAPI.MoveWindow(display.left, display.top, display.width, display.height, false);
-            UnityEngine.Screen.SetResolution(res.width, res.height, fullScreen, preferredRefreshRate);
-
-            // Windowed mode is centred on the target display after resizing, using the window's
-            // new rect. For a 1920x1080 display at left 0 and a 1280x720 window, x = 960 - 640 =
-            // 320.
-            if (!fullScreen && ScreenManager.displays.Count > 1)
-            {
-                var rect    = ScreenManager.WindowsAPI.GetWindowRect();
-                ScreenManager.WindowsAPI.MoveWindow((int)(display.left + display.width * 0.5f - rect.width * 0.5f), (int)(display.top + display.height * 0.5f - rect.height * 0.5f), rect.width, rect.height, false);
-            }
+            if (mode == WindowMode.WindowedBorderless)
+                UnityEngine.Screen.SetResolution(res.width, res.height, FullScreenMode.FullScreenWindow, preferredRefreshRate);
+            else
+                UnityEngine.Screen.SetResolution(res.width, res.height, fullScreen, preferredRefreshRate);
         } catch {
-            UnityEngine.Screen.SetResolution(res.width, res.height, fullScreen, preferredRefreshRate);
+            if (mode == WindowMode.WindowedBorderless)
+                UnityEngine.Screen.SetResolution(res.width, res.height, FullScreenMode.FullScreenWindow, preferredRefreshRate);
+            else
+                UnityEngine.Screen.SetResolution(res.width, res.height, fullScreen, preferredRefreshRate);
         }
 
         
         // Waits one frame so Screen reports the new mode before the list is rebuilt.
         yield return null;
+
+        // Windowed mode is centred on the target display after resizing, using the window's
+        // new rect. For a 1920x1080 display at left 0 and a 1280x720 window, x = 960 - 640 =
+        // 320.
+        if (mode == WindowMode.Windowed && ScreenManager.displays.Count > 1)
+        {
+            try {
+                var display = ScreenManager.displays[monitorIndex];
+                var rect    = ScreenManager.WindowsAPI.GetWindowRect();
+                ScreenManager.WindowsAPI.MoveWindow((int)(display.left + display.width * 0.5f - rect.width * 0.5f), (int)(display.top + display.height * 0.5f - rect.height * 0.5f), rect.width, rect.height, false);
+            } catch {
+            }
+        }
 
         FillResolutions();
         if (callback != null)
