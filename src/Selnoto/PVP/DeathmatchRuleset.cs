@@ -66,7 +66,7 @@ namespace Selnoto.PVP
 			int best = 0;
 			for (int i = 0; i < playerStats.Length; i++)
 			{
-				if (playerStats[i].kills > best)
+				if (null != playerStats[i] && playerStats[i].kills > best)
 				{
 					best = playerStats[i].kills;
 					winnerInfo.intScore = best;
@@ -76,7 +76,7 @@ namespace Selnoto.PVP
 
 			for (int i = 0; i < playerStats.Length; i++)
 			{
-				if (playerStats[i].kills == best)
+				if (null != playerStats[i] && playerStats[i].kills == best)
 					winnerInfo.names.Add(playerStats[i].player.name);
 			}
 
