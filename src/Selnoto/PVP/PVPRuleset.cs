@@ -26,9 +26,8 @@ namespace Selnoto.PVP
 
 		public float KD
 		{
-			// With no deaths this divides by zero and gives Infinity, or NaN when kills are also
-			// 0.
-			get { return (float)kills / (float)deaths; }
+			// With no deaths the ratio is the kill count.
+			get { return deaths == 0 ? (float)kills : (float)kills / (float)deaths; }
 		}
 	}
 
