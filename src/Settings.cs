@@ -334,9 +334,9 @@ public class Settings
             {
                 map = m;
             }
-            // Only the first joystick's bindings are applied. Joysticks[0] must exist on this
-            // path.
-            if(bindings.Contains("joystick" + input.controllers.Joysticks[0].hardwareTypeGuid.ToString()) && map != null)
+            // Only the first joystick's bindings are applied, and only when a joystick is
+            // assigned.
+            if(input.controllers.Joysticks.Count > 0 && bindings.Contains("joystick" + input.controllers.Joysticks[0].hardwareTypeGuid.ToString()) && map != null)
             {
                 var kMaps = bindings["joystick" + input.controllers.Joysticks[0].hardwareTypeGuid.ToString()];
                 for (int i = 0; i < kMaps.length; ++i)

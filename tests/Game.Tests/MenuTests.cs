@@ -793,6 +793,11 @@ public class MenuTests
 		Assert.True(Shown("Pause"));
 		Assert.Same(PlayersManager.mainSlot, GameUI.Instance.GetViewByType<PauseMenu>().slot);
 		Assert.True(second.ignoreDisconnect);
+
+		// A key binding saved now is applied to every active slot, the one without a controller too.
+		Assert.True(second.isActive);
+		KeyBindingMenu.bindingChanged = true;
+		Settings.current.Save();
 	}
 	// Rule (TitleScreen join, mended slip): when the joining user's profile cannot save, the join
 	// shows the save warning instead of the main menu; its Continue (Return) goes on to the main
