@@ -241,6 +241,13 @@ public class TitleStateManager
         SavesManager.WaitForAppStorage(delegate (bool success)
         {
             if (success) LoadState();
+            else
+            {
+                stateLoaded = true;
+                if (onStateLoaded != null)
+                    onStateLoaded();
+                onStateLoaded = null;
+            }
         });
     }
 
