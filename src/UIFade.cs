@@ -85,8 +85,9 @@ public class UIFade : MonoBehaviour{
 	
 		this.direction = FadeDirection.None;
 		if( fadeDoneCallback != null ){
-			fadeDoneCallback();
+			var temp = fadeDoneCallback;
+			fadeDoneCallback = null;
+			temp();
 		}
-		fadeDoneCallback = null;
 	}
 }
