@@ -1548,7 +1548,7 @@ public class Weapon : MonoBehaviour
             }
             SetLaserColor(player.info.color.mainColor);
         }
-        if (anim.GetClip("PullUp"))
+        if (null != anim && anim.GetClip("PullUp"))
         {
             PlayAnimation("PullUp");
         }
