@@ -75,7 +75,7 @@ public static class CoreUtil
 		else if (type == typeof(bool))
 			parsed = bool.Parse(value);
 		else
-			parsed = Convert.ChangeType(value, type);
+			parsed = Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 
 		info.SetValue(obj, parsed);
 		return true;

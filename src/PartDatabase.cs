@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 using UnityEngine;
 
@@ -369,20 +370,20 @@ public class PartDatabase : ScriptableObject {
 						{
 							case "name": part.name = data[key].ToString(); break;
 							case "equipmentslot": part.type = PartInfo.ParseType(data[key].ToString()); break;
-							// float.Parse uses the current culture, so the decimal separator
-							// depends on the machine.
-							case "speed": part.speed = float.Parse(data[key].ToString()); break;
-							case "health": part.health = float.Parse(data[key].ToString()); break;
-							case "toughness": part.toughness = float.Parse(data[key].ToString()); break;
-							case "acceleration": part.acceleration = float.Parse(data[key].ToString()); break;
-							case "reloadspeedmodifier": part.reloadSpeedModifier = float.Parse(data[key].ToString()); break;
-							case "magazinesizemodifier": part.magazineSizeModifier = float.Parse(data[key].ToString()); break;
-							case "droprate": part.dropRate = float.Parse(data[key].ToString()); break;
+							// float.Parse uses the invariant culture, so the decimal separator
+							// is a dot on every machine.
+							case "speed": part.speed = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "health": part.health = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "toughness": part.toughness = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "acceleration": part.acceleration = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "reloadspeedmodifier": part.reloadSpeedModifier = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "magazinesizemodifier": part.magazineSizeModifier = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "droprate": part.dropRate = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
 							// Must be an integer string. Any nonzero value means true.
 							case "unlockable": part.unlockable = int.Parse(data[key].ToString()) != 0; break;
-							case "energy": part.energy = float.Parse(data[key].ToString()); break;
-							case "energyrechargerate": part.energyRechargeRate = float.Parse(data[key].ToString()); break;
-							case "fuelconsumption": part.fuelConsumption = float.Parse(data[key].ToString()); break;
+							case "energy": part.energy = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "energyrechargerate": part.energyRechargeRate = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "fuelconsumption": part.fuelConsumption = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
 						}
 					}
 				}
@@ -429,8 +430,8 @@ public class PartDatabase : ScriptableObject {
 						switch (key.ToLower())
 						{
 							case "type":      powerUp.type = PowerUpInfo.ParseType(data[key].ToString()); break;
-							case "value":     powerUp.value = float.Parse(data[key].ToString()); break;
-							case "droprate":  powerUp.dropRate = float.Parse(data[key].ToString()); break;
+							case "value":     powerUp.value = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
+							case "droprate":  powerUp.dropRate = float.Parse(data[key].ToString(), CultureInfo.InvariantCulture); break;
 						}
 					}
 				}

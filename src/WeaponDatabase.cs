@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using LitJson;
+using System.Globalization;
 
 /// <summary>
 /// Weapon stats asset. Rows from the "GunStatistics" worksheet update entries by Id, and unknown
@@ -239,81 +240,81 @@ public class WeaponDatabase : ScriptableObject {
 							item.name = row[column].ToString();
 							break;
 						case "reloadlength":
-							// float.Parse uses the current culture, so the decimal separator
-							// follows the device locale.
-							item.reloadTime = float.Parse(row[column].ToString());
+							// float.Parse uses the invariant culture, so the decimal separator
+							// is always a dot regardless of the device locale.
+							item.reloadTime = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "firerate":
-							item.fireRate = float.Parse(row[column].ToString());
+							item.fireRate = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "ammofired":
 							item.ammoFired = int.Parse(row[column].ToString());
 							break;
 						case "ammofiredelay":
-							item.ammoInterval = float.Parse(row[column].ToString());
+							item.ammoInterval = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "spreadtype":
 							// The integer is cast straight to the enum without a range check.
 							item.spreadType = (Weapon.SpreadType)int.Parse(row[column].ToString());
 							break;
 						case "spread":
-							item.spread = float.Parse(row[column].ToString());
+							item.spread = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "spreadrate":
-							item.spreadChangeRate = float.Parse(row[column].ToString());
+							item.spreadChangeRate = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "maximumspread":
-							item.maxSpreadChange = float.Parse(row[column].ToString());
+							item.maxSpreadChange = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "clipsize":
 							item.clipSize = int.Parse(row[column].ToString());
 							break;
 						case "cooldown":
-							item.cooldownRate = float.Parse(row[column].ToString());
+							item.cooldownRate = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "range":
-							item.range = float.Parse(row[column].ToString());
+							item.range = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "damage":
-							item.damage = float.Parse(row[column].ToString());
+							item.damage = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "lifetime":
 							// Writes to the Projectile component on the prefab, so every
 							// projectile spawned from it afterwards is affected.
 							if(null != item.projectile)
 							{
-								item.projectile.baseLifetime = float.Parse(row[column].ToString());
+								item.projectile.baseLifetime = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							}
 							else
 							{
-								item.weaponLifetime = float.Parse(row[column].ToString());
+								item.weaponLifetime = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							}
 							break;
 						case "bulletspeed":
 							// Ignored for weapons without a projectile.
 							if(null != item.projectile)
 							{
-								item.projectile.baseSpeed = float.Parse(row[column].ToString());
+								item.projectile.baseSpeed = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							}
 							break;
 						case "droprate":
-							item.dropRate = float.Parse(row[column].ToString());
+							item.dropRate = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "knockback":
-							item.knockback = float.Parse(row[column].ToString());
+							item.knockback = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "unlockable":
 							// Any non-zero integer counts as unlockable.
 							item.unlockable = int.Parse(row[column].ToString()) != 0;
 							break;
 						case "energy":
-							item.energy = float.Parse(row[column].ToString());
+							item.energy = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "energyrechargerate":
-							item.energyRechargeRate = float.Parse(row[column].ToString());
+							item.energyRechargeRate = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						case "fuelconsumption":
-							item.fuelConsumption = float.Parse(row[column].ToString());
+							item.fuelConsumption = float.Parse(row[column].ToString(), CultureInfo.InvariantCulture);
 							break;
 						}
 					}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -142,7 +143,11 @@ public class DataJobTests
 	{
 		GameBoot.Boot();
 		Core core = Core.Instance;
-		string output = Import();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a decimal comma: the sheets' dots still count
+		string output;
+		try { output = Import(); }
+		finally { CultureInfo.CurrentCulture = culture; }
 
 		Assert.Contains("weapon Harpoon: name Harpoon,", output);
 		Assert.Contains("enemy Shooter: threat value 3,", output);
