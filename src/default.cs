@@ -36,10 +36,15 @@ public class PatrolPoint : MonoBehaviour
         isSpawnable = false;
         isVisible = false;
 
-        // Add a Renderer if missing so that the visibility callbacks are received
+        // Add a Renderer with a mesh if missing so that the visibility callbacks are received
         if (GetComponent<Renderer>() == null)
         {
             gameObject.AddComponent<MeshRenderer>();
+            MeshFilter filter = GetComponent<MeshFilter>();
+            if (filter == null) { filter = gameObject.AddComponent<MeshFilter>(); }
+            GameObject primitive = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            filter.sharedMesh = primitive.GetComponent<MeshFilter>().sharedMesh;
+            DestroyImmediate(primitive);
         }
     }
 
