@@ -103,7 +103,9 @@ namespace gardador.AI
                             {
                                 // The successor's own autoExecMode decides. Both AddJob and
                                 // AssignJob reject a successor of the same type as a job still
-                                // listed, including the finished job itself.
+                                // listed, so the finished job is removed first.
+                                if (jobNode.List == activeJobs)
+                                    activeJobs.Remove(jobNode);
                                 switch (jobNode.Value.onSuccessJob.autoExecMode)
                                 {
                                     case JobExecuteMode.Additive:
@@ -138,6 +140,8 @@ namespace gardador.AI
                             // Direct, non-iterative job invocation
                             if (jobNode.Value.onFailedJob != null)
                             {
+                                if (jobNode.List == activeJobs)
+                                    activeJobs.Remove(jobNode);
                                 switch (jobNode.Value.onFailedJob.autoExecMode)
                                 {
                                     case JobExecuteMode.Additive:
