@@ -59,7 +59,7 @@ namespace gardador.Pathfinding
             if (set == null) return new T();
             // Queue.Dequeue throws InvalidOperationException on an empty queue, so check Count
             // first.
-            if (data == null) return new T();
+            if (data == null || data.Count == 0) return new T();
             var obj = data.Dequeue();
             // Removing the item from the set lets it be enqueued again once it has left the queue.
             set.Remove(obj);
