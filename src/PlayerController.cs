@@ -407,7 +407,7 @@ public partial class PlayerController : MonoBehaviour
 		
 		if (isActive && health < lowHealthThreshold && lowHealthPulseTimer <= 0.0f)
 		{
-			GamepadManager.Vibrate(info.input, 4, GamepadPulse.Side.None, 1);
+			GamepadManager.Vibrate(info.input, GamepadPulse.LowHealth, GamepadPulse.Side.None, 1);
 			lowHealthPulseTimer = lowHealthPulseInterval;
 		}
 		
@@ -1214,7 +1214,7 @@ public partial class PlayerController : MonoBehaviour
 			
 			if (isActive)
 			{
-				GamepadManager.Vibrate(info.input, GamepadNote._1, GamepadPulse.Side.None, 1);
+				GamepadManager.Vibrate(info.input, GamepadPulse.Damage, GamepadPulse.Side.None, 1);
 			}
 		}
 		else
@@ -1564,7 +1564,7 @@ public partial class PlayerController : MonoBehaviour
 			}
 			else
 			{
-				GamepadManager.Vibrate(info.input, GamepadNote._2, GamepadPulse.Side.None, 1);
+				GamepadManager.Vibrate(info.input, GamepadPulse.PartLost, GamepadPulse.Side.None, 1);
 				Singleton<CameraController>.Instance.Shake();
 				
 				partLostSound.Play(transform.position);
@@ -1643,7 +1643,7 @@ public partial class PlayerController : MonoBehaviour
 		if (!isDead)
 		{
 			health = 0;
-			GamepadManager.Vibrate(info.input, GamepadNote._3, GamepadPulse.Side.None, 1);
+			GamepadManager.Vibrate(info.input, GamepadPulse.Death, GamepadPulse.Side.None, 1);
 			
 			Singleton<CameraController>.Instance.Shake();
 			
