@@ -160,8 +160,8 @@ public class BuildingFace : MonoBehaviour
     var heightMin = GetRangeValue(streetFront.heightRange);
 
     // Drawn once per building and shared by every door and arch on all walls.
-    float iwstreet = Random.Range(2.5f, 3.25f);
-    float idstreet = Random.Range(3f, 3.6f);
+    float doorHeight = Random.Range(2.5f, 3.25f);
+    float archHeight = Random.Range(3f, 3.6f);
     // The result is thrown away; the call only moves the random sequence forward one step.
     Random.Range(0f, 1f);
 
@@ -247,25 +247,25 @@ public class BuildingFace : MonoBehaviour
         var stepping = GetRangeValue(streetFront.storefrontStepping);
         // At least two slots are always made so the two reserved end slots exist; e.g. a 9 m wall
         // with stepping 1.5 gives 6 slots of 1.5 m.
-        int craters = (int)Mathf.Max(2f, distance / stepping);
-        float craterSize = distance / craters;
+        int slotCount = (int)Mathf.Max(2f, distance / stepping);
+        float slotWidth = distance / slotCount;
         // Runs of slots used by mask 1 (door); e.g. a 1.5 m slot and a roll of 2.0 gives
         // ceil(1.33) = 2 slots.
-        int sunShades = Mathf.CeilToInt(UnityEngine.Random.Range(1.5f, 2.5f) / craterSize);
+        int doorSlots = Mathf.CeilToInt(UnityEngine.Random.Range(1.5f, 2.5f) / slotWidth);
         // Runs used by mask 3 (storefront window); a slot width smaller than stepping truncates to
         // 0, and then that branch places nothing.
         int windowStepping = (int)(GetRangeValue(streetFront.windowSlotWidthRange) / stepping);
         // Runs used by mask 2 (arch); e.g. a 4 m roll, 1.5 m slot and stepping 1.5 gives
         // (int)(4/1.5*3)+1 = 9 slots.
-        int storeWidthSteps = (int)(UnityEngine.Random.Range(3f, 6f) / craterSize * 2f * stepping) + 1;
+        int archSlots = (int)(UnityEngine.Random.Range(3f, 6f) / slotWidth * 2f * stepping) + 1;
 
-        int[] layout = new int[craters];
+        int[] layout = new int[slotCount];
         layout[0] = 0;
         layout[layout.Length - 1] = 0;
-        bool placedSunShade = false;
-        bool placedStore = false;
+        bool placedArch = false;
+        bool placedDoor = false;
 
-        // Slots 0 and craters-1 stay 0 so no prop touches a wall corner; the inner loops advance c
+        // Slots 0 and slotCount-1 stay 0 so no prop touches a wall corner; the inner loops advance c
         // themselves, and the outer c++ then skips one more slot.
         for (int c = 1; c < layout.Length - 1; c++)
         {
@@ -281,24 +281,24 @@ public class BuildingFace : MonoBehaviour
               }
             }
           }
-          else if (UnityEngine.Random.Range(0f, 1f) > 0.4f && !placedStore)
+          else if (UnityEngine.Random.Range(0f, 1f) > 0.4f && !placedDoor)
           {
-            if (remainingSlots > sunShades)
+            if (remainingSlots > doorSlots)
             {
-              placedStore = true;
-              for (int ss = 0; ss < sunShades; ss++)
+              placedDoor = true;
+              for (int ss = 0; ss < doorSlots; ss++)
               {
                 layout[c] = 1;
                 c++;
               }
             }
           }
-          else if (UnityEngine.Random.Range(0f, 1f) > 0.6f && !placedSunShade)
+          else if (UnityEngine.Random.Range(0f, 1f) > 0.6f && !placedArch)
           {
-            placedSunShade = true;
-            if (remainingSlots > storeWidthSteps)
+            placedArch = true;
+            if (remainingSlots > archSlots)
             {
-              for (int cr = 0; cr < storeWidthSteps; cr++)
+              for (int cr = 0; cr < archSlots; cr++)
               {
                 layout[c] = 2;
                 c++;
@@ -376,14 +376,14 @@ public class BuildingFace : MonoBehaviour
             cachedMask = 0;
           }
 
-          float sectionWidth = sectionOffset * craterSize;
+          float sectionWidth = sectionOffset * slotWidth;
           switch (cachedMask)
           {
             case 1:
               bool awning = UnityEngine.Random.Range(0f, 1f) > 0.5f;
               GameObject door = BuildingFactory.BuildDoorCave(
                   sectionWidth,
-                  iwstreet,
+                  doorHeight,
                   1f,
                   streetFront.wallBase,
                   streetFront.wallHighlight,
@@ -399,9 +399,9 @@ public class BuildingFace : MonoBehaviour
                   0.33f,
                   awning);
               door.transform.parent = propRoot.transform;
-              // Slot c starts at craterSize*c measured from the left end (-distance/2); adding
+              // Slot c starts at slotWidth*c measured from the left end (-distance/2); adding
               // half the run width centres the piece on its run.
-              door.transform.localPosition = new Vector3(distance * -0.5f + craterSize * c + sectionWidth * 0.5f, 0f, 0f);
+              door.transform.localPosition = new Vector3(distance * -0.5f + slotWidth * c + sectionWidth * 0.5f, 0f, 0f);
               door.transform.localRotation = Quaternion.identity;
               door.AddComponent<BoxCollider>();
               door.layer = LayerMask.NameToLayer("BuildingProp");
@@ -409,7 +409,7 @@ public class BuildingFace : MonoBehaviour
             case 2:
               GameObject arc = BuildingFactory.BuildArc(
                   sectionWidth,
-                  idstreet * 0.25f,
+                  archHeight * 0.25f,
                   heightMin - 0.125f,
                   2,
                   normal,
@@ -420,13 +420,13 @@ public class BuildingFace : MonoBehaviour
                   streetFront.wallHighlight,
                   0.05f).gameObject;
               arc.transform.parent = propRoot.transform;
-              arc.transform.localPosition = new Vector3(distance * -0.5f + craterSize * c + sectionWidth * 0.5f, idstreet * 0.75f - 0.15f, 0f);
+              arc.transform.localPosition = new Vector3(distance * -0.5f + slotWidth * c + sectionWidth * 0.5f, archHeight * 0.75f - 0.15f, 0f);
               arc.transform.localRotation = Quaternion.identity;
               GameObject mask = BuildingFactory.CreateStencilMask(
                   sectionWidth,
-                  idstreet * 0.8f);
+                  archHeight * 0.8f);
               mask.transform.parent = arc.transform;
-              mask.transform.localPosition = new Vector3(0, idstreet * -0.35f, 0);
+              mask.transform.localPosition = new Vector3(0, archHeight * -0.35f, 0);
               mask.transform.localRotation = Quaternion.identity;
               arc.AddComponent<BoxCollider>();
               arc.layer = LayerMask.NameToLayer("BuildingProp");
@@ -443,7 +443,7 @@ public class BuildingFace : MonoBehaviour
                   complexOpenings
                   );
               storeFront.transform.parent = propRoot.transform;
-              storeFront.transform.localPosition = new Vector3(distance * -0.5f + craterSize * c + sectionWidth * 0.5f, bottomSizeStreet, 0f);
+              storeFront.transform.localPosition = new Vector3(distance * -0.5f + slotWidth * c + sectionWidth * 0.5f, bottomSizeStreet, 0f);
               storeFront.transform.localRotation = Quaternion.identity;
 
               if (complexOpenings)
@@ -463,7 +463,7 @@ public class BuildingFace : MonoBehaviour
                     buildSupports: false).gameObject;
 
                 arcObj.transform.parent = propRoot.transform;
-                arcObj.transform.localPosition = new Vector3(distance * -0.5f + craterSize * c + sectionWidth * 0.5f, 0, 0f);
+                arcObj.transform.localPosition = new Vector3(distance * -0.5f + slotWidth * c + sectionWidth * 0.5f, 0, 0f);
                 arcObj.transform.localRotation = Quaternion.identity;
                 var pos = storeFront.transform.position;
                 // World Y is set straight from street heights, with no zone base height, so the
@@ -965,9 +965,9 @@ public class BuildingFace : MonoBehaviour
     Material material = zone.zoneType == CityGenerator.BuildingZone.ZoneType.Park ? biome.grassMaterial : biome.emptyZoneMaterial;
     // Raised 1–2 cm so the plane does not z-fight the street surface.
     float h = UnityEngine.Random.Range(0.01F, 0.02F);
-    GameObject distractor = new GameObject("Empty zone: " + zone.zoneType);
-    distractor.transform.SetParent(Game.Instance.otherObjects, true);
-    MeshGenerator.ProceduralMesh mesh = distractor.AddComponent<MeshGenerator.ProceduralMesh>();
+    GameObject emptyZoneObject = new GameObject("Empty zone: " + zone.zoneType);
+    emptyZoneObject.transform.SetParent(Game.Instance.otherObjects, true);
+    MeshGenerator.ProceduralMesh mesh = emptyZoneObject.AddComponent<MeshGenerator.ProceduralMesh>();
     mesh.material = material;
 
     // build main mesh

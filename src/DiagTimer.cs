@@ -25,18 +25,18 @@ public static class DiagTimer
         if (timers.ContainsKey(name))
         {
             // Finished results queue until Recap, which empties the queue.
-            recapper.Enqueue(timers[name].Finish());
+            finishedReports.Enqueue(timers[name].Finish());
             timers.Remove(name);
         }
     }
 
-    static Queue<string> recapper = new Queue<string>();
+    static Queue<string> finishedReports = new Queue<string>();
     public static void Recap()
     {
         string result = "Diag Timer Recap:\n--------\n";
-        while (recapper.Count > 0)
+        while (finishedReports.Count > 0)
         {
-            result += recapper.Dequeue() + "\n";
+            result += finishedReports.Dequeue() + "\n";
         }
 
         Debug.Log(result);

@@ -259,17 +259,17 @@ public class MiniMap : MonoBehaviour
 
 	public void HideMarkers()
 	{
-		foreach (MinimapMarker markder in markers)
+		foreach (MinimapMarker marker in markers)
 		{
-			markder.SetActive(active: false);
+			marker.SetActive(active: false);
 		}
 	}
 
 	public void HighlightMarkers(MapIconType type)
 	{
-		foreach (MinimapMarker markder in markers)
+		foreach (MinimapMarker marker in markers)
 		{
-			markder.SetHighlightActive(type != MapIconType.None && markder.type == type);
+			marker.SetHighlightActive(type != MapIconType.None && marker.type == type);
 		}
 	}
 

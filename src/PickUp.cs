@@ -366,11 +366,11 @@ public class PickUp : MonoBehaviour {
 		if (null != pl && pl.isActive && pl.enabled) {
 			if (autoPickUp) {
 
-				var puds = GetComponent<PowerUp>();
-				if (null != puds) {
+				var powerUp = GetComponent<PowerUp>();
+				if (null != powerUp) {
 					// A health power-up is left alone at full health. The player must re-enter to
 					// try again.
-					if (puds.info.type == PowerUpInfo.Type.Health && pl.health >= pl.maxHealth)
+					if (powerUp.info.type == PowerUpInfo.Type.Health && pl.health >= pl.maxHealth)
 						return;
 				}
 

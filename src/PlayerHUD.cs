@@ -111,8 +111,8 @@ public class PlayerHUD : MenuView {
 		// Three ability buttons; on the right side the order is reversed (i=0 maps to button 2) so
 		// icons read outward from the screen edge.
 		for (var i = 0; i < 3; i++) {
-			var byteIndex = (int)(isLeft ? i : 2 - i);
-			Ability.Button button = (Ability.Button) byteIndex ;
+			var buttonNumber = isLeft ? i : 2 - i;
+			Ability.Button button = (Ability.Button) buttonNumber ;
 			var slotIndex = i;
 			var ability = player.activeAbilities.GetAbility(button);
 			if (ability != null) {
@@ -131,7 +131,7 @@ public class PlayerHUD : MenuView {
 				abilityHUD.ability = ability;
 				// Colours come from the button index, not the slot, so a button keeps its colours
 				// on either side.
-				abilityHUD.SetColors(resources[byteIndex]);
+				abilityHUD.SetColors(resources[buttonNumber]);
 			}
 		}
 

@@ -197,11 +197,11 @@ public class PlayerMeleeAttack : MonoBehaviour
 	
 	private IEnumerator UpdateZapperEffect()
 	{
-		float ticker = 0f;
+		float elapsed = 0f;
 		// Bolts jitter between the two cone edges every frame for half a second, then stop.
-		while (ticker < 0.5f)
+		while (elapsed < 0.5f)
 		{
-			ticker += Time.deltaTime;			
+			elapsed += Time.deltaTime;			
 			
 			// Uses the playerController getter, so the controller is fetched even if nothing has
 			// read it yet.

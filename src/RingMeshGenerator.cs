@@ -120,7 +120,7 @@ public class RingMeshGenerator {
                 // Length of the chord across a segment at the inner radius. Dividing by it turns
                 // the chord into a unit direction, whose normal pushes out to the straight outer
                 // edge.
-                float denose = innerSize.x * Mathf.Sin(deltaSegmentAngle * 0.5f) * 2f;
+                float chordLength = innerSize.x * Mathf.Sin(deltaSegmentAngle * 0.5f) * 2f;
                 // The geometry is built on a circle of inner radius x, then scaled in Y by this
                 // factor to give an ellipse.
                 float aspect = innerSize.y / innerSize.x;
@@ -130,7 +130,7 @@ public class RingMeshGenerator {
                     if (i < complete) {
                         Vector2 s1 = new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * innerSize.x;
                         Vector2 e1 = new Vector2(Mathf.Cos(a + deltaSegmentAngle * inv), Mathf.Sin(a + deltaSegmentAngle * inv)) * innerSize.x;
-                        p = (e1 - s1) / denose * (invert ? -1 : 1);
+                        p = (e1 - s1) / chordLength * (invert ? -1 : 1);
                         p = new Vector2(p.y, -p.x) * (outerSize.x - innerSize.x);
                         Vector2 s2 = s1 + p;
                         Vector2 e2 = e1 + p;
@@ -155,7 +155,7 @@ public class RingMeshGenerator {
             } else if (gapType == GapType.RectGap && gap > 0 && thickness < 1) {
                 // Here the gap's chord gives the direction, so each gap edge is parallel to the
                 // other and the gap keeps a constant width.
-                float denose = innerSize.x * Mathf.Sin(deltaGap * 0.5f) * 2f;
+                float chordLength = innerSize.x * Mathf.Sin(deltaGap * 0.5f) * 2f;
                 float aspect = innerSize.y / innerSize.x;
 
                 for (int i = 0; i < segments; i++) {
@@ -164,7 +164,7 @@ public class RingMeshGenerator {
 
                         Vector2 s1 = new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * innerSize.x;
                         Vector2 e1 = new Vector2(Mathf.Cos(a - deltaGap * inv), Mathf.Sin(a - deltaGap * inv)) * innerSize.x;
-                        p = (s1 - e1) / denose * inv;
+                        p = (s1 - e1) / chordLength * inv;
                         p = new Vector2(p.y, -p.x) * (outerSize.x - innerSize.x);
                         Vector2 e2 = s1 + p;
 
@@ -177,7 +177,7 @@ public class RingMeshGenerator {
                         }
                         Vector2 s2 = new Vector2(Mathf.Cos(a + segmentAngle * inv), Mathf.Sin(a + segmentAngle * inv)) * innerSize.x;
                         Vector2 e4 = new Vector2(Mathf.Cos(a + (segmentAngle + deltaGap) * inv), Mathf.Sin(a + (segmentAngle + deltaGap) * inv)) * innerSize.x;
-                        p = (e4 - s2) / denose * inv;
+                        p = (e4 - s2) / chordLength * inv;
                         p = new Vector2(p.y, -p.x) * (outerSize.x - innerSize.x);
                         Vector2 e3 = s2 + p;
                         vertices[i * segmentVertexCount + 2 + detailSplits * 2 + index0] = new Vector3(s2.x, s2.y * aspect, 0);

@@ -645,10 +645,10 @@ public class Weapon : MonoBehaviour
                                 }
                                 else
                                 {
-                                    SewerTurretEnemy ste = validHits[i].gameObject.GetComponent<SewerTurretEnemy>();
-                                    if (null != ste)
+                                    SewerTurretEnemy sewerTurret = validHits[i].gameObject.GetComponent<SewerTurretEnemy>();
+                                    if (null != sewerTurret)
                                     {
-                                        ste.TakeDamage(currentDamage, validHits[i].normal, player);
+                                        sewerTurret.TakeDamage(currentDamage, validHits[i].normal, player);
                                         HitVFX(validHits[i].point, validHits[i].normal, info.metalHitEffectID);
                                     }
                                     else

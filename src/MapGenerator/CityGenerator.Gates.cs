@@ -614,16 +614,16 @@ namespace MapGenerator
                                         out hit, 1000, 1 << LayerMask.NameToLayer("BuildingCollider"))) {
                                         BuildingFace face = hit.collider.gameObject.GetComponentInParent<BuildingFace>();
                                         if (face && null != face.wallTurretHints && face.wallTurretHints.Count > 0) {
-                                            int wth = UnityEngine.Random.Range(0, face.wallTurretHints.Count);
+                                            int hintIndex = UnityEngine.Random.Range(0, face.wallTurretHints.Count);
                                             WallTurret turret = Instantiate<WallTurret>(location.wallTurretPrefabs[UnityEngine.Random.Range(0, location.wallTurretPrefabs.Count)], Game.Instance.otherObjects);
 											// The small lift and the push outward from the wall
 											// keep the turret off the face surface.
-											turret.transform.position = face.wallTurretHints[wth].position + Vector3.up * 0.05f + face.wallTurretHints[wth].forward * 0.01f;
-											turret.transform.rotation = face.wallTurretHints[wth].rotation;
+											turret.transform.position = face.wallTurretHints[hintIndex].position + Vector3.up * 0.05f + face.wallTurretHints[hintIndex].forward * 0.01f;
+											turret.transform.rotation = face.wallTurretHints[hintIndex].rotation;
                                             if (turret.threatValue <= difficulty.unitMaxThreat) {
                                                 // A hint is used up once a turret is placed on it,
                                                 // so two turrets never share one.
-                                                face.wallTurretHints.RemoveAt(wth);
+                                                face.wallTurretHints.RemoveAt(hintIndex);
                                                 Collider [] props = Physics.OverlapSphere(turret.transform.position, 2, 1 << LayerMask.NameToLayer("BuildingProp"));
                                                 for (int p=0; p < props.Length; p++) {
                                                     if (props[p].gameObject != turret.gameObject && props[p].gameObject) {

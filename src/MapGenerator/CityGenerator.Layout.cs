@@ -110,11 +110,11 @@ namespace MapGenerator
                 if (spawnArea != null)
                 {
                     Debug.Log("Spawn area found. Initializing pathfinding");
-                    GameObject gg = new GameObject("Pathfinding Service");
+                    GameObject serviceObject = new GameObject("Pathfinding Service");
                     // The service origin sits one CELL_SIZE below and to the left of the lowest
                     // active cell, so the outer cells get a margin.
-                    gg.transform.position = new Vector3(minX - CELL_SIZE, 0, minY - CELL_SIZE);
-                    pathService = gg.AddComponent<PathfindingService>();
+                    serviceObject.transform.position = new Vector3(minX - CELL_SIZE, 0, minY - CELL_SIZE);
+                    pathService = serviceObject.AddComponent<PathfindingService>();
                 }
                 else
                 {

@@ -497,7 +497,7 @@ namespace MapGenerator
         {
             GameObject go = new GameObject("Street Lining Props");
             go.transform.parent = transform;
-            LevelBiome.StreetLiningPropSettings propurr;
+            LevelBiome.StreetLiningPropSettings liningSettings;
             int x, y;
             float solvecurveA, solvecurveB;
             List<Cell> neighbors;
@@ -514,23 +514,23 @@ namespace MapGenerator
                     {
                         continue;
                     }
-                    propurr = null;
+                    liningSettings = null;
                     for (int p = 0; p < 4; p++)
                     {
-                        propurr = biome.streetLiningProps[Random.Range(0, biome.streetLiningProps.Length)];
+                        liningSettings = biome.streetLiningProps[Random.Range(0, biome.streetLiningProps.Length)];
                         // A setting is accepted when the cell is at least its minimum street width
                         // wide and a roll passes its frequency. After 4 failed draws the cell gets
                         // no lining props.
-                        if ((!(cells[x, y].spacing < propurr.minimumStreetWidth)) && (!(UnityEngine.Random.value > propurr.frequency)))
+                        if ((!(cells[x, y].spacing < liningSettings.minimumStreetWidth)) && (!(UnityEngine.Random.value > liningSettings.frequency)))
                         {
                             break;
                         }
                         else
                         {
-                            propurr = null;
+                            liningSettings = null;
                         }
                     }
-                    if (propurr != null)
+                    if (liningSettings != null)
                     {
                         neighbors = cells[x, y].GetNeighbors();
                         for (int j = 0; j < neighbors.Count; j++)
@@ -542,19 +542,19 @@ namespace MapGenerator
                             // The count is the curve length at the sidewalk-edge offset divided by
                             // prop spacing, truncated. A length of 23 with spacing 5 gives 4
                             // props.
-                            int amountToPlace = (int)(GetLength(cells[x, y], neighbors[j], neighbors[k], sideWalkEdgeWidth * cells[x, y].spacing + propurr.positionOffset, 0.5f, 1f, 32, solvecurveA, solvecurveB) / propurr.spacing);
+                            int amountToPlace = (int)(GetLength(cells[x, y], neighbors[j], neighbors[k], sideWalkEdgeWidth * cells[x, y].spacing + liningSettings.positionOffset, 0.5f, 1f, 32, solvecurveA, solvecurveB) / liningSettings.spacing);
                             for (int l = 0; l < amountToPlace; l++)
                             {
                                 // Props sit at 0, 0.25, 0.5 and 0.75 of the curve for 4 props. The
                                 // end point 1 is never used, so adjacent sides do not both place
                                 // one at the shared corner.
                                 float amount = (float)l / (float)amountToPlace;
-                                if (propurr.propObjects.Length != 0)
+                                if (liningSettings.propObjects.Length != 0)
                                 {
-                                    LevelProp prefab = propurr.propObjects[Random.Range(0, propurr.propObjects.Length)];
+                                    LevelProp prefab = liningSettings.propObjects[Random.Range(0, liningSettings.propObjects.Length)];
                                     if (prefab == null)
                                         continue;
-                                    LevelProp prop = Instantiate(prefab, GetPoint(cells[x, y], neighbors[j], neighbors[k], amount, (sideWalkEdgeWidth * cells[x, y].spacing) + propurr.positionOffset, 0.5f, 1f, solvecurveA, solvecurveB), Quaternion.Euler(0f, (float)Random.Range(0, 360), 0f));
+                                    LevelProp prop = Instantiate(prefab, GetPoint(cells[x, y], neighbors[j], neighbors[k], amount, (sideWalkEdgeWidth * cells[x, y].spacing) + liningSettings.positionOffset, 0.5f, 1f, solvecurveA, solvecurveB), Quaternion.Euler(0f, (float)Random.Range(0, 360), 0f));
                                     if (prop.TestSpacing())
                                     {
                                         placed.Add(prop);

@@ -221,12 +221,12 @@ namespace gardador.Pathfinding
 							// The force falls off linearly with distance. With repulsionRadius 2
 							// and repulsionForce 10, a neighbour 0.5 away gives 10 * dt * 0.75,
 							// and one at 2 or farther gives zero.
-							float forceMet = repulsionForce * Time.deltaTime * (1.0f - Mathf.Clamp(dv.magnitude / repulsionRadius, 0, 1.0f));
+							float repulsionStrength = repulsionForce * Time.deltaTime * (1.0f - Mathf.Clamp(dv.magnitude / repulsionRadius, 0, 1.0f));
 
 							// dv points toward the neighbour, so subtracting it from
 							// avoidanceVector pushes this agent away, scaled by closeness.
 							dv.Normalize();
-							avoidanceVector -= dv * forceMet;
+							avoidanceVector -= dv * repulsionStrength;
 						}
 					}
 				}
