@@ -142,7 +142,7 @@ public class GrenadierAI : ShooterAI
                     proj.transform.rotation = weaponRoot.rotation;
                     proj.fwd = weaponRoot.forward;
                     proj.GetComponent<Rigidbody>().velocity = weaponRoot.forward * grenadeSpeed;
-                    proj.netId = -128;
+                    proj.netId = Projectile.ENEMY_BULLET_ID;
                     proj.splashRadius = grenadeSplashRange;
                     proj.damage = grenadeDamage;
                     proj.SpawnReset();

@@ -148,7 +148,7 @@ public class KarhuAI : ShooterAI {
                     p0.transform.position = weaponRoot.position;
                     p0.transform.rotation = Quaternion.LookRotation(projectileDirection);
                     p0.fwd = weaponRoot.forward;
-                    p0.netId = -128;
+                    p0.netId = Projectile.ENEMY_BULLET_ID;
                     p0.damage = projectileDamage;
                     // Scales the projectile's life so it expires at weaponRange given its real
                     // speed.

@@ -172,7 +172,7 @@ public class MinibossGrenadier : ShooterAI {
                     p00.transform.rotation = Quaternion.LookRotation(grenadeDirection);
                     p00.fwd = grenadeDirection;
                     p00.GetComponent<Rigidbody>().velocity = grenadeDirection * grenadeSpeed;
-                    p00.netId = -128;
+                    p00.netId = Projectile.ENEMY_BULLET_ID;
                     p00.splashRadius = grenadeSplashRange;
                     p00.damage = grenadeDamage;
                     // SpawnReset comes last here, after position and velocity are assigned.
@@ -244,7 +244,7 @@ public class MinibossGrenadier : ShooterAI {
         grenade.transform.rotation = Quaternion.LookRotation(grenadeDirection);
         grenade.fwd = grenadeDirection;
         grenade.GetComponent<Rigidbody>().velocity = grenadeDirection * 10f;
-        grenade.netId = -128;
+        grenade.netId = Projectile.ENEMY_BULLET_ID;
         grenade.splashRadius = 0.5f;
         grenade.damage = 0f;
         grenade.SpawnReset();

@@ -116,7 +116,7 @@ public class MinibossShotgunner : ShooterAI {
                         // fwd keeps the unspread barrel direction while the velocity uses the
                         // spread direction.
                         p0.fwd = weaponRoot.forward;
-                        p0.netId = -128;
+                        p0.netId = Projectile.ENEMY_BULLET_ID;
                         p0.damage = projectileDamage;
                         p0.lifeScale = p0.lifetime / CalculateLifetime(p0.baseSpeed * projectileSpeed, weaponRange);
                         p0.GetComponent<Rigidbody>().velocity = projectileDirection * p0.baseSpeed * projectileSpeed;

@@ -127,7 +127,7 @@ public class RiotShotgun : ShooterAI
                 instance.transform.rotation = Quaternion.LookRotation(spawnDirection);
                 instance.SpawnReset();
                 instance.fwd = weaponRoot.forward;
-                instance.netId = -128;
+                instance.netId = Projectile.ENEMY_BULLET_ID;
 
                 // Projectile will disappear after it has traveled `weaponRange` units, i.e. after the given time
                 // has passed. Visual timed lifetime must be therefore calculated accordingly.

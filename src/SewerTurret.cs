@@ -452,7 +452,7 @@ public class SewerTurret : StaticDefence
 			projectile.position = new Vector2(projectileSpawners[attackSide].position.x, projectileSpawners[attackSide].position.z);
 			projectile.transform.position = projectileSpawners[attackSide].position;
 			// Marks the projectile as fired by no player.
-			projectile.netId = -128;
+			projectile.netId = Projectile.ENEMY_BULLET_ID;
 			// Damage dealt scales up with difficulty, while ReceiveDamage divides incoming damage
 			// by the same multiplier.
 			projectile.damage = projectileDamage * difficultyMultiplier;

@@ -126,7 +126,7 @@ public class WallTurret : StaticDefence, iDestroyableObject
         projectile.position = new Vector2(projectileSpawner.position.x, projectileSpawner.position.z);
         projectile.transform.position = projectileSpawner.position;
         // Marks the projectile as fired by no player.
-        projectile.netId = -128;
+        projectile.netId = Projectile.ENEMY_BULLET_ID;
         projectile.damage = projectileDamage * difficultyMultiplier;
         projectile.gameObject.SetActive(true);
         // lifeScale is the prefab lifetime divided by range/speed.
