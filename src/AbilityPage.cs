@@ -161,17 +161,17 @@ public class AbilityPage : MenuView
 				return;
 			}
 		}
-		if (input.GetButtonDown(30)) {
+		if (input.GetButtonDown(RewiredActions.Help)) {
 			root.Show("IntroAbilities");
 			return;
 		}
 		if (bindAbility == null) {
 			// With no points left the confirm button leaves to the loadout screen.
-			if (slot.info.abilityPoints <= 0 && input.GetButtonDown(0) && !Core.unlockAllAbilities) {
+			if (slot.info.abilityPoints <= 0 && input.GetButtonDown(RewiredActions.Continue) && !Core.unlockAllAbilities) {
 				MenuSounds.Play(MenuSounds.Event.Back);
 				parent.Show("Loadout");
 			}
-			else if (Core.unlockAllAbilities && input.GetButtonDown(0) && !infoView.selectButton.activeSelf && !infoView.upgradeButton.activeSelf) {
+			else if (Core.unlockAllAbilities && input.GetButtonDown(RewiredActions.Continue) && !infoView.selectButton.activeSelf && !infoView.upgradeButton.activeSelf) {
 				infoView.selectButton.GetComponent<UIButton>().Click();
 			}
 		}

@@ -80,15 +80,15 @@ public class CodexPage : MenuView
 
 	protected override void OnUpdate()
 	{
-		float axis = input.GetAxis(33);
+		float axis = input.GetAxis(RewiredActions.ScrollY);
 		// A 0.25 dead zone keeps stick drift from scrolling the text.
 		if (Mathf.Abs(axis) > 0.25f) {
 			ScrollContent(axis * Time.unscaledDeltaTime * textScrollSpeed);
 		}
-		if (input.GetButtonDown(26)) {
+		if (input.GetButtonDown(RewiredActions.Up)) {
 			codexList.SelectPrevious();
 		}
-		if (input.GetButtonDown(27)) {
+		if (input.GetButtonDown(RewiredActions.Down)) {
 			codexList.SelectNext();
 		}
 		if (targetText != null) {

@@ -93,13 +93,13 @@ public class DeathmatchResultScreen : PVPResultScreen
         {
             // Only while a competitive game is over, so the stat-paging buttons do nothing during
             // play.
-            if (CInput.GetButtonDown(3))
+            if (CInput.GetButtonDown(RewiredActions.PrevCategory))
             {
                 statScroll.Prev();
                 UpdateStatsChart(_ruleset);
             }
 
-            if (CInput.GetButtonDown(2))
+            if (CInput.GetButtonDown(RewiredActions.NextCategory))
             {
                 statScroll.Next();
                 UpdateStatsChart(_ruleset);

@@ -107,7 +107,7 @@ public class DisconnectPopup : MenuView
 
     protected override void OnUpdate()
     {
-        if (CInput.GetButton(1))
+        if (CInput.GetButton(RewiredActions.Back))
         {
             // Holding the button for about one second of unscaled time fills the bar and continues
             // without the player.
@@ -130,7 +130,7 @@ public class DisconnectPopup : MenuView
                 Continue(true);
             }
         }
-        else if (slot.input.GetButtonDown(0))
+        else if (slot.input.GetButtonDown(RewiredActions.Continue))
         {
             isDialogOpen = true;
 

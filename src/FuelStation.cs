@@ -147,7 +147,7 @@ public class FuelStation : MonoBehaviour
             {
                 for (int i = 0; i < playersInRange.Count; i++)
                 {
-                    if (playersInRange[i].info.input.GetButtonDown(12))
+                    if (playersInRange[i].info.input.GetButtonDown(RewiredActions.Interact))
                     {
                         isHacking = true;
                         hackAreaIndicator.gameObject.SetActive(true);

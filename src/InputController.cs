@@ -29,7 +29,7 @@ public class InputController : MonoBehaviour
 		currentState = default(InputState);
 		if (isEnabled)
 		{
-			currentState.movement = input.GetAxis2D(8, 9);
+			currentState.movement = input.GetAxis2D(RewiredActions.MoveX, RewiredActions.MoveY);
 
 			if (input.controllers.hasMouse)
 				currentState.movement = currentState.movement.normalized;
@@ -147,11 +147,11 @@ public class InputController : MonoBehaviour
 		switch (index)
 		{
 			case 0:
-				return input.GetButtonDown(13);
+				return input.GetButtonDown(RewiredActions.Ability0);
 			case 1:
-				return input.GetButtonDown(14);
+				return input.GetButtonDown(RewiredActions.Ability1);
 			case 2:
-				return input.GetButtonDown(15);
+				return input.GetButtonDown(RewiredActions.Ability2);
 		}
 		return false;
 	}

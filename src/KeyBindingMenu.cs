@@ -162,11 +162,11 @@ public class KeyBindingMenu : MenuView
 				}
 			}
 		}
-		else if (input.GetButtonDown(26))
+		else if (input.GetButtonDown(RewiredActions.Up))
 		{
 			UIButton.SelectPrev(listScroll.list.items);
 		}
-		else if (input.GetButtonDown(27))
+		else if (input.GetButtonDown(RewiredActions.Down))
 		{
 			UIButton.SelectNext(listScroll.list.items);
 		}

@@ -86,7 +86,7 @@ public class ListIntToggleItem : ListItem
             if (!repeat)
             {   
                 // Actions 28 and 29 step left and right once per press when repeat is off.
-                int dir = uiButton.menu.input.GetButtonDown(28) ? -1 : uiButton.menu.input.GetButtonDown(29) ? 1 : 0;
+                int dir = uiButton.menu.input.GetButtonDown(RewiredActions.Left) ? -1 : uiButton.menu.input.GetButtonDown(RewiredActions.Right) ? 1 : 0;
                 if (dir == -1)
                 {
                     OnLeftClick(null);
@@ -103,7 +103,7 @@ public class ListIntToggleItem : ListItem
                 down = leftArrow.isPointerDown ? -1 : (rightArrow.isPointerDown ? 1 : 0);
                 if (down == 0)
                 {
-                    down = uiButton.menu.input.GetButton(28) ? -1 : uiButton.menu.input.GetButton(29) ? 1 : 0;
+                    down = uiButton.menu.input.GetButton(RewiredActions.Left) ? -1 : uiButton.menu.input.GetButton(RewiredActions.Right) ? 1 : 0;
                 }
                 
                 // Changing direction restarts the hold, so the first step is immediate and the

@@ -76,7 +76,7 @@ public class ListSliderItem : ListItem
             // The slider takes pointer input only when the row reports a mouse; otherwise the held
             // input steps it.
             slider.interactable = uiButton.hasMouse;
-            int dir = uiButton.menu.input.GetButton(28) ? -1 : uiButton.menu.input.GetButton(29) ? 1 : 0;
+            int dir = uiButton.menu.input.GetButton(RewiredActions.Left) ? -1 : uiButton.menu.input.GetButton(RewiredActions.Right) ? 1 : 0;
             if (down != dir || dir == 0)
             {
                 downTimer = 0;

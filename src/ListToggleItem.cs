@@ -93,7 +93,7 @@ public class ListToggleItem : ListItem
 		if (!uiButton.isSelected || !uiButton.menu.isInteractable || !uiButton.menu.isVisible) {
 			return;
 		}
-		int num = uiButton.menu.input.GetButtonDown(28) ? -1 : (uiButton.menu.input.GetButtonDown(29) ? 1 : 0);
+		int num = uiButton.menu.input.GetButtonDown(RewiredActions.Left) ? -1 : (uiButton.menu.input.GetButtonDown(RewiredActions.Right) ? 1 : 0);
 		if (num == -1) {
 			// Without looping, input at either end does nothing: no sound and no onValueChanged.
 			if (loopSelection || selectedIndex > 0) {

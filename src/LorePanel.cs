@@ -23,7 +23,7 @@ public class LorePanel : MonoBehaviour
 			Object.Destroy(base.gameObject);
 		}
 		foreach (PlayerController player in Singleton<Game>.Instance.players) {
-			if (player.info.input.GetButtonDown(12)) {
+			if (player.info.input.GetButtonDown(RewiredActions.Interact)) {
 				Object.Destroy(base.gameObject);
 			}
 		}

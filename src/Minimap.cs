@@ -84,7 +84,7 @@ public class MiniMap : MonoBehaviour
 
 	private void Update()
 	{
-		if (CInput.GetButtonDown(18))
+		if (CInput.GetButtonDown(RewiredActions.Map))
 		{
 			// Button 18 toggles between Small (0) and Large.
 			mode = ((mode != 0) ? MinimapMode.Small : MinimapMode.Large);

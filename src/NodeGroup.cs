@@ -88,7 +88,7 @@ public class NodeGroup : MonoBehaviour
 
 		if (null != parentView && parentView.input != null && inputEnabled)
 		{
-			Vector2 axis2D = parentView.input.GetAxis2D(39, 40);
+			Vector2 axis2D = parentView.input.GetAxis2D(RewiredActions.NodeX, RewiredActions.NodeY);
 			// Navigation fires only on the frame the stick crosses axisSensitivity, so holding the
 			// stick moves the selection one step and not once per frame.
 			if (axis2D.magnitude >= axisSensitivity && prevInput.magnitude < axisSensitivity)
@@ -156,10 +156,10 @@ public class NodeGroup : MonoBehaviour
 			}
 			if (null != cameraTransform)
 			{
-				float num = (float)(inputEnabled ? parentView.input.GetAxis(37) : 0);
+				float num = inputEnabled ? parentView.input.GetAxis(RewiredActions.ScrollX) : 0f;
 				// Only the positive half of this axis is used, negated, so it can only pull the
 				// camera inward and down.
-				float num2 = (inputEnabled ? (-Mathf.Clamp(parentView.input.GetAxis(33), 0f, 1f)) : 0f);
+				float num2 = (inputEnabled ? (-Mathf.Clamp(parentView.input.GetAxis(RewiredActions.ScrollY), 0f, 1f)) : 0f);
 				if (Mathf.Abs(num) < lookInputDeadZone)
 				{
 					num = 0f;

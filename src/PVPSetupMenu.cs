@@ -313,19 +313,19 @@ public class PVPSetupMenu : MenuView
 
         if(settingsMode == SettingsMode.Game)
         {
-            if(input.GetButtonDown(26))
+            if(input.GetButtonDown(RewiredActions.Up))
                 UIButton.SelectPrev(settingsScroll.list.items);
-            else if(input.GetButtonDown(27))
+            else if(input.GetButtonDown(RewiredActions.Down))
                 UIButton.SelectNext(settingsScroll.list.items);
         }
 
-        if(settingsMode == SettingsMode.Game && input.GetButtonDown(2))
+        if(settingsMode == SettingsMode.Game && input.GetButtonDown(RewiredActions.NextCategory))
         {
             MenuSounds.Play(MenuSounds.Event.SelectionChanged);
             playerSlots[0].uiButton.Select(UIButton.SelectedWith.Script, false);
         }
 
-        if(settingsMode == SettingsMode.Player && input.GetButtonDown(3))
+        if(settingsMode == SettingsMode.Player && input.GetButtonDown(RewiredActions.PrevCategory))
         {
             MenuSounds.Play(MenuSounds.Event.SelectionChanged);
             UIButton.SelectIndex(settingsScroll.list.items, selectedSetting);

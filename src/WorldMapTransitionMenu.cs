@@ -45,7 +45,7 @@ public class WorldMapTransitionMenu : MenuView
 		{
 			Skip();
 		}
-		if (CInput.GetButton(0))
+		if (CInput.GetButton(RewiredActions.Continue))
 		{
 			// Holding the button fills the bar over skipHoldTime seconds of unscaled time, e.g. 1
 			// s fills it after about 60 frames at 60 fps.
