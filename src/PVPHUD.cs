@@ -71,7 +71,7 @@ public class PVPHUD : MonoBehaviour {
         switch (type) {
             case PVPGameType.PVP:
                 // Assumes playerSlots has at least 8 entries.
-                for(int i = 0; i < 8; i++) {
+                for(int i = 0; i < PlayersManager.maxPlayers; i++) {
                     if(playerSlots[i].status == PVPHUDPlayerSlot.PVPHUDPlayerStatus.Dead && i < PlayersManager.Instance.playerSlots.Count && PlayersManager.Instance.playerSlots[i].isActive) {
                         if(PlayersManager.Instance.playerSlots[i].input.GetButtonDown(RWAction.UILeftShoulder)) {
                             // Shoulders change loadout only while dead: left gives +1 and right

@@ -147,7 +147,7 @@ public class PVPSetupMenu : MenuView
 
         // Slot 0 is the scene instance; slots 1 to 7 are clones under the same parent, with the
         // scale reset after reparenting.
-        for(int p = 0;p < 8;p++)
+        for(int p = 0;p < PlayersManager.maxPlayers;p++)
         {
             if(p > 0)
             {
@@ -291,7 +291,7 @@ public class PVPSetupMenu : MenuView
     {
         // Showing the lobby always clears every ready state, then reloads each setting from the
         // current modifiers.
-        for(int i = 0;i < 8;i++)
+        for(int i = 0;i < PlayersManager.maxPlayers;i++)
             playerSlots[i].readyState = false;
 
         parent.GetViewByType<UIPlayerSlotManager>().ShowAndUpdate(false, false);
@@ -308,7 +308,7 @@ public class PVPSetupMenu : MenuView
     protected override void OnUpdate()
     {
         // Join detection runs only while a slot is free.
-        if(PlayersManager.GetActivePlayerCount() < 8)
+        if(PlayersManager.GetActivePlayerCount() < PlayersManager.maxPlayers)
             SetPlayerToNextFreeSlot(ControllerManager.DetectJoin());
 
         if(settingsMode == SettingsMode.Game)
@@ -337,7 +337,7 @@ public class PVPSetupMenu : MenuView
         // An empty lobby passes this check too; this runs every frame, so interaction is turned
         // off to start the fade only once.
         bool startGame = true;
-        for(int i = 0;i < 8;i++)
+        for(int i = 0;i < PlayersManager.maxPlayers;i++)
             if(Singleton<PlayersManager>.Instance.playerSlots[i].isActive && !playerSlots[i].readyState)
             {
                 startGame = false;
