@@ -774,7 +774,7 @@ public class MasterAI : MonoBehaviour
         if (!artilleryAllowed) return;
         // artilleryFrequency is read as a percent chance, so a value of 30 passes 30% of the
         // calls. force skips only the cooldown, amount and chance checks, not the earlier guards.
-        if (force || (Time.time > lastArtilleryTime && Session.current.currentLevel.difficultyInfo.artilleryAmount > 0 && UnityEngine.Random.value < 0.01f * (float)Session.current.currentLevel.difficultyInfo.artilleryFrequency))
+        if (force || (Time.time > lastArtilleryTime && Session.current.currentLevel.difficultyInfo.artilleryAmount > 0 && UnityEngine.Random.value < 0.01f * Session.current.currentLevel.difficultyInfo.artilleryFrequency))
         {
             StartCoroutine(SpawnArtilleryGrenadier());
         }

@@ -164,8 +164,7 @@ public class MusicPlayer : Singleton<MusicPlayer>
 
 	PlaylistItem GetPlaylistItem(string id)
 	{
-		var item = playlists.Find(playlistItem => playlistItem.id == id);
-		return item;
+		return playlists.Find(playlistItem => playlistItem.id == id);
 	}
 
 	Playlist GetPlaylist(PlaylistItem item)

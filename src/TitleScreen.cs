@@ -93,7 +93,7 @@ public class TitleScreen : MenuView
 			// of the last switch.
 			if (null != lastController && lastController.GetLastTimeAnyElementChanged() > lastElementChangedTime)
 			{
-				lastElementChangedTime = (float)ReInput.time.unscaledTime;
+				lastElementChangedTime = ReInput.time.unscaledTime;
 
 				bool keyboard = lastController.type == ControllerType.Keyboard || lastController.type == ControllerType.Mouse;
 				

@@ -167,7 +167,7 @@ public class UnitBaseBehavior : AIJob
                 false, false,
                 forcePath || !isTargetVisible
                     ? -1
-                    : Mathf.Max(2, (float)agent.engageRadius * 0.75f));
+                    : Mathf.Max(2, agent.engageRadius * 0.75f));
 
             if (s == PathfindingAgent.PathRequestResult.RequestQueuedSuccess)
             {
@@ -259,9 +259,9 @@ public class UnitBaseBehavior : AIJob
 
                 float d = dir.magnitude;
                 // is distance when shooting too low or too high?
-                if (d < (float)agent.engageRadius * 0.5f || d > (float)agent.engageRadius)
+                if (d < agent.engageRadius * 0.5f || d > agent.engageRadius)
                 {
-                    Vector3 p = currentTarget.transform.position + dir.normalized * ((float)agent.engageRadius * 0.75f);
+                    Vector3 p = currentTarget.transform.position + dir.normalized * (agent.engageRadius * 0.75f);
 
                     // The new spot is used only if it has line of sight; true is still returned,
                     // so the previous goal is re-requested.

@@ -126,7 +126,7 @@ public class UserData
         var bdm = BDM.Object();
 
         // Meta
-        bdm.Set("version", (byte)VERSION);
+        bdm.Set("version", VERSION);
         bdm.Set("cv", (byte)creationVersion);
 
         // Stuff

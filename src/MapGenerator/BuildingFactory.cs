@@ -43,8 +43,8 @@ namespace MapGenerator
 			proceduralMesh.BeginEditMesh();
 			for (int i = 0; i < complexity; i++)
 			{
-				Vector3 vector = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * ((float)System.Math.PI / 180f)) * radius, 0f, Mathf.Sin((float)i * 360f / (float)complexity * ((float)System.Math.PI / 180f)) * radius);
-				Vector3 position = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * ((float)System.Math.PI / 180f)) * radius, height, Mathf.Sin((float)i * 360f / (float)complexity * ((float)System.Math.PI / 180f)) * radius);
+				Vector3 vector = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius, 0f, Mathf.Sin((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius);
+				Vector3 position = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius, height, Mathf.Sin((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius);
 				// Each side adds a bottom vertex at index i*2 and a top vertex at index i*2+1. The
 				// triangle indices below depend on that order. The normal is the bottom position
 				// itself, so it is unit length only when radius is 1.
@@ -646,7 +646,7 @@ namespace MapGenerator
 					// The first ring uses bottomRadius, the last ring topRadius, and the rings
 					// between alternate radius0 (even) and radius1 (odd).
 					float num4 = ((i == 0) ? bottomRadius : ((i == cells - 1) ? topRadius : ((i % 2 == 0) ? radius0 : radius1)));
-					Vector3 vector = new Vector3(Mathf.Cos((float)j * num2 * ((float)System.Math.PI / 180f)) * num4, (float)i * num, Mathf.Sin((float)j * num2 * ((float)System.Math.PI / 180f)) * num4);
+					Vector3 vector = new Vector3(Mathf.Cos((float)j * num2 * Mathf.Deg2Rad) * num4, (float)i * num, Mathf.Sin((float)j * num2 * Mathf.Deg2Rad) * num4);
 					array[j] = vector;
 					array2[j] = vector;
 					// The normals are the ring points flattened to y = 0, so they point straight
@@ -936,7 +936,7 @@ namespace MapGenerator
 				{
 					// 90 / s is integer division and gives 15. The angles run 0° to 75° in 15°
 					// steps, so the curve stops short of a full quarter turn.
-					Vector3 vector10 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(j * (90 / s)) * ((float)System.Math.PI / 180f)), Mathf.Sin((float)(j * (90 / s)) * ((float)System.Math.PI / 180f)));
+					Vector3 vector10 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(j * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(j * (90 / s)) * Mathf.Deg2Rad));
 					proceduralMesh.AddVertex(vector10 + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
 					proceduralMesh.AddVertex(vector10 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
 				}
@@ -958,7 +958,7 @@ namespace MapGenerator
 				num2 = proceduralMesh.AddVertex(vector9 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, Vector2.zero, Color.white);
 				for (int l = 0; l < s; l++)
 				{
-					Vector3 vector11 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(l * (90 / s)) * ((float)System.Math.PI / 180f)), Mathf.Sin((float)(l * (90 / s)) * ((float)System.Math.PI / 180f)));
+					Vector3 vector11 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(l * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(l * (90 / s)) * Mathf.Deg2Rad));
 					proceduralMesh.AddVertex(vector11 + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
 					proceduralMesh.AddVertex(vector11 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
 				}

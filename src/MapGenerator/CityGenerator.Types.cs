@@ -783,10 +783,10 @@ namespace MapGenerator
 			}
 			else
 			{
-				float time = (float)(-b + Mathf.Sqrt(det)) / (2 * a);
+				float time = (-b + Mathf.Sqrt(det)) / (2 * a);
 				intersection0 = new Vector3(l0.x + time * dx, l0.z + time * dy);
 
-				time = (float)(-b - Mathf.Sqrt(det)) / (2 * a);
+				time = (-b - Mathf.Sqrt(det)) / (2 * a);
 				intersection1 = new Vector3(l0.x + time * dx, l0.z + time * dy);
 
 				return 2;
@@ -989,8 +989,7 @@ namespace MapGenerator
 
 			public bool Contains(Vector3 point)
 			{
-				bool inside = false;
-				return inside;
+				return false;
 			}
 			
 			public Vector3 AVGCenter
