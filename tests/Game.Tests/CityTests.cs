@@ -138,10 +138,10 @@ public static class CityLevel
 	public static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
 }
 
-// Issue 5: city levels.
+// City levels.
 public class CityTests
 {
-	// Job 1: a standard level from the locale data: buildings with meshes, props, gates, spawn and
+	// A standard level from the locale data: buildings with meshes, props, gates, spawn and
 	// goal, the objective, the waypoint graph and the path service; a depot objective adds a supply
 	// depot.
 	[Fact]
@@ -176,7 +176,7 @@ public class CityTests
 		Assert.All(buildings.SelectMany(b => b.GetComponentsInChildren<Renderer>()), r => Assert.True(r.enabled));
 	}
 
-	// Job 1: the layout comes from the seed alone: cells, gates and props (the weather is rolled
+	// The layout comes from the seed alone: cells, gates and props (the weather is rolled
 	// before seeding). The generator seeds Random once and then yields while it raises buildings;
 	// whatever else draws Random in those frames shifts everything after. In the game that is the
 	// music player when a track ends (MusicPlayer.PlayRandomMusic); the generator does not guard
@@ -222,7 +222,7 @@ public class CityTests
 		Assert.Equal(GateGenerator.GATEGENERATORCOUNT, CityLevel.All<GateGenerator>().Length);
 	}
 
-	// Job 2: a gate level places the mega gate and its generators; with a fuel objective it gets
+	// A gate level places the mega gate and its generators; with a fuel objective it gets
 	// a fuel station, and the goal and the reach-the-end objective wait.
 	[Fact]
 	public void GateLevelWithFuelObjectiveGeneratesGateGeneratorsAndFuelStation()
@@ -238,7 +238,7 @@ public class CityTests
 		Assert.DoesNotContain(CityLevel.All<Objective>(), o => o.data.id == "MAP_REACH_END");
 	}
 
-	// Job 2: the core level is built from the end-level layout, with the vote pillar and its
+	// The core level is built from the end-level layout, with the vote pillar and its
 	// energy stations, and pushes no reach-the-end objective.
 	[Fact]
 	public void CoreLevelGeneratesVotePillarAndEnergyStations()
@@ -250,7 +250,7 @@ public class CityTests
 		Assert.DoesNotContain(CityLevel.All<Objective>(), o => o.data.id == "MAP_REACH_END");
 	}
 
-	// Job 2: a death-squad level uses the arena layout and warns of the squad.
+	// A death-squad level uses the arena layout and warns of the squad.
 	[Fact]
 	public void DeathSquadLevelGeneratesArenaWithWarning()
 	{
@@ -262,7 +262,7 @@ public class CityTests
 		Assert.Same(MasterAI.deathSquadIncomingObjective.data, ObjectiveManager.Instance.GetData("LEVEL_DEATHSQUAD"));
 	}
 
-	// Job 2: the tutorial level from Core.tutorialMap: the Tutorial with its cars, gates, generator
+	// The tutorial level from Core.tutorialMap: the Tutorial with its cars, gates, generator
 	// and enemy spawn point; the triggers come when the game starts.
 	[Fact]
 	public void TutorialLevelGeneratesTutorialObjects()
@@ -281,7 +281,7 @@ public class CityTests
 		Assert.NotEmpty(CityLevel.All<TutorialTrigger>());
 	}
 
-	// Job 3: the "MapSpammer" scene from the start generates maps one after another and counts them.
+	// The "MapSpammer" scene from the start generates maps one after another and counts them.
 	[Fact]
 	public void MapSpammerSceneGeneratesMapsInARow()
 	{
@@ -302,7 +302,7 @@ public class CityTests
 		Assert.Equal("2 MAPS GENERATED", Object.FindObjectOfType<MapSpammer>().mapGenCounter.text);
 	}
 
-	// Job 4: the walkability and cell queries answer from the generated map.
+	// The walkability and cell queries answer from the generated map.
 	[Fact]
 	public void WalkabilityQueriesAnswerFromTheGeneratedMap()
 	{
@@ -324,7 +324,7 @@ public class CityTests
 		Assert.False(gen.IsSpawnable(wall.bounds.center));
 	}
 
-	// Job 4: segment crossing on the ground plane.
+	// Segment crossing on the ground plane.
 	[Fact]
 	public void LinesIntersectFindsCrossingsWithinBothSegments()
 	{
@@ -340,7 +340,7 @@ public class CityTests
 		Assert.False(CityGenerator.LinesIntersect(new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(0, 0, 1), new Vector3(10, 0, 1), out _));
 	}
 
-	// Job 4: line against circle (used by the director to keep domes off the gates).
+	// Line against circle (used by the director to keep domes off the gates).
 	[Fact]
 	public void LineIntersectsCircleCountsCrossings()
 	{

@@ -60,7 +60,7 @@ public static class PlayerLevel
 	public static void Frames(float seconds) { GameBoot.Frames(Mathf.CeilToInt(seconds * 60f)); }
 }
 
-// Players, weapons, projectiles, explosions, abilities and pickups (issue 7).
+// Players, weapons, projectiles, explosions, abilities and pickups.
 public class CombatTests
 {
 	static void Frames(float seconds) => PlayerLevel.Frames(seconds);
@@ -75,7 +75,7 @@ public class CombatTests
 		return enemy;
 	}
 
-	// Job 3: an automatic magazine weapon from the weapon database fires while the trigger is held,
+	// An automatic magazine weapon from the weapon database fires while the trigger is held,
 	// spends a round a shot, reloads on an empty clip and comes back full after reloadTime.
 	[Fact]
 	public void AutoWeaponFiresSpendsRoundsAndReloadsFull()
@@ -119,7 +119,7 @@ public class CombatTests
 		Assert.Equal(6, weapon.ammo);
 	}
 
-	// Job 4 (explosions): damage follows the curve over the squared horizontal distance of the
+	// Explosions: damage follows the curve over the squared horizontal distance of the
 	// closest point over the squared radius; nothing reaches past the radius.
 	[Fact]
 	public void ExplosionDamageFallsWithDistance()
@@ -178,7 +178,7 @@ public class CombatTests
 		Assert.False(effects.isFrozen || effects.isStunned);
 	}
 
-	// Job 6 (level-up): experience past the target raises the level and gives an ability point per
+	// Level-up: experience past the target raises the level and gives an ability point per
 	// level, keeping the leftover; at level 64 experience stops at the full bar.
 	[Fact]
 	public void ExperienceRaisesLevelsAndStopsAtTheCap()
@@ -196,7 +196,7 @@ public class CombatTests
 		Assert.Equal(info.targetExp, info.exp);
 	}
 
-	// Job 4 (projectiles): a shot flies from the muzzle along the aim and damages the enemy it
+	// Projectiles: a shot flies from the muzzle along the aim and damages the enemy it
 	// hits, then is put back in the pool; a rocket explodes on the enemy it hits and its blast
 	// also damages an enemy beside it, once.
 	[Fact]
@@ -230,7 +230,7 @@ public class CombatTests
 		Assert.InRange(beside.health, 7.01f, 9.99f);
 	}
 
-	// Job 1 (control): keys move the mech, the run button makes it faster and each fire button
+	// Control: keys move the mech, the run button makes it faster and each fire button
 	// fires its own arm.
 	[Fact]
 	public void KeysMoveRunAndFireBothArms()
@@ -259,7 +259,7 @@ public class CombatTests
 		Assert.True(player.weapons[1].ammo < right);
 	}
 
-	// Job 1 (aim, melee, dash, ability buttons): the mouse turns the torso toward the point under
+	// Aim, melee, dash, ability buttons: the mouse turns the torso toward the point under
 	// it, the melee key zaps the enemy in front (not the one behind); a dash goes the way the mech
 	// last walked, even from standing, and hurts the enemy in its path; each of the three ability
 	// keys uses the ability on its button, and one without the energy for it does nothing.
@@ -304,7 +304,7 @@ public class CombatTests
 		Assert.True(player.isStealthed);
 	}
 
-	// Job 2 (damage): TakeDamage scales by the difficulty (Casual takes half), armour and the
+	// Damage: TakeDamage scales by the difficulty (Casual takes half), armour and the
 	// self-damage factors; the hit is capped at the health left; at zero health a spare part is lost
 	// (a lone player is rebuilt at once and is briefly invulnerable); with no parts left the player
 	// dies and drops what is left as pickups.
@@ -338,7 +338,7 @@ public class CombatTests
 		Assert.Contains(Object.FindObjectsOfType<PickUp>(), p => p.target.GetComponent<Part>()?.partInfo?.type == Part.Type.Legs);
 	}
 
-	// Job 6 (pickups): holding the action button over a dropped weapon swaps it onto its arm (the
+	// Pickups: holding the action button over a dropped weapon swaps it onto its arm (the
 	// old one is dropped); walking onto a repair kit and holding the button heals.
 	[Fact]
 	public void PartPickupSwapsTheArmAndRepairKitHeals()
@@ -370,7 +370,7 @@ public class CombatTests
 		Assert.False(obj.activeSelf);
 	}
 
-	// Job 6 (XP): tokens an enemy leaves fly to the player near them and are counted for him and
+	// XP: tokens an enemy leaves fly to the player near them and are counted for him and
 	// for the level.
 	[Fact]
 	public void XpTokensFlyToThePlayerAndCount()
@@ -387,7 +387,7 @@ public class CombatTests
 
 	static int Active<T>() where T : Component => Object.FindObjectsOfType<T>().Length;
 
-	// Job 5 (abilities): each active ability on a button activates from its key, takes its energy,
+	// Abilities: each active ability on a button activates from its key, takes its energy,
 	// starts its cooldown and has its effect; during the cooldown the key does nothing.
 	[Fact]
 	public void EachActiveAbilityActivatesWithEnergyCooldownAndEffect()
@@ -437,7 +437,7 @@ public class CombatTests
 		}
 	}
 
-	// Job 1 (revive, self-destruct): with two players a lost part leaves the mech down; the teammate
+	// Revive, self-destruct: with two players a lost part leaves the mech down; the teammate
 	// standing by presses the self-destruct button and rebuilds it; a downed mech alone holds both
 	// triggers to self-destruct.
 	[Fact]
@@ -468,7 +468,7 @@ public class CombatTests
 		Assert.True(mine.isDead);
 	}
 
-	// Job 3 (charge laser, shield, heat): the railgun charges while the trigger is held and fires a
+	// Charge laser, shield, heat: the railgun charges while the trigger is held and fires a
 	// beam on release whose damage follows the charge, through every enemy on its line; the shield
 	// raises its dome while the trigger is held, heats up and drops it on release.
 	[Fact]
@@ -504,7 +504,7 @@ public class CombatTests
 		Assert.False(shield.isShieldActive);
 	}
 
-	// Job 4 (kills): an explosion credited to a player counts the enemies it kills, returns the
+	// Kills: an explosion credited to a player counts the enemies it kills, returns the
 	// count and adds them to the player's kills; enemies that survive are not counted.
 	[Fact]
 	public void CreditedExplosionReturnsAndCountsKills()
@@ -525,7 +525,7 @@ public class CombatTests
 		Assert.True(enemies[2].health > 0f);
 	}
 
-	// Job 4 (ricochet): a shot that hits a shield bounces back off it instead of passing.
+	// Ricochet: a shot that hits a shield bounces back off it instead of passing.
 	[Fact]
 	public void ShotsRicochetOffShields()
 	{
@@ -548,7 +548,7 @@ public class CombatTests
 		Assert.True(shot.transform.position.x < dome.transform.position.x - 1f);
 	}
 
-	// Job 3 (bursts, spread): a timed burst fires its rounds one at a time, ammoInterval apart, for
+	// Bursts, spread: a timed burst fires its rounds one at a time, ammoInterval apart, for
 	// a single round of the clip; with Even spread the shots are spaced evenly edge to edge.
 	[Fact]
 	public void BurstFiresOverTimeForOneRoundWithEvenSpread()
@@ -572,7 +572,7 @@ public class CombatTests
 			.Select(v => Mathf.Round(Mathf.Atan2(v.z, v.x) * Mathf.Rad2Deg)).OrderBy(a => a));
 	}
 
-	// Job 3 (heat): a held shield heats a step a shot; at the clip size it overheats, drops the
+	// Heat: a held shield heats a step a shot; at the clip size it overheats, drops the
 	// dome and cools back to zero over the reload time before it can be raised again.
 	[Fact]
 	public void ShieldOverheatsDropsAndCoolsDown()
@@ -639,7 +639,7 @@ public class CombatTests
 		Assert.Equal(player.maxHealth, player.health);       // thrown well out of the blasts
 	}
 
-	// Job 4 (targets): a shot nobody owns hurts the player it hits (halved on Casual) and a shot
+	// Targets: a shot nobody owns hurts the player it hits (halved on Casual) and a shot
 	// hurts the prop it hits.
 	[Fact]
 	public void ShotsHitPlayersAndProps()
@@ -665,7 +665,7 @@ public class CombatTests
 		Assert.Equal(1f - 0.5f, crate.health, 3);
 	}
 
-	// Job 4 (stick, split): a spear sticks in the enemy it hits and moves with it; a splitting shot
+	// Stick, split: a spear sticks in the enemy it hits and moves with it; a splitting shot
 	// that kills goes on as two shots at +-45 degrees with half the damage each.
 	[Fact]
 	public void SpearsStickAndKillingShotsSplit()

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 4: the databases as the booted game holds them (real data assets), and the sheet imports.
+// The databases as the booted game holds them (real data assets), and the sheet imports.
 public class DataJobTests
 {
 	[Fact]

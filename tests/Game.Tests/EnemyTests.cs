@@ -9,7 +9,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Issue 6: enemies, the director, turrets and pathfinding (levels from CityLevel in CityTests.cs).
+// Enemies, the director, turrets and pathfinding (levels from CityLevel in CityTests.cs).
 public class EnemyTests
 {
 	static Transform Pool(string name) => CityLevel.masterAI.transform.Find(name);
@@ -43,7 +43,7 @@ public class EnemyTests
 		return GameBoot.RunUntil(() => { if (!done()) Thread.Sleep(1); return done(); }, frames);
 	}
 
-	// Job 4: damage is reported up to the health left; the kill adds the enemy's threat to the
+	// Damage is reported up to the health left; the kill adds the enemy's threat to the
 	// director and the kill weight to the killer, and the agent goes back to its pool. A dead
 	// enemy takes no more damage.
 	[Fact]
@@ -81,7 +81,7 @@ public class EnemyTests
 		Assert.Equal(3f, enemy.health);
 	}
 
-	// Job 6: the waypoint graph links only points that see each other, a long request is routed
+	// The waypoint graph links only points that see each other, a long request is routed
 	// along waypoints, a short one is answered at once with a straight path.
 	[Fact]
 	public void PathRequestsFollowTheWaypointGraph()
@@ -159,7 +159,7 @@ public class EnemyTests
 		Assert.Equal(PathRequest.PathRequestStatus.Failed, stale.status);
 	}
 
-	// Job 8: a world-map death squad steps one level toward the selected level once every
+	// A world-map death squad steps one level toward the selected level once every
 	// deathsquadMoveInterval + 1 level completions, and only into Normal levels.
 	[Fact]
 	public void WorldMapDeathSquadStepsTowardSelectedLevel()
@@ -229,7 +229,7 @@ public class EnemyTests
 		return view;
 	}
 
-	// Job 1: the director pools the locale's enemies at level start; threat grows to its peak,
+	// The director pools the locale's enemies at level start; threat grows to its peak,
 	// fades to nothing and grows again.
 	[Fact]
 	public void DirectorPoolsEnemiesAndRunsThreatCycle()
@@ -253,7 +253,7 @@ public class EnemyTests
 		Assert.True(Wait(() => ai.threat > 0, 240), "threat " + ai.threat);
 	}
 
-	// Job 1: while the threat grows the director sends squads from points on spawnable ground on
+	// While the threat grows the director sends squads from points on spawnable ground on
 	// the ring just outside the camera view (the game scene's camera: 20 degree view, 82 back,
 	// ring ~33 u), away from the players, every unit out of sight.
 	[Fact]
@@ -272,7 +272,7 @@ public class EnemyTests
 		Assert.All(squad.members, m => Assert.False(view.IsVisible(m.transform.position)));
 	}
 
-	// Job 2: at the peak a turret that would take long to aggro turns aggressive at once, the
+	// At the peak a turret that would take long to aggro turns aggressive at once, the
 	// artillery is called in (the grenadier looks for a place off screen) and the director sends
 	// its miniboss (SpawnMiniboss: open spawnable ground 12-16 u from where the players head). It
 	// arrives through the pooled teleport spawner: hidden, shown with its job after the effect, the
@@ -323,7 +323,7 @@ public class EnemyTests
 		Assert.InRange(Vector3.Distance(new Vector3(strike.transform.position.x, 0, strike.transform.position.z), player.transform.position), 0f, 2f);
 	}
 
-	// Job 5: a sewer turret aggroes on a player in range, fires at it, and when destroyed leaves
+	// A sewer turret aggroes on a player in range, fires at it, and when destroyed leaves
 	// a wreck in its place.
 	[Fact]
 	public void SewerTurretAggroesFiresAndBecomesWreck()
@@ -351,7 +351,7 @@ public class EnemyTests
 		Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Wreck") && t.gameObject.activeInHierarchy && t.position == at);
 	}
 
-	// Job 7: on a death-squad level the arena trigger starts the event when every player is in
+	// On a death-squad level the arena trigger starts the event when every player is in
 	// it; the survive countdown runs out and the level completes.
 	[Fact]
 	public void DeathSquadArenaTriggerStartsSurvivalAndCountdownCompletes()
@@ -373,7 +373,7 @@ public class EnemyTests
 		// which these bare test players don't have, so the test stops here.
 	}
 
-	// Job 3: a squad that sees a player takes it as its target and splits (the attacks and hits:
+	// A squad that sees a player takes it as its target and splits (the attacks and hits:
 	// EnemyKindsAttackAndHurtThePlayer).
 	[Fact]
 	public void SquadSeeingPlayerEngagesAndSplits()
@@ -429,7 +429,7 @@ public class EnemyTests
 		return Game.Instance.players[0];
 	}
 
-	// Job 3: each kind of enemy, spotting the player from a few steps away, attacks with its own
+	// Each kind of enemy, spotting the player from a few steps away, attacks with its own
 	// weapon and the player's mech takes damage: the shooter's and grenadier's bullets, the riot
 	// shield's delayed melee hit, the bosses' pellets and grenades, the in-range GunAttack and
 	// MeleeAttack jobs of units roaming without a squad, and last the nombot's blast (it can end
@@ -507,7 +507,7 @@ public class EnemyTests
 	static bool EnemySquadsTargeting(PlayerController player) =>
 		Object.FindObjectsOfType<EnemySquad>().Any(s => s.primaryTarget == player);
 
-	// Job 6, slip: the search takes the best open node anywhere, so a dead end near the target
+	// Slip: the search takes the best open node anywhere, so a dead end near the target
 	// does not end it (it stepped only among the current node's links and gave up there). A small
 	// graph off the streets: from S the dead end D looks best, the way round goes through A.
 	[Fact]

@@ -10,10 +10,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static GameBoot;
 
-// A level from loading to results, objectives, the world map, local PVP, pool and camera (issue 8).
+// A level from loading to results, objectives, the world map, local PVP, pool and camera.
 public class FlowTests
 {
-	// Job 6 (pool): Prepool fills the pool with the Poolable's amount of inactive spares; a recycled
+	// Pool: Prepool fills the pool with the Poolable's amount of inactive spares; a recycled
 	// object is handed out again before a new one is made; a delayed recycle keeps it in use until
 	// its time has passed.
 	[Fact]
@@ -69,7 +69,7 @@ public class FlowTests
 		return info;
 	}
 
-	// Job 1 (campaign level): "loading" loads "game", the level generates, the players are created
+	// Campaign level: "loading" loads "game", the level generates, the players are created
 	// at the spawn area (and kept on the map), the game runs and its time advances.
 	[Fact]
 	public void LoadingGeneratesTheLevelAndStartsThePlayersAtTheSpawn()
@@ -169,7 +169,7 @@ public class FlowTests
 		Assert.True(Showing("Result"));
 	}
 
-	// Job 3 (game over): with every player down the game is over and the loss recorded; after the
+	// Game over: with every player down the game is over and the loss recorded; after the
 	// delay the result screen shows, or the game-over result when no fuel is left.
 	[Fact]
 	public void AllPlayersDownIsGameOver()
@@ -215,7 +215,7 @@ public class FlowTests
 		Assert.True(target.isDead, "not killed");
 	}
 
-	// Job 5 (PVP): the HUD shows one score per player; a deathmatch scores a kill for the killer;
+	// PVP: the HUD shows one score per player; a deathmatch scores a kill for the killer;
 	// after the respawn time the dead player's prompt names the action that respawns him (his
 	// melee); the match ends when the score limit is reached (time stops, the winner is announced)
 	// and the results show the winner and each player's kills, then (E) his deaths.
@@ -258,7 +258,7 @@ public class FlowTests
 		Assert.Equal(new[] { "0", "2" }, results.statsChart.GetComponentsInChildren<Text>(true).Take(2).Select(t => t.text));
 	}
 
-	// Issue 23: at the default PLAYER HEALTH the pad player's gamepad stays still until he is hit (the
+	// At the default PLAYER HEALTH the pad player's gamepad stays still until he is hit (the
 	// low-health pulse is for health under the code's threshold); a hit gives the Damage pulse.
 	[Fact]
 	public void DefaultMatchRumblesThePadOnlyOnceItsPlayerIsHit()
@@ -275,7 +275,7 @@ public class FlowTests
 
 	static void Pad(string button, int frames = 10) { Joysticks.Press(PlayerLevel.pad, button); GameBoot.Frames(frames); }
 
-	// Job 5 (lobby): VERSUS on the main menu opens the lobby; a gamepad joins; the keyboard player
+	// Lobby: VERSUS on the main menu opens the lobby; a gamepad joins; the keyboard player
 	// sets the game mode, the score limit, his loadout and team, the gamepad player his team; both
 	// ready, and "loading" loads "localmultiplayer": the match runs with those settings.
 	[Fact]
@@ -342,7 +342,7 @@ public class FlowTests
 	static string Describe(SaveLocationData location) => string.Join(";", location.levels.Select(l =>
 		l.levelType + ":" + string.Join(",", l.objectives.Select(o => o.type + "/" + o.item))));
 
-	// Job 4 (world map): the level menu builds the map from the save's seed: its rings of levels,
+	// World map: the level menu builds the map from the save's seed: its rings of levels,
 	// their types and objectives and the death squads; the same seed gives the same map; the
 	// selected level becomes the session's current level.
 	[Fact]
@@ -369,7 +369,7 @@ public class FlowTests
 		Assert.NotEqual(positions, map.layers.SelectMany(l => l.levels).Select(l => l.position).ToArray());
 	}
 
-	// Job 6 (camera): the camera follows the group's centre; two players walking apart are held at
+	// Camera: the camera follows the group's centre; two players walking apart are held at
 	// the screen borders.
 	[Fact]
 	public void CameraFollowsTheGroupAndHoldsPlayersAtTheBorder()
@@ -397,7 +397,7 @@ public class FlowTests
 		Assert.InRange(screenX(keys), -0.001f, 0.05f);
 	}
 
-	// Job 2 (gate generators): while its shield is up a generator takes no damage; destroying a
+	// Gate generators: while its shield is up a generator takes no damage; destroying a
 	// vent drops the shield, which comes back while vents live; the last generator destroyed
 	// completes the objective. The last vent dying while the shield is down leaves it down.
 	[Fact]
@@ -437,7 +437,7 @@ public class FlowTests
 		Assert.Equal(1, player.stats.generatorsDestroyed);
 	}
 
-	// Job 2 (fuel station): a player in range presses the action button to start the hack; staying
+	// Fuel station: a player in range presses the action button to start the hack; staying
 	// in range for the hacking time reserves the station's fuel, completes the level's fuel
 	// objective and completes the level, whose fuel is then added to the save with the refund of
 	// the parts' fuel.
@@ -465,7 +465,7 @@ public class FlowTests
 		Assert.Equal(fuel + station.fuelAmount + refund, Session.current.save.fuel, 1);
 	}
 
-	// Job 2 (supply depot, mega gate): in a gate level with a depot objective the depot puts out its
+	// Supply depot, mega gate: in a gate level with a depot objective the depot puts out its
 	// (locked) item when the game starts; a player takes it; destroying every generator brings the
 	// mega gate down; reaching the goal with the item unlocks it: the Railgun's depot condition
 	// lasts forever, so the profile holds it, and the loadout's list (the unlocked arms) has it.
@@ -514,7 +514,7 @@ public class FlowTests
 		Assert.Contains(railgun, PartDatabase.GetArray(Part.Type.Arm));
 	}
 
-	// Job 2 (tutorial steps): the players walking to the tutorial's triggers run its steps in order:
+	// Tutorial steps: the players walking to the tutorial's triggers run its steps in order:
 	// the enemies step brings the tutorial enemies, the next waits until they are destroyed and
 	// opens the starter gate, and so on to the generator step.
 	[Fact]
@@ -566,7 +566,7 @@ public class FlowTests
 		throw new Exception("nothing walkable " + distance + " from " + centre);
 	}
 
-	// Job 2 (energy stations, vote pillar): in the core level, with its vents destroyed a player
+	// Energy stations, vote pillar: in the core level, with its vents destroyed a player
 	// reaches an energy station's pad and is supercharged; ramming the pillar's shield drops it; the
 	// pillar destroyed, the crash screen types its message, then the players fight a last
 	// deathmatch whose survivor is crowned and handed to the end screen.
@@ -608,7 +608,7 @@ public class FlowTests
 		Assert.True(one.isImmortal);
 	}
 
-	// Job 2 (ending): the end screen types its readout for the new overlord; then the level is
+	// Ending: the end screen types its readout for the new overlord; then the level is
 	// complete, the reserved reward XP given, the win recorded, the locale completed and the game
 	// saved, and the next locale's level menu shows.
 	[Fact]
@@ -631,7 +631,7 @@ public class FlowTests
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Files("*.save").Length == 1, 300), "not saved");
 	}
 
-	// Job 5 (PVP): a team deathmatch ends on its time limit; both players on one team and no kill
+	// PVP: a team deathmatch ends on its time limit; both players on one team and no kill
 	// is no win (it was announced as the team's win; the results say THAT WAS PATHETIC!); holding
 	// Continue on the results starts a rematch: the match loads again and runs (time no longer
 	// stopped) from zero.
@@ -658,7 +658,7 @@ public class FlowTests
 		Assert.Equal(Game.GameState.Running, rematch.gameState);
 	}
 
-	// Job 5 (PVP drops): at the item drop rate a part drops on a pickup point of the arena, falls and
+	// PVP drops: at the item drop rate a part drops on a pickup point of the arena, falls and
 	// rests on its floor, and a player standing on it holding Interact takes it.
 	[Fact]
 	public void MatchDropsAPartOnTheArenaFloorAndAPlayerPicksItUp()
@@ -682,9 +682,9 @@ public class FlowTests
 		Assert.True(part.transform.IsChildOf(one.transform), "the part was not picked up");
 	}
 
-	// Job 3 (pause and quit): the pause key stops the game and shows the pause menu; QUIT and then
+	// Pause and quit: the pause key stops the game and shows the pause menu; QUIT and then
 	// the prompt's Quit save the game and go back to the level menu. (Space submits: Return would
-	// also unpause, see the report.)
+	// also unpause.)
 	[Fact]
 	public void PauseAndQuitToTheLevelMenuSaves()
 	{

@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static GameBoot;
 
-// Issue 10, runs 3 and 4: whole runs from the start, level menu -> loadout -> level -> result -> save.
+// Whole runs from the start, level menu -> loadout -> level -> result -> save.
 public class LevelRunTests
 {
 	/// <summary>Boot, join on the title, CAMPAIGN, NEW GAME (Normal): the world map of the new save
@@ -76,7 +76,7 @@ public class LevelRunTests
 		squad.Activate();
 	}
 
-	// Run 3: two local players (keyboard, and a gamepad that joins in the loadout) ready up and the
+	// Two local players (keyboard, and a gamepad that joins in the loadout) ready up and the
 	// standard level from the level menu starts; a squad from the director's pools attacks them and
 	// a player loses a part; a kill counts; at the goal the level completes; on the result screen both
 	// ready, the game-over screen's Continue goes back to the loadout; leaving to the main menu saves,
@@ -177,7 +177,7 @@ public class LevelRunTests
 		return Game.Instance;
 	}
 
-	// Issue 23: a standard level from the level menu holds gate defences (the gates' perks: a minefield, sewer
+	// A standard level from the level menu holds gate defences (the gates' perks: a minefield, sewer
 	// turrets or wall turrets); a player who comes near a gate turret draws its fire.
 	[Fact]
 	public void StandardLevelHoldsGateDefencesAndAGateTurretFiresAtANearPlayer()
@@ -240,7 +240,7 @@ public class LevelRunTests
 		GameBoot.Frames(10);
 	}
 
-	// Run 4 from a new save: each level won opens the levels linked to it, and the way to the core leads through
+	// From a new save: each level won opens the levels linked to it, and the way to the core leads through
 	// gate levels (their generators down as in the test below, the end of the map reached: the save's progress
 	// moves on) to the core level with its pillar.
 	[Fact]
@@ -282,7 +282,7 @@ public class LevelRunTests
 	static Objective ObjectiveNamed(string name) =>
 		ObjectiveManager.Instance.GetComponentsInChildren<Objective>(true).Single(o => o.name.Contains(name));
 
-	// Run 4 (gate): a gate level from the level menu holds its generators and the objectives to
+	// Gate: a gate level from the level menu holds its generators and the objectives to
 	// destroy them and reach the end; the player shoots each generator's vents (its shield drops for
 	// good), then the generator; the last one completes the generator objective. At the
 	// end of the map the level completes and the save's progress moves on.
@@ -345,7 +345,7 @@ public class LevelRunTests
 		Assert.True(GameBoot.RunUntil(() => Showing("Result"), 60), "no result screen");
 	}
 
-	// Run 4 (core): a core level from the level menu holds the vote pillar and its energy stations;
+	// Core: a core level from the level menu holds the vote pillar and its energy stations;
 	// the player steps onto a station and is supercharged (its objective completes), rams the
 	// pillar's shield and drops it (its objective completes), then destroys the pillar, which
 	// completes the level's objective and starts the end sequence.

@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static GameBoot;
 
-// Menus driven by keys from the start (issue 9): title and join, saves, level menu, loadout,
+// Menus driven by keys from the start: title and join, saves, level menu, loadout,
 // abilities, codex, settings, bindings, pause and the rest.
 public class MenuTests
 {
@@ -26,7 +26,7 @@ public class MenuTests
 		Assert.True(GameBoot.RunUntil(() => Shown("MainMenu"), 120), "no main menu");
 	}
 
-	// Job 1: splash, the menu scene and the title; a key joins player one and the main menu shows
+	// Splash, the menu scene and the title; a key joins player one and the main menu shows
 	// its four items with the first one selected.
 	[Fact]
 	public void BootToTitleAndJoin()
@@ -45,7 +45,7 @@ public class MenuTests
 		Assert.True(PlayersManager.mainSlot.isActive);
 		Assert.Equal(1, PlayersManager.GetActivePlayerCount());
 	}
-	// Job 2: CAMPAIGN opens the save list with the new-game row and the difficulties; the first new
+	// CAMPAIGN opens the save list with the new-game row and the difficulties; the first new
 	// game (tutorial not yet played) takes the selected difficulty and starts the tutorial level
 	// through the loading scene, without writing a save.
 	[Fact]
@@ -64,7 +64,7 @@ public class MenuTests
 		Assert.DoesNotContain(Directory.GetFiles(GameBoot.DataPath, "*", SearchOption.AllDirectories), f => f.Contains("Saves"));
 	}
 
-	// Job 7: Settings > DISPLAY, down to LOCK MOUSE TO WINDOW, right turns it ON; Escape goes back
+	// Settings > DISPLAY, down to LOCK MOUSE TO WINDOW, right turns it ON; Escape goes back
 	// to the category list, a second one leaves the settings (mended: the player slot's MAIN MENU
 	// button took the first Escape too), which saves them, and the next start reads them back.
 	[Fact]
@@ -142,7 +142,7 @@ public class MenuTests
 		return View("LevelMenu").GetComponent<LevelMenu>();
 	}
 
-	// Job 3: the world map of a new save: the start level is selected, the current level is rolled
+	// The world map of a new save: the start level is selected, the current level is rolled
 	// from that node's chapter, the city name and cell count are shown, the other levels stay
 	// locked so the stick cannot leave the start level; Return goes on to the loadout.
 	[Fact]
@@ -165,7 +165,7 @@ public class MenuTests
 		Key("Return");
 		Assert.True(Shown("LoadoutMenu"));
 	}
-	// Job 2 (load): a saved game is listed on the next start below the new-game row; Return on it
+	// Load: a saved game is listed on the next start below the new-game row; Return on it
 	// loads it from storage and opens its world map, with the saved city, fuel and map.
 	[Fact]
 	public void SavedGameLoadsIntoItsWorldMap()
@@ -216,7 +216,7 @@ public class MenuTests
 		return ReturnToLevelMenu();
 	}
 
-	// Job 3 (after a level): the start level is entered, completed, and the game returns to the world map.
+	// After a level: the start level is entered, completed, and the game returns to the world map.
 	// On the enemy turn a death squad spawns, as the completed-level count reaches its spawn delay;
 	// the completed level and the levels linked to it are open, the rest locked, and the city can no
 	// longer be switched. Return does not enter the completed level again; an arrow moves the
@@ -260,7 +260,7 @@ public class MenuTests
 		Assert.True(menu.loadoutButton.gameObject.activeSelf);
 	}
 
-	// Job 3 (switching city): on a new save the next-city key (E) takes the world map to the next
+	// Switching city: on a new save the next-city key (E) takes the world map to the next
 	// city: its name shows, its map is generated and its start level becomes the current level;
 	// the previous-city key (Q) brings back the first city. The last city, the final one, is left
 	// out of the cycle.
@@ -317,7 +317,7 @@ public class MenuTests
 		Assert.True(Shown("LoadoutMenu"));
 	}
 
-	// Job 4: the loadout of the one player: the page shows the chosen parts and the fuel left;
+	// The loadout of the one player: the page shows the chosen parts and the fuel left;
 	// Return readies the player, which takes the loadout's fuel consumption from the save, and all
 	// players ready launches the level through the loading scene.
 	[Fact]
@@ -338,7 +338,7 @@ public class MenuTests
 		Assert.Equal(fuel - slot.info.reservedFuel, Session.current.save.fuel, 3);
 		Assert.True(GameBoot.RunUntil(() => GameBoot.Logged("Loading game"), 300), "the level was not launched");
 	}
-	// Job 4 (part and weapon choices): on the loadout the right-arrow key steps the left arm to the
+	// Part and weapon choices: on the loadout the right-arrow key steps the left arm to the
 	// next unlocked weapon: the slot's part and the item title follow; E goes on
 	// to the right arm, whose list starts at its current weapon.
 	[Fact]
@@ -363,7 +363,7 @@ public class MenuTests
 		Assert.Equal(weapons.First(w => w.index == info.parts[1]).displayName, page.itemScroll.titleText.text);
 	}
 
-	// Job 5: a player with ability points enters the loadout on the ability tree. The selected
+	// A player with ability points enters the loadout on the ability tree. The selected
 	// ability is owned at its first tier, so UPGRADE is offered; Return spends a point on it, U
 	// undoes the upgrade and gives the point back.
 	[Fact]
@@ -392,7 +392,7 @@ public class MenuTests
 		Assert.Equal(tier, slot.info.GetAbility(id).tier);
 		Assert.Equal(2, slot.info.abilityPoints);
 	}
-	// Job 5 (bind): B on an owned active ability opens the bind popup, which names the ability on
+	// Bind: B on an owned active ability opens the bind popup, which names the ability on
 	// each button; the ability key 1 binds the selected ability to the first button and the ability
 	// that held it takes the selected one's old button (a swap); U undoes the swap.
 	[Fact]
@@ -425,7 +425,7 @@ public class MenuTests
 		Assert.Equal(Ability.Button.One, info.GetAbility(other.id).button);
 	}
 
-	// Job 5 (keys): with three points the arrows move over the tree's open abilities (Down stays on
+	// Keys: with three points the arrows move over the tree's open abilities (Down stays on
 	// Dash while row 1 is locked), Return buys the selected one, B and the ability key 2 bind it to
 	// the second button and close the popup, E goes to the next tree; Backspace back to the main
 	// menu saves, and the save loaded at the next start holds them (mended: the tree's selection
@@ -514,7 +514,7 @@ public class MenuTests
 		Assert.Equal(1, info.abilityPoints);
 	}
 
-	// Job 6: C on the loadout opens the codex: it lists the codex entries and shows the first
+	// C on the loadout opens the codex: it lists the codex entries and shows the first
 	// one's content; Down selects the next entry and its content replaces the text.
 	[Fact]
 	public void CodexBrowsesEntries()
@@ -536,7 +536,7 @@ public class MenuTests
 		Key("DownArrow", 30);
 		Assert.Equal(items[1].content, content.text);
 	}
-	// Job 8: Settings > CONTROLS > BINDINGS lists the gameplay actions, Move Left first for the
+	// Settings > CONTROLS > BINDINGS lists the gameplay actions, Move Left first for the
 	// keyboard player; Return on it waits for a key and K replaces A, the first of Move Left's two
 	// keys (LeftArrow the second), in the keyboard's Gameplay map; holding K then moves left;
 	// leaving saves the bindings with the settings and the next start applies them to the same
@@ -578,10 +578,10 @@ public class MenuTests
 		GameBoot.Frames(1);
 		Assert.True(player.GetAxis(RewiredActions.MoveX) < 0);
 	}
-	// Job 9: in a level the HUD has one PlayerHUD per slot, the first for the joined player; Escape
+	// In a level the HUD has one PlayerHUD per slot, the first for the joined player; Escape
 	// pauses (game state, time scale, the pause list); QUIT opens the quit prompt and Back returns
 	// to the pause menu; CONTINUE resumes. Items are confirmed with Space: the keyboard map also
-	// binds Return to StartGame, which closes the pause menu (see the report).
+	// binds Return to StartGame, which closes the pause menu.
 	[Fact]
 	public void PauseMenuAndQuitPromptInALevel()
 	{
@@ -617,7 +617,7 @@ public class MenuTests
 		Assert.Equal(Game.GameState.Running, Game.Instance.gameState);
 		Assert.True(sound.isPlaying && sound.clip == clip, "the sound paused with the game did not resume");
 	}
-	// Job 9 (HUD values): the player's HUD shows the player's level and one ability item per bound
+	// HUD values: the player's HUD shows the player's level and one ability item per bound
 	// ability, and its energy gauge follows the player's energy.
 	[Fact]
 	public void PlayerHUDShowsLevelAbilitiesAndEnergy()
@@ -702,7 +702,7 @@ public class MenuTests
 		Assert.False(Shown(screen.name));
 		Assert.True(Shown(screen.nextView));
 	}
-	// Job 9 (credits): Settings > CREDITS shows the credits; Escape goes back to the settings
+	// Credits: Settings > CREDITS shows the credits; Escape goes back to the settings
 	// (mended: the player slot's MAIN MENU button took it too); opened again, they scroll up and,
 	// once past the top, fade back to the settings menu they were opened from.
 	[Fact]
@@ -726,7 +726,7 @@ public class MenuTests
 		Assert.True(GameBoot.RunUntil(() => !Shown("Credits") && Shown("Settings"), 1200), "the credits did not end");
 		Assert.Null(Credits.continueToMenu);
 	}
-	// Job 9 (minimap): the small map's camera is over the player; M
+	// Minimap: the small map's camera is over the player; M
 	// switches the minimap to the large map (perspective camera rendering into
 	// the full-screen target, large view up, small view down) and back; pausing forces it small.
 	[Fact]
@@ -753,7 +753,7 @@ public class MenuTests
 		Assert.True(map.mapCamera.orthographic);
 		Assert.Null(map.mapCamera.targetTexture);
 	}
-	// Job 9 (minimap values): generating a city builds the minimap's road mesh, centred on the
+	// Minimap values: generating a city builds the minimap's road mesh, centred on the
 	// mean of the active cells and spanning their extent.
 	[Fact]
 	public void MinimapRoadMeshFollowsTheCity()
@@ -771,7 +771,7 @@ public class MenuTests
 		Assert.True(mesh.size.x > 0 && mesh.size.z > 0, "no road mesh");
 	}
 
-	// Job 9 (disconnect): the second player's gamepad is pulled in a level: the game pauses and the
+	// Disconnect: the second player's gamepad is pulled in a level: the game pauses and the
 	// disconnect popup names that player; holding Back for about a second drops the player and
 	// opens the pause menu for the keyboard player (the dropped player's mech self-destructs).
 	[Fact]

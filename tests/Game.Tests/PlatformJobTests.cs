@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 3: boot, settings, saves, profile, stats and achievements, controllers, audio - each through the booted game.
+// Boot, settings, saves, profile, stats and achievements, controllers, audio - each through the booted game.
 public class PlatformJobTests
 {
 	static void ToTitleScreen()

@@ -8,8 +8,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 10's runs through the start: the key lines a user pipes into `dotnet run --project start` (the
-// scripts in the closing notes), taken by the start's own line handling (Program.Run / Program.Line) after
+// Runs through the start: the key lines a user pipes into `dotnet run --project start`, taken by the start's own line handling (Program.Run / Program.Line) after
 // the start's own boot, until Application.Quit or the frame count, as the process does.
 public class StartRunTests
 {
@@ -36,7 +35,7 @@ public class StartRunTests
 		return lines[i + 1].Substring(lines[i + 1].LastIndexOf(": ") + 2).TrimEnd();
 	}
 
-	// Run 1: join, SETTINGS > DISPLAY, LOCK MOUSE TO WINDOW turned ON, back out (saved on leaving), QUIT
+	// Join, SETTINGS > DISPLAY, LOCK MOUSE TO WINDOW turned ON, back out (saved on leaving), QUIT
 	// ends the process before its frames are up; the next start shows the setting ON.
 	[Fact]
 	public void SettingsChangedWithKeysAreBackAtTheNextStart()
@@ -53,7 +52,7 @@ public class StartRunTests
 		Assert.Equal("ON", ValueAfter(second, "LOCK MOUSE TO WINDOW"));
 	}
 
-	// Run 5: VERSUS opens the lobby, a gamepad joins, the keyboard player sets SCORE LIMIT to 1 (Q to the
+	// VERSUS opens the lobby, a gamepad joins, the keyboard player sets SCORE LIMIT to 1 (Q to the
 	// settings, down to it, left to Unlimited, right once; E back to the card), both ready; the match starts,
 	// the pad player aims at the keyboard player and fires: the kill reaches the score limit, the winner is
 	// announced, time stops and the results show, with the winner's name.
@@ -82,7 +81,7 @@ public class StartRunTests
 		Assert.Equal(0f, Time.timeScale);
 	}
 
-	// Run 6: on the title screen, gamepad button 6 held for over 3 s opens the MapSpammer scene, which
+	// On the title screen, gamepad button 6 held for over 3 s opens the MapSpammer scene, which
 	// generates maps one after another.
 	[Fact]
 	public void HoldingPadButtonSixOnTheTitleOpensTheMapSpammer()
@@ -91,7 +90,7 @@ public class StartRunTests
 		Assert.True(GameBoot.Logged("2 maps generated"), string.Join("\n", GameBoot.Log.TakeLast(10)));
 	}
 
-	// Run 8 (issue 17): a pad joins player one on the title; the line `pad 0 detach` unplugs it and the
+	// A pad joins player one on the title; the line `pad 0 detach` unplugs it and the
 	// disconnect popup names that player.
 	[Fact]
 	public void PadDetachLineShowsTheDisconnectPopupForItsPlayer()
@@ -100,7 +99,7 @@ public class StartRunTests
 		Assert.Contains("text Menu/Disconnect/Name: Player 1", output);
 	}
 
-	// Run 7: a key that no map binds and a name that is no key change nothing on the main menu; a file in
+	// A key that no map binds and a name that is no key change nothing on the main menu; a file in
 	// the save folder that is not a save is skipped (logged) and CAMPAIGN still lists the new-game row.
 	[Fact]
 	public void UnboundKeysAndABrokenSaveFileAreHarmless()
@@ -175,7 +174,7 @@ public class StartRunTests
 		return screen.ToString();
 	}
 
-	// Run 2: CAMPAIGN > NEW GAME plays the tutorial: the player shoots the enemies coming down the street, breaks
+	// CAMPAIGN > NEW GAME plays the tutorial: the player shoots the enemies coming down the street, breaks
 	// the Weapon car, stands on its part (the HOLD prompt shows) and holds E, walks down the street to the goal:
 	// the level menu, the game saved; back to the main menu, QUIT. The next start loads the save.
 	[Fact]
@@ -244,7 +243,7 @@ public class StartRunTests
 		Assert.Contains("CityName: OUTSKIRTS", output);
 	}
 
-	// Run 3: CAMPAIGN > NEW GAME (Casual) after the first game, the world map's first level with a gamepad
+	// CAMPAIGN > NEW GAME (Casual) after the first game, the world map's first level with a gamepad
 	// joined in the loadout. Both players go down the streets toward the goal, the keyboard player firing at
 	// the nearest enemy (or ahead when something stops him), the pad player following and firing past him,
 	// each rebuilding the other; the director's squads attack.
