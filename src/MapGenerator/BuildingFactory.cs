@@ -43,13 +43,13 @@ namespace MapGenerator
 			proceduralMesh.BeginEditMesh();
 			for (int i = 0; i < complexity; i++)
 			{
-				Vector3 vector = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius, 0f, Mathf.Sin((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius);
+				Vector3 bottomPosition = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius, 0f, Mathf.Sin((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius);
 				Vector3 position = new Vector3(Mathf.Cos((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius, height, Mathf.Sin((float)i * 360f / (float)complexity * Mathf.Deg2Rad) * radius);
 				// Each side adds a bottom vertex at index i*2 and a top vertex at index i*2+1. The
 				// triangle indices below depend on that order. The normal is the bottom position
 				// itself, so it is unit length only when radius is 1.
-				proceduralMesh.AddVertex(vector, vector, new Vector2((float)i / (float)complexity, 1f), bottomColor);
-				proceduralMesh.AddVertex(position, vector, new Vector2((float)i / (float)complexity, 0f), topColor);
+				proceduralMesh.AddVertex(bottomPosition, bottomPosition, new Vector2((float)i / (float)complexity, 1f), bottomColor);
+				proceduralMesh.AddVertex(position, bottomPosition, new Vector2((float)i / (float)complexity, 0f), topColor);
 				// The modulo joins the last side back to the first vertex pair and closes the
 				// ring.
 				proceduralMesh.AddTriangles(i * 2, i * 2 + 1, (i + 1) % complexity * 2 + 1);
@@ -82,10 +82,10 @@ namespace MapGenerator
 			// The curve's control points are the two spring points at height * arcHeightRatio and
 			// the two top corners. The curve starts and ends at the springs and bends toward the
 			// corners, so the arch apex stays below the full height.
-			Vector3 vector = new Vector3(width * -0.5f, height * arcHeightRatio, 0f);
-			Vector3 vector2 = new Vector3(width * 0.5f, height * arcHeightRatio, 0f);
-			Vector3 vector3 = new Vector3(width * -0.5f, height, 0f);
-			Vector3 vector4 = new Vector3(width * 0.5f, height, 0f);
+			Vector3 leftSpring = new Vector3(width * -0.5f, height * arcHeightRatio, 0f);
+			Vector3 rightSpring = new Vector3(width * 0.5f, height * arcHeightRatio, 0f);
+			Vector3 topLeft = new Vector3(width * -0.5f, height, 0f);
+			Vector3 topRight = new Vector3(width * 0.5f, height, 0f);
 			// The inner end of the recess uses the wall colour lerped 85% toward black. The trim's
 			// inner side, color2, goes a further half of the way to black.
 			Color color = Color.Lerp(wallColor, Color.black, 0.85f);
@@ -99,8 +99,8 @@ namespace MapGenerator
 				{
 					float t = (float)i / (float)complexity;
 					float t2 = (float)(i + 1) / (float)complexity;
-					Vector3 point = Bezier.GetPoint(vector, vector3, vector4, vector2, t);
-					Vector3 point2 = Bezier.GetPoint(vector, vector3, vector4, vector2, t2);
+					Vector3 point = Bezier.GetPoint(leftSpring, topLeft, topRight, rightSpring, t);
+					Vector3 point2 = Bezier.GetPoint(leftSpring, topLeft, topRight, rightSpring, t2);
 					if (i < complexity / 2)
 					{
 						array = new int[3]
@@ -144,17 +144,17 @@ namespace MapGenerator
 				{
 					proceduralMesh.AddVertex(new Vector3(0.5f * width, height, 0f), normal, texXScale, texYScale, wallColor, tangent),
 					proceduralMesh.AddVertex(new Vector3(-0.5f * width, height, 0f), normal, texXScale, texYScale, wallColor, tangent),
-					proceduralMesh.AddVertex(Bezier.GetPoint(vector, vector3, vector4, vector2, 0.5f), normal, texXScale, texYScale, wallColor, tangent)
+					proceduralMesh.AddVertex(Bezier.GetPoint(leftSpring, topLeft, topRight, rightSpring, 0.5f), normal, texXScale, texYScale, wallColor, tangent)
 				};
 				proceduralMesh.AddTriangles(array);
 				// These quads are the vertical inner faces of the face band. Each is faceHeight
 				// tall and hangs from a top corner, running back by depth.
 				AddQuad(proceduralMesh, new Vector3[4]
 				{
-					vector3,
-					vector3 - Vector3.up * faceHeight,
-					vector3 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
-					vector3 + new Vector3(0f, 0f, 0f - depth)
+					topLeft,
+					topLeft - Vector3.up * faceHeight,
+					topLeft - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
+					topLeft + new Vector3(0f, 0f, 0f - depth)
 				}, Vector3.one, new Color[4]
 				{
 					wallColor,
@@ -164,10 +164,10 @@ namespace MapGenerator
 				}, loopUV: true, planar: false, rotate90: true);
 				AddQuad(proceduralMesh, new Vector3[4]
 				{
-					vector4 - Vector3.up * faceHeight,
-					vector4,
-					vector4 + new Vector3(0f, 0f, 0f - depth),
-					vector4 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth)
+					topRight - Vector3.up * faceHeight,
+					topRight,
+					topRight + new Vector3(0f, 0f, 0f - depth),
+					topRight - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth)
 				}, Vector3.one, new Color[4]
 				{
 					wallColor,
@@ -183,10 +183,10 @@ namespace MapGenerator
 					Color color4 = Color.Lerp(color3, Color.black, 0.5f);
 					AddQuad(proceduralMesh, new Vector3[4]
 					{
-						vector3 - Vector3.up * faceHeight,
-						vector4 - Vector3.up * faceHeight,
-						vector4 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
-						vector3 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth)
+						topLeft - Vector3.up * faceHeight,
+						topRight - Vector3.up * faceHeight,
+						topRight - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
+						topLeft - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth)
 					}, Vector3.one, new Color[4]
 					{
 						color3,
@@ -196,10 +196,10 @@ namespace MapGenerator
 					}, loopUV: true, planar: true, rotate90: false);
 					AddQuad(proceduralMesh, new Vector3[4]
 					{
-						vector3 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
-						vector4 - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
-						vector4 + new Vector3(0f, 0f, 0f - depth),
-						vector3 + new Vector3(0f, 0f, 0f - depth)
+						topLeft - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
+						topRight - Vector3.up * faceHeight + new Vector3(0f, 0f, 0f - depth),
+						topRight + new Vector3(0f, 0f, 0f - depth),
+						topLeft + new Vector3(0f, 0f, 0f - depth)
 					}, Vector3.one, new Color[4]
 					{
 						color4,
@@ -209,19 +209,19 @@ namespace MapGenerator
 					}, loopUV: true, planar: false, rotate90: true);
 					// Every bar of one gateway shares this inset, a random 30% to 50% of the
 					// recess depth. The bars therefore line up in one plane.
-					float num2 = Random.Range(0.3f, 0.5f);
+					float barInset = Random.Range(0.3f, 0.5f);
 					GameObject gameObject3 = BuildTube(0.05f, width, arcTrimMaterial, color3, color3);
-					gameObject3.transform.position = vector3 - Vector3.up * faceHeight * 0.9f + new Vector3(0f, 0f, 0f - depth * num2);
+					gameObject3.transform.position = topLeft - Vector3.up * faceHeight * 0.9f + new Vector3(0f, 0f, 0f - depth * barInset);
 					gameObject3.transform.parent = proceduralMesh.transform;
 					// BuildTube makes its tube along +Y. Rotating -90° about Z lays it along +X,
 					// so a tube of length width spans the opening from its left corner.
 					gameObject3.transform.Rotate(0f, 0f, -90f);
 					GameObject gameObject4 = BuildTube(0.05f, width, arcTrimMaterial, color3, color3);
-					gameObject4.transform.position = vector3 - Vector3.up * faceHeight * 0.2f + new Vector3(0f, 0f, 0f - depth * num2);
+					gameObject4.transform.position = topLeft - Vector3.up * faceHeight * 0.2f + new Vector3(0f, 0f, 0f - depth * barInset);
 					gameObject4.transform.parent = proceduralMesh.transform;
 					gameObject4.transform.Rotate(0f, 0f, -90f);
 					GameObject gameObject5 = BuildTube(0.05f, width, arcTrimMaterial, color3, color3);
-					gameObject5.transform.position = vector3 - Vector3.up * faceHeight * 0.55f + new Vector3(0f, 0f, 0f - depth * num2);
+					gameObject5.transform.position = topLeft - Vector3.up * faceHeight * 0.55f + new Vector3(0f, 0f, 0f - depth * barInset);
 					gameObject5.transform.parent = proceduralMesh.transform;
 					gameObject5.transform.Rotate(0f, 0f, -90f);
 					// The bars sit at t = j/6 for j = 0..5, so they start at the left edge and
@@ -229,7 +229,7 @@ namespace MapGenerator
 					for (int j = 0; j < 6; j++)
 					{
 						GameObject gameObject6 = BuildTube(0.05f, faceHeight, arcTrimMaterial, color3, color4);
-						gameObject6.transform.position = Vector3.Lerp(vector3 - Vector3.up * faceHeight, vector4 - Vector3.up * faceHeight, (float)j / 6f) + new Vector3(0f, 0f, 0f - depth * num2);
+						gameObject6.transform.position = Vector3.Lerp(topLeft - Vector3.up * faceHeight, topRight - Vector3.up * faceHeight, (float)j / 6f) + new Vector3(0f, 0f, 0f - depth * barInset);
 						gameObject6.transform.parent = proceduralMesh.transform;
 					}
 				}
@@ -246,22 +246,22 @@ namespace MapGenerator
 				gameObject7.transform.localPosition = Vector3.zero;
 				proceduralMesh2.material = arcTrimMaterial;
 				proceduralMesh2.BeginEditMesh();
-				Vector3 vector5 = new Vector3(width * -0.5f + trimSize, height * arcHeightRatio, 0f);
-				Vector3 vector6 = new Vector3(width * 0.5f - trimSize, height * arcHeightRatio, 0f);
-				Vector3 vector7 = new Vector3(width * -0.5f + trimSize, height - trimSize, 0f);
-				Vector3 vector8 = new Vector3(width * 0.5f - trimSize, height - trimSize, 0f);
-				Vector3 vector9 = new Vector3(width * -0.5f - trimSize, height * arcHeightRatio, 0f);
-				Vector3 vector10 = new Vector3(width * 0.5f + trimSize, height * arcHeightRatio, 0f);
-				Vector3 vector11 = new Vector3(width * -0.5f - trimSize, height + trimSize, 0f);
-				Vector3 vector12 = new Vector3(width * 0.5f + trimSize, height + trimSize, 0f);
+				Vector3 innerLeftSpring = new Vector3(width * -0.5f + trimSize, height * arcHeightRatio, 0f);
+				Vector3 innerRightSpring = new Vector3(width * 0.5f - trimSize, height * arcHeightRatio, 0f);
+				Vector3 innerTopLeft = new Vector3(width * -0.5f + trimSize, height - trimSize, 0f);
+				Vector3 innerTopRight = new Vector3(width * 0.5f - trimSize, height - trimSize, 0f);
+				Vector3 outerLeftSpring = new Vector3(width * -0.5f - trimSize, height * arcHeightRatio, 0f);
+				Vector3 outerRightSpring = new Vector3(width * 0.5f + trimSize, height * arcHeightRatio, 0f);
+				Vector3 outerTopLeft = new Vector3(width * -0.5f - trimSize, height + trimSize, 0f);
+				Vector3 outerTopRight = new Vector3(width * 0.5f + trimSize, height + trimSize, 0f);
 				for (int k = 0; k < complexity; k++)
 				{
 					float t3 = (float)k / (float)complexity;
 					float t4 = (float)(k + 1) / (float)complexity;
-					Vector3 point3 = Bezier.GetPoint(vector5, vector7, vector8, vector6, t3);
-					Vector3 point4 = Bezier.GetPoint(vector5, vector7, vector8, vector6, t4);
-					Vector3 point5 = Bezier.GetPoint(vector9, vector11, vector12, vector10, t3);
-					Vector3 point6 = Bezier.GetPoint(vector9, vector11, vector12, vector10, t4);
+					Vector3 point3 = Bezier.GetPoint(innerLeftSpring, innerTopLeft, innerTopRight, innerRightSpring, t3);
+					Vector3 point4 = Bezier.GetPoint(innerLeftSpring, innerTopLeft, innerTopRight, innerRightSpring, t4);
+					Vector3 point5 = Bezier.GetPoint(outerLeftSpring, outerTopLeft, outerTopRight, outerRightSpring, t3);
+					Vector3 point6 = Bezier.GetPoint(outerLeftSpring, outerTopLeft, outerTopRight, outerRightSpring, t4);
 					// This is the front face of the trim band, between the inner and outer curves.
 					// It sits trimSize/2 in front of the wall plane.
 					array = new int[4]
@@ -297,58 +297,58 @@ namespace MapGenerator
 				// the curve already starts at the ground, so there is nothing to fill.
 				if (arcHeightRatio > 0f & buildSupports)
 				{
-					Vector3 vector13 = new Vector3(width * -0.5f + trimSize, 0f, 0f);
-					Vector3 vector14 = new Vector3(width * -0.5f - trimSize, 0f, 0f);
+					Vector3 supportInnerBase = new Vector3(width * -0.5f + trimSize, 0f, 0f);
+					Vector3 supportOuterBase = new Vector3(width * -0.5f - trimSize, 0f, 0f);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector9 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector5 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerLeftSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(innerLeftSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[2], array[1], array[0], array[3], array[2]);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector5 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector5 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(innerLeftSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(innerLeftSpring + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[2], array[1], array[0], array[3], array[2]);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector9 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector9 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerLeftSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerLeftSpring + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[1], array[2], array[0], array[2], array[3]);
 					// The right support mirrors the left one. The inner edge moves to +width/2 -
 					// trimSize and the outer edge to +width/2 + trimSize.
-					vector13 = new Vector3(width * 0.5f - trimSize, 0f, 0f);
-					vector14 = new Vector3(width * 0.5f + trimSize, 0f, 0f);
+					supportInnerBase = new Vector3(width * 0.5f - trimSize, 0f, 0f);
+					supportOuterBase = new Vector3(width * 0.5f + trimSize, 0f, 0f);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector10 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector6 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerRightSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(innerRightSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[1], array[2], array[0], array[2], array[3]);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector10 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector10 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector14 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerRightSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(outerRightSpring + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(supportOuterBase + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[2], array[1], array[0], array[3], array[2]);
 					array = new int[4]
 					{
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector6 + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
-						proceduralMesh2.AddVertex(vector6 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
-						proceduralMesh2.AddVertex(vector13 + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(0f, 0f), trimColor),
+						proceduralMesh2.AddVertex(innerRightSpring + new Vector3(0f, 0f, trimSize * 0.5f), normal, new Vector2(1f, 0f), trimColor),
+						proceduralMesh2.AddVertex(innerRightSpring + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(1f, 1f), trimColor),
+						proceduralMesh2.AddVertex(supportInnerBase + new Vector3(0f, 0f, (0f - trimSize) * 0.5f), normal, new Vector2(0f, 1f), trimColor)
 					};
 					proceduralMesh2.AddTriangles(array[0], array[1], array[2], array[0], array[2], array[3]);
 				}
@@ -373,37 +373,37 @@ namespace MapGenerator
 			proceduralMesh.material = wallMaterial;
 			proceduralMesh.BeginEditMesh();
 			Color color = Color.Lerp(wallColor, Color.black, 0.5f);
-			Vector3 vector = new Vector3(width * -0.5f, 0f, 0f);
-			Vector3 vector2 = new Vector3(width * 0.5f, 0f, 0f);
-			Vector3 vector3 = new Vector3(width * -0.5f, height, 0f);
-			Vector3 vector4 = new Vector3(width * 0.5f, height, 0f);
-			Vector3 vector5 = new Vector3(width * -0.5f + edgeSize, 0f, 0f);
-			Vector3 vector6 = new Vector3(width * 0.5f - edgeSize, 0f, 0f);
-			Vector3 vector7 = new Vector3(width * -0.5f + edgeSize, height - edgeSize, 0f);
-			Vector3 vector8 = new Vector3(width * 0.5f - edgeSize, height - edgeSize, 0f);
+			Vector3 outerBottomLeft = new Vector3(width * -0.5f, 0f, 0f);
+			Vector3 outerBottomRight = new Vector3(width * 0.5f, 0f, 0f);
+			Vector3 outerTopLeft = new Vector3(width * -0.5f, height, 0f);
+			Vector3 outerTopRight = new Vector3(width * 0.5f, height, 0f);
+			Vector3 innerBottomLeft = new Vector3(width * -0.5f + edgeSize, 0f, 0f);
+			Vector3 innerBottomRight = new Vector3(width * 0.5f - edgeSize, 0f, 0f);
+			Vector3 innerTopLeft = new Vector3(width * -0.5f + edgeSize, height - edgeSize, 0f);
+			Vector3 innerTopRight = new Vector3(width * 0.5f - edgeSize, height - edgeSize, 0f);
 			// Vertices 0–7 are the outer and inner frame corners on the wall plane. The triangle
 			// list below forms the left, top and right bands of the frame from them.
-			proceduralMesh.AddVertex(vector, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector3, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector7, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector5, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector6, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector8, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector4, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector2, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
-			proceduralMesh.AddVertex(vector7 + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
-			proceduralMesh.AddVertex(vector5 + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
-			proceduralMesh.AddVertex(vector6 + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
-			proceduralMesh.AddVertex(vector8 + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
+			proceduralMesh.AddVertex(outerBottomLeft, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(outerTopLeft, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(innerTopLeft, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(innerBottomLeft, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(innerBottomRight, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(innerTopRight, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(outerTopRight, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(outerBottomRight, new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, trimColor, Vector4.one);
+			proceduralMesh.AddVertex(innerTopLeft + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
+			proceduralMesh.AddVertex(innerBottomLeft + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
+			proceduralMesh.AddVertex(innerBottomRight + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
+			proceduralMesh.AddVertex(innerTopRight + new Vector3(0f, 0f, 0f - depth), new Vector3(0f, 0f, 1f), wallTexSizeX, wallTexSizeY, Color.Lerp(wallColor, Color.black, 0.5f), Vector4.one, planar: true);
 			proceduralMesh.AddTriangles(0, 3, 2, 0, 2, 1, 2, 6, 1, 2, 5, 6, 4, 7, 6, 4, 6, 5);
 			// These are the recess side walls and ceiling, running from the inner frame edge back
 			// by depth. They darken toward the back.
 			AddQuad(proceduralMesh, new Vector3[4]
 			{
-				vector5,
-				vector5 + new Vector3(0f, 0f, 0f - depth),
-				vector7 + new Vector3(0f, 0f, 0f - depth),
-				vector7
+				innerBottomLeft,
+				innerBottomLeft + new Vector3(0f, 0f, 0f - depth),
+				innerTopLeft + new Vector3(0f, 0f, 0f - depth),
+				innerTopLeft
 			}, new Vector3(1f, 0f, 0f), new Color[4]
 			{
 				wallColor,
@@ -413,10 +413,10 @@ namespace MapGenerator
 			}, loopUV: true, planar: false, rotate90: true);
 			AddQuad(proceduralMesh, new Vector3[4]
 			{
-				vector6 + new Vector3(0f, 0f, 0f - depth),
-				vector6,
-				vector8,
-				vector8 + new Vector3(0f, 0f, 0f - depth)
+				innerBottomRight + new Vector3(0f, 0f, 0f - depth),
+				innerBottomRight,
+				innerTopRight,
+				innerTopRight + new Vector3(0f, 0f, 0f - depth)
 			}, new Vector3(-1f, 0f, 0f), new Color[4]
 			{
 				color,
@@ -426,10 +426,10 @@ namespace MapGenerator
 			}, loopUV: true, planar: false, rotate90: true);
 			AddQuad(proceduralMesh, new Vector3[4]
 			{
-				vector7 + new Vector3(0f, 0f, 0f - depth),
-				vector8 + new Vector3(0f, 0f, 0f - depth),
-				vector8,
-				vector7
+				innerTopLeft + new Vector3(0f, 0f, 0f - depth),
+				innerTopRight + new Vector3(0f, 0f, 0f - depth),
+				innerTopRight,
+				innerTopLeft
 			}, new Vector3(0f, -1f, 0f), new Color[4]
 			{
 				color,
@@ -439,10 +439,10 @@ namespace MapGenerator
 			}, loopUV: true, planar: true, rotate90: true);
 			AddQuad(proceduralMesh, new Vector3[4]
 			{
-				vector6 + new Vector3(0f, 0f, 0f - depth),
-				vector8 + new Vector3(0f, 0f, 0f - depth),
-				vector7 + new Vector3(0f, 0f, 0f - depth),
-				vector5 + new Vector3(0f, 0f, 0f - depth)
+				innerBottomRight + new Vector3(0f, 0f, 0f - depth),
+				innerTopRight + new Vector3(0f, 0f, 0f - depth),
+				innerTopLeft + new Vector3(0f, 0f, 0f - depth),
+				innerBottomLeft + new Vector3(0f, 0f, 0f - depth)
 			}, new Vector3(0f, -1f, 0f), new Color[4]
 			{
 				color,
@@ -456,10 +456,10 @@ namespace MapGenerator
 			Color obj = Color.Lerp(color2, Color.black, 0.5f);
 			AddQuad(proceduralMesh, new Vector3[4]
 			{
-				vector6 + new Vector3(-0.2f, 0f, 0f - depth + 0.05f),
-				vector8 + new Vector3(-0.2f, -0.2f, 0f - depth + 0.05f),
-				vector7 + new Vector3(0.2f, -0.2f, 0f - depth + 0.05f),
-				vector5 + new Vector3(0.2f, 0f, 0f - depth + 0.05f)
+				innerBottomRight + new Vector3(-0.2f, 0f, 0f - depth + 0.05f),
+				innerTopRight + new Vector3(-0.2f, -0.2f, 0f - depth + 0.05f),
+				innerTopLeft + new Vector3(0.2f, -0.2f, 0f - depth + 0.05f),
+				innerBottomLeft + new Vector3(0.2f, 0f, 0f - depth + 0.05f)
 			}, new Vector3(0f, -1f, 0f), new Color[4]
 			{
 				color2,
@@ -475,10 +475,10 @@ namespace MapGenerator
 			{
 				AddQuad(proceduralMesh, new Vector3[4]
 				{
-					vector5 + Vector3.up * stairHeight * i + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
-					vector6 + Vector3.up * stairHeight * i + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
-					vector6 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
-					vector5 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i)
+					innerBottomLeft + Vector3.up * stairHeight * i + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
+					innerBottomRight + Vector3.up * stairHeight * i + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
+					innerBottomRight + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
+					innerBottomLeft + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i)
 				}, new Vector3(0f, 0f, -1f), new Color[4]
 				{
 					color3,
@@ -488,10 +488,10 @@ namespace MapGenerator
 				}, loopUV: true, planar: false, rotate90: false);
 				AddQuad(proceduralMesh, new Vector3[4]
 				{
-					vector5 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
-					vector6 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
-					vector6 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)(i + 1)),
-					vector5 + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)(i + 1))
+					innerBottomLeft + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
+					innerBottomRight + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)i),
+					innerBottomRight + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)(i + 1)),
+					innerBottomLeft + Vector3.up * stairHeight * (i + 1) + new Vector3(0f, 0f, (0f - stairDepth) * (float)(i + 1))
 				}, new Vector3(0f, 1f, 0f), new Color[4]
 				{
 					stairsColor,
@@ -632,23 +632,23 @@ namespace MapGenerator
 			proceduralMesh.BeginEditMesh();
 			// Each cell is height/cells tall. For example, height 3 with 6 cells gives cells of
 			// 0.5.
-			float num = height / (float)cells;
+			float cellHeight = height / (float)cells;
 			// This is the angle step. With squash 0.75 and 5 segments, 360 * 0.25 / 5 = 18°, so
 			// the j = 0..5 points sweep 90°.
-			float num2 = 360f * (1f - squash) / (float)complexity;
+			float angleStep = 360f * (1f - squash) / (float)complexity;
 			for (int i = 0; i < cells; i++)
 			{
-				int num3 = proceduralMesh.AddVertex(new Vector3(0f, (float)i * num + num, 0f), Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
+				int capCenterIndex = proceduralMesh.AddVertex(new Vector3(0f, (float)i * cellHeight + cellHeight, 0f), Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
 				Vector3[] array = new Vector3[complexity + 1];
 				Vector3[] array2 = new Vector3[complexity + 1];
 				for (int j = 0; j <= complexity; j++)
 				{
 					// The first ring uses bottomRadius, the last ring topRadius, and the rings
 					// between alternate radius0 (even) and radius1 (odd).
-					float num4 = ((i == 0) ? bottomRadius : ((i == cells - 1) ? topRadius : ((i % 2 == 0) ? radius0 : radius1)));
-					Vector3 vector = new Vector3(Mathf.Cos((float)j * num2 * Mathf.Deg2Rad) * num4, (float)i * num, Mathf.Sin((float)j * num2 * Mathf.Deg2Rad) * num4);
-					array[j] = vector;
-					array2[j] = vector;
+					float ringRadius = ((i == 0) ? bottomRadius : ((i == cells - 1) ? topRadius : ((i % 2 == 0) ? radius0 : radius1)));
+					Vector3 ringPoint = new Vector3(Mathf.Cos((float)j * angleStep * Mathf.Deg2Rad) * ringRadius, (float)i * cellHeight, Mathf.Sin((float)j * angleStep * Mathf.Deg2Rad) * ringRadius);
+					array[j] = ringPoint;
+					array2[j] = ringPoint;
 					// The normals are the ring points flattened to y = 0, so they point straight
 					// out from the axis.
 					array2[j].y = 0f;
@@ -657,24 +657,24 @@ namespace MapGenerator
 				{
 					// Wrapping to 0 joins the last point back to the first. For a partial sweep
 					// this adds a flat face that closes the shape.
-					int num5 = (k + 1) % (complexity + 1);
+					int nextIndex = (k + 1) % (complexity + 1);
 					AddQuad(proceduralMesh, new Vector3[4]
 					{
 						array[k],
-						array[k] + Vector3.up * num,
-						array[num5] + Vector3.up * num,
-						array[num5]
+						array[k] + Vector3.up * cellHeight,
+						array[nextIndex] + Vector3.up * cellHeight,
+						array[nextIndex]
 					}, new Vector3[4]
 					{
 						array2[k].normalized,
 						array2[k].normalized,
-						array2[num5].normalized,
-						array2[num5].normalized
+						array2[nextIndex].normalized,
+						array2[nextIndex].normalized
 					}, color);
-					int num6 = proceduralMesh.AddVertex(array[k] + Vector3.up * num, Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
-					int num7 = proceduralMesh.AddVertex(array[num5] + Vector3.up * num, Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
+					int topVertex = proceduralMesh.AddVertex(array[k] + Vector3.up * cellHeight, Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
+					int nextTopVertex = proceduralMesh.AddVertex(array[nextIndex] + Vector3.up * cellHeight, Vector3.up, 1f, 1f, color, Vector4.one, planar: true);
 					// This fans a cap from the centre of the cell's top to every top edge.
-					proceduralMesh.AddTriangles(num3, num7, num6);
+					proceduralMesh.AddTriangles(capCenterIndex, nextTopVertex, topVertex);
 				}
 			}
 			proceduralMesh.EndEditMesh();
@@ -890,38 +890,38 @@ namespace MapGenerator
 			default:
 			{
 				float y = 0f;
-				Vector3 vector = new Vector3(width * -0.5f, y, 0f);
-				Vector3 vector2 = new Vector3(width * 0.5f, y, 0f);
+				Vector3 wallLeft = new Vector3(width * -0.5f, y, 0f);
+				Vector3 wallRight = new Vector3(width * 0.5f, y, 0f);
 				// The flat shade drops 0.2, then 0.1, then 0.033 at a third, two thirds and all of
 				// depth. This makes it steeper near the wall.
 				y -= 0.2f;
-				Vector3 vector3 = new Vector3(width * -0.5f, y, depth * 0.33f);
-				Vector3 vector4 = new Vector3(width * 0.5f, y, depth * 0.33f);
+				Vector3 nearLeft = new Vector3(width * -0.5f, y, depth * 0.33f);
+				Vector3 nearRight = new Vector3(width * 0.5f, y, depth * 0.33f);
 				y -= 0.1f;
-				Vector3 vector5 = new Vector3(width * -0.5f, y, depth * 0.66f);
-				Vector3 vector6 = new Vector3(width * 0.5f, y, depth * 0.66f);
+				Vector3 midLeft = new Vector3(width * -0.5f, y, depth * 0.66f);
+				Vector3 midRight = new Vector3(width * 0.5f, y, depth * 0.66f);
 				y -= 0.033f;
-				Vector3 vector7 = new Vector3(width * -0.5f, y, depth);
-				Vector3 vector8 = new Vector3(width * 0.5f, y, depth);
+				Vector3 edgeLeft = new Vector3(width * -0.5f, y, depth);
+				Vector3 edgeRight = new Vector3(width * 0.5f, y, depth);
 				int[] triangles = new int[8]
 				{
-					proceduralMesh.AddVertex(vector, Vector3.up, 1f, 1f, Color.gray, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector2, Vector3.up, 1f, 1f, Color.gray, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector3, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector4, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector5, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector6, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector7, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
-					proceduralMesh.AddVertex(vector8, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true)
+					proceduralMesh.AddVertex(wallLeft, Vector3.up, 1f, 1f, Color.gray, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(wallRight, Vector3.up, 1f, 1f, Color.gray, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(nearLeft, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(nearRight, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(midLeft, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(midRight, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(edgeLeft, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true),
+					proceduralMesh.AddVertex(edgeRight, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true)
 				};
 				proceduralMesh.AddTriangles(0, 2, 3, 0, 3, 1, 2, 4, 5, 2, 5, 3, 4, 6, 7, 4, 7, 5);
 				// This is the front valance, hanging 0.25 below the outer edge.
 				AddQuad(proceduralMesh, new Vector3[4]
 				{
-					vector8,
-					vector7,
-					vector7 + Vector3.down * 0.25f,
-					vector8 + Vector3.down * 0.25f
+					edgeRight,
+					edgeLeft,
+					edgeLeft + Vector3.down * 0.25f,
+					edgeRight + Vector3.down * 0.25f
 				}, Vector3.up, Color.white);
 				break;
 			}
@@ -930,19 +930,19 @@ namespace MapGenerator
 			case 3:
 			{
 				int s = 6;
-				Vector3 vector9 = new Vector3(0f, 0f - depth, 0f);
-				int num2;
+				Vector3 arcCenter = new Vector3(0f, 0f - depth, 0f);
+				int rightHinge;
 				for (int j = 0; j < s; j++)
 				{
 					// 90 / s is integer division and gives 15. The angles run 0° to 75° in 15°
 					// steps, so the curve stops short of a full quarter turn.
-					Vector3 vector10 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(j * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(j * (90 / s)) * Mathf.Deg2Rad));
-					proceduralMesh.AddVertex(vector10 + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
-					proceduralMesh.AddVertex(vector10 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
+					Vector3 curvePoint = arcCenter + depth * new Vector3(0f, Mathf.Cos((float)(j * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(j * (90 / s)) * Mathf.Deg2Rad));
+					proceduralMesh.AddVertex(curvePoint + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
+					proceduralMesh.AddVertex(curvePoint + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)j * 0.33f), (j == 0) ? Color.gray : Color.white);
 				}
-				int num = s - 1;
-				int[] triangles2 = new int[num * 6];
-				for (int k = 0; k < num; k++)
+				int segmentCount = s - 1;
+				int[] triangles2 = new int[segmentCount * 6];
+				for (int k = 0; k < segmentCount; k++)
 				{
 					triangles2[k * 6] = k * 2;
 					triangles2[k * 6 + 1] = k * 2 + 2;
@@ -954,18 +954,18 @@ namespace MapGenerator
 				proceduralMesh.AddTriangles(triangles2);
 				// These are the hinge points at each end. The side caps below fan from them to the
 				// repeated curve vertices.
-				int num3 = proceduralMesh.AddVertex(vector9 + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, Vector2.zero, Color.white);
-				num2 = proceduralMesh.AddVertex(vector9 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, Vector2.zero, Color.white);
+				int leftHinge = proceduralMesh.AddVertex(arcCenter + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, Vector2.zero, Color.white);
+				rightHinge = proceduralMesh.AddVertex(arcCenter + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, Vector2.zero, Color.white);
 				for (int l = 0; l < s; l++)
 				{
-					Vector3 vector11 = vector9 + depth * new Vector3(0f, Mathf.Cos((float)(l * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(l * (90 / s)) * Mathf.Deg2Rad));
-					proceduralMesh.AddVertex(vector11 + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
-					proceduralMesh.AddVertex(vector11 + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
+					Vector3 capCurvePoint = arcCenter + depth * new Vector3(0f, Mathf.Cos((float)(l * (90 / s)) * Mathf.Deg2Rad), Mathf.Sin((float)(l * (90 / s)) * Mathf.Deg2Rad));
+					proceduralMesh.AddVertex(capCurvePoint + new Vector3((0f - width) * 0.5f, 0f, 0f), Vector3.up, new Vector2((0f - width) * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
+					proceduralMesh.AddVertex(capCurvePoint + new Vector3(width * 0.5f, 0f, 0f), Vector3.up, new Vector2(width * 0.5f, depth * (float)l * 0.33f), (l == 0) ? Color.gray : Color.white);
 				}
-				for (int m = 0; m < num + 1; m++)
+				for (int m = 0; m < segmentCount + 1; m++)
 				{
-					proceduralMesh.AddTriangles(num3, num3 + (m + 1) * 2, num3 + m * 2);
-					proceduralMesh.AddTriangles(num2, num2 + m * 2, num2 + (m + 1) * 2);
+					proceduralMesh.AddTriangles(leftHinge, leftHinge + (m + 1) * 2, leftHinge + m * 2);
+					proceduralMesh.AddTriangles(rightHinge, rightHinge + m * 2, rightHinge + (m + 1) * 2);
 				}
 				break;
 			}
@@ -1040,33 +1040,33 @@ namespace MapGenerator
 			proceduralMesh = gameObject2.AddComponent<ProceduralMesh>();
 			proceduralMesh.material = settings.wallHighlight;
 			proceduralMesh.BeginEditMesh();
-			float num = 0.125f;
-			float num2 = 0.25f;
+			float edgeWidth = 0.125f;
+			float edgeHeight = 0.25f;
 			// Slot j holds five vertices around corner j+1. They are offset along the bisector of
 			// the two adjacent edge normals, giving an edge 0.125 wide and 0.25 tall.
 			for (int j = 0; j < building.corners.Length; j++)
 			{
-				int num3 = (j + 1) % building.corners.Length;
-				int num4 = (num3 + 1) % building.corners.Length;
-				Vector3 normalized = Vector3.Cross(Vector3.up, (building.corners[num3] - building.corners[j]).normalized);
-				Vector3 normalized2 = Vector3.Cross(Vector3.up, (building.corners[num4] - building.corners[num3]).normalized);
-				Vector3 vector = (normalized + normalized2).normalized;
-				proceduralMesh.AddVertex(building.corners[num3] - vector * num * 0.5f - Vector3.up * num2 * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
-				proceduralMesh.AddVertex(building.corners[num3] - vector * num * 0.5f + Vector3.up * num2 * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
-				proceduralMesh.AddVertex(building.corners[num3] + vector * num * 0.5f + Vector3.up * num2 * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
-				proceduralMesh.AddVertex(building.corners[num3] + vector * num * 0.5f + Vector3.up * num2 * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one);
-				proceduralMesh.AddVertex(building.corners[num3] + vector * num * 0.5f - Vector3.up * num2 * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one);
+				int cornerIndex = (j + 1) % building.corners.Length;
+				int nextCornerIndex = (cornerIndex + 1) % building.corners.Length;
+				Vector3 normalized = Vector3.Cross(Vector3.up, (building.corners[cornerIndex] - building.corners[j]).normalized);
+				Vector3 normalized2 = Vector3.Cross(Vector3.up, (building.corners[nextCornerIndex] - building.corners[cornerIndex]).normalized);
+				Vector3 bisector = (normalized + normalized2).normalized;
+				proceduralMesh.AddVertex(building.corners[cornerIndex] - bisector * edgeWidth * 0.5f - Vector3.up * edgeHeight * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
+				proceduralMesh.AddVertex(building.corners[cornerIndex] - bisector * edgeWidth * 0.5f + Vector3.up * edgeHeight * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
+				proceduralMesh.AddVertex(building.corners[cornerIndex] + bisector * edgeWidth * 0.5f + Vector3.up * edgeHeight * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one, planar: true);
+				proceduralMesh.AddVertex(building.corners[cornerIndex] + bisector * edgeWidth * 0.5f + Vector3.up * edgeHeight * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one);
+				proceduralMesh.AddVertex(building.corners[cornerIndex] + bisector * edgeWidth * 0.5f - Vector3.up * edgeHeight * 0.5f, Vector3.up, 1f, 1f, Color.white, Vector4.one);
 			}
 			for (int k = 0; k < building.corners.Length; k++)
 			{
-				int num5 = (k + 1) % building.corners.Length;
+				int nextSlot = (k + 1) % building.corners.Length;
 				for (int l = 0; l < 2; l++)
 				{
 					// Consecutive corners' five-vertex groups are joined into inner-side, top and
 					// outer-side strips.
-					proceduralMesh.AddQuad(k * 5 + l + 1, k * 5 + l, num5 * 5 + l, num5 * 5 + l + 1);
+					proceduralMesh.AddQuad(k * 5 + l + 1, k * 5 + l, nextSlot * 5 + l, nextSlot * 5 + l + 1);
 				}
-				proceduralMesh.AddQuad(k * 5 + 4, k * 5 + 3, num5 * 5 + 3, num5 * 5 + 4);
+				proceduralMesh.AddQuad(k * 5 + 4, k * 5 + 3, nextSlot * 5 + 3, nextSlot * 5 + 4);
 			}
 			proceduralMesh.EndEditMesh();
 			gameObject2.transform.parent = gameObject.transform;
@@ -1112,27 +1112,27 @@ namespace MapGenerator
 					continue;
 				}
 				// A corner on a primary wall also accepts StreetEdge props.
-				bool flag = building.primaryWalls[m];
-				RoofProp roofProp2 = settings.GetRoofProp(RoofProp.PlacementMode.Corner | (flag ? RoofProp.PlacementMode.StreetEdge : RoofProp.PlacementMode.Default));
+				bool isPrimaryWall = building.primaryWalls[m];
+				RoofProp roofProp2 = settings.GetRoofProp(RoofProp.PlacementMode.Corner | (isPrimaryWall ? RoofProp.PlacementMode.StreetEdge : RoofProp.PlacementMode.Default));
 				if (null == roofProp2)
 				{
 					continue;
 				}
-				int num6 = (m + 1) % building.corners.Length;
-				Vector3 vector2 = building.corners[m];
-				Vector3 vector3 = building.corners[num6];
+				int nextCornerIndex = (m + 1) % building.corners.Length;
+				Vector3 edgeStart = building.corners[m];
+				Vector3 edgeEnd = building.corners[nextCornerIndex];
 				Vector3 aVGCenter2 = building.AVGCenter;
 				Vector3 position = Vector3.zero;
 				if (roofProp2.placementMode == RoofProp.PlacementMode.StreetEdge)
 				{
 					// Street-edge props go at the edge midpoint. All others go at the centroid of
 					// the triangle formed by the edge and the building centre.
-					position = vector2 + (vector3 - vector2) * 0.5f;
+					position = edgeStart + (edgeEnd - edgeStart) * 0.5f;
 					position.y = 0.1f;
 				}
 				else
 				{
-					position = (vector2 + vector3 + aVGCenter2) / 3f;
+					position = (edgeStart + edgeEnd + aVGCenter2) / 3f;
 					position.y = 0.1f;
 				}
 				Quaternion q = Quaternion.identity;
@@ -1144,7 +1144,7 @@ namespace MapGenerator
 				case RoofProp.RotationMode.Wall:
 					// This is the edge direction as a yaw plus 90°, so the prop faces across the
 					// wall.
-					q = Quaternion.Euler(0f, Mathf.Atan2(vector3.x - vector2.x, vector3.z - vector2.z) * 57.29578f + 90f, 0f);
+					q = Quaternion.Euler(0f, Mathf.Atan2(edgeEnd.x - edgeStart.x, edgeEnd.z - edgeStart.z) * 57.29578f + 90f, 0f);
 					break;
 				case RoofProp.RotationMode.StreetAvg:
 					q = Quaternion.Euler(0f, Mathf.Atan2(building.AVGNormal.x, building.AVGNormal.z) * 57.29578f, 0f);
@@ -1154,9 +1154,9 @@ namespace MapGenerator
 				// other modes the box is moved to the origin.
 				if (roofProp2.placementMode == RoofProp.PlacementMode.Default)
 				{
-					boxCollider.transform.position = vector2 + (vector3 - vector2) * 0.5f;
-					boxCollider.transform.rotation = Quaternion.Euler(0f, Mathf.Atan2(vector3.x - vector2.x, vector3.z - vector2.z) * 57.29578f + 90f, 0f);
-					boxCollider.size = new Vector3(Vector3.Distance(vector2, vector3), 1f, 0.2f);
+					boxCollider.transform.position = edgeStart + (edgeEnd - edgeStart) * 0.5f;
+					boxCollider.transform.rotation = Quaternion.Euler(0f, Mathf.Atan2(edgeEnd.x - edgeStart.x, edgeEnd.z - edgeStart.z) * 57.29578f + 90f, 0f);
+					boxCollider.size = new Vector3(Vector3.Distance(edgeStart, edgeEnd), 1f, 0.2f);
 				}
 				else
 				{
@@ -1190,18 +1190,18 @@ namespace MapGenerator
 		{
 			if (loopUV)
 			{
-				int num = mesh.AddVertex(corners[0], normal, 1f, 1f, color, Vector4.one, planar);
+				int firstVertex = mesh.AddVertex(corners[0], normal, 1f, 1f, color, Vector4.one, planar);
 				mesh.AddVertex(corners[1], normal, 1f, 1f, color, Vector4.one, planar);
 				mesh.AddVertex(corners[2], normal, 1f, 1f, color, Vector4.one, planar);
 				mesh.AddVertex(corners[3], normal, 1f, 1f, color, Vector4.one, planar);
-				mesh.AddTriangles(num, num + 1, num + 2, num, num + 2, num + 3);
+				mesh.AddTriangles(firstVertex, firstVertex + 1, firstVertex + 2, firstVertex, firstVertex + 2, firstVertex + 3);
 				return;
 			}
-			int num2 = mesh.AddVertex(corners[0], normal, Vector2.zero, color);
+			int firstFixedUvVertex = mesh.AddVertex(corners[0], normal, Vector2.zero, color);
 			mesh.AddVertex(corners[1], normal, new Vector2(1f, 0f), color);
 			mesh.AddVertex(corners[2], normal, new Vector2(1f, 1f), color);
 			mesh.AddVertex(corners[3], normal, new Vector2(0f, 1f), color);
-			mesh.AddTriangles(num2, num2 + 1, num2 + 2, num2, num2 + 2, num2 + 3);
+			mesh.AddTriangles(firstFixedUvVertex, firstFixedUvVertex + 1, firstFixedUvVertex + 2, firstFixedUvVertex, firstFixedUvVertex + 2, firstFixedUvVertex + 3);
 		}
 
 		/// <summary>
@@ -1212,18 +1212,18 @@ namespace MapGenerator
 		{
 			if (loopUV)
 			{
-				int num = mesh.AddVertex(corners[0], normal, 1f, 1f, color[0], Vector4.one, planar, rotate90);
+				int firstVertex = mesh.AddVertex(corners[0], normal, 1f, 1f, color[0], Vector4.one, planar, rotate90);
 				mesh.AddVertex(corners[1], normal, 1f, 1f, color[1], Vector4.one, planar, rotate90);
 				mesh.AddVertex(corners[2], normal, 1f, 1f, color[2], Vector4.one, planar, rotate90);
 				mesh.AddVertex(corners[3], normal, 1f, 1f, color[3], Vector4.one, planar, rotate90);
-				mesh.AddTriangles(num, num + 1, num + 2, num, num + 2, num + 3);
+				mesh.AddTriangles(firstVertex, firstVertex + 1, firstVertex + 2, firstVertex, firstVertex + 2, firstVertex + 3);
 				return;
 			}
-			int num2 = mesh.AddVertex(corners[0], normal, Vector2.zero, color[0]);
+			int firstFixedUvVertex = mesh.AddVertex(corners[0], normal, Vector2.zero, color[0]);
 			mesh.AddVertex(corners[1], normal, new Vector2(1f, 0f), color[1]);
 			mesh.AddVertex(corners[2], normal, new Vector2(1f, 1f), color[2]);
 			mesh.AddVertex(corners[3], normal, new Vector2(0f, 1f), color[3]);
-			mesh.AddTriangles(num2, num2 + 1, num2 + 2, num2, num2 + 2, num2 + 3);
+			mesh.AddTriangles(firstFixedUvVertex, firstFixedUvVertex + 1, firstFixedUvVertex + 2, firstFixedUvVertex, firstFixedUvVertex + 2, firstFixedUvVertex + 3);
 		}
 
 		/// <summary>
@@ -1231,11 +1231,11 @@ namespace MapGenerator
 		/// </summary>
 		private static void AddQuad(ProceduralMesh mesh, Vector3[] corners, Vector3[] normal, Color color)
 		{
-			int num = mesh.AddVertex(corners[0], normal[0], Vector2.zero, color);
+			int firstVertex = mesh.AddVertex(corners[0], normal[0], Vector2.zero, color);
 			mesh.AddVertex(corners[1], normal[1], new Vector2(1f, 0f), color);
 			mesh.AddVertex(corners[2], normal[2], new Vector2(1f, 1f), color);
 			mesh.AddVertex(corners[3], normal[3], new Vector2(0f, 1f), color);
-			mesh.AddTriangles(num, num + 1, num + 2, num, num + 2, num + 3);
+			mesh.AddTriangles(firstVertex, firstVertex + 1, firstVertex + 2, firstVertex, firstVertex + 2, firstVertex + 3);
 		}
 
 		/// <summary>
