@@ -32,7 +32,7 @@ public partial class CityGenerator : MonoBehaviour
                 return;
             }
         }
-        bool flag = false;
+        bool hasOpenSide = false;
         List<int> list = new List<int>();
         // Direction index 0..3 maps to (-1,0), (0,-1), (1,0), (0,1) in x/z; only sides with no
         // connection yet are candidates.
@@ -41,17 +41,17 @@ public partial class CityGenerator : MonoBehaviour
             if (cell.connections[j] == null)
             {
                 list.Add(j);
-                flag = true;
+                hasOpenSide = true;
             }
         }
-        if (!flag)
+        if (!hasOpenSide)
         {
             return;
         }
         HashSet<CityGenerator.Cell> hashSet = new HashSet<CityGenerator.Cell>();
-        int num = list[UnityEngine.Random.Range(0, list.Count)];
+        int startDirection = list[UnityEngine.Random.Range(0, list.Count)];
         int iDirX;
-        switch (num)
+        switch (startDirection)
         {
             case 0:
                 iDirX = -1;
@@ -64,7 +64,7 @@ public partial class CityGenerator : MonoBehaviour
                 break;
         }
         int iDirZ;
-        switch (num)
+        switch (startDirection)
         {
             case 1:
                 iDirZ = -1;
@@ -77,63 +77,63 @@ public partial class CityGenerator : MonoBehaviour
                 break;
         }
         int x = cell.x;
-        int num2 = cell.y;
+        int currentY = cell.y;
         int x2 = x + iDirX;
-        int num3 = num2 + iDirZ;
-        int num4 = 0;
+        int nextY = currentY + iDirZ;
+        int stepsSinceTurn = 0;
         int steps = 0;
-        // Each pass steps one cell. num4 counts steps since the last turn and is reset at every
+        // Each pass steps one cell. stepsSinceTurn counts steps since the last turn and is reset at every
         // turn; steps counts them all and ends the street after maxSteps.
         do
         {
-            if (this.cells[x, num2].spacing <= 0f)
+            if (this.cells[x, currentY].spacing <= 0f)
             {
-                this.cells[x, num2].spacing = this.activeBiomes[this.cells[x, num2].biomeIndex].GetStreetWidth();
+                this.cells[x, currentY].spacing = this.activeBiomes[this.cells[x, currentY].biomeIndex].GetStreetWidth();
             }
-            this.cells[x, num2].isActive = true;
-            hashSet.Add(this.cells[x, num2]);
+            this.cells[x, currentY].isActive = true;
+            hashSet.Add(this.cells[x, currentY]);
             x2 = x + iDirX;
-            num3 = num2 + iDirZ;
+            nextY = currentY + iDirZ;
             // The outer ring of cells is never entered: valid targets run from 1 to length-2 on
             // each axis, so x2+1 and x2-1 stay in range for later neighbor lookups.
-            bool flag2 = x2 < 1 || num3 < 1 || x2 > this.cells.GetLength(0) - 2 || num3 > this.cells.GetLength(1) - 2;
-            int num5 = 0;
+            bool nextOffBorder = x2 < 1 || nextY < 1 || x2 > this.cells.GetLength(0) - 2 || nextY > this.cells.GetLength(1) - 2;
+            int redirectAttempts = 0;
             // Up to three new directions are tried to get off the border; on the fourth failure
             // the whole branch stops without adding anything to points.
-            while (flag2)
+            while (nextOffBorder)
             {
-                num5++;
-                if (num5 >= 4)
+                redirectAttempts++;
+                if (redirectAttempts >= 4)
                 {
                     return;
                 }
-                this.SolveNextDirection(x, num2, ref iDirX, ref iDirZ, false);
+                this.SolveNextDirection(x, currentY, ref iDirX, ref iDirZ, false);
                 x2 = x + iDirX;
-                num3 = num2 + iDirZ;
-                flag2 = x2 < 1 || num3 < 1 || x2 > this.cells.GetLength(0) - 2 || num3 > this.cells.GetLength(1) - 2;
+                nextY = currentY + iDirZ;
+                nextOffBorder = x2 < 1 || nextY < 1 || x2 > this.cells.GetLength(0) - 2 || nextY > this.cells.GetLength(1) - 2;
             }
             // A layout block stops the street when it is disabled, or when its cell is already
             // active and the block does not take street connections.
-            if (this.cells[x2, num3].layoutBlock != null && ((this.cells[x2, num3].isActive && !this.cells[x2, num3].layoutBlock.allowStreetConnection) || this.cells[x2, num3].layoutBlock.disabled))
+            if (this.cells[x2, nextY].layoutBlock != null && ((this.cells[x2, nextY].isActive && !this.cells[x2, nextY].layoutBlock.allowStreetConnection) || this.cells[x2, nextY].layoutBlock.disabled))
             {
                 break;
             }
-            this.cells[x2, num3].SetConnection(this.cells[x, num2], iDirX, iDirZ);
-            this.cells[x2, num3].isActive = true;
-            if (this.cells[x2, num3].spacing <= 0f)
+            this.cells[x2, nextY].SetConnection(this.cells[x, currentY], iDirX, iDirZ);
+            this.cells[x2, nextY].isActive = true;
+            if (this.cells[x2, nextY].spacing <= 0f)
             {
                 // The new cell takes the street width of the biome of the cell it came from, not
                 // its own biome.
-                this.cells[x2, num3].spacing = this.activeBiomes[this.cells[x, num2].biomeIndex].GetStreetWidth();
+                this.cells[x2, nextY].spacing = this.activeBiomes[this.cells[x, currentY].biomeIndex].GetStreetWidth();
             }
             x = x2;
-            num2 = num3;
-            num4++;
+            currentY = nextY;
+            stepsSinceTurn++;
             // After each step there is a 75% chance to turn, and a turn is forced once three steps
             // pass in one line; the turn is always a right angle.
-            if ((num4 >= 1 && RandomPercent(75)) || num4 >= 3)
+            if ((stepsSinceTurn >= 1 && RandomPercent(75)) || stepsSinceTurn >= 3)
             {
-                num4 = 0;
+                stepsSinceTurn = 0;
                 if (iDirX == 0)
                 {
                     iDirZ = 0;
@@ -193,23 +193,23 @@ public partial class CityGenerator : MonoBehaviour
                 return;
             }
         }
-        bool flag = false;
+        bool hasOpenSide = false;
         List<int> list = new List<int>();
         for (int j = 0; j < 4; j++)
         {
             if (cell.connections[j] == null)
             {
                 list.Add(j);
-                flag = true;
+                hasOpenSide = true;
             }
         }
-        if (!flag)
+        if (!hasOpenSide)
         {
             return;
         }
-        int num = list[UnityEngine.Random.Range(0, list.Count)];
+        int startDirection = list[UnityEngine.Random.Range(0, list.Count)];
         int iDirX;
-        switch (num)
+        switch (startDirection)
         {
             case 0:
                 iDirX = -1;
@@ -222,7 +222,7 @@ public partial class CityGenerator : MonoBehaviour
                 break;
         }
         int iDirZ;
-        switch (num)
+        switch (startDirection)
         {
             case 1:
                 iDirZ = -1;
@@ -235,52 +235,52 @@ public partial class CityGenerator : MonoBehaviour
                 break;
         }
         int x = cell.x;
-        int num2 = cell.y;
+        int currentY = cell.y;
         int x2 = x + iDirX;
-        int num3 = num2 + iDirZ;
-        int num4 = 0;
+        int nextY = currentY + iDirZ;
+        int stepsSinceTurn = 0;
         do
         {
-            if (this.cells[x, num2].spacing <= 0f)
+            if (this.cells[x, currentY].spacing <= 0f)
             {
-                this.cells[x, num2].spacing = this.activeBiomes[this.cells[x, num2].biomeIndex].GetStreetWidth();
+                this.cells[x, currentY].spacing = this.activeBiomes[this.cells[x, currentY].biomeIndex].GetStreetWidth();
             }
-            this.cells[x, num2].isActive = true;
-            hashSet.Add(this.cells[x, num2]);
+            this.cells[x, currentY].isActive = true;
+            hashSet.Add(this.cells[x, currentY]);
             x2 = x + iDirX;
-            num3 = num2 + iDirZ;
-            bool flag2 = x2 < 1 || num3 < 1 || x2 > this.cells.GetLength(0) - 2 || num3 > this.cells.GetLength(1) - 2;
-            int num5 = 0;
-            while (flag2)
+            nextY = currentY + iDirZ;
+            bool nextOffBorder = x2 < 1 || nextY < 1 || x2 > this.cells.GetLength(0) - 2 || nextY > this.cells.GetLength(1) - 2;
+            int redirectAttempts = 0;
+            while (nextOffBorder)
             {
-                num5++;
-                if (num5 >= 4)
+                redirectAttempts++;
+                if (redirectAttempts >= 4)
                 {
                     return;
                 }
-                this.SolveNextDirection(x, num2, ref iDirX, ref iDirZ, false);
+                this.SolveNextDirection(x, currentY, ref iDirX, ref iDirZ, false);
                 x2 = x + iDirX;
-                num3 = num2 + iDirZ;
-                flag2 = x2 < 1 || num3 < 1 || x2 > this.cells.GetLength(0) - 2 || num3 > this.cells.GetLength(1) - 2;
+                nextY = currentY + iDirZ;
+                nextOffBorder = x2 < 1 || nextY < 1 || x2 > this.cells.GetLength(0) - 2 || nextY > this.cells.GetLength(1) - 2;
             }
             // Unlike the no-loop variant, any layout block without street connections stops the
             // walk here, whether or not its cell is active.
-            if (this.cells[x2, num3].layoutBlock != null && !this.cells[x2, num3].layoutBlock.allowStreetConnection)
+            if (this.cells[x2, nextY].layoutBlock != null && !this.cells[x2, nextY].layoutBlock.allowStreetConnection)
             {
                 break;
             }
-            this.cells[x2, num3].SetConnection(this.cells[x, num2], iDirX, iDirZ);
-            this.cells[x2, num3].isActive = true;
-            if (this.cells[x2, num3].spacing <= 0f)
+            this.cells[x2, nextY].SetConnection(this.cells[x, currentY], iDirX, iDirZ);
+            this.cells[x2, nextY].isActive = true;
+            if (this.cells[x2, nextY].spacing <= 0f)
             {
-                this.cells[x2, num3].spacing = this.activeBiomes[this.cells[x, num2].biomeIndex].GetStreetWidth();
+                this.cells[x2, nextY].spacing = this.activeBiomes[this.cells[x, currentY].biomeIndex].GetStreetWidth();
             }
             x = x2;
-            num2 = num3;
-            num4++;
-            if ((num4 >= 1 && RandomPercent(75)) || num4 >= 3)
+            currentY = nextY;
+            stepsSinceTurn++;
+            if ((stepsSinceTurn >= 1 && RandomPercent(75)) || stepsSinceTurn >= 3)
             {
-                num4 = 0;
+                stepsSinceTurn = 0;
                 if (iDirX == 0)
                 {
                     iDirZ = 0;
@@ -291,11 +291,11 @@ public partial class CityGenerator : MonoBehaviour
                 else
                 {
                     iDirX = 0;
-                    iDirZ = (int)Mathf.Sign((float)(goal.y - num2));
+                    iDirZ = (int)Mathf.Sign((float)(goal.y - currentY));
                 }
             }
         }
-        while (this.cells[x, num2] != goal);
+        while (this.cells[x, currentY] != goal);
         if (!updatePoints)
         {
             return;
@@ -435,14 +435,14 @@ public partial class CityGenerator : MonoBehaviour
     /// </summary>
     private void OffsetNodes(float maxOffset = 0.25f)
     {
-        float num = 0.25f;
+        float offsetFactor = 0.25f;
         for (int i = 0; i < this.cellLength; i++)
         {
-            int num2 = this.X(i);
-            int num3 = this.Y(i);
-            this.cells[num2, num3].GetNeighbors();
-            Vector3 b = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized * (float)CELL_SIZE * Mathf.Clamp01(maxOffset) * num * UnityEngine.Random.Range(-1f, 1f);
-            this.cells[num2, num3].position += b;
+            int cellX = this.X(i);
+            int cellY = this.Y(i);
+            this.cells[cellX, cellY].GetNeighbors();
+            Vector3 b = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0f, UnityEngine.Random.Range(-1f, 1f)).normalized * (float)CELL_SIZE * Mathf.Clamp01(maxOffset) * offsetFactor * UnityEngine.Random.Range(-1f, 1f);
+            this.cells[cellX, cellY].position += b;
         }
     }
 
@@ -473,21 +473,21 @@ public partial class CityGenerator : MonoBehaviour
         }
         // The divisor defaults to 1 when no start cell exists; a start cell at distance 0 gives a
         // divide by zero, and 0/0 is NaN in float, which Clamp01 does not repair.
-        int num = 1;
+        int startDistance = 1;
         for (int j = 0; j < this.cellLength; j++)
         {
             int x2 = this.X(j);
             int y2 = this.Y(j);
             if (this.cells[x2, y2].isStart)
             {
-                num = this.cells[x2, y2].distanceToGoal;
+                startDistance = this.cells[x2, y2].distanceToGoal;
             }
         }
         for (int k = 0; k < this.cellLength; k++)
         {
             int x3 = this.X(k);
             int y3 = this.Y(k);
-            this.cells[x3, y3].biomeWeight = 1f - Mathf.Clamp01((float)this.cells[x3, y3].distanceToGoal / (float)num);
+            this.cells[x3, y3].biomeWeight = 1f - Mathf.Clamp01((float)this.cells[x3, y3].distanceToGoal / (float)startDistance);
         }
     }
 
@@ -497,11 +497,11 @@ public partial class CityGenerator : MonoBehaviour
     /// </summary>
     private CityGenerator.Cell FindGoalCell()
     {
-        float num = 0f;
+        float farthestDistance = 0f;
         CityGenerator.Cell cell = null;
         if (cell == null)
         {
-            num = 0f;
+            farthestDistance = 0f;
             for (int i = 1; i < this.cells.GetLength(0) - 1; i++)
             {
                 for (int j = 1; j < this.cells.GetLength(1) - 1; j++)
@@ -510,10 +510,10 @@ public partial class CityGenerator : MonoBehaviour
                     // within the array.
                     if (this.cells[i, j].isActive && this.cells[i, j] != this.rootCell && this.cells[i, j].GetNeighbors().Count < 4)
                     {
-                        float num2 = Vector3.Distance(this.rootCell.position, this.cells[i, j].position);
-                        if (num2 > num)
+                        float distanceFromRoot = Vector3.Distance(this.rootCell.position, this.cells[i, j].position);
+                        if (distanceFromRoot > farthestDistance)
                         {
-                            num = num2;
+                            farthestDistance = distanceFromRoot;
                             cell = this.cells[i, j];
                         }
                     }
@@ -521,36 +521,36 @@ public partial class CityGenerator : MonoBehaviour
             }
             for (int l = 0; l < 4; l++)
             {
-                int num4;
+                int stepX;
                 switch (l)
                 {
                     case 0:
-                        num4 = -1;
+                        stepX = -1;
                         break;
                     case 2:
-                        num4 = 1;
+                        stepX = 1;
                         break;
                     default:
-                        num4 = 0;
+                        stepX = 0;
                         break;
                 }
-                int num7;
+                int stepY;
                 switch (l)
                 {
                     case 1:
-                        num7 = -1;
+                        stepY = -1;
                         break;
                     case 3:
-                        num7 = 1;
+                        stepY = 1;
                         break;
                     default:
-                        num7 = 0;
+                        stepY = 0;
                         break;
                 }
-                if (!this.cells[cell.x + num4, cell.y + num7].isActive)
+                if (!this.cells[cell.x + stepX, cell.y + stepY].isActive)
                 {
-                    cell.SetConnection(this.cells[cell.x + num4, cell.y + num7], -num4, -num7);
-                    cell = this.cells[cell.x + num4, cell.y + num7];
+                    cell.SetConnection(this.cells[cell.x + stepX, cell.y + stepY], -stepX, -stepY);
+                    cell = this.cells[cell.x + stepX, cell.y + stepY];
                     cell.isActive = true;
                     List<CityGenerator.Cell> neighbors = cell.GetNeighbors();
                     cell.centerPont = Vector3.zero;
@@ -560,10 +560,10 @@ public partial class CityGenerator : MonoBehaviour
                         // spacing adds to any value it already holds before the division.
                         cell.spacing += neighbors[j].spacing;
                         int index = (j + 1) % neighbors.Count;
-                        float num8;
-                        float num9;
-                        this.SolveCurve(out num8, out num9, cell, neighbors[j], neighbors[index], 0.3333f, 1.5f, 1.5f);
-                        cell.centerPont += GetPoint(cell, neighbors[j], neighbors[index], 0.5f, 0f, this.streetCurve, this.streetSteepFix, num8, num9);
+                        float curveStart;
+                        float curveEnd;
+                        this.SolveCurve(out curveStart, out curveEnd, cell, neighbors[j], neighbors[index], 0.3333f, 1.5f, 1.5f);
+                        cell.centerPont += GetPoint(cell, neighbors[j], neighbors[index], 0.5f, 0f, this.streetCurve, this.streetSteepFix, curveStart, curveEnd);
                     }
                     // Neighbors is never empty here, since SetConnection just linked the previous
                     // cell.
@@ -630,12 +630,12 @@ public partial class CityGenerator : MonoBehaviour
             {
                 if (i != j)
                 {
-                    float num = Vector3.Distance(this.Flat(lightMeshes[i].transform.position), this.Flat(lightMeshes[j].transform.position));
-                    if (num < lightMeshes[i].radius + lightMeshes[j].radius)
+                    float flatDistance = Vector3.Distance(this.Flat(lightMeshes[i].transform.position), this.Flat(lightMeshes[j].transform.position));
+                    if (flatDistance < lightMeshes[i].radius + lightMeshes[j].radius)
                     {
                         // For example, with a radius sum of 10, a gap of 5 and dimRate 0.975, t =
                         // 0.9875.
-                        float t = Mathf.Lerp(1f, dimRate, num / (lightMeshes[i].radius + lightMeshes[j].radius));
+                        float t = Mathf.Lerp(1f, dimRate, flatDistance / (lightMeshes[i].radius + lightMeshes[j].radius));
                         if (lightMeshes[i].actualIntensity < lightMeshes[j].actualIntensity)
                         {
                             // Scaling uses internal_intensity, not the reduced value, so a light

@@ -366,44 +366,44 @@ namespace MapGenerator
             }
 
             GameObject go = new GameObject("Tutorial trigger: Controls");
-            TutorialTrigger tt = go.AddComponent<TutorialTrigger>();
-            tt.state = Tutorial.TutorialState.Controls;
-            tt.radius = 100f;
+            TutorialTrigger controlsTrigger = go.AddComponent<TutorialTrigger>();
+            controlsTrigger.state = Tutorial.TutorialState.Controls;
+            controlsTrigger.radius = 100f;
             // The controls, enemies and artillery triggers all sit on the same start cell and
             // share the 100 unit radius.
-            tt.transform.position = FindTutorialStartCell().centerPont;
+            controlsTrigger.transform.position = FindTutorialStartCell().centerPont;
 
-            GameObject go2 = new GameObject("Tutorial trigger: Enemies");
-            TutorialTrigger tt2 = go2.AddComponent<TutorialTrigger>();
-            tt2.state = Tutorial.TutorialState.Enemies;
-            tt2.radius = 100f;
-            tt2.transform.position = FindTutorialStartCell().centerPont;
+            GameObject enemiesTriggerObject = new GameObject("Tutorial trigger: Enemies");
+            TutorialTrigger enemiesTrigger = enemiesTriggerObject.AddComponent<TutorialTrigger>();
+            enemiesTrigger.state = Tutorial.TutorialState.Enemies;
+            enemiesTrigger.radius = 100f;
+            enemiesTrigger.transform.position = FindTutorialStartCell().centerPont;
 
-            GameObject go3 = new GameObject("Tutorial trigger: Artillery");
-            TutorialTrigger tt3 = go3.AddComponent<TutorialTrigger>();
-            tt3.state = Tutorial.TutorialState.Artillery;
-            tt3.radius = 100f;
-            tt3.transform.position = FindTutorialStartCell().centerPont;
+            GameObject artilleryTriggerObject = new GameObject("Tutorial trigger: Artillery");
+            TutorialTrigger artilleryTrigger = artilleryTriggerObject.AddComponent<TutorialTrigger>();
+            artilleryTrigger.state = Tutorial.TutorialState.Artillery;
+            artilleryTrigger.radius = 100f;
+            artilleryTrigger.transform.position = FindTutorialStartCell().centerPont;
 
-            GameObject go4 = new GameObject("Tutorial trigger: Cars");
-            TutorialTrigger tt4 = go4.AddComponent<TutorialTrigger>();
-            tt4.state = Tutorial.TutorialState.Cars;
-            tt4.radius = 15f;
-            tt4.transform.position = FindTutorialCarCell().centerPont;
+            GameObject carsTriggerObject = new GameObject("Tutorial trigger: Cars");
+            TutorialTrigger carsTrigger = carsTriggerObject.AddComponent<TutorialTrigger>();
+            carsTrigger.state = Tutorial.TutorialState.Cars;
+            carsTrigger.radius = 15f;
+            carsTrigger.transform.position = FindTutorialCarCell().centerPont;
 
-            GameObject go5 = new GameObject("Tutorial trigger: Gate");
-            TutorialTrigger tt5 = go5.AddComponent<TutorialTrigger>();
-            tt5.state = Tutorial.TutorialState.Gate;
-            tt5.radius = 10f;
-            tt5.transform.position = FindTutorialGateCell().centerPont;
+            GameObject gateTriggerObject = new GameObject("Tutorial trigger: Gate");
+            TutorialTrigger gateTrigger = gateTriggerObject.AddComponent<TutorialTrigger>();
+            gateTrigger.state = Tutorial.TutorialState.Gate;
+            gateTrigger.radius = 10f;
+            gateTrigger.transform.position = FindTutorialGateCell().centerPont;
 
-            GameObject go6 = new GameObject("Tutorial trigger: Generators");
-            TutorialTrigger tt6 = go6.AddComponent<TutorialTrigger>();
-            tt6.state = Tutorial.TutorialState.Generator;
-            tt6.radius = 15f;
+            GameObject generatorTriggerObject = new GameObject("Tutorial trigger: Generators");
+            TutorialTrigger generatorTrigger = generatorTriggerObject.AddComponent<TutorialTrigger>();
+            generatorTrigger.state = Tutorial.TutorialState.Generator;
+            generatorTrigger.radius = 15f;
             // The generator trigger uses the cell next to the generator block, not the block
             // itself.
-            tt6.transform.position = FindTutorialGeneratorCell().centerPont;
+            generatorTrigger.transform.position = FindTutorialGeneratorCell().centerPont;
 
             SetTutorialEnemySpawnPoint();
         }

@@ -923,10 +923,10 @@ namespace MapGenerator
                                 // Corners run (-,-), (+,-), (+,+), (-,+), as v % 3 == 0 gives -1
                                 // on x for v = 0 and 3, and v > 1 gives +1 on z.
                                 Vector3 point = new Vector3((float)x, 0f, (float)y) * (float)CELL_SIZE;
-                                float num = (float)((v % 3 == 0) ? -1 : 1);
+                                float cornerSignX = (float)((v % 3 == 0) ? -1 : 1);
                                 float y2 = 0f;
-                                float num2 = (float)((v > 1) ? 1 : -1);
-                                Vector3 vertex = point + new Vector3(num, y2, num2) * (float)CELL_SIZE * 0.5f;
+                                float cornerSignZ = (float)((v > 1) ? 1 : -1);
+                                Vector3 vertex = point + new Vector3(cornerSignX, y2, cornerSignZ) * (float)CELL_SIZE * 0.5f;
                                 mesh.calculateNormals = false;
                                 mesh.AddVertex(vertex, Vector3.up, uvTile, uvTile, CalculateVertexWeight(vertex, startPosition, endPosition, color1), Vector4.one, true, false);
                             }
@@ -969,10 +969,10 @@ namespace MapGenerator
                             for (int v = 0; v < 4; v++)
                             {
                                 Vector3 point = new Vector3((float)x, 0f, (float)y) * (float)CELL_SIZE;
-                                float num = (float)((v % 3 == 0) ? -1 : 1);
+                                float cornerSignX = (float)((v % 3 == 0) ? -1 : 1);
                                 float y2 = 0f;
-                                float num2 = (float)((v > 1) ? 1 : -1);
-                                Vector3 vertex = point + new Vector3(num, y2, num2) * (float)CELL_SIZE * 0.5f;
+                                float cornerSignZ = (float)((v > 1) ? 1 : -1);
+                                Vector3 vertex = point + new Vector3(cornerSignX, y2, cornerSignZ) * (float)CELL_SIZE * 0.5f;
                                 mesh.calculateNormals = false;
                                 mesh.AddVertex(vertex, Vector3.up, uvTile, uvTile, CalculateVertexWeight(vertex, startPosition, endPosition, color1), Vector4.one, true, false);
                             }
@@ -1035,10 +1035,10 @@ namespace MapGenerator
                         for (int v = 0; v < 4; v++)
                         {
                             Vector3 point = new Vector3((float)x, 0f, (float)y) * (float)CELL_SIZE;
-                            float num = (float)((v % 3 == 0) ? -1 : 1);
+                            float cornerSignX = (float)((v % 3 == 0) ? -1 : 1);
                             float y2 = 0f;
-                            float num2 = (float)((v > 1) ? 1 : -1);
-                            Vector3 vertex = point + new Vector3(num, y2, num2) * (float)CELL_SIZE * 0.5f;
+                            float cornerSignZ = (float)((v > 1) ? 1 : -1);
+                            Vector3 vertex = point + new Vector3(cornerSignX, y2, cornerSignZ) * (float)CELL_SIZE * 0.5f;
                             mesh.AddVertex(vertex, Vector3.up, uvTile, uvTile, CalculateVertexWeight(vertex, startPosition, endPosition, color1), Vector4.one, true, false);
                         }
                         mesh.AddTriangles(new int[]
