@@ -188,12 +188,12 @@ public class AbilityPage : MenuView
 			return;
 		}
 		MenuSounds.Play(MenuSounds.Event.AbilityUpgrade);
-		bool flag = ability == null;
+		bool isNewAbility = ability == null;
 		slot.info.UpgradeAbility(item.ability.id);
 		RegisterUndo(UndoEntry.Type.Upgrade, item.ability.id);
 		// Points are spent after the undo entry is pushed; undoing an upgrade refunds one.
 		slot.info.abilityPoints--;
-		if (flag && item.ability.isActive) {
+		if (isNewAbility && item.ability.isActive) {
 			// A new active ability takes the first free slot of One to Three. Finding a slot taken
 			// restarts the scan at the next slot; once all three are taken, the first bound
 			// ability found is unbound and its slot reused.

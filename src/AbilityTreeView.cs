@@ -31,16 +31,16 @@ public class AbilityTreeView : MonoBehaviour
 		this.tree = tree;
 		template.gameObject.SetActive(value: false);
 		items.Clear();
-		int num = 0;
+		int widestRowCount = 0;
 		foreach (List<AbilityInfo> row in tree.rows) {
-			num = Mathf.Max(num, row.Count);
+			widestRowCount = Mathf.Max(widestRowCount, row.Count);
 		}
 		// Each cell is the template size plus spacing on both sides. With a 50x50 template and 5
 		// spacing, cells are 60x60, and 3 rows of up to 4 give content of 250x190 with margin 5.
 		Rect rect = template.GetComponent<RectTransform>().rect;
 		rect.width += itemSpacing.x * 2f;
 		rect.height += itemSpacing.y * 2f;
-		content.sizeDelta = new Vector2((float)num * rect.width + contentMargin * 2f, (float)tree.rows.Count * rect.height + contentMargin * 2f);
+		content.sizeDelta = new Vector2((float)widestRowCount * rect.width + contentMargin * 2f, (float)tree.rows.Count * rect.height + contentMargin * 2f);
 		for (int i = 0; i < tree.rows.Count; i++) {
 			for (int j = 0; j < tree.rows[i].Count; j++) {
 				AbilityItemView abilityItemView = UnityEngine.Object.Instantiate(template);
@@ -82,8 +82,8 @@ public class AbilityTreeView : MonoBehaviour
 			}
 			// Places the cursor below the last four siblings, which relies on the content holding
 			// four such overlays above it; the cursor follows the first hovered item only.
-			int num = hoverCursor.parent.childCount - 4;
-			hoverCursor.SetSiblingIndex(num);
+			int cursorSiblingIndex = hoverCursor.parent.childCount - 4;
+			hoverCursor.SetSiblingIndex(cursorSiblingIndex);
 			hoverCursor.gameObject.SetActive(value: true);
 			hoverCursor.position = item.transform.position;
 			hoverCursor.GetComponent<GraphicState>().SetState(item.ability.isActive ? 1 : 0, instant: true);

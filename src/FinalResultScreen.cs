@@ -155,26 +155,26 @@ public class FinalResultScreen : MenuView
 		{
 			// The stat index for this slot on the current page. Slots past the end of the list are
 			// hidden.
-			int num = i + chartCount * chartGroupPage;
-			if (num >= stats.Count)
+			int statIndex = i + chartCount * chartGroupPage;
+			if (statIndex >= stats.Count)
 			{
 				charts[i].gameObject.SetActive(value: false);
 				continue;
 			}
 			charts[i].gameObject.SetActive(value: true);
-			GameStat stat = stats[num];
-			charts[i].title.text = statNames[num];
-			float num2 = 0f;
+			GameStat stat = stats[statIndex];
+			charts[i].title.text = statNames[statIndex];
+			float total = 0f;
 			for (int j = 0; j < array.Length; j++)
 			{
 				array[j] = StatUtil.GetGameStat(stat, activeSlots[j].index, true);
 			}
 			for (int k = 0; k < array.Length; k++)
 			{
-				num2 += array[k];
+				total += array[k];
 			}
 			// The headline is the total across players, rounded.
-			charts[i].chartValue.text = string.Concat(Mathf.RoundToInt(num2));
+			charts[i].chartValue.text = string.Concat(Mathf.RoundToInt(total));
 			charts[i].chart.SetValues(array, instant);
 		}
 	}

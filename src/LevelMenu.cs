@@ -349,8 +349,8 @@ public class LevelMenu : MenuView
 
                 if (input.controllers.hasMouse && input.controllers.Mouse.GetButtonDown(0))
                 {
-                    Vector3 vector = Raycast(input.controllers.Mouse.screenPosition);
-                    NodeItem node = holoMap.group.GetNodeNearPoint(vector, 2f);
+                    Vector3 clickPoint = Raycast(input.controllers.Mouse.screenPosition);
+                    NodeItem node = holoMap.group.GetNodeNearPoint(clickPoint, 2f);
                     if (node && !node.locked)
                     {
                         // The first click selects a node, and a second click on the selected node

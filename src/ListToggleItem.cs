@@ -93,8 +93,8 @@ public class ListToggleItem : ListItem
 		if (!uiButton.isSelected || !uiButton.menu.isInteractable || !uiButton.menu.isVisible) {
 			return;
 		}
-		int num = uiButton.menu.input.GetButtonDown(RewiredActions.Left) ? -1 : (uiButton.menu.input.GetButtonDown(RewiredActions.Right) ? 1 : 0);
-		if (num == -1) {
+		int direction = uiButton.menu.input.GetButtonDown(RewiredActions.Left) ? -1 : (uiButton.menu.input.GetButtonDown(RewiredActions.Right) ? 1 : 0);
+		if (direction == -1) {
 			// Without looping, input at either end does nothing: no sound and no onValueChanged.
 			if (loopSelection || selectedIndex > 0) {
 				selectedIndex = CoreUtil.Loop(selectedIndex - 1, count);
@@ -103,7 +103,7 @@ public class ListToggleItem : ListItem
 				onValueChanged?.Invoke(selectedIndex);
 			}
 		}
-		else if (num == 1 && (loopSelection || selectedIndex < count - 1)) {
+		else if (direction == 1 && (loopSelection || selectedIndex < count - 1)) {
 			selectedIndex = CoreUtil.Loop(selectedIndex + 1, count);
 			UpdateArrows(uiButton);
 			MenuSounds.Play(MenuSounds.Event.SelectionChanged);

@@ -34,11 +34,11 @@ public class LorePanel : MonoBehaviour
 		for (int i = 0; i < loreText.Length; i++) {
 			textField.text += loreText[i];
 			// Waits shorter than a frame mean several characters can appear per frame.
-			float num = Random.Range(0.001f, 0.003f);
+			float delay = Random.Range(0.001f, 0.003f);
 			if (loreText[i] == '.') {
-				num = 0.3f;
+				delay = 0.3f;
 			}
-			yield return new WaitForSeconds(num);
+			yield return new WaitForSeconds(delay);
 		}
 		yield return null;
 	}

@@ -80,13 +80,13 @@ public class MeleeDrone : MonoBehaviour
             {
                 colliderBuffer = new Collider[8];
             }
-            int num = Physics.OverlapSphereNonAlloc(base.transform.position, 0.1f, colliderBuffer, WeaponDatabase.Instance.damageLayerMask, QueryTriggerInteraction.Collide);
-            int num2 = 0;
-            if (num > 0)
+            int hitCount = Physics.OverlapSphereNonAlloc(base.transform.position, 0.1f, colliderBuffer, WeaponDatabase.Instance.damageLayerMask, QueryTriggerInteraction.Collide);
+            int killCount = 0;
+            if (hitCount > 0)
             {
                 onDeliverDamageParticles.Play();
             }
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < hitCount; i++)
             {
                 EnemyController component = colliderBuffer[i].GetComponent<EnemyController>();
                 PlayerController component2 = colliderBuffer[i].GetComponent<PlayerController>();
@@ -108,8 +108,8 @@ public class MeleeDrone : MonoBehaviour
                     {
                         // Counts kills within this one tick and passes the running count to the
                         // kill report.
-                        num2++;
-                        playerController.OnEnemyKilledEvent(component, DamageSource.PlayerAbility, "Nanostorm", num2);
+                        killCount++;
+                        playerController.OnEnemyKilledEvent(component, DamageSource.PlayerAbility, "Nanostorm", killCount);
                     }
                 }
                 else if (null != component2)

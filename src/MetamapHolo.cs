@@ -336,19 +336,19 @@ public class MetamapHolo : MonoBehaviour
 			// Level count comes from the circumference at mid-ring. For example, mid radius 15
 			// gives circumference ≈94.25. With both densities at 1 and levelSize 10, that yields 9
 			// levels.
-			int num = (int)(circum * layer.density * layoutData.globalDensity / layer.levelSize);
+			int levelCount = (int)(circum * layer.density * layoutData.globalDensity / layer.levelSize);
 			// The innermost ring always holds exactly one level. Every other ring holds at least
 			// 2, so each level has distinct neighbours.
 			if(i == 0)
-				num = 1;
+				levelCount = 1;
 			else 
-				num = Mathf.Max(num, 2);
+				levelCount = Mathf.Max(levelCount, 2);
 			
-			float turn = Mathf.PI * 2 / num;
+			float turn = Mathf.PI * 2 / levelCount;
 			
 			float ang = (turn) * UnityEngine.Random.value;
 
-			for(int j = 0; j < num;j++)
+			for(int j = 0; j < levelCount;j++)
 			{
 				Level level = new Level();
 				ring.levels.Add (level);

@@ -146,7 +146,7 @@ public class MiniMap : MonoBehaviour
 	public void Initialize(CityGenerator.Cell[,] mapData, float width, float curve, float steepFix)
 	{
 		Vector3 zero = Vector3.zero;
-		int num = 0;
+		int activeCellCount = 0;
 		for (int i = 0; i < mapData.GetLength(0); i++)
 		{
 			for (int j = 0; j < mapData.GetLength(1); j++)
@@ -154,15 +154,15 @@ public class MiniMap : MonoBehaviour
 				if (mapData[i, j].isActive)
 				{
 					zero += mapData[i, j].centerPont;
-					num++;
+					activeCellCount++;
 				}
 			}
 		}
 		// The mesh is centred on the mean of active cell centres; with no active cells this
 		// divides by zero.
-		base.transform.position = zero / num;
+		base.transform.position = zero / activeCellCount;
 		// Every curved segment is cut into 10 steps.
-		int num2 = 10;
+		int stepCount = 10;
 		ProceduralMesh component = GetComponent<ProceduralMesh>();
 		component.material = material;
 		Color color = Color.Lerp(mainColor, Color.black, 0.25f);
@@ -182,17 +182,17 @@ public class MiniMap : MonoBehaviour
 				{
 					int index = 0;
 					int index2 = 1;
-					for (int m = 0; m < num2; m++)
+					for (int m = 0; m < stepCount; m++)
 					{
-						float value = (float)m / (float)num2;
-						float value2 = (float)(m + 1) / (float)num2;
-						CityGenerator.current.SolveCurve(out var xc, out var zc, mapData[k, l], neighbors[index], neighbors[index2]);
-						Vector3 v = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index], neighbors[index2], value, width, curve, steepFix, xc, zc));
-						Vector3 v2 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index], neighbors[index2], value2, width, curve, steepFix, xc, zc));
+						float value = (float)m / (float)stepCount;
+						float value2 = (float)(m + 1) / (float)stepCount;
+						CityGenerator.current.SolveCurve(out var bezierStart, out var bezierEnd, mapData[k, l], neighbors[index], neighbors[index2]);
+						Vector3 v = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index], neighbors[index2], value, width, curve, steepFix, bezierStart, bezierEnd));
+						Vector3 v2 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index], neighbors[index2], value2, width, curve, steepFix, bezierStart, bezierEnd));
 						// The opposite edge is sampled with neighbours swapped and parameter
 						// reversed so both edges line up step by step.
-						Vector3 v3 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index2], neighbors[index], 1f - value, width, curve, steepFix, xc, zc));
-						Vector3 v4 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index2], neighbors[index], 1f - value2, width, curve, steepFix, xc, zc));
+						Vector3 v3 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index2], neighbors[index], 1f - value, width, curve, steepFix, bezierStart, bezierEnd));
+						Vector3 v4 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index2], neighbors[index], 1f - value2, width, curve, steepFix, bezierStart, bezierEnd));
 						int[] vertexIndices = new int[4]
 						{
 							component.AddVertex(v, Vector3.up, Vector2.zero, color),
@@ -213,42 +213,42 @@ public class MiniMap : MonoBehaviour
 						// Wrapping the index pairs the last neighbour with the first, closing the
 						// fan.
 						int index3 = (n + 1) % neighbors.Count;
-						CityGenerator.current.SolveCurve(out var xc2, out var zc2, mapData[k, l], neighbors[n], neighbors[index3]);
+						CityGenerator.current.SolveCurve(out var bezierStart, out var bezierEnd, mapData[k, l], neighbors[n], neighbors[index3]);
 						float posValue = 1f;
 						float posValue2 = 0f;
-						Vector3 v5 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue, width, curve, steepFix, xc2, zc2));
-						Vector3 v6 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index3], neighbors[n], posValue2, width, curve, steepFix, xc2, zc2));
-						int num3 = component.AddVertex(v5, Vector3.up, Vector2.zero, color);
-						int num4 = component.AddVertex(v6, Vector3.up, Vector2.zero, color);
-						component.AddTriangles(new int[3] { vertexIndex, num3, num4 });
-						for (int num5 = 0; num5 < num2; num5++)
+						Vector3 v5 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue, width, curve, steepFix, bezierStart, bezierEnd));
+						Vector3 v6 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[index3], neighbors[n], posValue2, width, curve, steepFix, bezierStart, bezierEnd));
+						int edgeStartVertex = component.AddVertex(v5, Vector3.up, Vector2.zero, color);
+						int edgeEndVertex = component.AddVertex(v6, Vector3.up, Vector2.zero, color);
+						component.AddTriangles(new int[3] { vertexIndex, edgeStartVertex, edgeEndVertex });
+						for (int step = 0; step < stepCount; step++)
 						{
-							posValue = (float)num5 / (float)num2;
-							posValue2 = (float)(num5 + 1) / (float)num2;
-							v5 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue, width, curve, steepFix, xc2, zc2));
-							v6 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue2, width, curve, steepFix, xc2, zc2));
-							num3 = component.AddVertex(v5, Vector3.up, Vector2.zero, color);
-							num4 = component.AddVertex(v6, Vector3.up, Vector2.zero, color);
-							component.AddTriangles(new int[3] { vertexIndex, num3, num4 });
+							posValue = (float)step / (float)stepCount;
+							posValue2 = (float)(step + 1) / (float)stepCount;
+							v5 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue, width, curve, steepFix, bezierStart, bezierEnd));
+							v6 = base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[n], neighbors[index3], posValue2, width, curve, steepFix, bezierStart, bezierEnd));
+							edgeStartVertex = component.AddVertex(v5, Vector3.up, Vector2.zero, color);
+							edgeEndVertex = component.AddVertex(v6, Vector3.up, Vector2.zero, color);
+							component.AddTriangles(new int[3] { vertexIndex, edgeStartVertex, edgeEndVertex });
 						}
 					}
 				}
 				// The border band is drawn 0.25 wider than the road in mainColor, so the road fill
 				// inside is darkened by 25% towards black.
-				for (int num6 = 0; num6 < neighbors.Count; num6++)
+				for (int neighborIndex = 0; neighborIndex < neighbors.Count; neighborIndex++)
 				{
-					int index4 = (num6 + 1) % neighbors.Count;
-					CityGenerator.current.SolveCurve(out var xc3, out var zc3, mapData[k, l], neighbors[num6], neighbors[index4]);
-					for (int num7 = 0; num7 < num2; num7++)
+					int index4 = (neighborIndex + 1) % neighbors.Count;
+					CityGenerator.current.SolveCurve(out var bezierStart, out var bezierEnd, mapData[k, l], neighbors[neighborIndex], neighbors[index4]);
+					for (int step = 0; step < stepCount; step++)
 					{
-						float value3 = (float)num7 / (float)num2;
-						float value4 = (float)(num7 + 1) / (float)num2;
+						float value3 = (float)step / (float)stepCount;
+						float value4 = (float)(step + 1) / (float)stepCount;
 						// Border vertices use normal (1,1,1) and uv (1,1), while road fill uses up
 						// and zero, so the material can tell them apart.
-						int vertexIndex2 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[num6], neighbors[index4], value3, width + 0.25f, curve, steepFix, xc3, zc3)), Vector3.one, Vector2.one, mainColor);
-						int vertexIndex3 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[num6], neighbors[index4], value4, width + 0.25f, curve, steepFix, xc3, zc3)), Vector3.one, Vector2.one, mainColor);
-						int vertexIndex4 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[num6], neighbors[index4], value4, width, curve, steepFix, xc3, zc3)), Vector3.one, Vector2.one, mainColor);
-						int vertexIndex5 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[num6], neighbors[index4], value3, width, curve, steepFix, xc3, zc3)), Vector3.one, Vector2.one, mainColor);
+						int vertexIndex2 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[neighborIndex], neighbors[index4], value3, width + 0.25f, curve, steepFix, bezierStart, bezierEnd)), Vector3.one, Vector2.one, mainColor);
+						int vertexIndex3 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[neighborIndex], neighbors[index4], value4, width + 0.25f, curve, steepFix, bezierStart, bezierEnd)), Vector3.one, Vector2.one, mainColor);
+						int vertexIndex4 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[neighborIndex], neighbors[index4], value4, width, curve, steepFix, bezierStart, bezierEnd)), Vector3.one, Vector2.one, mainColor);
+						int vertexIndex5 = component.AddVertex(base.transform.InverseTransformPoint(CityGenerator.GetPoint(mapData[k, l], neighbors[neighborIndex], neighbors[index4], value3, width, curve, steepFix, bezierStart, bezierEnd)), Vector3.one, Vector2.one, mainColor);
 						component.AddQuad(new int[4] { vertexIndex2, vertexIndex3, vertexIndex4, vertexIndex5 });
 					}
 				}
@@ -279,13 +279,13 @@ public class MiniMap : MonoBehaviour
 		position.y = 0f;
 		for (int i = 0; i < 4; i++)
 		{
-			Vector3 vector = position;
+			Vector3 cornerOrigin = position;
 			float x = ((i == 0 || i == 3) ? (0f - iconsOnlyMapXSize) : iconsOnlyMapXSize);
-			Vector3 a = vector + new Vector3(x, 0f, (i == 0 || i == 1) ? iconsOnlyMapYSize : (0f - iconsOnlyMapYSize));
-			int num = (i + 1) % 4;
-			Vector3 vector2 = position;
-			float x2 = ((num == 0 || num == 3) ? (0f - iconsOnlyMapXSize) : iconsOnlyMapXSize);
-			Vector3 a2 = vector2 + new Vector3(x2, 0f, (num == 0 || num == 1) ? iconsOnlyMapYSize : (0f - iconsOnlyMapYSize));
+			Vector3 a = cornerOrigin + new Vector3(x, 0f, (i == 0 || i == 1) ? iconsOnlyMapYSize : (0f - iconsOnlyMapYSize));
+			int nextCornerIndex = (i + 1) % 4;
+			Vector3 nextCornerOrigin = position;
+			float x2 = ((nextCornerIndex == 0 || nextCornerIndex == 3) ? (0f - iconsOnlyMapXSize) : iconsOnlyMapXSize);
+			Vector3 a2 = nextCornerOrigin + new Vector3(x2, 0f, (nextCornerIndex == 0 || nextCornerIndex == 1) ? iconsOnlyMapYSize : (0f - iconsOnlyMapYSize));
 			Gizmos.color = Color.magenta;
 			Gizmos.DrawLine(a, a2);
 		}

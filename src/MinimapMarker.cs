@@ -67,30 +67,30 @@ public class MinimapMarker : MonoBehaviour
 			}
 			MiniMap.instance.markers.Add(this);
 		}
-		Vector3 vector = Flatten(Singleton<Game>.Instance.AveragePlayerPosition());
-		Vector3 vector2 = Flatten(originalPosition);
+		Vector3 playerCenter = Flatten(Singleton<Game>.Instance.AveragePlayerPosition());
+		Vector3 targetPosition = Flatten(originalPosition);
 		switch (MiniMap.instance.mode)
 		{
 		case MiniMap.MinimapMode.Small:
 		{
-			Vector3 vector5 = Singleton<CameraController>.Instance.cam.WorldToScreenPoint(vector2);
+			Vector3 targetScreenPoint = Singleton<CameraController>.Instance.cam.WorldToScreenPoint(targetPosition);
 			// In Small mode a marker is shown only while its target is off the main camera's
 			// screen.
-			if (vector5.x > (float)Singleton<CameraController>.Instance.cam.pixelWidth || vector5.x < 0f || vector5.y > (float)Singleton<CameraController>.Instance.cam.pixelHeight || vector5.y < 0f)
+			if (targetScreenPoint.x > (float)Singleton<CameraController>.Instance.cam.pixelWidth || targetScreenPoint.x < 0f || targetScreenPoint.y > (float)Singleton<CameraController>.Instance.cam.pixelHeight || targetScreenPoint.y < 0f)
 			{
-				Vector3 position = vector2;
-				Vector3 vector6 = vector2 - vector;
-				Vector3 normalized = vector6.normalized;
+				Vector3 position = targetPosition;
+				Vector3 toTarget = targetPosition - playerCenter;
+				Vector3 normalized = toTarget.normalized;
 				// The icon is put on an ellipse around the players with radii iconsOnlyMapXSize
 				// and iconsOnlyMapYSize in the target's direction.
-				position = vector + new Vector3(normalized.x * MiniMap.instance.iconsOnlyMapXSize, 0f, normalized.z * MiniMap.instance.iconsOnlyMapYSize);
+				position = playerCenter + new Vector3(normalized.x * MiniMap.instance.iconsOnlyMapXSize, 0f, normalized.z * MiniMap.instance.iconsOnlyMapYSize);
 				base.transform.position = position;
 				base.transform.localScale = Vector3.one * MiniMap.instance.smallModeIconScale * 0.75f;
 				if ((bool)directionView)
 				{
 					directionView.gameObject.SetActive(value: true);
 					directionView.transform.localScale = Vector3.one * MiniMap.instance.smallModeIconScale;
-					directionView.transform.rotation = Quaternion.LookRotation(vector2 - vector, Vector3.up);
+					directionView.transform.rotation = Quaternion.LookRotation(targetPosition - playerCenter, Vector3.up);
 				}
 			}
 			else
@@ -114,17 +114,17 @@ public class MinimapMarker : MonoBehaviour
 			}
 			// In Large mode the offset from the players is clamped to the fullscreen map extent,
 			// so distant markers stick to its edge.
-			float num = Mathf.Clamp(vector2.x - vector.x, 0f - MiniMap.instance.fullScreenMapXSize, MiniMap.instance.fullScreenMapXSize);
-			float num2 = Mathf.Clamp(vector2.z - vector.z, 0f - MiniMap.instance.fullScreenMapYSize, MiniMap.instance.fullScreenMapYSize);
-			base.transform.position = vector + new Vector3(num, 0f, num2);
+			float clampedOffsetX = Mathf.Clamp(targetPosition.x - playerCenter.x, 0f - MiniMap.instance.fullScreenMapXSize, MiniMap.instance.fullScreenMapXSize);
+			float clampedOffsetZ = Mathf.Clamp(targetPosition.z - playerCenter.z, 0f - MiniMap.instance.fullScreenMapYSize, MiniMap.instance.fullScreenMapYSize);
+			base.transform.position = playerCenter + new Vector3(clampedOffsetX, 0f, clampedOffsetZ);
 			// An offset reaching the extent on either axis means the marker was clamped, so the
 			// arrow is shown and the icon shrinks to 75%.
-			if (Mathf.Abs(num) >= MiniMap.instance.fullScreenMapXSize || Mathf.Abs(num2) >= MiniMap.instance.fullScreenMapYSize)
+			if (Mathf.Abs(clampedOffsetX) >= MiniMap.instance.fullScreenMapXSize || Mathf.Abs(clampedOffsetZ) >= MiniMap.instance.fullScreenMapYSize)
 			{
 				if ((bool)directionView)
 				{
 					directionView.SetActive(value: true);
-					directionView.transform.rotation = Quaternion.LookRotation(vector2 - base.transform.position, Vector3.up);
+					directionView.transform.rotation = Quaternion.LookRotation(targetPosition - base.transform.position, Vector3.up);
 				}
 				base.transform.localScale = Vector3.Lerp(base.transform.localScale, Vector3.one * MiniMap.instance.largeModeIconScale * 0.75f, Time.deltaTime * 20f);
 			}
@@ -177,21 +177,21 @@ public class MinimapMarker : MonoBehaviour
 		{
 			return;
 		}
-		Vector3 vector = Flatten(Singleton<Game>.Instance.AveragePlayerPosition());
-		Vector3 vector2 = Flatten(originalPosition);
+		Vector3 playerCenter = Flatten(Singleton<Game>.Instance.AveragePlayerPosition());
+		Vector3 targetPosition = Flatten(originalPosition);
 		Gizmos.color = Color.magenta;
-		Gizmos.DrawLine(vector, vector2);
-		Vector3 intersection = vector2;
+		Gizmos.DrawLine(playerCenter, targetPosition);
+		Vector3 intersection = targetPosition;
 		for (int i = 0; i < 4; i++)
 		{
-			Vector3 a = vector;
+			Vector3 a = playerCenter;
 			float x = ((i == 0 || i == 3) ? (0f - MiniMap.instance.iconsOnlyMapXSize) : MiniMap.instance.iconsOnlyMapXSize);
 			Vector3 a2 = a + new Vector3(x, 0f, (i == 0 || i == 1) ? MiniMap.instance.iconsOnlyMapYSize : (0f - MiniMap.instance.iconsOnlyMapYSize));
-			int num = (i + 1) % 4;
-			Vector3 vector3 = vector;
-			float x2 = ((num == 0 || num == 3) ? (0f - MiniMap.instance.iconsOnlyMapXSize) : MiniMap.instance.iconsOnlyMapXSize);
-			Vector3 lineEnd = vector3 + new Vector3(x2, 0f, (num == 0 || num == 1) ? MiniMap.instance.iconsOnlyMapYSize : (0f - MiniMap.instance.iconsOnlyMapYSize));
-			if (CityGenerator.LinesIntersect(a2, lineEnd, vector, vector + (vector2 - vector).normalized * 1000f, out intersection))
+			int nextCornerIndex = (i + 1) % 4;
+			Vector3 nextCornerOrigin = playerCenter;
+			float x2 = ((nextCornerIndex == 0 || nextCornerIndex == 3) ? (0f - MiniMap.instance.iconsOnlyMapXSize) : MiniMap.instance.iconsOnlyMapXSize);
+			Vector3 lineEnd = nextCornerOrigin + new Vector3(x2, 0f, (nextCornerIndex == 0 || nextCornerIndex == 1) ? MiniMap.instance.iconsOnlyMapYSize : (0f - MiniMap.instance.iconsOnlyMapYSize));
+			if (CityGenerator.LinesIntersect(a2, lineEnd, playerCenter, playerCenter + (targetPosition - playerCenter).normalized * 1000f, out intersection))
 			{
 				Gizmos.DrawSphere(intersection, 0.5f);
 			}

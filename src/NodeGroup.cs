@@ -156,17 +156,17 @@ public class NodeGroup : MonoBehaviour
 			}
 			if (null != cameraTransform)
 			{
-				float num = inputEnabled ? parentView.input.GetAxis(RewiredActions.ScrollX) : 0f;
+				float panInput = inputEnabled ? parentView.input.GetAxis(RewiredActions.ScrollX) : 0f;
 				// Only the positive half of this axis is used, negated, so it can only pull the
 				// camera inward and down.
-				float num2 = (inputEnabled ? (-Mathf.Clamp(parentView.input.GetAxis(RewiredActions.ScrollY), 0f, 1f)) : 0f);
-				if (Mathf.Abs(num) < lookInputDeadZone)
+				float zoomInput = (inputEnabled ? (-Mathf.Clamp(parentView.input.GetAxis(RewiredActions.ScrollY), 0f, 1f)) : 0f);
+				if (Mathf.Abs(panInput) < lookInputDeadZone)
 				{
-					num = 0f;
+					panInput = 0f;
 				}
-				if (Mathf.Abs(num2) < lookInputDeadZone)
+				if (Mathf.Abs(zoomInput) < lookInputDeadZone)
 				{
-					num2 = 0f;
+					zoomInput = 0f;
 				}
 				// On node 0 the previous node gives the camera its direction, probably because
 				// node 0 sits at or near the origin and would give no usable direction.
@@ -177,11 +177,11 @@ public class NodeGroup : MonoBehaviour
 				// With a single node a small forward vector is used, so normalizing never meets a
 				// zero vector.
 				Vector3 rhs = ((nodes.Count == 1) ? (Vector3.forward * 0.1f) : nodeItem.node.worldPosition);
-				cameraTransform.position = Vector3.Lerp(cameraTransform.position, selectedNode.node.worldPosition + rhs.normalized * (cameraDistance + num2 * 10f) + Vector3.up * (cameraDistance - num2 * 10f) + Vector3.Cross(rhs.normalized, Vector3.up) * num * 20f, Time.unscaledDeltaTime * 5.5f);
-				// This reduces to -rhs.normalized*(15+10*num2) - up*10, a look direction down and
+				cameraTransform.position = Vector3.Lerp(cameraTransform.position, selectedNode.node.worldPosition + rhs.normalized * (cameraDistance + zoomInput * 10f) + Vector3.up * (cameraDistance - zoomInput * 10f) + Vector3.Cross(rhs.normalized, Vector3.up) * panInput * 20f, Time.unscaledDeltaTime * 5.5f);
+				// This reduces to -rhs.normalized*(15+10*zoomInput) - up*10, a look direction down and
 				// back toward the origin side.
-				Vector3 vector = rhs - (rhs + rhs.normalized * 5f + Vector3.up * 10f) + -rhs.normalized * (10f + 10f * num2);
-				cameraTransform.rotation = Quaternion.Lerp(cameraTransform.rotation, Quaternion.LookRotation(vector, Vector3.up), Time.unscaledDeltaTime * 10f);
+				Vector3 lookDirection = rhs - (rhs + rhs.normalized * 5f + Vector3.up * 10f) + -rhs.normalized * (10f + 10f * zoomInput);
+				cameraTransform.rotation = Quaternion.Lerp(cameraTransform.rotation, Quaternion.LookRotation(lookDirection, Vector3.up), Time.unscaledDeltaTime * 10f);
 			}
 		}
 	}
@@ -253,20 +253,20 @@ public class NodeGroup : MonoBehaviour
 			return null;
 		}
 		List<NodeItem> list = ((current.links.Count > 0) ? current.links : nodes);
-		bool flag = current.links.Count > 0;
+		bool linksOnly = current.links.Count > 0;
 		NodeItem result = null;
-		float num = 180f;
+		float bestAngleDifference = 180f;
 		for (int i = 0; i < list.Count; i++)
 		{
-			Vector2 vector = list[i].position - current.position;
-			if (!(list[i] == current) && (flag || !(vector.magnitude > range)) && !list[i].locked)
+			Vector2 offset = list[i].position - current.position;
+			if (!(list[i] == current) && (linksOnly || !(offset.magnitude > range)) && !list[i].locked)
 			{
-				float num2 = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
-				float num3 = Mathf.Abs(Mathf.DeltaAngle(angle, num2));
-				if (num3 <= spread && num3 < num)
+				float candidateAngle = Mathf.Atan2(offset.y, offset.x) * 57.29578f;
+				float angleDifference = Mathf.Abs(Mathf.DeltaAngle(angle, candidateAngle));
+				if (angleDifference <= spread && angleDifference < bestAngleDifference)
 				{
 					result = list[i];
-					num = num3;
+					bestAngleDifference = angleDifference;
 				}
 			}
 		}
@@ -289,19 +289,19 @@ public class NodeGroup : MonoBehaviour
 		{
 			nodeItem = prevSelectedNode ?? nodeItem;
 		}
-		Vector3 vector = Quaternion.LookRotation(-nodeItem.node.worldPosition, Vector3.up) * new Vector3(direction.x, 0f, direction.y).normalized;
+		Vector3 inputDirection = Quaternion.LookRotation(-nodeItem.node.worldPosition, Vector3.up) * new Vector3(direction.x, 0f, direction.y).normalized;
 		NodeItem result = null;
-		float num = -1f;
+		float bestDot = -1f;
 		List<NodeItem> list = ((current.links.Count > 0) ? current.links : nodes);
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (!(list[i] == current) && !list[i].locked)
 			{
 				Vector3 normalized = (list[i].node.worldPosition - current.node.worldPosition).normalized;
-				float num2 = Vector3.Dot(vector, normalized);
-				if (num2 > num && num2 >= spread)
+				float dot = Vector3.Dot(inputDirection, normalized);
+				if (dot > bestDot && dot >= spread)
 				{
-					num = num2;
+					bestDot = dot;
 					result = list[i];
 				}
 			}

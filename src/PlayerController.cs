@@ -892,20 +892,20 @@ public partial class PlayerController : MonoBehaviour
 		if (!Singleton<CameraController>.Instance.IsVisible(transform.position, teleportToGroupThreshold))
 		{
 			Vector3 avgPosition = Vector3.zero;
-			int num = 0;
+			int otherPlayerCount = 0;
 			for (int i = 0; i < Singleton<Game>.Instance.players.Count; ++i)
 			{
 				if (this != Singleton<Game>.Instance.players[i] && !Singleton<Game>.Instance.players[i].isIgnoredInCamera && Singleton<Game>.Instance.players[i].enabled)
 				{
 					avgPosition += Singleton<Game>.Instance.players[i].transform.position;
-					++num;
+					++otherPlayerCount;
 				}
 			}
 			
 			if (GroupTeleporterHelper.allowTeleporting(this))
 			{
-				// Max(1, num) guards against dividing by zero when no other player counts.
-				avgPosition /= Mathf.Max(1, num);
+				// Max(1, otherPlayerCount) guards against dividing by zero when no other player counts.
+				avgPosition /= Mathf.Max(1, otherPlayerCount);
 				
 				// Random jitter of up to 3 units keeps the teleported player off the exact group
 				// centre.

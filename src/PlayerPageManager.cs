@@ -188,12 +188,12 @@ public class PlayerPageManager : MenuView
 			}
 		}
 		slot.info.UpdateFuelConsumption();
-		float num = slot.info.reservedFuel;
-		Debug.Log("Player " + (index + 1) + " fuel consumption = " + num);
+		float reservedFuel = slot.info.reservedFuel;
+		Debug.Log("Player " + (index + 1) + " fuel consumption = " + reservedFuel);
 		// Unreadying refunds the fuel that was reserved when readying.
 		if (readyState)
 		{
-			FuelManager.AddFuel(num, false);
+			FuelManager.AddFuel(reservedFuel, false);
 			readyState = false;
 		}
 		else
@@ -201,7 +201,7 @@ public class PlayerPageManager : MenuView
 			readyState = true;
 			// If there is not enough fuel, readying is rolled back and the loadout is offered a
 			// fuel-optimized setup.
-			if (!FuelManager.ConsumeFuel(num))
+			if (!FuelManager.ConsumeFuel(reservedFuel))
 			{
 				notEnoughFuelText.PlayAnimation(0.5f, 0.1f, 2f);
 				MenuSounds.Play(MenuSounds.Event.NotEnoughCells);

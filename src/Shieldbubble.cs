@@ -28,8 +28,8 @@ public class Shieldbubble : MonoBehaviour
 	{
 		// With range 2, asin(0.5) is 30 degrees, so scale is 2 * cos 30 ≈ 1.73; range must be at
 		// least 1 or Asin returns NaN.
-		float num = range * Mathf.Cos(Mathf.Asin(1f / range));
-		colliderObject.transform.localScale = new Vector3(num, num, num);
+		float colliderScale = range * Mathf.Cos(Mathf.Asin(1f / range));
+		colliderObject.transform.localScale = new Vector3(colliderScale, colliderScale, colliderScale);
 		SphereEffect componentInChildren = GetComponentInChildren<SphereEffect>();
 		if (null != componentInChildren)
 		{

@@ -72,19 +72,19 @@ public class XPCollectible : Poolable {
 
 		for(int i = 0; i < Singleton<Game>.Instance.players.Count; ++i)
 		{
-			Vector3 vector = (Singleton<Game>.Instance.players[i].transform.position - transform.position);
+			Vector3 toPlayer = (Singleton<Game>.Instance.players[i].transform.position - transform.position);
 
-			if(vector.sqrMagnitude <= sqrRadius )
+			if(toPlayer.sqrMagnitude <= sqrRadius )
 			{
 				activePlayers++;
 
 				// Pull fades with squared distance: with r = 3 and distance 1.5, the factor is 1 -
 				// 2.25/9 = 0.75. 60 * deltaTime equals 1 at 60 fps.
-				rigidbody.AddForce(vector.normalized * (1 - (vector.sqrMagnitude / sqrRadius)) * magnetForce * 60 * Time.deltaTime, ForceMode.Impulse);
+				rigidbody.AddForce(toPlayer.normalized * (1 - (toPlayer.sqrMagnitude / sqrRadius)) * magnetForce * 60 * Time.deltaTime, ForceMode.Impulse);
 
 				// Compared with squared distance, so a collectRadius of 0.1 means a real distance
 				// of about 0.316.
-				if(vector.sqrMagnitude <= collectRadius)
+				if(toPlayer.sqrMagnitude <= collectRadius)
 				{					
 					Singleton<Game>.Instance.players[i].OnXPTokenCollected(xpValue);
 					Singleton<Core>.Instance.enemyDatabase.collectedXP ++;

@@ -192,7 +192,7 @@ namespace gardador.Pathfinding
                             // caught by the ray from the other endpoint.
                             if (WaypointsLOS(origin, target, blockMask))
                             {
-                                bool flag = true;
+                                bool isNewDirection = true;
 
                                 for (int c = 0; c < origin.connections.Count; c++)
                                 {
@@ -203,12 +203,12 @@ namespace gardador.Pathfinding
                                     // direction.
                                     if (Vector3.Dot(dirToTarget, dirToConnection) > 0.75f)
                                     {
-                                        flag = false;
+                                        isNewDirection = false;
                                         break;
                                     }
                                 }
 
-                                if (flag)
+                                if (isNewDirection)
                                 {
                                     // Links are made in both directions, so the IsConnectedTo
                                     // checks above stop the same pair from being linked twice.
