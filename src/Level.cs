@@ -528,8 +528,8 @@ public class Level : MonoBehaviour {
         /// downLeft, left, upLeft. Each offset defaults to half the spacing (4 units for spacing
         /// 8). It is replaced by half the distance to the neighbour when that index is valid and
         /// does not wrap to the map's other side. An invalid index throws, is caught and keeps the
-        /// default. Neighbour positions are read, so
-        /// every position must be set before any node runs this.
+        /// default. Neighbour positions are read, so every position must be set before any node
+        /// runs this.
         /// </summary>
         internal void CalculateCorners(float spacing, LevelNode[] nodeArray) {
             cornerVertices = new Vector3[9];
