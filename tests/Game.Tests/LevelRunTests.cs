@@ -222,12 +222,25 @@ public class LevelRunTests
 		return Launch();
 	}
 
-	/// <summary>The player at the goal: the level completes; the result screen, the game-over screen's Continue
-	/// to the loadout, and Back to the level menu (its enemy turn over).</summary>
+	/// <summary>The player at the goal (or, where a fuel objective hides the goal, hacking a fuel station): the
+	/// level completes; the result screen, the game-over screen's Continue to the loadout, and Back to the level
+	/// menu (its enemy turn over).</summary>
 	static void ReachTheGoal(Game game)
 	{
-		game.players[0].transform.position = MapGenerator.CityGenerator.current.goalArea.transform.position;
-		Assert.True(GameBoot.RunUntil(() => game.gameState == Game.GameState.LevelCompleted, 60), "the level did not complete");
+		GoalArea goal = MapGenerator.CityGenerator.current.goalArea;
+		int frames = 60;
+		if (goal.gameObject.activeSelf)
+			game.players[0].transform.position = goal.transform.position;
+		else
+		{
+			Vector3 station = Flat(Object.FindObjectsOfType<FuelStation>().First().transform.position);
+			game.players[0].transform.position = Enumerable.Range(0, 36 * 3).Select(n => station + Quaternion.Euler(0f, n % 36 * 10f, 0f) * Vector3.forward * (1 + n / 36))
+				.First(MapGenerator.CityGenerator.current.IsWalkable);
+			GameBoot.Frames(12);
+			Key("E");
+			frames += (int)(Session.current.currentLevel.difficultyInfo.fuelStationHackingTime * 60);
+		}
+		Assert.True(GameBoot.RunUntil(() => game.gameState == Game.GameState.LevelCompleted, frames), "the level did not complete");
 		Assert.True(GameBoot.RunUntil(() => Showing("Result"), 60), "no result screen");
 		GameBoot.Frames(30);
 		Key("Return");
