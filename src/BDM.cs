@@ -840,21 +840,21 @@ public class BDM
 		}
 	}
 
+	//Strings are UTF-8, ended by a zero byte
 	private static string ReadString(BinaryReader r)
 	{
-		string str = "";
+		List<byte> str = new List<byte>();
 		byte b = r.ReadByte();
 		while (b != 0)
 		{
-			str += (char)b;
+			str.Add(b);
 			b = r.ReadByte();
 		}
-		return str;
+		return Encoding.UTF8.GetString(str.ToArray());
 	}
 	private static void WriteString(string str, BinaryWriter w)
 	{
-		for (int i = 0; i < str.Length; i++)
-			w.Write((byte)str[i]);
+		w.Write(Encoding.UTF8.GetBytes(str));
 		w.Write((byte)0);
 	}
 

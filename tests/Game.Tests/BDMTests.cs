@@ -23,7 +23,7 @@ public class BDMTests
 		root.Set("longs", BDM.Array(new long[] { long.MinValue, 2 }));
 		root.Set("floats", BDM.Array(new float[] { 1.5f, -2.25f }));
 		root.Set("doubles", BDM.Array(new double[] { 3.125, -0.5 }));
-		root.Set("strings", BDM.Array(new string[] { "a", "", "ü" }));
+		root.Set("strings", BDM.Array(new string[] { "a", "", "ü", "€ 日本" }));   // UTF-8
 		BDM children = BDM.Array(BDM.Type.Object);
 		BDM child = BDM.Object();
 		child.Set("id", 42);
@@ -48,7 +48,7 @@ public class BDMTests
 		Assert.Equal(new[] { long.MinValue, 2 }, read["longs"].longArray);
 		Assert.Equal(new[] { 1.5f, -2.25f }, read["floats"].floatArray);
 		Assert.Equal(new[] { 3.125, -0.5 }, read["doubles"].doubleArray);
-		Assert.Equal(new[] { "a", "", "ü" }, read["strings"].stringArray);
+		Assert.Equal(new[] { "a", "", "ü", "€ 日本" }, read["strings"].stringArray);
 		Assert.Equal(1, read["children"].length);
 		Assert.Equal(42, read["children"][0].GetIntValue("id"));
 		Assert.Equal("x", read["children"][0]["tags"].stringArray.Single());
