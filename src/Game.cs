@@ -412,8 +412,8 @@ public class Game : Singleton<Game>
 	public GameObject DropFuel()
 	{
 		GameDifficultyLevel difficulty = ChapterDatabase.GetDifficultyInfo();
-		// This gate uses healthDropRate, not fuelDropRate. Tutorial levels always drop.
-		if (UnityEngine.Random.value <= difficulty.healthDropRate
+		// Tutorial levels always drop.
+		if (UnityEngine.Random.value <= difficulty.fuelDropRate
 		    || Session.current.currentLevel.isTutorialLevel)
 		{
 			foreach (PowerUpInfo info in PartDatabase.Instance.powerUps)
