@@ -1433,7 +1433,8 @@ public partial class PlayerController : MonoBehaviour
 
 		EnergyStation.CreateObjective();
 
-		if (null != VotePillarShield.disableWithSuperchargeObjective)
+		// As in EndSupercharge, the objective ends only once no enabled player is supercharged.
+		if (null != VotePillarShield.disableWithSuperchargeObjective && !Singleton<Game>.Instance.players.Exists(p => p.isSupercharged && p.enabled))
 		{
 			VotePillarShield.disableWithSuperchargeObjective.status = Objective.ObjectiveStatus.Success;
 		}

@@ -587,6 +587,15 @@ public class FlowTests
 		PlayerLevel.Frames(0.1f);
 		Assert.True(one.isSupercharged, "not supercharged at the station");
 		Assert.Equal(Objective.ObjectiveStatus.Success, EnergyStation.getSuperchargedObjective.status);
+		// The shield objective stays open while a player is still supercharged when another's runs out.
+		two.Supercharge(10f);
+		one.Supercharge(0.05f);
+		PlayerLevel.Frames(0.1f);
+		Assert.False(one.isSupercharged);
+		Assert.Equal(Objective.ObjectiveStatus.InProgress, VotePillarShield.disableWithSuperchargeObjective.status);
+		one.Supercharge(10f);
+		two.Supercharge(0.05f);
+		PlayerLevel.Frames(0.1f);
 
 		Assert.True(pillar.shieldCollider.enabled);
 		one.transform.position = WalkableAround(pillar.transform.position, 4.3f);    // against the shield
