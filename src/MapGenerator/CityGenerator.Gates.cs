@@ -354,8 +354,8 @@ namespace MapGenerator
 			while (minDistance < targetDistance)
 			{
 				// Each sweep raises both minDistance and failSafe, so this loop ends after at most
-				// 65 sweeps.
-				if (failSafe > 64 || minDistance >= targetDistance)
+				// 65 sweeps, or once maxGates is reached.
+				if (failSafe > 64 || minDistance >= targetDistance || gateC >= maxGates)
 					break;
 
 				for (int i = 0; i < interiorCells.Count; i++)

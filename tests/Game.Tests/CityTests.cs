@@ -141,13 +141,14 @@ public static class CityLevel
 // City levels.
 public class CityTests
 {
-	// A standard level from the locale data: buildings with meshes, props, gates, spawn and
-	// goal, the objective, the waypoint graph and the path service; a depot objective adds a supply
-	// depot.
+	// A standard level from the locale data: buildings with meshes, props, gates (besides the end
+	// gates, no more than the difficulty's maxGates), spawn and goal, the objective, the waypoint
+	// graph and the path service; a depot objective adds a supply depot.
 	[Fact]
 	public void StandardLevelGeneratesWithBuildingsPropsGatesAndWaypointGraph()
 	{
 		CityLevel.Boot(LevelType.Normal, objectives: LevelObjectiveType.Depot);
+		Session.current.currentLevel.difficultyInfo.maxGates = 1;
 		Assert.True(CityLevel.Generate(), CityLevel.Tail());
 
 		CityGenerator gen = CityLevel.generator;
@@ -162,6 +163,7 @@ public class CityTests
 		StreetGate[] gates = CityLevel.All<StreetGate>();
 		Assert.NotEmpty(gates);
 		Assert.All(gates, g => Assert.True(g.perkRate <= 0 || g.perks.Length > 0));
+		Assert.Single(gates, g => !g.info.isEndGate);   // maxGates, besides the end gates
 		Assert.True(gen.isGearDepotMap);
 		Assert.Single(CityLevel.All<SupplyDepot>());
 		Assert.Contains(CityLevel.All<Objective>(), o => o.data.id == "MAP_REACH_END");
