@@ -519,7 +519,7 @@ namespace MapGenerator
                     {
                         x = cellPosX,
                         y = cellPosY,
-                        biomeWeight = 1f - cellPosY / levelInfo.size * 6,
+                        biomeWeight = 1f - (float)cellPosY / (levelInfo.size * 6),
                         position = new Vector3(cellPosX * CELL_SIZE, 0, cellPosY * CELL_SIZE),
                         connections = new Cell[4]
                     };
