@@ -50,7 +50,7 @@ namespace PlatformSupport
 
 		public static void Callback(Action callback)
 		{
-			callbackQueue.Enqueue(callback);
+			lock (callbackQueue) callbackQueue.Enqueue(callback);
 		}
 
 		struct DelayedCall
@@ -141,7 +141,9 @@ namespace PlatformSupport
 			// the queue is empty.
 			while (callbackQueue.Count > 0)
 			{
-				callbackQueue.Dequeue().Invoke();
+				Action callback;
+				lock (callbackQueue) callback = callbackQueue.Dequeue();
+				callback.Invoke();
 			}
 			for (int i = 0; i < delayedCallbacks.Count; ++i)
 			{
@@ -156,7 +158,7 @@ namespace PlatformSupport
 			achievementManager.Update();
 		}
 
-		private void OnAppFocusChanged(bool focusStatus)
+		private void OnApplicationFocus(bool focusStatus)
 		{
 			if (focusStatus)
 			{
