@@ -330,7 +330,7 @@ namespace gardador.Pathfinding
                     {
                         if (this.pathRequestQueue.Count > 0)
                         {
-                            this.currentRequest = this.pathRequestQueue.Dequeue();
+                            lock (this.pathRequestQueue) this.currentRequest = this.pathRequestQueue.Dequeue();
 
                             // Nodes touched by the previous search keep open, closed, parent and
                             // cost values until now, so this reset must run before any new search
@@ -775,8 +775,8 @@ namespace gardador.Pathfinding
             if (_request.status == PathRequest.PathRequestStatus.Calculating || _request.status == PathRequest.PathRequestStatus.Queued)
                 return;
 
-            // The lock makes the worker skip the queue while the request is being filled and
-            // enqueued. The lock is a plain flag, not a monitor.
+            // The lock flag makes the worker skip the queue while the request is being filled;
+            // the enqueue itself holds the queue's monitor, as the worker's dequeue does.
             instance.pathRequestQueue.locked = true;
 
             _request.from = from;
@@ -791,7 +791,7 @@ namespace gardador.Pathfinding
                 _request.to = to;
 
                 _request.status = PathRequest.PathRequestStatus.Queued;
-                instance.pathRequestQueue.Enqueue(_request);
+                lock (instance.pathRequestQueue) instance.pathRequestQueue.Enqueue(_request);
 
 
                 instance.lastRequestTime = Time.time;
