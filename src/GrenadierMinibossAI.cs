@@ -204,7 +204,8 @@ public class GrenadierMinibossAI : AIJob
 			{
 				// we are too close to our target, move away
 				isEscaping = true;
-				// find escape point
+				// find escape point: a new one, away from where the target is now
+				needsAttackPoint = true;
 				if(PickAttackPoint())
 					pathFinder.RequestPath(attackPoint); // let them know we need to retreat there
 			}

@@ -69,16 +69,16 @@ public class ShotgunnerMinibossAI : AIJob
                         if(Vector3.Distance(transform.position, evadePoint) < 1f)
                         {
                             // Heals only while standing within 1 unit of the evade point; a false
-                            // return resumes walking.
+                            // return resumes walking, toward a new evade point.
                             if(miniboss.HealSelf(deltaTime)) {
                                 agent.currentMovementSpeed = 0;
                             } else {
                                 agent.currentMovementSpeed = agent.walkSpeed;
                                 miniboss.StopHealing();
-                            }
-                            if(TryPickEvadePoint()) {
-                                pathFinder.RequestPath(evadePoint);
-                                miniboss.StopHealing();
+                                if(TryPickEvadePoint()) {
+                                    pathFinder.RequestPath(evadePoint);
+                                    miniboss.StopHealing();
+                                }
                             }
                         } else {
                             pathFinder.RequestPath(evadePoint, false, false, 1f);
