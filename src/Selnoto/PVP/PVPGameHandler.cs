@@ -192,14 +192,20 @@ namespace Selnoto.PVP
 		private float lastPickupDropTime;
 
 		/// <summary>
-		/// Throws away the HUD, the result screen and the ruleset copy, then reruns setup. Start
-		/// instantiates the map again.
+		/// Throws away the HUD, the result screen, the ruleset copy, the map, the traps and the
+		/// timer and trap loops, then reruns setup. Start instantiates the map again.
 		/// </summary>
 		public void Reset()
 		{
 			Destroy(hudElement.gameObject);
 			Destroy(ruleset.resultScreen.gameObject);
 			Destroy(ruleset.gameObject);
+			// At once, so that Start's search for spawn points finds only the new map's.
+			DestroyImmediate(map.gameObject);
+			if (traps != null)
+				foreach (PVPTrap trap in traps)
+					Destroy(trap.gameObject);
+			StopAllCoroutines();
 			Awake();
 			Start();
 			Singleton<CameraController>.instance.DisableBlur();
