@@ -249,7 +249,9 @@ namespace gardador.AI
                 job.onFailedJob = onFail;
             }
 
-            // Remove old jobs
+            // Remove old jobs, running their abortion handlers as AbortAll does
+            foreach (AIJob oldJob in activeJobs)
+                oldJob.OnAbort();
             activeJobs.Clear();
             activeJobs.AddLast(job);
             // Start job gets to update on next frame, makes sure for example that jobs are asynchronous and compartmentalized
