@@ -248,11 +248,16 @@ namespace gardador.Pathfinding
 				pathRequest.status = PathRequest.PathRequestStatus.Idle;
 			}
 			pathRequest.active = true;
+			// A request the loader made has no owner yet, and the visibility loop started below
+			// reads the owner's position.
+			pathRequest.gameObject = gameObject;
 			// The z value of float.MaxValue marks that there is no previous target, so any
 			// distance check against it in RequestPath fails and the request goes through.
 			lastPathingTarget = new Vector3(0, 0, float.MaxValue);
 			targetPoint = gameObject.transform.position;
 			Activate();
+			// Deactivation stops the coroutine, so each activation starts it again.
+			StartCoroutine(CheckNextWaypointVisibility());
 		}
 
 		void OnDisable()
@@ -300,7 +305,6 @@ namespace gardador.Pathfinding
 			targetPoint = gameObject.transform.position;
 
 			Activate();
-			StartCoroutine(CheckNextWaypointVisibility());
 
 			// The repulsion trigger is added only for agents with a rigidbody. OnTriggerEnter
 			// likewise ignores agents without one.
@@ -515,7 +519,7 @@ namespace gardador.Pathfinding
 			while (true)
 			{
 				// Runs ten times a second. When the view ahead is blocked, a new path is requested
-				// toward the current target point.
+				// toward the destination of the current request.
 				if (IsTargetVisible() && IsWaypointVisible())
 				{
 					if (goStraightToGoalWhenPossible)
@@ -532,7 +536,7 @@ namespace gardador.Pathfinding
 				}
 				else
 				{
-					RequestPath(targetPoint);
+					RequestPath(pathRequest.to);
 				}
 
 				yield return new WaitForSeconds(0.1f);
