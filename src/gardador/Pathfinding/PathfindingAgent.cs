@@ -519,7 +519,7 @@ namespace gardador.Pathfinding
 			while (true)
 			{
 				// Runs ten times a second. When the view ahead is blocked, a new path is requested
-				// toward the destination of the current request.
+				// toward the current request's destination (to_w, in world space).
 				if (IsTargetVisible() && IsWaypointVisible())
 				{
 					if (goStraightToGoalWhenPossible)
@@ -536,7 +536,7 @@ namespace gardador.Pathfinding
 				}
 				else
 				{
-					RequestPath(pathRequest.to);
+					RequestPath(pathRequest.to_w);
 				}
 
 				yield return new WaitForSeconds(0.1f);
