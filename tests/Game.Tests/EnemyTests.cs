@@ -45,16 +45,17 @@ public class EnemyTests
 
 	// Damage is reported up to the health left; the kill adds the enemy's threat to the
 	// director and the kill weight to the killer, and the agent goes back to its pool. A dead
-	// enemy takes no more damage.
+	// enemy takes no more damage; reused, it has full health and its path loop runs again.
 	[Fact]
 	public void KillAddsThreatAndKillerScoreAndReturnsAgentToPool()
 	{
 		CityLevel.Boot(LevelType.Normal);
-		CityLevel.masterAI.Reset();
+		Assert.True(CityLevel.Generate(), CityLevel.Tail());   // (pools the agents; paths for the loop below)
 		CityLevel.game.gameState = Game.GameState.Running;
 		PlayerController killer = Player(Vector3.zero);
 
 		AIAgent agent = Spawn<KarhuAI>(new Vector3(5, 0, 5));
+		GameBoot.Frames(1);   // it starts (and starts its path loop) before it is killed
 		EnemyController enemy = agent.enemyController;
 		Assert.Equal(3f, enemy.health);
 
@@ -76,13 +77,19 @@ public class EnemyTests
 		Assert.False(hit.dead);
 		Assert.Equal(threat + enemy.threatIncreaseOnDeath, CityLevel.masterAI.threat, 4);
 
-		// Reused from the pool with full health.
+		// Reused from the pool with full health. Pooling cleared its path; with nothing else
+		// asking, only its path loop (the view check every 0.1 s) requests a new one.
 		agent.OnReuse(null);
 		Assert.Equal(3f, enemy.health);
+		PathRequest request = agent.GetComponent<PathfindingAgent>().pathRequest;
+		Assert.False(request.hasPath);
+		agent.gameObject.SetActive(true);
+		Assert.True(Wait(() => request.hasPath, 30), "no path loop after reuse");
 	}
 
 	// The waypoint graph links only points that see each other, a long request is routed
-	// along waypoints, a short one is answered at once with a straight path.
+	// along waypoints, a short one is answered at once with a straight path; an agent walks its
+	// route to the end.
 	[Fact]
 	public void PathRequestsFollowTheWaypointGraph()
 	{
@@ -143,6 +150,21 @@ public class EnemyTests
 		Assert.Equal(PathRequest.PathRequestStatus.Success, near.status);
 		Assert.True(near.isStraightPath);
 		Assert.Equal(new Vector3(from.x + 2, 0, from.z), near.path.wayPoints.Last());
+
+		// An agent asked once walks the whole route: its view check (every 0.1 s; the enemies' view
+		// reaches 2 u, so a waypoint farther off counts as hidden) replans to the request's
+		// destination, not to the waypoint ahead. The goal is the nearest of the hidden ones.
+		Vector3 goal = reach.hops.Where(h => h.Value >= 3).OrderBy(h => h.Value).Select(h => h.Key.worldPosition).First(t => Vector3.Distance(from, t) >= 4 && Physics.Raycast(new Vector3(from.x, 0.2f, from.z), new Vector3(t.x - from.x, 0, t.z - from.z), Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(t.x, 0, t.z)), blocks));
+		goal.y = 0;
+		GameObject walker = new GameObject("Walker");
+		walker.transform.position = from;
+		PathfindingAgent agent = walker.AddComponent<PathfindingAgent>();
+		agent.detectionRadius = 2f;
+		agent.movementSpeed = 5f;
+		GameBoot.Frames(1);
+		agent.RequestPath(goal);
+		Assert.True(Wait(() => Vector3.Distance(walker.transform.position, goal) < 1.5f, 60 * 30), "stopped at " + walker.transform.position + ", " + Vector3.Distance(walker.transform.position, goal) + " from " + goal);
+		Object.Destroy(walker);
 
 		// A request still queued when the next map's generation starts (Cleanup clears
 		// CityGenerator.current) fails on the worker thread instead of ending it and the process.
@@ -502,6 +524,65 @@ public class EnemyTests
 		AIAgent nombot = Place(typeof(NombotAI), 4, nombots);
 		nombots.Activate();
 		HurtsPlayer(nombot, null);   // gone in its blast
+	}
+
+	// The minibosses' own moves, each boss alone by the player as the teleport spawner shows it:
+	// the grenadier, attacking, backs off from a target that comes within half its engage radius
+	// to a new point 0.8 of that radius from where the target now is (slip: it reused the attack
+	// point picked around the target's old place); the shotgunner, resting after its volley, heals
+	// at its evade point until it is healed (slip: it picked a new point and stopped healing on
+	// arrival).
+	[Fact]
+	public void MinibossesRetreatFromTheTargetAndHealAtTheirEvadePoint()
+	{
+		PlayerController player = LiveLevel();
+		CityGenerator gen = CityGenerator.current;
+		int blocks = PathfindingService.instance.blockMask;
+		Vector3 at = player.transform.position;
+		Vector3 dir = Enumerable.Range(0, 16).Select(k => Quaternion.Euler(0, k * 22.5f, 0) * Vector3.forward)
+			.First(d => gen.IsWalkable(at + d * 4) && !Physics.Linecast(at + Vector3.up * 0.5f, at + d * 4 + Vector3.up * 0.5f, blocks));
+		T Boss<T>(Vector3 facing) where T : AIAgent
+		{
+			T boss = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Enemies/" + typeof(T).Name)).GetComponent<T>();
+			boss.gameObject.SetActive(false);
+			boss.transform.position = at + dir * 4;
+			boss.transform.rotation = Quaternion.LookRotation(facing);
+			boss.OnReuse(null);
+			boss.transform.parent = MasterAI.Instance.transform.Find("Active AI Agents");
+			boss.gameObject.SetActive(true);
+			return boss;
+		}
+		Vector3 End(AIAgent boss) => boss.GetComponent<PathfindingAgent>().pathRequest.path?.wayPoints.LastOrDefault() ?? Vector3.zero;
+
+		// The grenadier turns its back to the player, so its attack runs on while it turns round;
+		// then the player steps up behind it.
+		MinibossGrenadier grenadier = Boss<MinibossGrenadier>(dir);
+		gardador.AI.AIJob attack = grenadier.activeJobs.First();
+		Assert.True(GameBoot.RunUntil(() => attack.debugStatus == "Attacking", 300), "no attack: " + attack.debugStatus);
+		Vector3 stale = End(grenadier);
+		Vector3 target = grenadier.transform.position + dir * 2;
+		player.transform.position = target;
+		float back = 0.8f * grenadier.engageRadius;
+		Assert.True(GameBoot.RunUntil(() => End(grenadier) != stale && Mathf.Abs(Vector3.Distance(End(grenadier), target) - back) < 0.01f, 30), "retreats to " + End(grenadier) + " (the old point " + stale + "), " + Vector3.Distance(End(grenadier), target) + " from the player");
+		Object.Destroy(grenadier.gameObject);
+		player.transform.position = at;
+		GameBoot.Frames(1);
+
+		// The shotgunner, hurt, fires one volley, then rests (its reload held off) at an evade point.
+		MinibossShotgunner gunner = Boss<MinibossShotgunner>(-dir);
+		Miniboss miniboss = gunner.GetComponent<Miniboss>();
+		int stops = 0;
+		miniboss.OnHealingEnd += () => stops++;
+		gunner.enemyController.TakeDamage(5, -dir, player);
+		gunner.currentAmmo = 1;
+		Assert.True(GameBoot.RunUntil(() => gunner.currentAmmo == -1, 300), "no volley");
+		gunner.reloadTime = 1000;
+		Assert.True(GameBoot.RunUntil(() => miniboss.healingObject.activeSelf, 300), "no healing; " + gunner.activeJobs.First().debugStatus);
+		Vector3 spot = gunner.transform.position;
+		GameBoot.Frames(120);
+		Assert.True(miniboss.healingObject.activeSelf, "stopped healing");
+		Assert.Equal(0, stops);
+		Assert.True(Vector3.Distance(spot, gunner.transform.position) < 0.5f, "walked off");
 	}
 
 	static bool EnemySquadsTargeting(PlayerController player) =>
