@@ -451,6 +451,14 @@ public class EnemyTests
 		return Game.Instance.players[0];
 	}
 
+	/// <summary>A direction in which the street stays walkable and in sight for 4 u from the point.</summary>
+	static Vector3 OpenDirection(Vector3 at)
+	{
+		int blocks = PathfindingService.instance.blockMask;
+		return Enumerable.Range(0, 16).Select(k => Quaternion.Euler(0, k * 22.5f, 0) * Vector3.forward)
+			.First(d => CityGenerator.current.IsWalkable(at + d * 4) && !Physics.Linecast(at + Vector3.up * 0.5f, at + d * 4 + Vector3.up * 0.5f, blocks));
+	}
+
 	// Each kind of enemy, spotting the player from a few steps away, attacks with its own
 	// weapon and the player's mech takes damage: the shooter's and grenadier's bullets, the riot
 	// shield's delayed melee hit, the bosses' pellets and grenades, the in-range GunAttack and
@@ -463,11 +471,8 @@ public class EnemyTests
 	public void EnemyKindsAttackAndHurtThePlayer()
 	{
 		PlayerController player = LiveLevel();
-		CityGenerator gen = CityGenerator.current;
-		int blocks = PathfindingService.instance.blockMask;
 		Vector3 at = player.transform.position;
-		Vector3 dir = Enumerable.Range(0, 16).Select(k => Quaternion.Euler(0, k * 22.5f, 0) * Vector3.forward)
-			.First(d => gen.IsWalkable(at + d * 4) && !Physics.Linecast(at + Vector3.up * 0.5f, at + d * 4 + Vector3.up * 0.5f, blocks));
+		Vector3 dir = OpenDirection(at);
 		Transform pool = MasterAI.Instance.transform.Find("Unused AI Agents");
 		Transform active = MasterAI.Instance.transform.Find("Active AI Agents");
 
@@ -536,11 +541,8 @@ public class EnemyTests
 	public void MinibossesRetreatFromTheTargetAndHealAtTheirEvadePoint()
 	{
 		PlayerController player = LiveLevel();
-		CityGenerator gen = CityGenerator.current;
-		int blocks = PathfindingService.instance.blockMask;
 		Vector3 at = player.transform.position;
-		Vector3 dir = Enumerable.Range(0, 16).Select(k => Quaternion.Euler(0, k * 22.5f, 0) * Vector3.forward)
-			.First(d => gen.IsWalkable(at + d * 4) && !Physics.Linecast(at + Vector3.up * 0.5f, at + d * 4 + Vector3.up * 0.5f, blocks));
+		Vector3 dir = OpenDirection(at);
 		T Boss<T>(Vector3 facing) where T : AIAgent
 		{
 			T boss = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Enemies/" + typeof(T).Name)).GetComponent<T>();
