@@ -125,8 +125,9 @@ public class EnemyTests
 		}
 		var reach = nodes.Where(n => n.connections.Count > 0).Select(n => (n, hops: Hops(n))).OrderByDescending(r => r.hops.Count).First();
 		Vector3 from = reach.n.worldPosition;
+		bool Hidden(Vector3 t) => Vector3.Distance(from, t) >= 4 && Physics.Raycast(new Vector3(from.x, 0.2f, from.z), new Vector3(t.x - from.x, 0, t.z - from.z), Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(t.x, 0, t.z)), blocks);
 		List<Vector3> targets = reach.hops.Where(h => h.Value >= 3).OrderByDescending(h => h.Value).Select(h => h.Key.worldPosition)
-			.Where(t => Vector3.Distance(from, t) >= 4 && Physics.Raycast(new Vector3(from.x, 0.2f, from.z), new Vector3(t.x - from.x, 0, t.z - from.z), Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(t.x, 0, t.z)), blocks))
+			.Where(Hidden)
 			.Take(3).ToList();
 		Assert.NotEmpty(targets);
 		foreach (Vector3 to in targets)
@@ -154,7 +155,7 @@ public class EnemyTests
 		// An agent asked once walks the whole route: its view check (every 0.1 s; the enemies' view
 		// reaches 2 u, so a waypoint farther off counts as hidden) replans to the request's
 		// destination, not to the waypoint ahead. The goal is the nearest of the hidden ones.
-		Vector3 goal = reach.hops.Where(h => h.Value >= 3).OrderBy(h => h.Value).Select(h => h.Key.worldPosition).First(t => Vector3.Distance(from, t) >= 4 && Physics.Raycast(new Vector3(from.x, 0.2f, from.z), new Vector3(t.x - from.x, 0, t.z - from.z), Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(t.x, 0, t.z)), blocks));
+		Vector3 goal = reach.hops.Where(h => h.Value >= 3).OrderBy(h => h.Value).Select(h => h.Key.worldPosition).First(Hidden);
 		goal.y = 0;
 		GameObject walker = new GameObject("Walker");
 		walker.transform.position = from;
