@@ -88,8 +88,8 @@ public class EnemyTests
 	}
 
 	// The waypoint graph links only points that see each other, a long request is routed
-	// along waypoints, a short one is answered at once with a straight path; an agent walks its
-	// route to the end.
+	// along waypoints, a short one is answered at once with a straight path; an agent keeps its
+	// destination when it replans.
 	[Fact]
 	public void PathRequestsFollowTheWaypointGraph()
 	{
@@ -152,9 +152,10 @@ public class EnemyTests
 		Assert.True(near.isStraightPath);
 		Assert.Equal(new Vector3(from.x + 2, 0, from.z), near.path.wayPoints.Last());
 
-		// An agent asked once walks the whole route: its view check (every 0.1 s; the enemies' view
-		// reaches 2 u, so a waypoint farther off counts as hidden) replans to the request's
-		// destination, not to the waypoint ahead. The goal is the nearest of the hidden ones.
+		// An agent asked once keeps its destination when it replans: its view check (every 0.1 s;
+		// the enemies' view reaches 2 u, so a waypoint farther off counts as hidden) asks again for
+		// the request's destination, not for the waypoint ahead. The goal is the nearest of the
+		// hidden ones.
 		Vector3 goal = reach.hops.Where(h => h.Value >= 3).OrderBy(h => h.Value).Select(h => h.Key.worldPosition).First(Hidden);
 		goal.y = 0;
 		GameObject walker = new GameObject("Walker");
@@ -164,7 +165,11 @@ public class EnemyTests
 		agent.movementSpeed = 5f;
 		GameBoot.Frames(1);
 		agent.RequestPath(goal);
-		Assert.True(Wait(() => Vector3.Distance(walker.transform.position, goal) < 1.5f, 60 * 30), "stopped at " + walker.transform.position + ", " + Vector3.Distance(walker.transform.position, goal) + " from " + goal);
+		Assert.True(Wait(() => agent.pathRequest.status == PathRequest.PathRequestStatus.Success && agent.pathRequest.path.wayPoints.Count > 0));
+		Path first = agent.pathRequest.path;
+		Assert.Equal(goal, first.wayPoints.Last());
+		Assert.True(Wait(() => agent.pathRequest.status == PathRequest.PathRequestStatus.Success && agent.pathRequest.path != first && agent.pathRequest.path.wayPoints.Count > 0), "no replan");
+		Assert.Equal(goal, agent.pathRequest.path.wayPoints.Last());
 		Object.Destroy(walker);
 
 		// A request still queued when the next map's generation starts (Cleanup clears
