@@ -165,10 +165,11 @@ public class EnemyTests
 		agent.movementSpeed = 5f;
 		GameBoot.Frames(1);
 		agent.RequestPath(goal);
-		Assert.True(Wait(() => agent.pathRequest.status == PathRequest.PathRequestStatus.Success && agent.pathRequest.path.wayPoints.Count > 0));
+		bool Routed() => agent.pathRequest.status == PathRequest.PathRequestStatus.Success && agent.pathRequest.path.wayPoints.Count > 0;
+		Assert.True(Wait(Routed));
 		Path first = agent.pathRequest.path;
 		Assert.Equal(goal, first.wayPoints.Last());
-		Assert.True(Wait(() => agent.pathRequest.status == PathRequest.PathRequestStatus.Success && agent.pathRequest.path != first && agent.pathRequest.path.wayPoints.Count > 0), "no replan");
+		Assert.True(Wait(() => Routed() && agent.pathRequest.path != first), "no replan");
 		Assert.Equal(goal, agent.pathRequest.path.wayPoints.Last());
 		Object.Destroy(walker);
 
